@@ -1,0 +1,9 @@
+namespace Seagull.IntegrationUI.Management.ViewModels.Messages
+{
+    /// <summary>
+    /// Carries no data; receivers react to the message type alone.
+    /// </summary>
+    public class CollectionsChangedMessage
+    {
+    }
+}

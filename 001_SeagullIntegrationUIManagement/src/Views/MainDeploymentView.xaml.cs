@@ -1,0 +1,28 @@
+using DevExpress.Xpf.Core.DataSources;
+using Seagull.IntegrationUI.Management.Models;
+using Seagull.IntegrationUI.Management.ViewModels;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Seagull.IntegrationUI.Management.Views
+{
+    /// <summary>
+    /// Interaction logic for MainDeploymentView.xaml
+    /// </summary>
+    public partial class MainDeploymentView : UserControl
+    {
+        public MainDeploymentView()
+        {
+            InitializeComponent();
+        }
+
+        private void MenuFlyoutItem_AddDeployment_Click(object sender, EventArgs e)
+        {
+            // This direct cast throws if DataContext is some other type. The null check only
+            // covers a missing DataContext.
+            var vm = (MainDeploymentViewModel)DataContext;
+            vm?.AddDeploymentPlan();
+        }
+    }
+}

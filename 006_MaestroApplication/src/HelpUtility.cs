@@ -1,0 +1,13 @@
+using System.Windows.Forms;
+
+namespace Maestro.Application
+{
+    public static class HelpUtility
+    {
+        public static void ShowTopic(string url)
+        {
+            // Opens the given topic in the help file at HelpPath, owned by the main form.
+            Help.ShowHelp(MainForm.Instance, Maestro.Application.Identity.Component.HelpPath, url);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Seagull.Services.Integration.Management
+{
+    /// <summary>
+    /// Chooses how an integration file is deployed relative to one already present.
+    /// </summary>
+    public enum DeployMethod
+    {
+        Replace,
+        Update,
+        New,
+    }
+}

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using TorraTia.ConnectionDialog.Interfaces;
+
+namespace TorraTia.ConnectionDialog.Model
+{
+  /// <summary>Utility class for managing tables and their aliases.</summary>
+  internal class UniqueNameManager
+  {
+    /// <summary>
+    /// Hands out unique names, generating numbered ones through the transformer when a name is
+    /// blank or already taken.
+    /// </summary>
+    public INumericNameTransformer Transformer { get; private set; }
+
+    private UIDManager _idManager = new UIDManager(1);
+    private List<string> _uniqueNames = new List<string>();
+
+    public UniqueNameManager(INumericNameTransformer transformer)
+    {
+      Transformer = transformer;
+    }
+
+    public string ReserveName(string name, bool allowNullName = false)
+    {
+      if (Transformer == null)
+        return null;
+      if (string.IsNullOrWhiteSpace(name))
+      {
+        if (allowNullName)
+          return ReserveNewName();
+        return null;
+      }
+
+      // A free name is kept as given; a taken one is replaced by a new generated name instead of
+      // being rejected.
+      if (!_uniqueNames.Contains(name))
+      {
+        _uniqueNames.Add(name);
+        return name;
+      }
+
+      return ReserveNewName();
+    }
+
+    public string ReserveNewName()
+    {
+      if (Transformer == null)
+        return null;
+
+      string name;
+
+      // IDs start at 1; released IDs can be handed out again.
+      int id = _idManager.NextAvailable(true);
+
+      // A generated name is added without checking whether a caller already reserved it
+      // explicitly.
+      Transformer.ToUserFriendlyName(id, out name);
+      _uniqueNames.Add(name);
+      return name;
+    }
+
+    public void ReleaseName(string name)
+    {
+      if (string.IsNullOrWhiteSpace(name))
+        return;
+      if (Transformer == null)
+        return;
+      if (!_uniqueNames.Contains(name))
+        return;
+      _uniqueNames.Remove(name);
+      int id;
+      // Only names that the transformer can parse back to a number return an ID to the pool.
+      if (Transformer.ExtractUserFriendyNumber(name, out id))
+        _idManager.Release(id);
+    }
+
+    public bool NameExists(string name)
+    {
+      return _uniqueNames.Contains(name);
+    }
+
+    public void Reset()
+    {
+      _uniqueNames.Clear();
+      _idManager.ReleaseAll();
+    }
+  }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TorraTia.Views
+{
+    /// <summary>
+    /// Define the view controls for IBM,Oracle,Informix and DB2 Connection Type Page.
+    /// </summary>
+    public partial class DbConnectionTypePageView : UserControl
+    {
+        /// <summary>
+        /// Define the constructor and initialize the component.
+        /// </summary>
+        public DbConnectionTypePageView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Event triggered when the control is loaded.
+        /// </summary>
+        private void OnControlLoaded(object sender, RoutedEventArgs e)
+        {
+            // Moves keyboard focus to the connection type list as soon as the page is shown, so
+            // arrow keys work without a click.
+            ConnectionTypeList.Focus();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace Seagull.Services.Integration.Contracts.Management
+{
+    /// <summary>
+    /// ByName is 0, so an unset search method searches by name.
+    /// </summary>
+    [DataContract]
+    public enum IntegrationFileSearchMethod
+    {
+        [EnumMember]
+        ByName = 0,
+        
+        [EnumMember]
+        ByGUID = 1
+    }
+}

@@ -1,0 +1,13 @@
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace Seagull.Services.Integration.Contracts.Messaging
+{
+    /// <summary>
+    /// Represents the object that is to be returned from the <see cref="IDispatcherService.RefreshMessagesOnClient(RefreshMessagesOnClientRequest)"/> method.
+    /// </summary>        
+    [DataContract()]
+    public class RefreshMessagesOnClientResponse
+    {
+    }
+}

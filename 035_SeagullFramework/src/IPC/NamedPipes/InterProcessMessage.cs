@@ -1,0 +1,102 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Seagull.Framework.IPC.NamedPipes
+{
+    public class InterProcessMessage
+    {
+        private const int _defaultBufferSize = 2048;
+        private const string _defaultSeparator = "\t";
+
+        public InterProcessMessage(string pipeName)
+        {
+            this.PipeName = pipeName;
+        }
+
+        public string PipeName { get; set; }
+
+        public bool ClientSend(string message)
+        {
+            return ClientSend(this.PipeName, message);
+        }
+
+        public bool ClientSend(string[] messages, string separator = _defaultSeparator)
+        {
+            return ClientSend(this.PipeName, messages, separator);            
+        }
+
+        public void ServerStart(Action<string[]> onMessageArrived, string separator = _defaultSeparator)
+        {
+            ServerStart(this.PipeName, onMessageArrived, separator);
+        }
+
+        public static bool ClientSend(string pipeName, string message)
+        {
+            try
+            {
+                var connection = new ClientPipeConnection(pipeName);
+                connection.Connect();
+                connection.Write(message);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public static bool ClientSend(string pipeName, string[] messages, string separator = _defaultSeparator)
+        {
+            var sb = new StringBuilder();
+            foreach (string item in messages)
+            {
+                if (sb.Length == 0)
+                {
+                    sb.Append(item);
+                }
+                else
+                {
+                    sb.AppendFormat("{0}{1}", separator, item);
+                }                
+            }
+            
+            return ClientSend(pipeName, sb.ToString());
+            
+        }
+
+        public static void ServerStart(string pipeName, Action<string[]> onMessageArrived, string separator = _defaultSeparator)
+        {
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            {
+                while (true)
+                {
+                    try
+                    {
+                        var connection = new ServerPipeConnection(pipeName,
+                                                                    _defaultBufferSize,
+                                                                    _defaultBufferSize,
+                                                                    _defaultBufferSize,
+                                                                    false);
+                        connection.Connect();
+                        while (connection.IsAlive)
+                        {
+                            string message = connection.Read();
+                            if (onMessageArrived != null)
+                            {
+                                onMessageArrived(Regex.Split(message, separator));
+                            }
+                        }
+                    }
+                    catch
+                    {
+                        //do nothing
+                    }
+                }
+
+            });
+        }    
+
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Data.Entity;
+
+namespace Seagull.Services.Deployment.Server.Data
+{
+    /// <summary>
+    /// Drops and recreates the whole database when the entity model no longer matches the stored
+    /// one, so every recorded deployment is lost on a model change.
+    /// </summary>
+    public class DeploymentDbInitializer  : DropCreateDatabaseIfModelChanges<DeploymentDbContext>
+    {
+        protected override void Seed(DeploymentDbContext context)
+        {
+            base.Seed(context);
+            context.SaveChanges();
+        }
+        /// <summary>
+        /// Builds an index named IX_ plus the field on the given table; each identifier is
+        /// bracket-quoted before being placed in the command text.
+        /// </summary>
+        private void CreateIndex(string tableName, string field, DbContext context)
+        {
+            context.Database.ExecuteSqlCommand(string.Format("CREATE INDEX {0} ON {1} ({2})", QuoteIdentifier("IX_" + field), QuoteIdentifier(tableName), QuoteIdentifier(field)));
+        }
+
+        /// <summary>
+        /// Wraps a name in brackets and doubles any closing bracket inside it, so "a]b" becomes
+        /// "[a]]b]"; null becomes "[]".
+        /// </summary>
+        private static string QuoteIdentifier(string identifier)
+        {
+            return "[" + (identifier ?? string.Empty).Replace("]", "]]") + "]";
+        }
+    }
+
+    public sealed class DeploymentDbConfigurationSingleton
+    {
+        private static readonly DeploymentDbConfigurationSingleton _instance = new DeploymentDbConfigurationSingleton();
+        private const string _seagullFolder = "Seagull";
+        private const string _servicesFolder = "Services";
+        private const string _dataFolder = "Data";
+        private static string _dbFile = "IntegrationDeploymentDb.sdf";
+
+        private DeploymentDbConfigurationSingleton()
+        { }
+
+        public static DeploymentDbConfigurationSingleton Instance
+        {
+            get { return _instance; }
+        }
+
+        /// <summary>
+        /// Each read makes sure the Seagull, Services and Data folders exist under the common
+        /// application-data folder, one level at a time, before returning the file path.
+        /// </summary>
+        public string DatabaseFilePath
+        {
+            get
+            {
+                string dbFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                dbFolder = System.IO.Path.Combine(dbFolder, _seagullFolder);
+                CreateDirectoryIfNeeded(dbFolder);
+
+                dbFolder = System.IO.Path.Combine(dbFolder, _servicesFolder);
+                CreateDirectoryIfNeeded(dbFolder);
+
+                dbFolder = System.IO.Path.Combine(dbFolder, _dataFolder);
+                CreateDirectoryIfNeeded(dbFolder);
+
+                return System.IO.Path.Combine(dbFolder, _dbFile);
+            }
+        }
+
+        public string ConnectionString
+        {
+            get
+            {
+                // Max Database Size is given in megabytes for SQL Server Compact; 4091 keeps the
+                // file just under its 4 GB ceiling.
+                return "Data Source=" + DatabaseFilePath + ";Max Database Size=4091";
+            }
+        }
+
+        /// <summary>
+        /// Any failure to create the folder is swallowed; the problem only surfaces later when the
+        /// database file is opened.
+        /// </summary>
+        private void CreateDirectoryIfNeeded(string folder)
+        {
+            try
+            {
+                if (!System.IO.Directory.Exists(folder))
+                {
+                    System.IO.Directory.CreateDirectory(folder);
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+}

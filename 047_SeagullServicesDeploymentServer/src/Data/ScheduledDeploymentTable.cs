@@ -1,0 +1,347 @@
+#region Using Directives
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Seagull.Services.Deployment.Contracts;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+#endregion
+
+namespace Seagull.Services.Deployment.Server.Data
+{
+	/// <summary>
+	/// Scheduled deployment entity table in the database.
+	/// </summary>
+	[Table("Scheduled_Deployments")]
+	public class ScheduledDeploymentEntity
+	{
+		/// <summary>
+		/// Primary key supplied by the caller; EF does not generate it, so adding a duplicate GUID
+		/// fails when saving.
+		/// </summary>
+		[Key]
+		public Guid GUID{ get; set; }
+		public Guid DeploymentFileGUID { get; set; }
+		public string Name { get; set; }
+		public string Description { get; set; }
+		public string SourcePath { get; set; }
+		/// <summary>
+		/// Comma-joined list, e.g. ["srvA","srvB"] is stored as "srvA,srvB"; names that contain
+		/// commas cannot be split back apart.
+		/// </summary>
+		public string TargetServers { get; set; }
+		public string ServiceInstanceName { get; set; }
+		public int Port { get; set; }
+		public bool IsTest { get; set; }
+		/// <summary>
+		/// Stored as the int value of IntegrationDeploymentStatus, so renumbering that enum changes
+		/// the meaning of existing rows.
+		/// </summary>
+		public int Status { get; set; }
+		public DateTime DeploymentTimestamp { get; set; }
+		/// <summary>
+		/// Messages joined by single spaces; the original list boundaries are not kept.
+		/// </summary>
+		public string Message { get; set; }
+		public bool RetryDeployment { get; set; }
+		public bool RetryWhenServiceStarts { get; set; }
+		public int DeploymentRetries { get; set; }
+		public int TimeBetweenRetries { get; set; }
+	   public string DeploymentPlanName { get; set; }
+	   public bool Overwrite { get; set; }
+	}
+
+
+	/// <summary>
+	/// Access to the scheduled deployments stored in the deployment database.
+	/// </summary>
+	/// <remarks></remarks>
+	public class ScheduledDeploymentTable
+	{
+		/// <summary>
+		/// Constructs a table that contains the scheduled deployments
+		/// </summary>
+		public ScheduledDeploymentTable()
+		{
+		}
+
+		/// <summary>
+		/// Adds the deployment to Scheduled Deployment Table
+		/// </summary>
+		/// <param name="deploymentGuid"></param>
+		/// <param name="deploymentFileGuid"></param>
+		/// <param name="name"></param>
+		/// <param name="description"></param>
+		/// <param name="sourcePath"></param>
+		/// <param name="targetServers"></param>
+		/// <param name="serviceInstanceName"></param>
+		/// <param name="port"></param>
+		/// <param name="isTest"></param>
+		/// <param name="status"></param>
+		/// <param name="deploymentTimestamp"></param>
+		/// <param name="messages"></param>
+		/// <param name="retryDeployment"></param>
+		/// <param name="retryWhenServiceStarts"></param>
+		/// <param name="deploymentRetries"></param>
+		/// <param name="timeBetweenRetries"></param>
+		/// <param name="deploymentPlanName"></param>
+		/// <param name="overwrite"></param>
+		/// <returns></returns>
+		public Guid AddDeployment( Guid deploymentGuid,
+												Guid deploymentFileGuid,
+												String name,
+												String description,
+												String sourcePath,
+												List<string> targetServers,
+												String serviceInstanceName,
+												Int32 port,
+												Boolean isTest,
+												IntegrationDeploymentStatus status,
+												DateTime deploymentTimestamp,
+												List<String> messages,
+												Boolean retryDeployment,
+												Boolean retryWhenServiceStarts,
+												Int32 deploymentRetries,
+												Int32 timeBetweenRetries,
+	string deploymentPlanName,
+	bool overwrite)
+		{
+			// Each method opens and disposes its own context, so returned entities are detached
+			// and edits to them are not saved.
+			using( var dbContext = new DeploymentDbContext() )
+			{
+				//Make sure the DB and the tables are created
+				dbContext.Database.CreateIfNotExists();
+
+				var deployment = new ScheduledDeploymentEntity
+				{
+					GUID = deploymentGuid,
+					DeploymentFileGUID = deploymentFileGuid,
+					Name = name,
+					Description = description,
+					SourcePath = sourcePath,
+					TargetServers = String.Join( ",", targetServers ),
+					ServiceInstanceName = serviceInstanceName,
+					Port = port,
+					IsTest = isTest,
+					Status = (int)status,
+					DeploymentTimestamp = deploymentTimestamp,
+					Message = String.Join( " ", messages ),
+					RetryDeployment = retryDeployment,
+					RetryWhenServiceStarts = retryWhenServiceStarts,
+					DeploymentRetries = deploymentRetries,
+					TimeBetweenRetries = timeBetweenRetries
+					,DeploymentPlanName = deploymentPlanName
+					,Overwrite = overwrite
+				};
+
+				dbContext.ScheduledDeployments.Add( deployment );
+				dbContext.SaveChanges();
+
+				// Returns the caller's GUID unchanged, since the key is not generated by the
+				// database.
+				return deployment.GUID;
+			}
+		}
+		/// <summary>
+		/// Updates the scheduled deployment in Deployment Store
+		/// </summary>
+		/// <param name="deploymentGuid"></param>
+		/// <param name="deploymentFileGuid"></param>
+		/// <param name="name"></param>
+		/// <param name="description"></param>
+		/// <param name="sourcePath"></param>
+		/// <param name="targetServers"></param>
+		/// <param name="serviceInstanceName"></param>
+		/// <param name="port"></param>
+		/// <param name="isTest"></param>
+		/// <param name="status"></param>
+		/// <param name="deploymentTimestamp"></param>
+		/// <param name="messages"></param>
+		/// <param name="retryDeployment"></param>
+		/// <param name="retryWhenServiceStarts"></param>
+		/// <param name="deploymentRetries"></param>
+		/// <param name="timeBetweenRetries"></param>
+		/// <param name="overwrite"></param>
+		public void UpdateDeployment ( Guid deploymentGuid,
+												Guid deploymentFileGuid,
+												String name,
+												String description,
+												String sourcePath,
+												List<string> targetServers,
+												String serviceInstanceName,
+												Int32 port,
+												Boolean isTest,
+												IntegrationDeploymentStatus status,
+												DateTime deploymentTimestamp,
+												List<String> messages,
+												Boolean retryDeployment,
+												Boolean retryWhenServiceStarts,
+												Int32 deploymentRetries,
+												Int32 timeBetweenRetries,
+												bool overwrite)
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			// An unknown GUID is ignored without error. DeploymentPlanName is not a parameter here
+			// and keeps its stored value.
+			var scheduledDeployment = dbContext.ScheduledDeployments.FirstOrDefault(x => x.GUID == deploymentGuid);
+
+			if (scheduledDeployment != null)
+			{
+				scheduledDeployment.DeploymentFileGUID = deploymentFileGuid;
+				scheduledDeployment.Name = name;
+				scheduledDeployment.Description = description;
+				scheduledDeployment.SourcePath = sourcePath;
+				scheduledDeployment.TargetServers = String.Join(",", targetServers);
+				scheduledDeployment.ServiceInstanceName = serviceInstanceName;
+				scheduledDeployment.Port = port;
+				scheduledDeployment.IsTest = isTest;
+				scheduledDeployment.Status = (int)status;
+				scheduledDeployment.DeploymentTimestamp = deploymentTimestamp;
+				scheduledDeployment.Message = String.Join(" ", messages);
+				scheduledDeployment.RetryDeployment = retryDeployment;
+				scheduledDeployment.RetryWhenServiceStarts = retryWhenServiceStarts;
+				scheduledDeployment.DeploymentRetries = deploymentRetries;
+				scheduledDeployment.TimeBetweenRetries = timeBetweenRetries;
+				scheduledDeployment.Overwrite = overwrite;
+				dbContext.SaveChanges();
+			}
+		   }
+		}
+
+		/// <summary>
+		/// Gets the deployment collection.
+		/// </summary>
+		/// <returns></returns>
+		public List<ScheduledDeploymentEntity> GetAllDeployments ()
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			   // Materialized before the context is disposed; returning the query itself would
+			   // fail once enumerated.
+			   return dbContext.ScheduledDeployments.ToList();
+		   }
+		}
+
+		/// <summary>
+		/// Removes the deployment
+		/// </summary>
+		/// <param name="deploymentGUID"></param>
+		public void RemoveDeployment(Guid deploymentGUID)
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			   // SingleOrDefault throws if more than one row matches, but GUID is the key, so at
+			   // most one can.
+			   var scheduledDeployment = dbContext.ScheduledDeployments.SingleOrDefault((x => x.GUID == deploymentGUID));
+
+			if ( scheduledDeployment != null )
+			{
+				dbContext.ScheduledDeployments.Remove( scheduledDeployment );
+				dbContext.SaveChanges();
+			}
+		   }
+		}
+
+		/// <summary>
+		/// Removes all the deployment matching the deployment file GUID
+		/// </summary>
+		/// <param name="deploymentFileGuid"></param>
+		public List<Guid> RemoveDeploymentUsingIntegrationFileGUID ( Guid deploymentFileGuid)
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   var guidsRemoved = new List<Guid>();
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			// Every row with this file GUID is removed in a single SaveChanges; when none match,
+			// an empty list is returned.
+			var scheduledDeployments = dbContext.ScheduledDeployments.Where(x => x.DeploymentFileGUID == deploymentFileGuid);
+
+			foreach ( var scheduledDeployment in scheduledDeployments )
+			{
+				guidsRemoved.Add( scheduledDeployment.GUID );
+				dbContext.ScheduledDeployments.Remove( scheduledDeployment );
+			}
+
+			dbContext.SaveChanges();
+
+			return guidsRemoved;
+		   }
+		}
+
+		/// <summary>
+		/// Removes all deployments
+		/// </summary>
+		public void RemoveAllDeployments()
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			// Raw SQL bypasses the change tracker, so no SaveChanges is needed; the statement is
+			// tied to the table name set in the Table attribute.
+			dbContext.Database.ExecuteSqlCommand( "Delete Scheduled_Deployments" );
+		   }
+		}
+
+		/// <summary>
+		/// Looks up by deployment file GUID, not by the key; when several rows share the file, the
+		/// row returned is not defined.
+		/// </summary>
+		public ScheduledDeploymentEntity GetDeployment( Guid deploymentFileGuid )
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			   var deployment = dbContext.ScheduledDeployments.FirstOrDefault(x => x.DeploymentFileGUID == deploymentFileGuid);
+
+			   return deployment;
+		   }
+		}
+
+		/// <summary>
+		/// Updates deployment status
+		/// </summary>
+		/// <param name="deploymentGuid"></param>
+		/// <param name="status"></param>
+		/// <param name="messages"></param>
+		public void UpdateDeploymentStatus ( Guid deploymentGuid,
+											IntegrationDeploymentStatus status,
+											List<String> messages )
+		{
+		   using( var dbContext = new DeploymentDbContext() )
+		   {
+			   //Make sure the DB and the tables are created
+			   dbContext.Database.CreateIfNotExists();
+
+			// Only Message and Status change; an unknown GUID is ignored.
+			var deployment = dbContext.ScheduledDeployments.FirstOrDefault(x => x.GUID == deploymentGuid);
+
+			if (deployment != null)
+			{
+				deployment.Message = String.Join(" ", messages);
+				deployment.Status = (int)status;
+				dbContext.SaveChanges();
+			   }
+		   }
+		}
+	}
+}

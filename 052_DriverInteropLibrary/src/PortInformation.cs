@@ -1,0 +1,66 @@
+namespace DriverInteropLibrary
+{
+	/// <summary>
+	/// Information about a printer port and its monitor.
+	/// </summary>
+	public partial class PortInformation
+	{
+		/// <summary>
+		/// constructor
+		/// </summary>
+		public PortInformation()
+		{
+		}
+
+		/// <summary>
+		/// The fields start empty rather than null, so a fresh object returns empty strings until
+		/// something is set.
+		/// </summary>
+		private string _portName="";
+		private string _monitorName="";
+		private string _description="";
+
+		/// <summary>
+		/// Gets/sets the name of the port
+		/// </summary>
+		public string Name {
+			get{
+				string temp = null;
+				temp = _portName;
+				return temp;
+			}
+			set{ _portName = value; }
+		}
+		/// <summary>
+		/// Gets/sets the name of the monitor for the port
+		/// </summary>
+		public string MonitorName {
+			get{
+				string temp = null;
+				temp = _monitorName;
+				return temp;
+			}
+			set{ _monitorName = value; }
+									 }
+		/// <summary>
+		/// Gets/sets the description of the port and its monitor, as specified by the DLL.
+		/// </summary>
+		public string Description {
+			get{
+				string temp = null;
+				temp = _description;
+				return temp;
+			}
+			set{ _description = value; }
+		}
+		/// <summary>
+		/// Enumerates the ports as a managed array.
+		/// </summary>
+		/// <returns>An array of PortInformation objects.</returns>
+		public static PortInformation[] Enumerate()
+		{
+			// An empty server name is passed, so the overload decides what that means.
+			return PortInformation.Enumerate("");
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using Seagull.BtSystem.Support;
+using Seagull.Security.Licensing;
+
+
+namespace Seagull.Administration.Interfaces.ExtensionMethods
+{
+  internal static class ExtensionMethods
+  {
+    #region Methods
+
+    /// <summary>
+    /// Trial takes precedence over the edition. Any BtEdition not listed below returns None, which
+    /// UpdateLicenseStatus treats as licensed on every page.
+    /// </summary>
+    public static BarTenderEditions ToAllowedBarTenderEdition( this BtEdition edition, bool isTrial = false )
+    {
+      BarTenderEditions editionFlag = BarTenderEditions.None;
+
+      if ( isTrial )
+      {
+        editionFlag = BarTenderEditions.Trial;
+      }
+      else
+      {
+        switch ( edition )
+        {
+          case BtEdition.Automation:
+            editionFlag = BarTenderEditions.Automation;
+            break;
+          case BtEdition.Basic:
+            editionFlag = BarTenderEditions.Basic;
+            break;
+          case BtEdition.Enterprise:
+            editionFlag = BarTenderEditions.Enterprise;
+            break;
+          case BtEdition.NamedSeat:
+            editionFlag = BarTenderEditions.NamedSeat;
+            break;
+          case BtEdition.Professional:
+            editionFlag = BarTenderEditions.Professional;
+            break;
+          case BtEdition.Standard:
+            editionFlag = BarTenderEditions.Standard;
+            break;
+        }
+      }
+
+      return editionFlag;
+    }
+
+    #endregion
+  }
+}
