@@ -12,6 +12,7 @@ namespace Seagull.Services.Integration.Contracts
         /// <summary>
         /// An empty UriTemplate binds this POST to the endpoint's base address itself.
         /// </summary>
+        [OperationContract]
         [WebInvoke(UriTemplate = "", Method = "POST")]
         ExecuteActionResponse ExecuteAction(ExecuteActionRequest request);
     }
