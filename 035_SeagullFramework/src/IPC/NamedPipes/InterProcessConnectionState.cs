@@ -1,0 +1,10 @@
+namespace Seagull.Framework.IPC.NamedPipes
+{
+    public enum InterProcessConnectionState
+    {
+        NotSet,
+        Listening,
+        Connected,
+        Closed
+    }
+}
