@@ -10,6 +10,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using System.ComponentModel;
 
 #endregion
 
@@ -57,7 +58,7 @@ namespace Seagull.Framework.Extensions
             return stringBytes;
         }
 
-        public static string FromByteArray(byte[] value)
+        public static string FromByteArray(this byte[] value)
         {
             if (value == null)
             {
@@ -68,6 +69,15 @@ namespace Seagull.Framework.Extensions
             char[] chars = new char[value.Length / sizeof(char)];
             System.Buffer.BlockCopy(value, 0, chars, 0, value.Length);
             return new string(chars);
+        }
+
+        /// <summary>
+        /// Converts the text to T with T's type converter, reading it culture-invariantly: "1.5",
+        /// "true", a GUID, an enum member name.
+        /// </summary>
+        public static T ChangeType<T>(this string value)
+        {
+            return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(value);
         }
 
         /// <summary>

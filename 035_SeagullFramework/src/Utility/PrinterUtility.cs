@@ -1,10 +1,16 @@
 #region Usings
 
 // system
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Management;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.Win32;
 
 // Seagull FW
 using Seagull.Framework.Interop;
@@ -186,6 +192,87 @@ namespace Seagull.Framework.Utility
             }
 
             return string.Empty;
+        }
+
+        /// <summary>
+        /// The GUID that identifies this computer: Windows' MachineGuid, or where there is none, a
+        /// GUID made from the computer name, so that every process on the computer gets the same one.
+        /// </summary>
+        public static string GetLocalComputerGuid()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
+            {
+                string machineGuid = key == null ? null : key.GetValue("MachineGuid") as string;
+                if (!string.IsNullOrEmpty(machineGuid))
+                    return machineGuid;
+            }
+            using (MD5 md5 = MD5.Create())
+            {
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName.ToUpperInvariant()))).ToString();
+            }
+        }
+
+        /// <summary>
+        /// True for this computer's name (also as \\name or name.domain), "localhost", "." and
+        /// this computer's addresses.
+        /// </summary>
+        public static bool IsComputerLocal(string computerName)
+        {
+            if (string.IsNullOrEmpty(computerName))
+                return false;
+
+            string name = computerName.TrimStart('\\');
+            IPAddress address;
+            if (IPAddress.TryParse(name, out address))
+                return IPAddress.IsLoopback(address) || Array.IndexOf(Dns.GetHostAddresses(Dns.GetHostName()), address) >= 0;
+            name = name.Split('.')[0];
+            return name.Length == 0 || name.EqualInvariantCultureIgnoreCase("localhost") || name.EqualInvariantCultureIgnoreCase(Environment.MachineName);
+        }
+
+        /// <summary>
+        /// True for a printer of this computer; a connection to a shared printer is named
+        /// \\server\printer.
+        /// </summary>
+        public static bool IsPrinterLocal(string printerName)
+        {
+            return !string.IsNullOrEmpty(printerName) && !printerName.StartsWith(@"\\");
+        }
+
+        /// <summary>
+        /// Opens the print server properties of the computer.
+        /// </summary>
+        public static void ServerProperties(string computerName)
+        {
+            RunPrintUI("/s /t1", computerName);
+        }
+
+        /// <summary>
+        /// Opens the printers folder of the computer.
+        /// </summary>
+        public static void PrintersFolder(string computerName)
+        {
+            Process.Start("explorer.exe", string.Format(@"\\{0}\Printers", computerName.TrimStart('\\')));
+        }
+
+        /// <summary>
+        /// Starts the Add Printer wizard for the computer.
+        /// </summary>
+        public static void AddPrinterWizard(string computerName)
+        {
+            RunPrintUI("/il", computerName);
+        }
+
+        /// <summary>
+        /// Starts the Add Printer Driver wizard for the computer.
+        /// </summary>
+        public static void AddDriverWizard(string computerName)
+        {
+            RunPrintUI("/id", computerName);
+        }
+
+        private static void RunPrintUI(string command, string computerName)
+        {
+            Process.Start("rundll32.exe", string.Format(@"printui.dll,PrintUIEntry {0} /c\\{1}", command, computerName.TrimStart('\\')));
         }
     }
 }
