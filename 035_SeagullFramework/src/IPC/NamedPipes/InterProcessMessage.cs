@@ -36,9 +36,12 @@ namespace Seagull.Framework.IPC.NamedPipes
         {
             try
             {
-                var connection = new ClientPipeConnection(pipeName);
-                connection.Connect();
-                connection.Write(message);
+                // Closing the connection lets the server go on to the next client.
+                using (var connection = new ClientPipeConnection(pipeName))
+                {
+                    connection.Connect();
+                    connection.Write(message);
+                }
                 return true;
             }
             catch

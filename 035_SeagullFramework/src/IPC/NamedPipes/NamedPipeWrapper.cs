@@ -108,9 +108,9 @@ namespace Seagull.Framework.IPC.NamedPipes
                 int read = handle.Read(buffer, offset, count - offset);
                 if (read == 0)
                 {
-                    // The other end has gone: the instance is released at once, so a new one can
-                    // take its place.
-                    handle.Dispose();
+                    // The other end has gone: a server instance drops the connection, so it is no
+                    // longer alive. It is not closed, which would also stop the pipe listening.
+                    Disconnect(handle);
                     throw new NamedPipeIOException("The pipe has been closed.", 109, true);
                 }
                 offset += read;
