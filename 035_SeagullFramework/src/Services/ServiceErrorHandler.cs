@@ -29,9 +29,8 @@ namespace Seagull.Framework.Services
             {
                 return;
             }
-            var faultException = new FaultException(error.Message);
-            MessageFault messageFault = faultException.CreateMessageFault();
-            fault = Message.CreateMessage(version, messageFault, faultException.Action);
+            MessageFault messageFault = MessageFault.CreateFault(new FaultCode("Receiver"), new FaultReason(error.Message));
+            fault = Message.CreateMessage(version, messageFault, null);
         }
 
         public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
