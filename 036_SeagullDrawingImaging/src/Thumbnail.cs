@@ -28,7 +28,15 @@ namespace Seagull.Drawing.Imaging
             /// <summary>
             /// BarTender Batch file
             /// </summary>
-            BarTenderBatch
+            BarTenderBatch,
+            /// <summary>
+            /// No type given: handled as a label format file
+            /// </summary>
+            None = BTW,
+            /// <summary>
+            /// BarTender XML (.btxml) file: handled as an XmlScript
+            /// </summary>
+            BarTenderDataExport = XmlScript
         }
 
         /// <summary>
