@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.Net;
 using System.Security.Cryptography;
@@ -214,7 +215,7 @@ namespace Seagull.IO.Zatar
         private bool IsAuthenticationTokenValid(string authenticationTokenResourceId)
         {
             Log.Trace("Testing authentication resource ID {0}", authenticationTokenResourceId);
-            string url = $"https://api.zatar.com/v1/authentokens/{authenticationTokenResourceId}";
+            string url = $"{AUTHENTICATE_URL}/{authenticationTokenResourceId}";
             string responseString = null;
 
             var httpStatusCode = GetData(url, out responseString, out var responseHeaders);
@@ -861,14 +862,18 @@ namespace Seagull.IO.Zatar
 
         private const string ACCEPT_HEADER_VALUE = "application/json;charset=utf-8";
         private const string CONTENT_TYPE_HEADER_VALUE = "application/json;charset=utf-8";
-        private const string AUTHENTICATE_URL = "https://api.zatar.com/v1/authentokens";
-        private const string GET_WORLDS_URL = "https://api.zatar.com/v1/worlds?token={0}";
-        private const string PUT_AVATAR_URL = "https://api.zatar.com/v1/worlds/{0}/avatars/{1}?token={2}";
-        private const string GET_JOBSTATUS_URL = "https://api.zatar.com/v1/worlds/{0}/avatars/{1}/jobs/{2}?token={3}";
+        /// <summary>
+        /// The service address; the app setting ZatarApiUrl replaces it.
+        /// </summary>
+        private static readonly string API_URL = ConfigurationManager.AppSettings["ZatarApiUrl"] ?? "https://api.zatar.com/v1";
+        private static readonly string AUTHENTICATE_URL = API_URL + "/authentokens";
+        private static readonly string GET_WORLDS_URL = API_URL + "/worlds?token={0}";
+        private static readonly string PUT_AVATAR_URL = API_URL + "/worlds/{0}/avatars/{1}?token={2}";
+        private static readonly string GET_JOBSTATUS_URL = API_URL + "/worlds/{0}/avatars/{1}/jobs/{2}?token={3}";
         /// <summary>
         /// The fields parameter limits the returned attributes to the ones ZatarPrinter reads.
         /// </summary>
-        private const string GET_AVATARS_URL = "https://api.zatar.com/v1/worlds/{0}/avatars?token={1}&fields=Model,Type,Name,Location,Manufacturer";
+        private static readonly string GET_AVATARS_URL = API_URL + "/worlds/{0}/avatars?token={1}&fields=Model,Type,Name,Location,Manufacturer";
 
         #endregion
 
