@@ -1,4 +1,5 @@
 using System;
+using Seagull.Framework.Win32;
 
 namespace Seagull.Integrations
 {

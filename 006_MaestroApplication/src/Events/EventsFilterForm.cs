@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Seagull.Framework.Controls;
+using Seagull.Framework.Filters;
 using EventSystem;
 using Seagull.Framework;
 using Maestro;

@@ -11,6 +11,7 @@ using XtremeReportControl;
 using Seagull.Framework;
 using Seagull.Framework.Utility;
 using Seagull.Framework.XML;
+using Seagull.Framework.Controls;
 
 using Microsoft.Win32;
 

@@ -486,7 +486,11 @@ namespace Seagull.Integrations.Actions
             // result.
             StringBuilder executableFile = new StringBuilder(260);
 
-            int returnValue = (int)Shell32.FindExecutable32(filename, string.Empty, executableFile);
+            // Where shell32 is absent (Mono off Windows; Dll/EntryPointNotFoundException are
+            // TypeLoadExceptions) the lookup fails as for an unknown file.
+            int returnValue;
+            try { returnValue = (int)Shell32.FindExecutable32(filename, string.Empty, executableFile); }
+            catch (TypeLoadException) { returnValue = 0; }
 
             if (returnValue <= 32)
                 return null;
@@ -498,8 +502,10 @@ namespace Seagull.Integrations.Actions
         private static bool IsConsoleApplication(string fileName)
         {
             Shell32.SHFILEINFO shfi;
-            int fileType = (int)Shell32.SHGetFileInfo(fileName, 0, out shfi, 0,
-                                                      Shell32.SHGFI_EXETYPE);
+            int fileType;
+            // Without shell32 the type is unknown (0), as when SHGetFileInfo fails.
+            try { fileType = (int)Shell32.SHGetFileInfo(fileName, 0, out shfi, 0, Shell32.SHGFI_EXETYPE); }
+            catch (TypeLoadException) { fileType = 0; }
 
             // A nonzero high word is reported only for Windows GUI programs, which get no OEM
             // decoding.
@@ -540,7 +546,9 @@ namespace Seagull.Integrations.Actions
                 return string.Empty;
 
             StringBuilder longPath = new StringBuilder(260);
-            int longPathLength = Kernel32.GetLongPathName32(shortPath, longPath, longPath.Capacity);
+            int longPathLength;
+            try { longPathLength = Kernel32.GetLongPathName32(shortPath, longPath, longPath.Capacity); }
+            catch (TypeLoadException) { longPathLength = 0; }
             // A result of 0 means failure, and a length at or above the capacity means the buffer
             // was too small. In both cases the short path is returned unchanged.
             if ((longPathLength <= 0) || (longPathLength >= longPath.Capacity))

@@ -420,7 +420,9 @@ namespace Seagull.Integrations.Actions
 			}
 
 			//Show window with desired window mode
-			User32.ShowWindow( process.MainWindowHandle, nCmdShow );
+			// Without user32 (Mono off Windows) the window keeps the mode it started with.
+			try { User32.ShowWindow( process.MainWindowHandle, nCmdShow ); }
+			catch ( TypeLoadException ) { }
 		}
         #endregion
 

@@ -20,6 +20,7 @@ using Seagull.Framework.Logging;
 using Seagull.Framework.Extensions;
 using Seagull.Framework.Serialization;
 using Seagull.Framework.Utility;
+using Seagull.Framework.Win32;
 using Seagull.Performance;
 using Seagull.Framework;
 
