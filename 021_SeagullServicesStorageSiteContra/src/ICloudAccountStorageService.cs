@@ -140,5 +140,9 @@ namespace Seagull.Services.StorageSite.Contracts
         FTP,
         [EnumMember]
         SFTP,
+        // Names the storage service uses; same values, not in the data contract.
+        Cloud = Dropbox,
+        Ftp = FTP,
+        SFtp = SFTP,
     }
 }

@@ -33,6 +33,7 @@ namespace Seagull.Services.StorageSite.Client
         {
             _serverName = CloudAccountStorageClient.ServerName;
             _portNumber = CloudAccountStorageClient.Port;
+            _useConfigurationEndpoint = true;
 
             InitVault();
         }
@@ -284,7 +285,7 @@ namespace Seagull.Services.StorageSite.Client
             List<AccountType> convertedTypes = new List<AccountType>();
             foreach (CloudAccountType type in types)
             {
-                convertedTypes.Add(type);
+                convertedTypes.Add((AccountType)type);
             }
 
             GetStorageAccountsRequest request = new GetStorageAccountsRequest()
