@@ -39,6 +39,23 @@ namespace Seagull.Data.Core
 		Premium    = 4121,
 
         DevExpress = 524288,
+
+		SqlServerCE = 1048576,
+
+		MongoDB    = 2097152,
+
+		// Names the callers use for the members above.
+		None = Unknown, NONE = Unknown, ConnectionTypeUnknown = Unknown,
+		SSQLS = SqlServer,
+		ACCESS = Access, AccessDatabase = Access, SQLAccess = Access, AccessOleDb = Access, MsSqlClient = Access,
+		EXCEL = Excel, ExcelOLEDB = Excel, ExcelOleDb = Excel, OleDbExcel = Excel,
+		INFORMIX = Informix, InformixDb = Informix, InformixUserDefinedDB = Informix, OleDbVfp = Informix,
+		ORACLE = Oracle, OracleDb = Oracle, OracleNative = Oracle,
+		TEXTFILE = TextFile, Text = TextFile, TextFileDb = TextFile,
+		SAPIDOC = SAPIDocFile, SapIDoc = SAPIDocFile, SAPIDoc = SAPIDocFile, SAPIDocServer = SAPIDocFile, IDocFile = SAPIDocFile, iDoc = SAPIDocFile, SAPI = SAPIDocFile, File = SAPIDocFile,
+		OleDb = OLEDB,
+		Odbc = ODBC, OdbcDriver = ODBC,
+		EnterpriseDT = DB2, SAPUserDefinedDB = DB2, Db2LuwFile = DB2,
 	}
 
 	public enum DatabaseErrorCode {
@@ -62,6 +79,25 @@ namespace Seagull.Data.Core
 		JoinCircularReference,
 		DatabaseConnectionsPathInvalid,
 		DatabaseConnectionFileNotFound,
+		ConstructionFailed,
+		DataSetCreationFailed,
+		DatabaseInterfaceCreationFailed,
+		NoRecordSetForTwinJoin,
+		RandomReadFailed,
+		TwinJoinsMustBeOverlapping,
+		ValidateErrorTwoJoinsForSameDatabase,
+
+		// Names the callers use for the members above.
+		NoError = None, Success = None,
+		InternalError = Unknown,
+		DataReaderCreationFailed = CouldNotCreateDataReader,
+		DatabaseRecordSetMissingDataAdapter = DataAdapterNotCreated,
+		ValidationErrorJoinParsingProblem = InvalidJoinFormat,
+		NoRecordSetForFieldName = JoinRecordSetNotFound,
+		NoFieldInRecordSet = JoinFieldNotFound,
+		ValidationErrorJoiningSameDatabase = JoinWithSameRecordSet,
+		MixedTypesInJoinClause = JoinMismatchedTypes,
+		InvalidCircularReference = JoinCircularReference,
 	}
 
 	/// <summary>
@@ -79,11 +115,13 @@ namespace Seagull.Data.Core
 		End,
 		ThrownException,
 		Unknown,
+		SelectKeyword = Select, FieldNames = Fields, FromClause = From, WhereClause = Where, OrderByClause = OrderBy, EndStatement = End,
 	}
 	
 	public enum AliasType { // these tell how the alias was used
 		Field = 0,
 		Table,
+		Column = Field,
 	}
 
 	[FlagsAttribute]
@@ -91,13 +129,19 @@ namespace Seagull.Data.Core
 		None = 0,
 		Table = 1, SystemTable = 2, View = 4, SystemView = 8,
 		AllTypes = (Table | SystemTable | View | SystemView),
+		Synonym = 16,
+		SqlServer = (Table | View),
+		NONE = None, Unknown = None, TABLES = Table, User = Table, System_Table = SystemTable, View_Table = View, System_View = SystemView,
 	};
 
 	public enum RelevantFieldNamePart {
 		Uninitialized = 0,
 		RecordSet,
 		Table,
-		Column
+		Column,
+		RecordSetDotColumnName = RecordSet,
+		TableDotColumnName = Table, TableAndColumnName = Table, BothTableNameAndFieldName = Table,
+		ColumnName = Column, FieldNameOnly = Column,
 	};
 
     public enum SortDirection { Ascending, Descending}
@@ -106,5 +150,9 @@ namespace Seagull.Data.Core
 	/// Uninitialized is -1, which has every bit set. Bitwise tests against it match every method.
 	/// </summary>
 	[FlagsAttribute]
-	public enum JoinMethod { Uninitialized = -1, None = 0, Inner = 1, LeftOuter = 2, RightOuter = 4, FullOuter = 8 }
+	public enum JoinMethod { Uninitialized = -1, None = 0, Inner = 1, LeftOuter = 2, RightOuter = 4, FullOuter = 8, Sql = 16, Query = 32,
+		InnerJoin = Inner, EquiJoin = Inner, CrossInner = Inner, NotSupported = None,
+		LeftOuterJoin = LeftOuter, LeftOuterApplicationMatching = LeftOuter, Left = LeftOuter,
+		RightOuterJoin = RightOuter, RightOuterApplicationMatching = RightOuter, Right = RightOuter,
+		FullOuterJoin = FullOuter, FullOuterApplicationMatching = FullOuter }
 }

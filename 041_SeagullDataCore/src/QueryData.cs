@@ -5,7 +5,15 @@ namespace Seagull.Data.Core
 {
 	public enum DbOperator {
 		Equal, NotEqual, LessThan, GreaterThan, LessThanOrEqual, GreaterThanOrEqual,
-		BeginsWith, DoesNotBeginWith, EndsWith, DoesNotEndWith, Contains, DoesNotContain, Like, NotLike, Between
+		BeginsWith, DoesNotBeginWith, EndsWith, DoesNotEndWith, Contains, DoesNotContain, Like, NotLike, Between,
+		Error,
+		// Names the callers use for the members above.
+		EQUAL = Equal, Equals = Equal, EqualTo = Equal, Identical = Equal,
+		NOT_EQUAL = NotEqual, DoNotEquals = NotEqual,
+		Lesser = LessThan, LESS_THAN = LessThan, Greater = GreaterThan, GRTR_THAN = GreaterThan,
+		LesserOrEqual = LessThanOrEqual, LessThanEqual = LessThanOrEqual, LessThanEqualTo = LessThanOrEqual, LESS_THAN_EQUAL = LessThanOrEqual,
+		GreaterOrEqual = GreaterThanOrEqual, GreaterThanEqual = GreaterThanOrEqual, GreaterThanEqualTo = GreaterThanOrEqual, GRTR_THAN_EQUAL = GreaterThanOrEqual,
+		LIKE = Like, NOT_LIKE = NotLike
 	}
 
     public enum LogicalOperator { End, And, Or }
