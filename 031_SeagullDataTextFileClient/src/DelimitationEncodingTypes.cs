@@ -12,7 +12,10 @@ namespace Seagull.Data.TextFileClient
         /// Alias for the last concrete type, so Unknown stays outside the range of valid types.
         /// </summary>
         LastType = FixedWidth,
-        Unknown
+        Unknown,
+        // Names the callers use for the members above.
+        MixedQuoteAndComma = MixedQuoteComma,
+        FieldWidths = FixedWidth
     }
 
     /// <summary>
