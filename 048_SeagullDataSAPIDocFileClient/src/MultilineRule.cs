@@ -10,7 +10,8 @@ namespace Seagull.Data.SAPIDocFileClient
         public enum CombiningOperator
         {
             And = 0,
-            Or = 1
+            Or = 1,
+            AND = And, OR = Or
         }
         [XmlAttributeAttribute()]
         public CombiningOperator CombineWith { get; set; }

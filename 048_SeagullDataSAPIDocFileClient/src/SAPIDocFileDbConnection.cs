@@ -360,13 +360,13 @@ namespace Seagull.Data.SAPIDocFileClient
             if (string.IsNullOrWhiteSpace(fieldName))
                 return null;
 
-            Field field = SAPIDocFields.Fields.FirstOrDefault(search => Field.CompoundName(search, includeIdoc: false) == fieldName);
+            Field field = SAPIDocFields.Fields.FirstOrDefault(search => Field.CompoundName(search, delimit: false) == fieldName);
 
             if (field != null)
                 return field;
 
             foreach (Field search in SAPIDocFields.Fields)
-                if (fieldName.EndsWith(Field.CompoundName(search, includeIdoc: true)))
+                if (fieldName.EndsWith(Field.CompoundName(search, delimit: true)))
                     return search;
 
             return null;
@@ -431,7 +431,7 @@ namespace Seagull.Data.SAPIDocFileClient
                     if (SAPIDocFields != null)
                     {
                         List<Field> fields = SAPIDocFields.Fields;
-                        Field ff = fields.FirstOrDefault((Field search) => { return Field.CompoundName(search, includeIdoc: false) == parserField.FullName; });
+                        Field ff = fields.FirstOrDefault((Field search) => { return Field.CompoundName(search, delimit: false) == parserField.FullName; });
                         if (ff != null)
                         {
                             // A FieldType that cannot be resolved leaves the DataType cell null.
@@ -463,7 +463,7 @@ namespace Seagull.Data.SAPIDocFileClient
             ParserSegmentList.Add(parserSegment);
             foreach (ParserField parserField in parserSegment.Fields)
             {
-                parserField.FullName = Field.CompoundName(parserSegment.Name, parserField.Name, includeIdoc: false);
+                parserField.FullName = Field.CompoundName(parserSegment.Name, parserField.Name, delimit: false);
                 ParserFieldList.Add(parserField);
             }
             ConstructParserSegmentList(parserSegment.Sibling);

@@ -8,6 +8,7 @@ namespace Seagull.Data.SAPIDocFileClient {
 	public enum SegmentConcatenation {
 		UseFirstSegmentOnly = 0,
 		Concatenate = 1,
-		ConcatenateWithSpaces =2
+		ConcatenateWithSpaces =2,
+		ConcatenateSegments = Concatenate, ConcatenateSegmentsWithSpaces = ConcatenateWithSpaces
 	}
 }
