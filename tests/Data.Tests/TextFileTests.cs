@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.IO;
+using Seagull.Data;
+using Seagull.Data.Core;
+using Xunit;
+
+namespace Data.Tests
+{
+    public class TextFileTests
+    {
+        internal static string Setup(string connectionType, string connectionString, string selectCommand, bool custom = false)
+        {
+            return "<DatabaseSetup><DatabaseConnections>" +
+                   "<DatabaseConnection Name=\"@Db\" Type=\"" + connectionType + "\">" + System.Security.SecurityElement.Escape(connectionString) + "</DatabaseConnection>" +
+                   "</DatabaseConnections><RecordSets><RecordSet Name=\"Rs\" Connection=\"@Db\" Primary=\"true\">" +
+                   "<SelectCommand Custom=\"" + (custom ? "true" : "false") + "\">" + System.Security.SecurityElement.Escape(selectCommand) + "</SelectCommand>" +
+                   "</RecordSet></RecordSets></DatabaseSetup>";
+        }
+
+        internal static List<string> ReadColumn(RecordSet recordSet, string column)
+        {
+            Assert.False(recordSet.HasError, recordSet.ErrorMessage);
+            FieldKey key;
+            Assert.True(recordSet.FindField(recordSet.ResolveFieldName(column), out key), column);
+            var values = new List<string>();
+            while (recordSet.Read())
+            {
+                string value;
+                recordSet.GetString(key, out value);
+                values.Add(value);
+            }
+            return values;
+        }
+
+        [Fact]
+        public void DelimitedFileIsReadWithFilterAndSort()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "d1-customers.csv");
+            File.WriteAllText(path, "Name,City,Level\r\nAda,Oslo,3\r\n\"Lee, Bo\",Rome,1\r\nCy,Oslo,2\r\nDu,Oslo,5\r\n");
+            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=MixedQuoteComma;first record is header=true",
+                "SELECT * FROM [d1-customers] WHERE [City] = 'Oslo' AND [Level] < '5' ORDER BY [Name] DESC"), new RecordSetOptions());
+
+            Assert.Equal(new[] { "Cy", "Ada" }, ReadColumn(recordSet, "Name"));
+        }
+
+        [Fact]
+        public void FixedWidthFileIsReadWithFilterAndSort()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "d1-parts.txt");
+            File.WriteAllText(path, "P100BOLT  A\r\nP200NUT   B\r\nP050WASHERA\r\n");
+            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=FixedWidth;field width=4,6,1;first record is header=false",
+                "SELECT * FROM [d1-parts] WHERE [Field 3] = 'A' ORDER BY [Field 1]"), new RecordSetOptions());
+
+            Assert.Equal(new[] { "WASHER", "BOLT" }, ReadColumn(recordSet, "Field 2"));
+        }
+    }
+}
