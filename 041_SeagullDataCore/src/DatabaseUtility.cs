@@ -186,10 +186,23 @@ namespace Seagull.Data.Core
                 }
             }
 
-            DataTable dataTable = connection.GetSchema(DbMetaDataCollectionNames.MetaDataCollections);
-
-            if (isConnectionInitiallyOpen)
-                connection.Close();
+            DataTable dataTable;
+            try
+            {
+                dataTable = connection.GetSchema(DbMetaDataCollectionNames.MetaDataCollections);
+            }
+            catch (Exception ex)
+            {
+                // A provider without schema metadata (Mono's ODBC) throws here; it has no
+                // collections, so callers fall back as for a missing one.
+                new Log().Warning(ex.Message);
+                return false;
+            }
+            finally
+            {
+                if (isConnectionInitiallyOpen)
+                    connection.Close();
+            }
 
             if (dataTable == null)
             {

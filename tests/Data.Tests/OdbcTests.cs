@@ -1,0 +1,56 @@
+using System;
+using System.Data.Odbc;
+using System.IO;
+using Seagull.Data;
+using Seagull.Data.Core;
+using Xunit;
+
+namespace Data.Tests
+{
+    public class OdbcTests
+    {
+        public const string Sqlite = "SQLite";
+        public const string PostgreSql = "PostgreSQL";
+
+        /// <summary>
+        /// SQLite in a temp file; PostgreSQL from the D1_POSTGRES_ODBC setting, else the server
+        /// that tests/Data.Tests/postgres.sh starts.
+        /// </summary>
+        internal static string Database(string kind)
+        {
+            string connectionString = kind == Sqlite
+                ? "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), "d1-shop.db")
+                : Environment.GetEnvironmentVariable("D1_POSTGRES_ODBC") ?? "Driver=PostgreSQL Unicode;Server=localhost;Port=54329;Database=d1;Uid=postgres";
+            using (var connection = new OdbcConnection(connectionString))
+            {
+                connection.Open();
+                foreach (string sql in new[]
+                {
+                    "DROP TABLE IF EXISTS customers",
+                    "CREATE TABLE customers (id INTEGER, name VARCHAR(20), city VARCHAR(20))",
+                    "INSERT INTO customers VALUES (1, 'Ada', 'Oslo'), (2, 'Bo', 'Rome'), (3, 'Cy', 'Oslo')",
+                    "DROP TABLE IF EXISTS orders",
+                    "CREATE TABLE orders (customer INTEGER, item VARCHAR(20))",
+                    "INSERT INTO orders VALUES (3, 'bolt'), (1, 'nut'), (3, 'washer')",
+                })
+                {
+                    new OdbcCommand(sql, connection).ExecuteNonQuery();
+                }
+            }
+            return connectionString;
+        }
+
+        [Theory]
+        [InlineData(Sqlite)]
+        [InlineData(PostgreSql)]
+        public void TableIsReadWithQueryPrompt(string kind)
+        {
+            var options = new RecordSetOptions { FilterVariables = new FilterVariables() };
+            options.FilterVariables.Add("?City", "Oslo");
+            var recordSet = new RecordSet(TextFileTests.Setup("ODBC", Database(kind),
+                "SELECT name, city FROM customers WHERE city = '?City' ORDER BY name DESC"), options);
+
+            Assert.Equal(new[] { "Cy", "Ada" }, TextFileTests.ReadColumn(recordSet, "name"));
+        }
+    }
+}
