@@ -82,6 +82,8 @@ namespace Seagull.Data.TextFileClient
                 {
                     ErrorMessage = parsingError.FlattenMessage();
                 }
+                // The reader opened the file; nothing will read it now.
+                reader.Close();
                 return;
             }
 

@@ -99,6 +99,7 @@ namespace Seagull.Data.Core
 
         private bool Fail(string message)
         {
+            SkipWhiteSpace();
             _components.ParserIndex = _index;
             _components.ParserErrorMessage = message;
             return false;

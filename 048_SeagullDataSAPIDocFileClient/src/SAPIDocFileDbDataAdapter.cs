@@ -83,6 +83,8 @@ namespace Seagull.Data.SAPIDocFileClient
                     ErrorMessage = exception.FlattenMessage();
                 }
 
+                // The reader opened the file; nothing will read it now.
+                dataReader.Close();
                 return;
             }
             if ((queryFields == null)
