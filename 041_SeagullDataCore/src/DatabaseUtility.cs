@@ -20,6 +20,7 @@ namespace Seagull.Data.Core
             ACE,
             JET,
             None,
+            AceOLEDb12 = ACE, JetOLEDb400 = JET,
         }
         private static MicrosoftOLEDbEngineType _OLEDbType;
 
@@ -416,7 +417,17 @@ namespace Seagull.Data.Core
             if (_OLEDbType != MicrosoftOLEDbEngineType.Unknown)
                 return _OLEDbType;
 
-            OleDbDataReader dataReader = OleDbEnumerator.GetRootEnumerator();
+            OleDbDataReader dataReader;
+            try
+            {
+                dataReader = OleDbEnumerator.GetRootEnumerator();
+            }
+            catch (NotImplementedException)
+            {
+                // No OLE DB on this host (Mono), so neither engine is there.
+                _OLEDbType = MicrosoftOLEDbEngineType.None;
+                return _OLEDbType;
+            }
 
             if (dataReader == null)
             {

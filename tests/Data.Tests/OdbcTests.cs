@@ -52,5 +52,13 @@ namespace Data.Tests
 
             Assert.Equal(new[] { "Cy", "Ada" }, TextFileTests.ReadColumn(recordSet, "name"));
         }
+
+        [Fact]
+        public void Db2WithoutTheIbmDriverIsReportedNotThrown()
+        {
+            var recordSet = new RecordSet(TextFileTests.Setup("DB2", "Database=shop;Server=db2host", "SELECT name FROM customers"), new RecordSetOptions());
+
+            Assert.Equal(DatabaseErrorCode.DatabaseInterfaceCreationFailed, recordSet.ErrorCode);
+        }
     }
 }

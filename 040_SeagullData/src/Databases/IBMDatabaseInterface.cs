@@ -177,13 +177,16 @@ namespace Seagull.Data.Databases
 
                 // If the assembly is already loaded in the process, the driver counts as installed
                 // and the PATH is not searched.
-                if (GetModuleHandle("IBM.Data.DB2.dll") != IntPtr.Zero)
+                // kernel32 and the "Path" variable exist only on Windows; elsewhere (Mono) the
+                // module counts as not loaded and the search path as empty.
+                bool moduleLoaded;
+                try { moduleLoaded = GetModuleHandle("IBM.Data.DB2.dll") != IntPtr.Zero; }
+                catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { moduleLoaded = false; }
+                if (moduleLoaded)
                     IsIBMDataServerDriverInstalledValue = true;
                 else
                 {
-                    // This throws NullReferenceException if the Path variable is not set, because
-                    // Split is called on null.
-                    string pathVariable = Environment.GetEnvironmentVariable("Path");
+                    string pathVariable = Environment.GetEnvironmentVariable("Path") ?? string.Empty;
                     string[] pathVariableSplit = pathVariable.Split(new char[] { ';' });
                     // Check for .NET framework directories
                     foreach (string path in pathVariableSplit)
