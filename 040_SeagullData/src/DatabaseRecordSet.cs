@@ -1645,6 +1645,12 @@ namespace Seagull.Data
                 }
 
                 update.Append(whereClause);
+                // Leaving out a prompt must not lose the sort order.
+                if (sqlParserComponents.OrderBy.Count > 0)
+                {
+                    update.Append(" ORDER BY ");
+                    update.Append(DatabaseUtility.CreateSortClause(sqlParserComponents.OrderBy, true));
+                }
                 return update.ToString();
             }
         }

@@ -204,16 +204,17 @@ namespace Seagull.Data.Core
                 FieldName fieldName = null;
                 string leftLiteral = string.Empty;
                 List<string> parts;
-                if (!Literal(out leftLiteral))
+                if (Literal(out leftLiteral))
                 {
+                    leftLiteral = _components.DataStartQuote + leftLiteral.Replace(_components.DataEndQuote, _components.DataEndQuote + _components.DataEndQuote) + _components.DataEndQuote;
+                }
+                else if (!NumberLiteral(out leftLiteral))
+                {
+                    // e.g. the "1 = 1" that stands for a query prompt left out
                     leftLiteral = string.Empty;
                     if (!NameParts(out parts))
                         return Fail("field name expected");
                     fieldName = MakeFieldName(parts);
-                }
-                else
-                {
-                    leftLiteral = _components.DataStartQuote + leftLiteral.Replace(_components.DataEndQuote, _components.DataEndQuote + _components.DataEndQuote) + _components.DataEndQuote;
                 }
 
                 DbOperator op;
@@ -389,6 +390,19 @@ namespace Seagull.Data.Core
                 _index++;
             value = _sql.Substring(start, _index - start);
             return value.Length > 0;
+        }
+
+        private bool NumberLiteral(out string number)
+        {
+            SkipWhiteSpace();
+            int start = _index;
+            while (_index < _sql.Length && (char.IsDigit(_sql[_index]) || _sql[_index] == '.'))
+                _index++;
+            number = _sql.Substring(start, _index - start);
+            if (number.Length > 0 && char.IsDigit(number[0]) && (_index == _sql.Length || !IsWordChar(_sql[_index])))
+                return true;
+            _index = start;
+            return false;
         }
 
         private bool ComparisonOperator(out DbOperator op)

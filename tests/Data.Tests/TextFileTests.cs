@@ -44,6 +44,17 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void PromptedFilterIsLeftOutWhenPromptsAreIgnored()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "d1-towns.csv");
+            File.WriteAllText(path, "Town\r\nOslo\r\nRome\r\n");
+            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=Comma;first record is header=true",
+                "SELECT * FROM [d1-towns] WHERE [Town] = '?Town' ORDER BY [Town] DESC"), new RecordSetOptions { IgnoreQueryPrompts = true });
+
+            Assert.Equal(new[] { "Rome", "Oslo" }, ReadColumn(recordSet, "Town"));
+        }
+
+        [Fact]
         public void FixedWidthFileIsReadWithFilterAndSort()
         {
             string path = Path.Combine(Path.GetTempPath(), "d1-parts.txt");
