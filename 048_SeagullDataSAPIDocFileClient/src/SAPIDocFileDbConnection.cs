@@ -400,10 +400,20 @@ namespace Seagull.Data.SAPIDocFileClient
                 return false;
             }
 
-            if (!ReadRecords()) return false;
-            if (!ReadSegments()) return false;
-            ConstructSchema();
-            return true;
+            try
+            {
+                if (!ReadRecords()) return false;
+                if (!ReadSegments()) return false;
+                ConstructSchema();
+                return true;
+            }
+            finally
+            {
+                // The definition is read once per Open, so the file is not held after it.
+                _parserReader.Close();
+                _parserReader.Dispose();
+                _parserReader = null;
+            }
         }
         /// <summary>
         /// Builds one schema row per field, in tree order: ColumnName is SEGMENT-qualified,

@@ -1,6 +1,8 @@
 using System.IO;
+using System.Security;
 using System.Text;
 using Seagull.Data;
+using Seagull.Data.SAPIDocFileClient;
 using Xunit;
 
 namespace Data.Tests
@@ -20,8 +22,7 @@ namespace Data.Tests
                    string.Concat(fields) + "END_FIELDS\nEND_SEGMENT\n";
         }
 
-        [Fact]
-        public void IDocSegmentsAreReadAsRecords()
+        private static RecordSet OpenOrders(string providerParameters)
         {
             string parser = Path.Combine(Path.GetTempPath(), "d1-zorders.par");
             string idoc = Path.Combine(Path.GetTempPath(), "d1-zorders.idoc");
@@ -40,14 +41,35 @@ namespace Data.Tests
                 .AppendLine("E1ITEM    000004000003NUT-M6    00040")
                 .AppendLine("E1HEAD    000005000000A1003   ACME")
                 .AppendLine("E1ITEM    000006000005WASHER    00007")
-                .AppendLine("E1ITEM    000007000005SCREW     00003").ToString());
+                .AppendLine("E1ITEM    000007000005SCREW     00003")
+                .AppendLine("E1ITEM    000008000005PIN       00009").ToString());
 
             string setup = TextFileTests.Setup("SAPIDocFile", "idocfilepathname=" + idoc + ";parserfilepathname=" + parser + ";idoctype=ZORDERS;useemptydata=true;tablename=Orders",
                 "SELECT * FROM [Orders] WHERE [E1HEAD^CUSTOMER] = 'ACME' ORDER BY [E1HEAD^ORDERNO] DESC")
-                .Replace("<SelectCommand ", "<SelectCommand ProviderParameters=\"masterSegmentName=E1HEAD\" ");
-            var recordSet = new RecordSet(setup, new RecordSetOptions());
+                .Replace("<SelectCommand ", "<SelectCommand ProviderParameters=\"" + SecurityElement.Escape(providerParameters) + "\" ");
+            return new RecordSet(setup, new RecordSetOptions());
+        }
+
+        [Fact]
+        public void IDocSegmentsAreReadAsRecords()
+        {
+            var recordSet = OpenOrders("masterSegmentName=E1HEAD");
 
             Assert.Equal(new[] { "WASHER", "BOLT-M6" }, TextFileTests.ReadColumn(recordSet, "E1ITEM^MATERIAL"));
+        }
+
+        [Fact]
+        public void RepeatedSegmentsAreJoinedWhereTheirRuleHolds()
+        {
+            var rule = new MultilineRule { CombineWith = MultilineRule.CombiningOperator.And };
+            rule.Children.Add(new SimpleRule { SegmentName = "E1ITEM", FieldName = "QTY", Comparison = SimpleRule.Operator.GreaterThan, CriteriaType = SimpleRule.DataType.Integer, Criteria = "5" });
+            var fields = new SAPIDocFields();
+            fields.Fields.Add(new Field("E1ITEM", "MATERIAL", "System.String", SegmentConcatenation.ConcatenateWithSpaces, rule));
+            var parameters = new SAPIDocProviderParametersStringBuilder { MasterSegmentName = "E1HEAD", SAPIDocFields = fields };
+
+            var recordSet = OpenOrders(parameters.ConnectionString);
+
+            Assert.Equal(new[] { "WASHER PIN", "BOLT-M6" }, TextFileTests.ReadColumn(recordSet, "E1ITEM^MATERIAL"));
         }
     }
 }
