@@ -3,7 +3,8 @@
 # localhost, port 54329, database d1). Needs the postgresql and odbc-postgresql packages.
 set -e
 bin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
-dir=/tmp/d1-pgdata
+tmp=${TMPDIR:-/tmp}
+dir=$tmp/d1-pgdata
 as=""
 [ "$(id -u)" = 0 ] && as="runuser -u postgres --"
 if [ ! -f "$dir/PG_VERSION" ]; then
@@ -11,7 +12,7 @@ if [ ! -f "$dir/PG_VERSION" ]; then
   if [ -n "$as" ]; then chown postgres "$dir"; fi
   $as "$bin/initdb" -D "$dir" -A trust -U postgres >/dev/null
 fi
-$as "$bin/pg_ctl" -D "$dir" -l "$dir/log" -o "-p 54329 -k /tmp -c listen_addresses=localhost" -w status >/dev/null 2>&1 ||
-  $as "$bin/pg_ctl" -D "$dir" -l "$dir/log" -o "-p 54329 -k /tmp -c listen_addresses=localhost" -w start >/dev/null
-$as "$bin/psql" -h /tmp -p 54329 -U postgres -tAc "SELECT 1 FROM pg_database WHERE datname='d1'" | grep -q 1 ||
-  $as "$bin/createdb" -h /tmp -p 54329 -U postgres d1
+$as "$bin/pg_ctl" -D "$dir" -l "$dir/log" -o "-p 54329 -k $tmp -c listen_addresses=localhost" -w status >/dev/null 2>&1 ||
+  $as "$bin/pg_ctl" -D "$dir" -l "$dir/log" -o "-p 54329 -k $tmp -c listen_addresses=localhost" -w start >/dev/null
+$as "$bin/psql" -h $tmp -p 54329 -U postgres -tAc "SELECT 1 FROM pg_database WHERE datname='d1'" | grep -q 1 ||
+  $as "$bin/createdb" -h $tmp -p 54329 -U postgres d1
