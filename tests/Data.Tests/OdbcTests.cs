@@ -28,7 +28,7 @@ namespace Data.Tests
                 {
                     "DROP TABLE IF EXISTS customers",
                     "CREATE TABLE customers (id INTEGER, name VARCHAR(20), city VARCHAR(20))",
-                    "INSERT INTO customers VALUES (1, 'Ada', 'Oslo'), (2, 'Bo', 'Rome'), (3, 'Cy', 'Oslo')",
+                    "INSERT INTO customers VALUES (1, 'Ada', 'L''Aquila'), (2, 'Bo', 'Rome'), (3, 'Cy', 'L''Aquila')",
                     "DROP TABLE IF EXISTS orders",
                     "CREATE TABLE orders (customer INTEGER, item VARCHAR(20))",
                     "INSERT INTO orders VALUES (3, 'bolt'), (1, 'nut'), (3, 'washer')",
@@ -46,7 +46,8 @@ namespace Data.Tests
         public void TableIsReadWithQueryPrompt(string kind)
         {
             var options = new RecordSetOptions { FilterVariables = new FilterVariables() };
-            options.FilterVariables.Add("?City", "Oslo");
+            // The prompted value is escaped as it goes into the SQL literal.
+            options.FilterVariables.Add("?City", "L'Aquila");
             var recordSet = new RecordSet(TextFileTests.Setup("ODBC", Database(kind),
                 "SELECT name, city FROM customers WHERE city = '?City' ORDER BY name DESC"), options);
 
