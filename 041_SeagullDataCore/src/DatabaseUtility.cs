@@ -20,6 +20,7 @@ namespace Seagull.Data.Core
             ACE,
             JET,
             None,
+            AceOLEDb12 = ACE, JetOLEDb400 = JET,
         }
         private static MicrosoftOLEDbEngineType _OLEDbType;
 
@@ -186,10 +187,23 @@ namespace Seagull.Data.Core
                 }
             }
 
-            DataTable dataTable = connection.GetSchema(DbMetaDataCollectionNames.MetaDataCollections);
-
-            if (isConnectionInitiallyOpen)
-                connection.Close();
+            DataTable dataTable;
+            try
+            {
+                dataTable = connection.GetSchema(DbMetaDataCollectionNames.MetaDataCollections);
+            }
+            catch (Exception ex)
+            {
+                // A provider without schema metadata (Mono's ODBC) throws here; it has no
+                // collections, so callers fall back as for a missing one.
+                new Log().Warning(ex.Message);
+                return false;
+            }
+            finally
+            {
+                if (isConnectionInitiallyOpen)
+                    connection.Close();
+            }
 
             if (dataTable == null)
             {
@@ -403,7 +417,17 @@ namespace Seagull.Data.Core
             if (_OLEDbType != MicrosoftOLEDbEngineType.Unknown)
                 return _OLEDbType;
 
-            OleDbDataReader dataReader = OleDbEnumerator.GetRootEnumerator();
+            OleDbDataReader dataReader;
+            try
+            {
+                dataReader = OleDbEnumerator.GetRootEnumerator();
+            }
+            catch (NotImplementedException)
+            {
+                // No OLE DB on this host (Mono), so neither engine is there.
+                _OLEDbType = MicrosoftOLEDbEngineType.None;
+                return _OLEDbType;
+            }
 
             if (dataReader == null)
             {

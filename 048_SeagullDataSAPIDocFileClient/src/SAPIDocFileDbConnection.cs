@@ -360,13 +360,13 @@ namespace Seagull.Data.SAPIDocFileClient
             if (string.IsNullOrWhiteSpace(fieldName))
                 return null;
 
-            Field field = SAPIDocFields.Fields.FirstOrDefault(search => Field.CompoundName(search, includeIdoc: false) == fieldName);
+            Field field = SAPIDocFields.Fields.FirstOrDefault(search => Field.CompoundName(search, delimit: false) == fieldName);
 
             if (field != null)
                 return field;
 
             foreach (Field search in SAPIDocFields.Fields)
-                if (fieldName.EndsWith(Field.CompoundName(search, includeIdoc: true)))
+                if (fieldName.EndsWith(Field.CompoundName(search, delimit: true)))
                     return search;
 
             return null;
@@ -400,10 +400,20 @@ namespace Seagull.Data.SAPIDocFileClient
                 return false;
             }
 
-            if (!ReadRecords()) return false;
-            if (!ReadSegments()) return false;
-            ConstructSchema();
-            return true;
+            try
+            {
+                if (!ReadRecords()) return false;
+                if (!ReadSegments()) return false;
+                ConstructSchema();
+                return true;
+            }
+            finally
+            {
+                // The definition is read once per Open, so the file is not held after it.
+                _parserReader.Close();
+                _parserReader.Dispose();
+                _parserReader = null;
+            }
         }
         /// <summary>
         /// Builds one schema row per field, in tree order: ColumnName is SEGMENT-qualified,
@@ -431,7 +441,7 @@ namespace Seagull.Data.SAPIDocFileClient
                     if (SAPIDocFields != null)
                     {
                         List<Field> fields = SAPIDocFields.Fields;
-                        Field ff = fields.FirstOrDefault((Field search) => { return Field.CompoundName(search, includeIdoc: false) == parserField.FullName; });
+                        Field ff = fields.FirstOrDefault((Field search) => { return Field.CompoundName(search, delimit: false) == parserField.FullName; });
                         if (ff != null)
                         {
                             // A FieldType that cannot be resolved leaves the DataType cell null.
@@ -463,7 +473,7 @@ namespace Seagull.Data.SAPIDocFileClient
             ParserSegmentList.Add(parserSegment);
             foreach (ParserField parserField in parserSegment.Fields)
             {
-                parserField.FullName = Field.CompoundName(parserSegment.Name, parserField.Name, includeIdoc: false);
+                parserField.FullName = Field.CompoundName(parserSegment.Name, parserField.Name, delimit: false);
                 ParserFieldList.Add(parserField);
             }
             ConstructParserSegmentList(parserSegment.Sibling);
