@@ -532,7 +532,7 @@ namespace ManagedRegistration
                     FileInfo fileInfo = new FileInfo(blank);
                     // Attributes are reset to Normal first, because File.Delete fails on read-only
                     // files.
-                    fileInfo.Attributes = FileAttributes.Normal;
+                    fileInfo.Attributes = System.IO.FileAttributes.Normal;
                     File.Delete(blank);
                 }
                 catch (Exception error)
@@ -577,7 +577,7 @@ namespace ManagedRegistration
                     try
                     {
                         FileInfo fileInfo = new FileInfo(blank);
-                        fileInfo.Attributes = FileAttributes.Normal;
+                        fileInfo.Attributes = System.IO.FileAttributes.Normal;
                         File.Delete(blank);
                     }
                     catch (Exception error)

@@ -574,7 +574,7 @@ namespace ManagedUserSettings
                 session.Log("License.xml exists and will be removed during uninstall.");
                 // Clears read-only and other attributes, because File.Delete fails on a read-only
                 // file.
-                File.SetAttributes(licenseFile, FileAttributes.Normal);
+                File.SetAttributes(licenseFile, System.IO.FileAttributes.Normal);
                 File.Delete(licenseFile);
                 session.Log("License.xml has been removed.");
                 return ActionResult.Success;
