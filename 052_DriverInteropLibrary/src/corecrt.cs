@@ -128,7 +128,19 @@ namespace DriverInteropLibrary
         File = 4,
         Network = 2,
         Normal = 0,
-        Shared = 0x10
+        Shared = 0x10,
+        /// <summary>
+        /// The user's default printer; Default alone keeps the plain printer icon in GetPrinterIcon.
+        /// </summary>
+        UserDefault = 0x20,
+        Net = Network,
+        NetDefault = Network | Default,
+        NetFile = Network | File,
+        UserDefaultFile = Default | File,
+        NetDefaultFile = Network | Default | File,
+        UserDefaultFax = Default | Fax,
+        NetFax = Network | Fax,
+        NetDefaultFax = Network | Default | Fax
     }
 
     [Flags]
