@@ -26,5 +26,33 @@ namespace Seagull.Web.Client
 			_isImpersonated = isImpersonated;
 			_logger = LogManager.GetCurrentClassLogger();
 		}
+
+		// Stand-in for the native print-licence mechanism, which is not in this tree: it issues no
+		// licence and decrypts nothing, so every request is refused.
+		private const string NotLicensed = "No print licence is available.";
+
+		public LicenseProperties CreateLicense(string printerModel)
+		{
+			return CreateLicense(null, printerModel);
+		}
+
+		public LicenseProperties CreateLicense(string licenseType, string printerModel)
+		{
+			return Refuse(licenseType, printerModel);
+		}
+
+		public LicenseProperties CheckLicenseAndDecrypt(string licenseType, string printerModel, string printCode)
+		{
+			return Refuse(licenseType, printerModel);
+		}
+
+		private LicenseProperties Refuse(string licenseType, string printerModel)
+		{
+			_logger.Error("{0} licence for printer model {1} refused: {2}", licenseType, printerModel, NotLicensed);
+			LicenseProperties result = new LicenseProperties();
+			result.Success = false;
+			result.ErrorMessage = NotLicensed;
+			return result;
+		}
 	}
 }
