@@ -366,9 +366,13 @@ namespace ManagedUserSettings
         {
             session.Log("Entering UninstallStartMenuDroppings Custom Action.");
             // The buffer holds 260 characters, the MAX_PATH size the shell call expects. The
-            // call's return value is ignored, so on failure the path is empty.
+            // call's return value is ignored, so on failure (or with no shell32 at all) the path is empty.
             StringBuilder pathBuilder = new StringBuilder(260);
-            ManagedUserSettings.CustomActions.SHGetSpecialFolderPath(IntPtr.Zero, pathBuilder, ManagedUserSettings.CustomActions.CSIDL_COMMON_PROGRAMS, false);
+            try
+            {
+                ManagedUserSettings.CustomActions.SHGetSpecialFolderPath(IntPtr.Zero, pathBuilder, ManagedUserSettings.CustomActions.CSIDL_COMMON_PROGRAMS, false);
+            }
+            catch (Exception) { }
 
             string commonProgramsPath = pathBuilder.ToString();
             string productName = session["ProductName"];
