@@ -338,6 +338,8 @@ namespace Seagull.Security
                 var values = Enum.GetValues(typeof(SecurityApplication));
                 foreach (SecurityApplication application in values)
                 {
+                    // None has no rights slot (the slots start at application 1).
+                    if (application == SecurityApplication.None) continue;
                     sdForTheApplication = _cacheSD[application];
                     cap.Rights[(int)application - 1] = (cap.SIDuser)
                                                            ? sdForTheApplication.GetEffectiveRightsForUserSID(userName)
@@ -353,6 +355,7 @@ namespace Seagull.Security
                 var values = Enum.GetValues(typeof(SecurityApplication));
                 foreach (SecurityApplication application in values)
                 {
+                    if (application == SecurityApplication.None) continue;
                     cap.Rights[(int)application - 1] = 0;
                 }
             }

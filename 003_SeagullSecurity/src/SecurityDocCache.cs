@@ -86,6 +86,14 @@ namespace Seagull.Security
         }
 
         /// <summary>
+        /// Signals that this process has just written the settings, so the next request reloads.
+        /// </summary>
+        public void Invalidate()
+        {
+            Interlocked.Increment(ref _readyToUpdate);
+        }
+
+        /// <summary>
         /// Reading the counter without the lock keeps the common case, with no pending change,
         /// cheap.
         /// </summary>

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Seagull.Framework.Utility;
+using SecurityStorageErrorHandling = Seagull.Security.SecurityStorageElement.ErrorHandlingOption;
 
 namespace Seagull.Security
 {
@@ -259,6 +260,7 @@ namespace Seagull.Security
                     {
                         if (!File.Exists(_localFile))
                         {
+                            Directory.CreateDirectory(Path.GetDirectoryName(_localFile));
                             // The mutex is taken after impersonation begins here, the reverse of
                             // the order used in SaveCache and LoadLocalSecurityXmlFile.
                             File.WriteAllBytes(_localFile, new byte[0]);
@@ -398,14 +400,14 @@ namespace Seagull.Security
             userRightElement.SID = everyoneSidString;
             if (defaultAllow)
             {
-                foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
+                foreach (SecurityApplication application in SecurityManager.ApplicationNames.Keys)
                 {
                     userRightElement.Application[application].Allow = SecurityManager.PermissionInfo.GetDefaultApplicationPermissions(application);
                 }
                 securityXmlDoc.UserRights.Add(userRightElement.Name, userRightElement);
                 return securityXmlDoc;
             }
-            foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
+            foreach (SecurityApplication application in SecurityManager.ApplicationNames.Keys)
             {
                 // All 32 deny bits are set, so no right can be allowed.
                 userRightElement.Application[application].Deny = uint.MaxValue;

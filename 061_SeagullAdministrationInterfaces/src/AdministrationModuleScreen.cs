@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using Caliburn.Micro;
 using Seagull.BtSystem.Support;
 using Seagull.Framework.Utility;
-using Seagull.Security.Licensing;
+using static Seagull.Security.Licensing;
 using Seagull.Wpf.Mvvm;
 using Seagull.Administration.Interfaces.ExtensionMethods;
 

@@ -1,6 +1,6 @@
 using System;
 using Caliburn.Micro;
-using Seagull.Security.Licensing;
+using static Seagull.Security.Licensing;
 
 
 namespace Seagull.Administration.Interfaces

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Seagull.BtSystem.Support;
-using Seagull.Security.Licensing;
+using static Seagull.Security.Licensing;
 
 namespace Seagull.Administration.Extensions
 {

@@ -13,7 +13,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
     using Seagull.Framework.Utility;
     using Seagull.Framework.Wpf.Mvvm.Screen;
     using Seagull.Security;
-    using Seagull.Security.Licensing;
+    using static Seagull.Security.Licensing;
     using Seagull.Wpf.Controls;
     using Seagull.Wpf.Mvvm.Services;
 

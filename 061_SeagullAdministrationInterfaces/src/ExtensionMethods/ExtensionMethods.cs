@@ -1,5 +1,5 @@
 using Seagull.BtSystem.Support;
-using Seagull.Security.Licensing;
+using static Seagull.Security.Licensing;
 
 
 namespace Seagull.Administration.Interfaces.ExtensionMethods
