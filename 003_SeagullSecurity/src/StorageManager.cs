@@ -458,6 +458,7 @@ namespace Seagull.Security
                 {
                     using (new ImpersonateBTSecurityUser())
                     {
+                        Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                         File.WriteAllText(fileName, xml, Encoding.UTF8);
                     }
                 }
