@@ -96,9 +96,10 @@ namespace Seagull.Security
                 condition += string.Format(NamePatternCondition, EscapeWql(name));
             }
 
-            SelectQuery query = new SelectQuery(className, condition);
             try
             {
+                // Built inside the try: a host without WMI (Mono) already fails here.
+                SelectQuery query = new SelectQuery(className, condition);
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
 
                 foreach (ManagementObject mObject in searcher.Get())
