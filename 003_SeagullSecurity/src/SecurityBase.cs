@@ -47,7 +47,16 @@ namespace Seagull.Security
 
         public uint GetEffectiveRightsForUserName(string userName)
         {
-            return GetEffectiveRights(null, userName);
+            // The SID lets entries made by SID (domain accounts) apply too.
+            string sid = null;
+            try
+            {
+                sid = new NTAccount(userName).Translate(typeof(SecurityIdentifier)).Value;
+            }
+            catch (Exception)
+            {
+            }
+            return GetEffectiveRights(sid, userName);
         }
 
         public uint GetEffectiveRightsForUserSID(string sid)
@@ -72,27 +81,18 @@ namespace Seagull.Security
             bool principalLooked = false;
             foreach (Ace ace in _aces)
             {
-                bool applies;
-                if (ace.Sid != null)
+                bool applies = ace.Sid != null
+                    ? ace.Sid == EveryoneSid || string.Equals(ace.Sid, sid, StringComparison.OrdinalIgnoreCase)
+                    : IsEveryone(ace.Name) || (userName != null && SameAccount(ace.Name, userName));
+                if (!applies && userName != null)
                 {
-                    applies = ace.Sid == EveryoneSid || string.Equals(ace.Sid, sid, StringComparison.OrdinalIgnoreCase);
-                }
-                else if (userName == null)
-                {
-                    applies = IsEveryone(ace.Name);
-                }
-                else
-                {
-                    applies = IsEveryone(ace.Name) || SameAccount(ace.Name, userName);
-                    if (!applies)
+                    // Otherwise the entry may name a group the user is in.
+                    if (!principalLooked)
                     {
-                        if (!principalLooked)
-                        {
-                            principal = GetPrincipal(userName);
-                            principalLooked = true;
-                        }
-                        applies = principal != null && IsInRole(principal, ace.Name);
+                        principal = GetPrincipal(userName);
+                        principalLooked = true;
                     }
+                    applies = principal != null && IsInRole(principal, ace);
                 }
 
                 if (applies)
@@ -152,11 +152,13 @@ namespace Seagull.Security
             }
         }
 
-        private static bool IsInRole(WindowsPrincipal principal, string group)
+        private static bool IsInRole(WindowsPrincipal principal, Ace ace)
         {
             try
             {
-                return principal.IsInRole(group) || principal.IsInRole(ShortName(group));
+                if (ace.Sid != null)
+                    return principal.IsInRole(new SecurityIdentifier(ace.Sid));
+                return principal.IsInRole(ace.Name) || principal.IsInRole(ShortName(ace.Name));
             }
             catch (Exception)
             {
