@@ -1,10 +1,10 @@
 // Stand-in for DevExpress.Data.Filtering (DevExpress Data library, not served): the filter-criteria
-// tree classes, holding only the operands their callers read.
+// tree classes, holding the operands and operator kinds their callers read (text form in CriteriaLanguage.cs).
 using System.Collections.Generic;
 
 namespace DevExpress.Data.Filtering
 {
-    public abstract class CriteriaOperator
+    public abstract partial class CriteriaOperator
     {
     }
 
@@ -46,6 +46,13 @@ namespace DevExpress.Data.Filtering
             Operand = operand;
         }
 
+        public UnaryOperator(UnaryOperatorType operatorType, CriteriaOperator operand) : this(operand)
+        {
+            OperatorType = operatorType;
+        }
+
+        public UnaryOperatorType OperatorType { get; set; }
+
         public CriteriaOperator Operand { get; set; }
     }
 
@@ -56,6 +63,13 @@ namespace DevExpress.Data.Filtering
             LeftOperand = leftOperand;
             RightOperand = rightOperand;
         }
+
+        public BinaryOperator(CriteriaOperator leftOperand, CriteriaOperator rightOperand, BinaryOperatorType type) : this(leftOperand, rightOperand)
+        {
+            OperatorType = type;
+        }
+
+        public BinaryOperatorType OperatorType { get; set; }
 
         public CriteriaOperator LeftOperand { get; set; }
 
@@ -69,6 +83,13 @@ namespace DevExpress.Data.Filtering
             Operands = new CriteriaOperatorCollection(operands);
         }
 
+        public FunctionOperator(FunctionOperatorType operatorType, params CriteriaOperator[] operands) : this(operands)
+        {
+            OperatorType = operatorType;
+        }
+
+        public FunctionOperatorType OperatorType { get; set; }
+
         public CriteriaOperatorCollection Operands { get; private set; }
     }
 
@@ -78,6 +99,13 @@ namespace DevExpress.Data.Filtering
         {
             Operands = new CriteriaOperatorCollection(operands);
         }
+
+        public GroupOperator(GroupOperatorType operatorType, params CriteriaOperator[] operands) : this(operands)
+        {
+            OperatorType = operatorType;
+        }
+
+        public GroupOperatorType OperatorType { get; set; }
 
         public CriteriaOperatorCollection Operands { get; private set; }
     }

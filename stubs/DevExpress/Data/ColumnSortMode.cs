@@ -1,0 +1,11 @@
+// Stand-in for DevExpress.Data (DevExpress Data library, not served): how a grid column sorts.
+namespace DevExpress.Data
+{
+    public enum ColumnSortMode
+    {
+        Default,
+        Value,
+        DisplayText,
+        Custom
+    }
+}
