@@ -616,7 +616,9 @@ namespace DevExpress.Xpf.Editors.Settings
 
         public override FrameworkElement CreateEditor()
         {
-            return new ComboBoxEdit { ItemsSource = ItemsSource as IEnumerable };
+            var editor = new ComboBoxEdit();
+            System.Windows.Data.BindingOperations.SetBinding(editor, ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("ItemsSource") { Source = this });
+            return editor;
         }
     }
 }
