@@ -91,8 +91,15 @@ namespace EventSystem.Channels
 				else
 				{
 					// The default credentials are used unless both the user and the password are
-					// non-empty. A user with an empty password also falls back to them.
-					_smtpClient.UseDefaultCredentials = true;
+					// non-empty. A user with an empty password also falls back to them. Mono has no
+					// Windows default credentials and throws; the mail then goes without them.
+					try
+					{
+						_smtpClient.UseDefaultCredentials = true;
+					}
+					catch (NotImplementedException)
+					{
+					}
 				}
             }
             catch (Exception e)
