@@ -61,7 +61,7 @@ namespace EventSystem.Tests
     public class RouterTests
     {
         public static readonly string TestDirectory = Path.GetDirectoryName(typeof(RouterTests).Assembly.Location);
-        private static readonly Assembly Messages = BuildMessagesAssembly();
+        public static readonly Assembly Messages = BuildMessagesAssembly();
 
         /// <summary>A messages assembly as the router reads it: Messages.Xml and the strings.</summary>
         private static Assembly BuildMessagesAssembly()
