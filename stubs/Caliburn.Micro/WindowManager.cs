@@ -1,0 +1,194 @@
+// Stand-in for Caliburn.Micro's window manager: finds a view model's view by name (…ViewModels.XViewModel -> …Views.XView),
+// binds it to the model (DataContext plus x:Name conventions), and shows it as a dialog, window or popup.
+namespace Caliburn.Micro
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Reflection;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Controls.Primitives;
+    using System.Windows.Data;
+
+    public interface IWindowManager
+    {
+        bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null);
+        void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null);
+        void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null);
+    }
+
+    public class WindowManager : IWindowManager
+    {
+        public virtual bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        {
+            return CreateWindow(rootModel, true, context, settings).ShowDialog();
+        }
+
+        public virtual void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        {
+            CreateWindow(rootModel, false, context, settings).Show();
+        }
+
+        public virtual void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null)
+        {
+            var popup = new Popup { Child = ViewLocator.LocateForModel(rootModel, context), Placement = PlacementMode.MousePoint, AllowsTransparency = true };
+            ViewModelBinder.Bind(rootModel, popup.Child, context);
+            ApplySettings(popup, settings);
+            popup.IsOpen = true;
+            popup.CaptureMouse();
+            ScreenExtensions.TryActivate(rootModel);
+            popup.Closed += (s, e) => ScreenExtensions.TryDeactivate(rootModel, true);
+        }
+
+        protected virtual Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        {
+            Execute.InitializeWithDispatcher();
+            var view = ViewLocator.LocateForModel(rootModel, context);
+            var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
+            ViewModelBinder.Bind(rootModel, window, context);
+            if (rootModel is IHaveDisplayName && BindingOperations.GetBinding(window, Window.TitleProperty) == null)
+                window.SetBinding(Window.TitleProperty, "DisplayName");
+            var owner = Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
+            if (owner != null && owner != window)
+            {
+                window.Owner = owner;
+                window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            }
+            ApplySettings(window, settings);
+
+            var screen = rootModel as Screen;
+            if (screen != null)
+                screen.CloseView = result =>
+                {
+                    if (isDialog)
+                        window.DialogResult = result;
+                    else
+                        window.Close();
+                };
+            var closing = false;
+            window.Closing += (s, e) =>
+            {
+                var guard = rootModel as IGuardClose;
+                if (guard == null || closing)
+                    return;
+                var answered = false;
+                guard.CanClose(canClose => { answered = true; e.Cancel = !canClose; });
+                if (!answered)
+                    e.Cancel = true;
+            };
+            window.Closed += (s, e) =>
+            {
+                closing = true;
+                if (screen != null)
+                    screen.CloseView = null;
+                ScreenExtensions.TryDeactivate(rootModel, true);
+            };
+            ScreenExtensions.TryActivate(rootModel);
+            return window;
+        }
+
+        private static void ApplySettings(object target, IDictionary<string, object> settings)
+        {
+            if (settings == null)
+                return;
+            foreach (var pair in settings)
+            {
+                var property = target.GetType().GetProperty(pair.Key);
+                if (property == null)
+                    continue;
+                var value = pair.Value;
+                if (value != null && !property.PropertyType.IsInstanceOfType(value))
+                    value = Convert.ChangeType(value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
+                property.SetValue(target, value, null);
+            }
+        }
+    }
+
+    public static class ViewLocator
+    {
+        /// <summary>The view of a model: a type in the model's assembly named by replacing "ViewModel" with "View" (or dropping "Model").</summary>
+        public static UIElement LocateForModel(object model, object context)
+        {
+            var viewAware = model as IViewAware;
+            var existing = viewAware == null ? null : viewAware.GetView(context) as UIElement;
+            if (existing != null && !(existing is Window && ((Window)existing).IsLoaded))
+                return existing;
+            var modelType = model.GetType();
+            var name = modelType.FullName;
+            if (modelType.IsGenericType)
+                name = name.Substring(0, name.IndexOf('`'));
+            var candidates = new List<string> { name.Replace("ViewModel", "View") };
+            if (name.EndsWith("Model"))
+                candidates.Add(name.Substring(0, name.Length - "Model".Length));
+            if (context != null)
+                candidates.Insert(0, candidates[0].Substring(0, candidates[0].LastIndexOf('.') + 1) + context);
+            var viewType = candidates.Select(n => modelType.Assembly.GetType(n)).FirstOrDefault(t => t != null && typeof(UIElement).IsAssignableFrom(t));
+            if (viewType == null)
+                return new TextBlock { Text = "Cannot find view for " + modelType.FullName + "." };
+            return (UIElement)Activator.CreateInstance(viewType);
+        }
+    }
+
+    public static class ViewModelBinder
+    {
+        /// <summary>
+        /// Sets the view's DataContext and applies the x:Name conventions: an element named like a property binds its main
+        /// property to it; a button named like a method calls it (enabled by a Can{Method} property when there is one).
+        /// </summary>
+        public static void Bind(object viewModel, DependencyObject view, object context)
+        {
+            var element = view as FrameworkElement;
+            if (element == null)
+                return;
+            element.DataContext = viewModel;
+            var viewAware = viewModel as IViewAware;
+            if (viewAware != null)
+                viewAware.AttachView(element, context);
+            var type = viewModel.GetType();
+            foreach (var named in NamedElements(element))
+            {
+                var property = type.GetProperty(named.Name);
+                if (property != null)
+                {
+                    var target = DefaultProperty(named);
+                    if (target != null && BindingOperations.GetBinding(named, target) == null)
+                        named.SetBinding(target, new Binding(named.Name) { Mode = property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay });
+                    continue;
+                }
+                var method = type.GetMethod(named.Name, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+                var button = named as ButtonBase;
+                if (method != null && button != null)
+                {
+                    button.Click += (s, e) => method.Invoke(viewModel, null);
+                    if (type.GetProperty("Can" + named.Name) != null)
+                        button.SetBinding(UIElement.IsEnabledProperty, "Can" + named.Name);
+                }
+            }
+        }
+
+        private static DependencyProperty DefaultProperty(FrameworkElement element)
+        {
+            if (element is TextBox) return TextBox.TextProperty;
+            if (element is TextBlock) return TextBlock.TextProperty;
+            if (element is ToggleButton) return ToggleButton.IsCheckedProperty;
+            if (element is ItemsControl) return ItemsControl.ItemsSourceProperty;
+            if (element is ContentControl) return ContentControl.ContentProperty;
+            if (element is RangeBase) return RangeBase.ValueProperty;
+            return null;
+        }
+
+        private static IEnumerable<FrameworkElement> NamedElements(DependencyObject root)
+        {
+            foreach (var child in LogicalTreeHelper.GetChildren(root).OfType<DependencyObject>())
+            {
+                var element = child as FrameworkElement;
+                if (element != null && !string.IsNullOrEmpty(element.Name))
+                    yield return element;
+                if (!(child is UserControl))
+                    foreach (var nested in NamedElements(child))
+                        yield return nested;
+            }
+        }
+    }
+}
