@@ -176,10 +176,17 @@ namespace Ninject.Infrastructure
     }
 }
 
+// Namespaces callers import without using a type from them.
 namespace Ninject.Parameters
 {
+    internal static class NamespaceMarker
+    {
+    }
 }
 
 namespace Ninject.Extensions.Factory
 {
+    internal static class NamespaceMarker
+    {
+    }
 }
