@@ -199,7 +199,15 @@ namespace Seagull.Security
             Pro                    = 0x10,
             AutomationEdition      = 0x20,
             EnterpriseAutomationEdition = 0x40,
-            Any = ExpiredTrial | Trial | UltraLite | Basic | Pro | AutomationEdition | EnterpriseAutomationEdition
+            Any = ExpiredTrial | Trial | UltraLite | Basic | Pro | AutomationEdition | EnterpriseAutomationEdition,
+            // Names the Administration Console uses (004, 061): aliases, then editions of their own.
+            Professional = Pro,
+            Automation = AutomationEdition,
+            Enterprise = EnterpriseAutomationEdition,
+            Standard = 0x80,
+            NamedSeat = 0x100,
+            HardwareFree = 0x200,
+            NoBarTender = 0x400
         }
 
         public enum SecurityFeature : int

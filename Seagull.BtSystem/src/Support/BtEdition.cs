@@ -11,7 +11,14 @@ namespace Seagull.BtSystem.Support
         Basic,
         Professional,
         AutomationEdition,
-        EnterpriseAutomationEdition
+        EnterpriseAutomationEdition,
+        // Names the Administration Console uses (004, 061): aliases, then editions of their own.
+        Automation = AutomationEdition,
+        Enterprise = EnterpriseAutomationEdition,
+        Trial,
+        Standard,
+        NamedSeat,
+        HwFree
     }
 
     /// <summary>
