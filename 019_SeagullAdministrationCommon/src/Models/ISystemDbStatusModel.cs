@@ -22,7 +22,20 @@ namespace Seagull.Administration.Common.Models
         /// <summary>
         /// Only this value means the database-dependent UI elements may be enabled.
         /// </summary>
-        SystemDbConnected
+        SystemDbConnected,
+        // Names the modules use for the same states.
+        SystemDbConnectionError = SystemDbConnectionFailure,
+        ConnectionError = SystemDbConnectionFailure,
+        ConnectionFailed = SystemDbConnectionFailure,
+        DoesNotExist = SystemDbNotConfigured,
+        NotExists = SystemDbNotConfigured,
+        NeedSetup = SystemDbNotConfigured,
+        RepositoryMissing = SystemDbNotConfigured,
+        AccessOk = SystemDbConnected,
+        Available = SystemDbConnected,
+        Initialized = SystemDbConnected,
+        Ok = SystemDbConnected,
+        Online = SystemDbConnected
     }
 
     /// <summary>

@@ -27,7 +27,15 @@ namespace Seagull.Administration.Common.Models
         Running,
         StartPending,
         Stopped,
-        StopPending
+        StopPending,
+        // Names the modules use for the same states; Installed and Disabled name a running service
+        // (installed, with security off).
+        Missing = NotInstalled,
+        Inactive = Stopped,
+        Starting = StartPending,
+        Stopping = StopPending,
+        Installed = Running,
+        Disabled = Running
     }
 
     /// <summary>

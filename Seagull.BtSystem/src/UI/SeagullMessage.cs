@@ -12,7 +12,8 @@ namespace Seagull.BtSystem.UI
         public enum MsgNum
         {
             ErrorAccessSecurityXML = 1,
-            ErrorSecuritySettingsNotFound = 2
+            ErrorSecuritySettingsNotFound = 2,
+            ErrorLaunchApplication = 3
         }
 
         private static readonly ResourceManager _resources =
