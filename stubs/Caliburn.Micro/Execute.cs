@@ -4,6 +4,7 @@ namespace Caliburn.Micro
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using System.Windows.Threading;
 
@@ -20,10 +21,10 @@ namespace Caliburn.Micro
         /// <summary>Runs the action on the UI thread and waits; inline when there is no UI thread or already on it.</summary>
         public static void OnUIThread(this Action action)
         {
-            if (dispatcher == null || dispatcher.CheckAccess())
+            if (dispatcher == null)
                 action();
             else
-                dispatcher.Invoke(action);
+                InvokeOnDispatcher(action);
         }
 
         public static void BeginOnUIThread(this Action action)
@@ -31,17 +32,40 @@ namespace Caliburn.Micro
             if (dispatcher == null)
                 action();
             else
-                dispatcher.BeginInvoke(action);
+                BeginInvokeOnDispatcher(action);
         }
 
         public static Task OnUIThreadAsync(this Action action)
         {
-            if (dispatcher == null || dispatcher.CheckAccess())
-            {
+            if (dispatcher != null)
+                return InvokeOnDispatcherAsync(action);
+            action();
+            return Task.FromResult(true);
+        }
+
+        // The dispatcher calls stay in methods of their own, compiled only once there is a UI thread.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InvokeOnDispatcher(Action action)
+        {
+            if (dispatcher.CheckAccess())
                 action();
-                return Task.FromResult(true);
-            }
-            return dispatcher.InvokeAsync(action).Task;
+            else
+                dispatcher.Invoke(action);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void BeginInvokeOnDispatcher(Action action)
+        {
+            dispatcher.BeginInvoke(action);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Task InvokeOnDispatcherAsync(Action action)
+        {
+            if (!dispatcher.CheckAccess())
+                return dispatcher.InvokeAsync(action).Task;
+            action();
+            return Task.FromResult(true);
         }
     }
 
