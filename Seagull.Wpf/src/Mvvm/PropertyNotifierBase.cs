@@ -1,7 +1,6 @@
 namespace Seagull.Wpf.Mvvm
 {
     using System;
-    using System.Collections.Generic;
     using System.Linq.Expressions;
     using Caliburn.Micro;
 
@@ -14,11 +13,7 @@ namespace Seagull.Wpf.Mvvm
         /// <summary>Returns true when the value changed (and the change was raised).</summary>
         protected bool SetProperty<T>(ref T field, T value, Expression<Func<T>> property)
         {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-                return false;
-            field = value;
-            NotifyOfPropertyChange(property);
-            return true;
+            return NotifierSupport.SetProperty(ref field, value, property, NotifyOfPropertyChange);
         }
     }
 }
