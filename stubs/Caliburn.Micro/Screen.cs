@@ -124,7 +124,7 @@ namespace Caliburn.Micro
         /// <summary>Set by the window manager: closes the screen's window with a dialog result.</summary>
         internal Action<bool?> CloseView { get; set; }
 
-        void IActivate.Activate()
+        public void Activate()
         {
             if (IsActive)
                 return;
@@ -139,7 +139,7 @@ namespace Caliburn.Micro
             Activated(this, new ActivationEventArgs { WasInitialized = initialized });
         }
 
-        void IDeactivate.Deactivate(bool close)
+        public void Deactivate(bool close)
         {
             if (IsActive || (IsInitialized && close))
             {
