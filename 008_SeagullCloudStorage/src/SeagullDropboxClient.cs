@@ -80,7 +80,7 @@ namespace Seagull.CloudStorage
 			{
 				Seagull.Services.StorageSite.Client.CloudAccountVault vault = new Services.StorageSite.Client.CloudAccountVault ( );
 				var account = vault.GetAccountInformation ( accountName ) as Services.StorageSite.Accounts.CloudStorageAccount;
-				if ( account != null && account.Type == Services.StorageSite.Accounts.CloudStorageAccountType.DropBox )
+				if ( account != null && account.Type == Services.StorageSite.Accounts.CloudStorageAccountType.Dropbox )
 				{
 					return true;
 				}
@@ -101,7 +101,7 @@ namespace Seagull.CloudStorage
 			{
 				Seagull.Services.StorageSite.Client.CloudAccountVault vault = new Services.StorageSite.Client.CloudAccountVault ( );
 				var account = vault.GetAccountInformation ( accountName ) as Services.StorageSite.Accounts.CloudStorageAccount;
-				if ( account != null && account.Type == Services.StorageSite.Accounts.CloudStorageAccountType.DropBox )
+				if ( account != null && account.Type == Services.StorageSite.Accounts.CloudStorageAccountType.Dropbox )
 				{
 					if ( !account.IsAuthenticated )
 					{

@@ -1,0 +1,6 @@
+namespace Seagull.CloudStorage
+{
+	public abstract class CloudClientBase
+	{
+	}
+}
