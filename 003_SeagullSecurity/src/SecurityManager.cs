@@ -21,6 +21,7 @@ namespace Seagull.Security
         {
             public string path;
             public uint requested;
+            public uint allowed;
             public string sddl;
 
             public FileSecurityQuery()

@@ -152,6 +152,8 @@ namespace Seagull.Repository
         /// <param name="uriPath"></param>
         /// <param name="settings"></param>
         /// <returns></returns>
+        public static RepositoryFile FromPath(string uriPath) { return FromPath(uriPath, null); }
+
         public static RepositoryFile FromPath(string uriPath, RepositorySettings settings)
         {
             // Null and empty paths are both rejected here, so every backend below can assume a
@@ -159,7 +161,7 @@ namespace Seagull.Repository
             if (String.IsNullOrEmpty(uriPath))
                 throw new ArgumentNullException();
 
-            else if (Repository.Path.HasFilePrefix(uriPath))
+            else if (Seagull.Repository.Path.HasFilePrefix(uriPath))
             {
                 // File-prefixed paths are parsed as URIs so that LocalPath turns them into an
                 // ordinary disk path before the file-system backend sees them.
@@ -167,26 +169,26 @@ namespace Seagull.Repository
                 return new FileSystem_File(uri.LocalPath, settings);
             }
 
-            else if (Repository.Path.HasLibPrefix(uriPath)) {
+            else if (Seagull.Repository.Path.HasLibPrefix(uriPath)) {
                 // The prefix checks run in a fixed order and the first match wins, so a path that
                 // could satisfy two prefixes goes to the earlier backend.
                 return new Librarian_File(uriPath, settings);
             }
 
-            else if (Repository.Path.HasFTPPrefix(uriPath))
+            else if (Seagull.Repository.Path.HasFTPPrefix(uriPath))
             {
                 return new Ftp_File(uriPath, settings);
             }
-            else if (Repository.Path.HasSFTPPrefix(uriPath))
+            else if (Seagull.Repository.Path.HasSFTPPrefix(uriPath))
             {
                 return new SFTP_File(uriPath, settings);
             }
 
-            else if (Repository.Path.HasDropboxPrefix(uriPath))
+            else if (Seagull.Repository.Path.HasDropboxPrefix(uriPath))
             {
                 return new Dropbox_File(uriPath, settings);
             }
-            else if (Repository.Path.HasWebDavPrefix(uriPath))
+            else if (Seagull.Repository.Path.HasWebDavPrefix(uriPath))
             {
                 // WebDAV paths are passed on unchanged; the WebDAV backend itself maps the prefix
                 // to an http or https address.

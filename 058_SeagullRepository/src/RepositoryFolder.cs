@@ -67,6 +67,8 @@ namespace Seagull.Repository
         /// Only builds the object. Nothing is checked against the store, and an empty or null
         /// string throws before any prefix test.
         /// </summary>
+        public static RepositoryFolder FromPath(string uriPath) { return FromPath(uriPath, null); }
+
         public static RepositoryFolder FromPath(string uriString, RepositorySettings settings)
         {
             if (string.IsNullOrEmpty(uriString))

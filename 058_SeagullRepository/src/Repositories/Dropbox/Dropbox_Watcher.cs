@@ -276,7 +276,7 @@ namespace Seagull.Repository.Repositories.Dropbox
         // By default this should be LastWrite; FileName; and DirectoryName
         private void PollingFolderStatus()
         {
-            if (this._notifyFilter == NotifyFilters.None)
+            if (this._notifyFilter == (NotifyFilters)0)
             {
                 return;
             }

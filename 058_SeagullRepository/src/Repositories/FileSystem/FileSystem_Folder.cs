@@ -13,7 +13,7 @@ namespace Seagull.Repository.Repositories.FileSystem
     /// <summary>
     /// Provides FileSystem folder specific values and methods
     /// </summary>
-    class FileSystem_Folder : Repositories.RepositoryFolder
+    class FileSystem_Folder : RepositoryFolder
     {
         FileSystem_DirectoryInfo _directoryInfo;
 

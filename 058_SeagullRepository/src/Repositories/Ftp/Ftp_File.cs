@@ -206,7 +206,7 @@ namespace Seagull.Repository.Repositories.Ftp
           _fileInfo.UpdateFileDetails(details);
         }
 
-        if (!_fileInfo.Supported)
+        if (!_fileInfo.Ftp.Supported)
         {
           throw new RepositoryException(Properties.Resources.Msg_FileSystem_FileNotFound, FullName);
         }
@@ -233,7 +233,7 @@ namespace Seagull.Repository.Repositories.Ftp
         // trimmed before a case-insensitive compare.
         string fileName = FtpUtilities.GetResponseString(
           FtpUtilities.CreateFTPWebRequest(TargetName, "NLST", Settings), cancelToken).TrimEnd('\r', '\n');
-        result = string.Compare(fileName, Repository.Path.GetFileName(TargetName), true) == 0;
+        result = string.Compare(fileName, Seagull.Repository.Path.GetFileName(TargetName), true) == 0;
       }
       catch (WebException ex)
       {
@@ -317,10 +317,10 @@ namespace Seagull.Repository.Repositories.Ftp
       Uri targetUri = new Uri(_uri, newFileName.Replace('\\', '/'));
       ThrowIfDifferentAuthority(targetUri);
 
-      string originalParent = Repository.Path.GetDirectory(Uri.UnescapeDataString(_uri.AbsolutePath));
-      string targetParent = Repository.Path.GetDirectory(Uri.UnescapeDataString(targetUri.AbsolutePath));
+      string originalParent = Seagull.Repository.Path.GetDirectory(Uri.UnescapeDataString(_uri.AbsolutePath));
+      string targetParent = Seagull.Repository.Path.GetDirectory(Uri.UnescapeDataString(targetUri.AbsolutePath));
 
-      string originalFileName = Repository.Path.GetFileName(FullName);
+      string originalFileName = Seagull.Repository.Path.GetFileName(FullName);
       // Renaming may only change the name inside the same folder; the parent comparison is
       // case-insensitive.
       if (string.Compare(originalParent, targetParent, true) != 0)
@@ -329,7 +329,7 @@ namespace Seagull.Repository.Repositories.Ftp
           , FullName, newFileName);
       }
 
-      newFileName = Repository.Path.GetFileName(Uri.UnescapeDataString(targetUri.AbsolutePath));
+      newFileName = Seagull.Repository.Path.GetFileName(Uri.UnescapeDataString(targetUri.AbsolutePath));
 
       // A name that differs only in case is treated as unchanged, so no request is sent.
       if (string.Compare(originalFileName, newFileName, true) != 0)
@@ -540,7 +540,7 @@ namespace Seagull.Repository.Repositories.Ftp
     {
       // The name is normalized with the connection settings before FullName and Name are updated.
       FullName = new Uri(FtpUtilities.NormalizePath(newNameUri, Settings.Connection)).ToString();
-      Name = Repository.Path.GetFileName(FullName);
+      Name = Seagull.Repository.Path.GetFileName(FullName);
     }
 
     public override void WriteAllBytes(byte[] data, CancellationToken? cancelToken)

@@ -204,7 +204,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
     private string GetFullPath(string fileName)
     {
-      return Repository.Path.Combine(Path, fileName);
+      return Seagull.Repository.Path.Combine(Path, fileName);
     }
 
 

@@ -90,7 +90,7 @@ namespace Seagull.Repository.Repositories.Librarian
 
 		public override RepositoryFileCollection GetFiles(CancellationToken? cancelToken)
 		{
-			return GetFiles(null, cancelToken);
+			return GetFiles((IRepositoryFilter)null, cancelToken);
 		}
 
 		public override RepositoryFileCollection GetFiles(IRepositoryFilter filter, CancellationToken? cancelToken)

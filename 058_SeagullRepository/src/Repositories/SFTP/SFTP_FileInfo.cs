@@ -6,7 +6,7 @@ using Seagull.Repository.Interfaces;
 using System.IO;
 
 namespace Seagull.Repository.Repositories.SFTP {
-    internal class SFTP_FileInfo: Repositories.RepositoryFileInfo, ISFtp_FileInfo {
+    internal class SFTP_FileInfo: RepositoryFileInfo, ISFtp_FileInfo {
 
         /// <summary>
         /// These are flag bits tested against IncludedAttributes: size, access, modify and create

@@ -240,7 +240,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
         private void PollingFolderStatus()
         {
-            if (_notifyFilter == NotifyFilters.None)
+            if (_notifyFilter == (NotifyFilters)0)
             {
                 return;
             }
