@@ -25,17 +25,18 @@ namespace Seagull.Repository
         }
 
         /// <summary>
-        /// Puts the URI's user information and port into these settings; what the URI lacks is left as it is.
+        /// Puts the URI's user information and port into these settings; what the URI lacks is left as it is
+        /// (credentials stay empty, not missing).
         /// </summary>
         public void MergeUriSettings(Uri uri)
         {
+            if (Authorization == null)
+                Authorization = new AuthorizationSettings();
             if (uri == null)
                 return;
             if (!string.IsNullOrEmpty(uri.UserInfo))
             {
                 string[] parts = uri.UserInfo.Split(new[] { ':' }, 2);
-                if (Authorization == null)
-                    Authorization = new AuthorizationSettings();
                 Authorization.UserName = Uri.UnescapeDataString(parts[0]);
                 if (parts.Length > 1)
                     Authorization.Password = new EncryptedString { Value = Uri.UnescapeDataString(parts[1]) };

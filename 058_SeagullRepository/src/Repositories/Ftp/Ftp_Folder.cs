@@ -49,6 +49,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
             // Get the full path of the folder
             FullName = _uri.ToString();
+            Name = Path.GetFileName(_uri.AbsolutePath.TrimEnd('/'));
         }
 
         /// <summary>

@@ -540,7 +540,7 @@ namespace Seagull.Repository.Repositories.WebDav
             }
 
             var path = new Uri(uri);
-            Name = Seagull.Repository.Path.GetFileName(path.LocalPath);
+            Name = Seagull.Repository.Path.GetFileName(path.LocalPath.TrimEnd('/'));
         }
     }
 }

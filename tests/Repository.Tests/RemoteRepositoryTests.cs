@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Seagull.Framework.Encryption;
+using Seagull.Repository;
+using Xunit;
+
+namespace Repository.Tests
+{
+    /// <summary>
+    /// The file and folder jobs through the FTP, SFTP and WebDAV back ends, each against its loopback peer.
+    /// </summary>
+    public class RemoteRepositoryTests
+    {
+        /// <summary>Write, append, read, list, copy, rename, move into a new folder, delete; then the folder is removed.</summary>
+        private static void FileAndFolderJobs(string folder, RepositorySettings settings)
+        {
+            var a = RepositoryFile.FromPath(folder + "a.txt", settings);
+            a.WriteAllText("one", Encoding.ASCII);
+            a.AppendText(" two", Encoding.ASCII);
+            Assert.Equal("one two", RepositoryFile.FromPath(folder + "a.txt", settings).ReadAllText(Encoding.ASCII));
+
+            var b = a.CopyTo(folder + "b.txt", false);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Seagull.Repository.Repository.CreateInstance(folder, settings).GetFiles((CancellationToken?)null).Select(f => f.Name).OrderBy(n => n));
+
+            b.Rename("c.txt");
+            Assert.Equal("c.txt", b.Name);
+            var sub = RepositoryFolder.NewFolder(folder + "sub/", settings);
+            b.MoveTo(folder + "sub/d.txt", false);
+            Assert.Equal("one two", RepositoryFile.FromPath(folder + "sub/d.txt", settings).ReadAllText(Encoding.ASCII));
+            Assert.Equal(new[] { "sub" }, RepositoryFolder.FromPath(folder, settings).GetFolders().Select(f => f.Name.Trim('/')));
+
+            a.Delete();
+            Assert.False(a.Exists());
+            sub.Delete(true);
+            Assert.False(sub.Exists());
+        }
+
+        [Fact]
+        public void FtpFilesAndFolders()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                FileAndFolderJobs("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
+                Assert.Empty(Directory.GetFileSystemEntries(peer.At("root/pub")));
+            }
+        }
+
+        [Fact]
+        public void SftpFilesAndFolders()
+        {
+            using (var peer = LoopbackPeer.Sftp(2222))
+            {
+                var settings = new RepositorySettings
+                {
+                    Authorization = new AuthorizationSettings { UserName = Environment.UserName, PublicKeyFile = peer.At("id") }
+                };
+                FileAndFolderJobs("sftp://" + LoopbackPeer.Host + ":2222" + peer.At("data") + "/", settings);
+                Assert.Empty(Directory.GetFileSystemEntries(peer.At("data")));
+            }
+        }
+
+        [Fact]
+        public void WebDavFilesAndFolders()
+        {
+            using (var peer = LoopbackPeer.WebDav(8088))
+            {
+                FileAndFolderJobs("webdav://" + LoopbackPeer.Host + ":8088/", new RepositorySettings());
+                Assert.Empty(Directory.GetFileSystemEntries(peer.At("dav")));
+            }
+        }
+    }
+}
