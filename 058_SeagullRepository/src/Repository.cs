@@ -1,6 +1,7 @@
 namespace Seagull.Repository
 {
 	using global::Seagull.Repository.Exceptions;
+	using global::Seagull.Repository.Repositories.Dropbox;
 	using global::Seagull.Repository.Repositories.FileSystem;
 	using global::Seagull.Repository.Repositories.Ftp;
 	using global::Seagull.Repository.Repositories.Librarian;
@@ -60,6 +61,11 @@ namespace Seagull.Repository
 			if (Path.HasWebDavPrefix(uriString))
 			{
 				return new WebDav_Repository(uriString, settings);
+			}
+
+			if (Path.HasDropboxPrefix(uriString))
+			{
+				return new Dropbox_Repository(uriString, settings);
 			}
 
 			// local

@@ -71,5 +71,25 @@ namespace Repository.Tests
                 Assert.Empty(Directory.GetFileSystemEntries(peer.At("dav")));
             }
         }
+
+        [Fact]
+        public void DropboxFilesAndFolders()
+        {
+            using (var peer = new LoopbackDropbox())
+            {
+                var folder = RepositoryFolder.NewFolder("dropbox://acct/docs", null);
+                var file = RepositoryFile.FromPath("dropbox://acct/docs/a.txt", null);
+                file.WriteAllText("one", Encoding.ASCII);
+                file.AppendText(" two", Encoding.ASCII);
+                Assert.Equal("one two", RepositoryFile.FromPath("dropbox://acct/docs/a.txt", null).ReadAllText(Encoding.ASCII));
+                Assert.Equal(new[] { "docs" }, Seagull.Repository.Repository.CreateInstance("dropbox://acct/", null).GetFolders((CancellationToken?)null).Select(f => f.Name));
+                Assert.Equal(new[] { "a.txt" }, folder.GetFiles().Select(f => f.Name));
+
+                file.Rename("b.txt");
+                Assert.Equal(new[] { "/docs", "/docs/b.txt" }, peer.Paths.OrderBy(p => p));
+                folder.Delete(true);
+                Assert.Empty(peer.Paths);
+            }
+        }
     }
 }
