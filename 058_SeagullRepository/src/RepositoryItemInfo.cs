@@ -30,6 +30,12 @@ namespace Seagull.Repository
         public virtual string Name { get; protected set; }
         public virtual string FullName { get; protected set; }
         public virtual long Length { get; protected set; }
+
+        /// <summary>For a listing entry whose full name its lister knows (an FTP LIST line holds only the name).</summary>
+        internal void SetFullName(string fullName)
+        {
+            FullName = fullName;
+        }
         public virtual DateTime CreationTime { get; set; }
         public virtual DateTime LastWriteTime { get; set; }
         public virtual DateTime LastAccessTime { get; set; }

@@ -38,6 +38,24 @@ namespace Repository.Tests
             Assert.False(sub.Exists());
         }
 
+        /// <summary>A polling watcher on the folder reports a file made in it after it started.</summary>
+        private static void WatcherSeesACreatedFile(string folder, RepositorySettings settings)
+        {
+            using (var created = new ManualResetEventSlim())
+            using (var watcher = RepositoryWatcher.CreateInstance(folder, settings))
+            {
+                string name = null;
+                watcher.Created += (sender, e) => { name = e.Name; created.Set(); };
+                watcher.EnableRaisingEvents = true;
+                Thread.Sleep(1000);
+
+                RepositoryFile.FromPath(folder + "new.txt", settings).WriteAllText("x", Encoding.ASCII);
+
+                Assert.True(created.Wait(TimeSpan.FromSeconds(15)));
+                Assert.Equal("new.txt", name);
+            }
+        }
+
         [Fact]
         public void FtpFilesAndFolders()
         {
@@ -45,6 +63,15 @@ namespace Repository.Tests
             {
                 FileAndFolderJobs("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
                 Assert.Empty(Directory.GetFileSystemEntries(peer.At("root/pub")));
+            }
+        }
+
+        [Fact]
+        public void FtpWatcherSeesACreatedFile()
+        {
+            using (LoopbackPeer.Ftp(2121))
+            {
+                WatcherSeesACreatedFile("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
             }
         }
 
@@ -69,6 +96,31 @@ namespace Repository.Tests
             {
                 FileAndFolderJobs("webdav://" + LoopbackPeer.Host + ":8088/", new RepositorySettings());
                 Assert.Empty(Directory.GetFileSystemEntries(peer.At("dav")));
+            }
+        }
+
+        [Fact]
+        public void WebDavLockIsExclusive()
+        {
+            using (LoopbackPeer.WebDav(8088))
+            {
+                string path = "webdav://" + LoopbackPeer.Host + ":8088/a.txt";
+                var file = RepositoryFile.FromPath(path, null);
+                file.WriteAllText("a", Encoding.ASCII);
+
+                Assert.True(file.Lock());
+                Assert.False(RepositoryFile.FromPath(path, null).Lock());
+                file.Unlock();
+                Assert.True(RepositoryFile.FromPath(path, null).Lock());
+            }
+        }
+
+        [Fact]
+        public void WebDavWatcherSeesACreatedFile()
+        {
+            using (LoopbackPeer.WebDav(8088))
+            {
+                WatcherSeesACreatedFile("webdav://" + LoopbackPeer.Host + ":8088/", null);
             }
         }
 

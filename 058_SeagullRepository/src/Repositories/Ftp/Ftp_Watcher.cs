@@ -429,6 +429,7 @@ namespace Seagull.Repository.Repositories.Ftp
             if (filterRegex == null || filterRegex.IsMatch(fileName))
             {
               string newFileName = fileInfo.Name;
+              fileInfo.SetFullName(GetFullPath(newFileName));
               newFileCollection[newFileName] = fileInfo;
             }
           }
