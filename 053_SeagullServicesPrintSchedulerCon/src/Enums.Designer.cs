@@ -117,6 +117,18 @@ namespace Seagull.Services.PrintScheduler.Contracts
         Failure = 4, 
         [EnumMember]
         Timeout = 5, 
+        [EnumMember]
+        None = 6, 
+        [EnumMember]
+        Pending = 7, 
+        [EnumMember]
+        Failed = 8, 
+        [EnumMember]
+        Complete = 9, 
+        [EnumMember]
+        Error = 10, 
+        [EnumMember]
+        Aborted = 11, 
     }
     
     [DataContract]
@@ -137,6 +149,8 @@ namespace Seagull.Services.PrintScheduler.Contracts
         All = 0, 
         [EnumMember]
         DataSourceValues = 1, 
+        [EnumMember]
+        SaveAs = 2, 
     }
     
     [DataContract]
@@ -148,6 +162,10 @@ namespace Seagull.Services.PrintScheduler.Contracts
         IfSerialized = 1, 
         [EnumMember]
         IfModified = 2, 
+        [EnumMember]
+        Never = 3, 
+        [EnumMember]
+        AfterConfigurationChanged = 4, 
     }
     
     [DataContract]
