@@ -1,5 +1,7 @@
 using System;
+using System.Net.Sockets;
 using System.Security.Principal;
+using System.ServiceModel;
 using System.Threading;
 using Seagull.Services.PrintScheduler.Contracts;
 
@@ -164,8 +166,16 @@ namespace Seagull.Services.PrintScheduler
             }
         }
 
+        /// <summary>
+        /// An Error result with the exception and its message. A refused connection is reported as WCF reports it on
+        /// Windows, as an EndpointNotFoundException, which is what callers look for when the service is not running.
+        /// </summary>
         private PrintSchedulerResults Failed(Exception ex)
         {
+            if (ex is SocketException)
+            {
+                ex = new EndpointNotFoundException(string.Format("Could not connect to the print scheduler: {0}", ex.Message), ex);
+            }
             var result = CreateResult();
             result.Status = ActionStatus.Error;
             result.Exception = ex;
