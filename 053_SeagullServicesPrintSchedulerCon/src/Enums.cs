@@ -59,4 +59,8 @@ namespace Seagull.Services.PrintScheduler.Contracts
 
 namespace Seagull.Services.PrintScheduler.Contracts.Exceptions
 {
+    // Declares the namespace that the service's files name (a namespace holds a type to be seen by other assemblies).
+    internal static class NamespaceDoc
+    {
+    }
 }

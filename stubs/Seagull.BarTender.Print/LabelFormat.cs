@@ -285,8 +285,6 @@ namespace Seagull.BarTender.Print
     {
         private readonly List<Message> _items = new List<Message>();
 
-        public int Count { get { lock (_items) return _items.Count; } }
-
         internal void Add(Message message) { lock (_items) _items.Add(message); }
 
         public IEnumerator<Message> GetEnumerator() { lock (_items) return _items.ToList().GetEnumerator(); }

@@ -98,8 +98,6 @@ namespace Seagull.BarTender.PrintServer
 
         public string RecoverableQueueName { get; set; }
 
-        public int Count { get { return _tasks.Count; } }
-
         public void QueueTask(Tasks.Task task)
         {
             task.Status = TaskStatus.Pending;
@@ -185,7 +183,7 @@ namespace Seagull.BarTender.PrintServer.RestartSchedule
 {
     using System;
 
-    public enum RestartType { Never, AfterEachCommand, Timed, OnlyOnFailure }
+    public enum RestartType { AfterEachCommand, Timed, OnlyOnFailure }
 
     /// <summary>When the engines are restarted; the stand-in's engines keep no state between tasks.</summary>
     public class EngineRestartSchedule
