@@ -204,7 +204,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
     private string GetFullPath(string fileName)
     {
-      return Repository.Path.Combine(Path, fileName);
+      return Seagull.Repository.Path.Combine(Path, fileName);
     }
 
 
@@ -429,6 +429,7 @@ namespace Seagull.Repository.Repositories.Ftp
             if (filterRegex == null || filterRegex.IsMatch(fileName))
             {
               string newFileName = fileInfo.Name;
+              fileInfo.SetFullName(GetFullPath(newFileName));
               newFileCollection[newFileName] = fileInfo;
             }
           }

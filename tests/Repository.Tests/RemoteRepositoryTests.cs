@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Seagull.Framework.Encryption;
+using Seagull.Repository;
+using Xunit;
+
+namespace Repository.Tests
+{
+    /// <summary>
+    /// The file and folder jobs through the FTP, SFTP and WebDAV back ends, each against its loopback peer.
+    /// </summary>
+    public class RemoteRepositoryTests
+    {
+        /// <summary>Write, append, read, list, copy, rename, move into a new folder, delete; then the folder is removed.</summary>
+        private static void FileAndFolderJobs(string folder, RepositorySettings settings)
+        {
+            var a = RepositoryFile.FromPath(folder + "a.txt", settings);
+            a.WriteAllText("one", Encoding.ASCII);
+            a.AppendText(" two", Encoding.ASCII);
+            Assert.Equal("one two", RepositoryFile.FromPath(folder + "a.txt", settings).ReadAllText(Encoding.ASCII));
+
+            var b = a.CopyTo(folder + "b.txt", false);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Seagull.Repository.Repository.CreateInstance(folder, settings).GetFiles((CancellationToken?)null).Select(f => f.Name).OrderBy(n => n));
+
+            b.Rename("c.txt");
+            Assert.Equal("c.txt", b.Name);
+            var sub = RepositoryFolder.NewFolder(folder + "sub/", settings);
+            b.MoveTo(folder + "sub/d.txt", false);
+            Assert.Equal("one two", RepositoryFile.FromPath(folder + "sub/d.txt", settings).ReadAllText(Encoding.ASCII));
+            Assert.Equal(new[] { "sub" }, RepositoryFolder.FromPath(folder, settings).GetFolders().Select(f => f.Name.Trim('/')));
+
+            a.Delete();
+            Assert.False(a.Exists());
+            sub.Delete(true);
+            Assert.False(sub.Exists());
+        }
+
+        /// <summary>A polling watcher on the folder reports a file made in it after it started.</summary>
+        private static void WatcherSeesACreatedFile(string folder, RepositorySettings settings)
+        {
+            using (var created = new ManualResetEventSlim())
+            using (var watcher = RepositoryWatcher.CreateInstance(folder, settings))
+            {
+                string name = null;
+                watcher.Created += (sender, e) => { name = e.Name; created.Set(); };
+                watcher.EnableRaisingEvents = true;
+                Thread.Sleep(1000);
+
+                RepositoryFile.FromPath(folder + "new.txt", settings).WriteAllText("x", Encoding.ASCII);
+
+                Assert.True(created.Wait(TimeSpan.FromSeconds(15)));
+                Assert.Equal("new.txt", name);
+            }
+        }
+
+        [Fact]
+        public void FtpFilesAndFolders()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                FileAndFolderJobs("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
+                Assert.Empty(Directory.GetFileSystemEntries(peer.At("root/pub")));
+            }
+        }
+
+        [Fact]
+        public void FtpWatcherSeesACreatedFile()
+        {
+            using (LoopbackPeer.Ftp(2121))
+            {
+                WatcherSeesACreatedFile("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
+            }
+        }
+
+        [Fact]
+        public void SftpFilesAndFolders()
+        {
+            using (var peer = LoopbackPeer.Sftp(2222))
+            {
+                var settings = new RepositorySettings
+                {
+                    Authorization = new AuthorizationSettings { UserName = Environment.UserName, PublicKeyFile = peer.At("id") }
+                };
+                FileAndFolderJobs("sftp://" + LoopbackPeer.Host + ":2222" + peer.At("data") + "/", settings);
+                Assert.Empty(Directory.GetFileSystemEntries(peer.At("data")));
+            }
+        }
+
+        [Fact]
+        public void WebDavFilesAndFolders()
+        {
+            using (var peer = LoopbackPeer.WebDav(8088))
+            {
+                FileAndFolderJobs("webdav://" + LoopbackPeer.Host + ":8088/", new RepositorySettings());
+                Assert.Empty(Directory.GetFileSystemEntries(peer.At("dav")));
+            }
+        }
+
+        [Fact]
+        public void WebDavLockIsExclusive()
+        {
+            using (LoopbackPeer.WebDav(8088))
+            {
+                string path = "webdav://" + LoopbackPeer.Host + ":8088/a.txt";
+                var file = RepositoryFile.FromPath(path, null);
+                file.WriteAllText("a", Encoding.ASCII);
+
+                Assert.True(file.Lock());
+                Assert.False(RepositoryFile.FromPath(path, null).Lock());
+                file.Unlock();
+                Assert.True(RepositoryFile.FromPath(path, null).Lock());
+            }
+        }
+
+        [Fact]
+        public void WebDavWatcherSeesACreatedFile()
+        {
+            using (LoopbackPeer.WebDav(8088))
+            {
+                WatcherSeesACreatedFile("webdav://" + LoopbackPeer.Host + ":8088/", null);
+            }
+        }
+
+        [Fact]
+        public void DropboxFilesAndFolders()
+        {
+            using (var peer = new LoopbackDropbox())
+            {
+                var folder = RepositoryFolder.NewFolder("dropbox://acct/docs", null);
+                var file = RepositoryFile.FromPath("dropbox://acct/docs/a.txt", null);
+                file.WriteAllText("one", Encoding.ASCII);
+                file.AppendText(" two", Encoding.ASCII);
+                Assert.Equal("one two", RepositoryFile.FromPath("dropbox://acct/docs/a.txt", null).ReadAllText(Encoding.ASCII));
+                Assert.Equal(new[] { "docs" }, Seagull.Repository.Repository.CreateInstance("dropbox://acct/", null).GetFolders((CancellationToken?)null).Select(f => f.Name));
+                Assert.Equal(new[] { "a.txt" }, folder.GetFiles().Select(f => f.Name));
+
+                file.Rename("b.txt");
+                Assert.Equal(new[] { "/docs", "/docs/b.txt" }, peer.Paths.OrderBy(p => p));
+                folder.Delete(true);
+                Assert.Empty(peer.Paths);
+            }
+        }
+    }
+}
