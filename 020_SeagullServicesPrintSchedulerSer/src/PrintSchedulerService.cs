@@ -289,7 +289,7 @@ namespace Seagull.Services.PrintScheduler.Server
                 if (task.Exception is PrintEngineException)
                 {
                     var cast = task.Exception as PrintEngineException;
-                    result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                    result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                 }
             }
             serviceTask.PrintStatus = this.GetTaskStatus(id);
@@ -302,7 +302,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                         {
                                             Category = m.Category,
                                             ID = m.ID,
-                                            Severity = m.Severity,
+                                            Severity = (Contracts.MessageSeverity)m.Severity,
                                             Text = m.Text
                                         };
                 serviceTask.Response.Add(messageResult);
@@ -338,7 +338,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -349,7 +349,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                             {
                                                 Category = m.Category,
                                                 ID = m.ID,
-                                                Severity = m.Severity,
+                                                Severity = (Contracts.MessageSeverity)m.Severity,
                                                 Text = m.Text
                                             };
                     serviceTask.Response.Add(messageResult);
@@ -576,7 +576,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        response.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        response.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -587,7 +587,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     {
                         Category = m.Category,
                         ID = m.ID,
-                        Severity = m.Severity,
+                        Severity = (Contracts.MessageSeverity)m.Severity,
                         Text = m.Text
                     };
                     serviceTask.Response.Add(messageResult);
@@ -699,8 +699,8 @@ namespace Seagull.Services.PrintScheduler.Server
                                        ? new Tasks.ExportImageToFileTask(task.LabelFormatFileName, task.FileName)
                                        : new Tasks.ExportImageToFileTask(task.LabelFormatFileName, task.DocumentPassword, task.FileName);
 
-                    getFormatToImage.Colors = task.ColorDepth;
-                    getFormatToImage.ImageType = task.ImageType;
+                    getFormatToImage.Colors = (Seagull.BarTender.Print.ColorDepth)task.ColorDepth;
+                    getFormatToImage.ImageType = (Seagull.BarTender.Print.ImageType)task.ImageType;
 
                     if (task.Resolution != null)
                     {
@@ -709,14 +709,14 @@ namespace Seagull.Services.PrintScheduler.Server
                         else if (task.Resolution.Height > 0 || task.Resolution.Width > 0)
                             getFormatToImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.Width, task.Resolution.Height);
                         else
-                            getFormatToImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.ImageResolution);
+                            getFormatToImage.Resolution = new Seagull.BarTender.Print.Resolution((Seagull.BarTender.Print.ImageResolution)task.Resolution.ImageResolution);
                     }
 
                     if (task.DocumentProperties != null)
                     {
                         this.SetLabelFormatProperties(getFormatToImage.LabelFormat, task.DocumentProperties);
                     }
-                    getFormatToImage.OverwriteOptions = task.OverwriteOptions;
+                    getFormatToImage.OverwriteOptions = (Seagull.BarTender.Print.OverwriteOptions)task.OverwriteOptions;
                     getFormatToImage.CloseFormatAfterCompletion = task.CloseFormatAfterCompletion;
 
                     getFormatToImage.TreatErrorMessagesAsFailure = task.TreatErrorMessagesAsFailure;
@@ -776,7 +776,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -787,7 +787,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                             {
                                                 Category = m.Category,
                                                 ID = m.ID,
-                                                Severity = m.Severity,
+                                                Severity = (Contracts.MessageSeverity)m.Severity,
                                                 Text = m.Text
                                             };
                     serviceTask.Response.Add(messageResult);
@@ -862,7 +862,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     else if (task.Resolution.Height > 0 || task.Resolution.Width > 0)
                         getFormatImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.Width, task.Resolution.Height);
                     else
-                        getFormatImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.ImageResolution);
+                        getFormatImage.Resolution = new Seagull.BarTender.Print.Resolution((Seagull.BarTender.Print.ImageResolution)task.Resolution.ImageResolution);
                 }
 
                 if (task.DocumentProperties != null)
@@ -872,11 +872,11 @@ namespace Seagull.Services.PrintScheduler.Server
 
                 getFormatImage.BackgroundColor = task.BackgroundColor;
                 getFormatImage.CloseFormatAfterCompletion = task.CloseFormatAfterCompletion;
-                getFormatImage.Colors = task.ColorDepth;
-                getFormatImage.ImageType = task.ImageType;
+                getFormatImage.Colors = (Seagull.BarTender.Print.ColorDepth)task.ColorDepth;
+                getFormatImage.ImageType = (Seagull.BarTender.Print.ImageType)task.ImageType;
                 getFormatImage.IncludeBorder = task.IncludeBorder;
                 getFormatImage.IncludeMargins = task.IncludeMargins;
-                getFormatImage.OverwriteOptions = task.OverwriteOptions;
+                getFormatImage.OverwriteOptions = (Seagull.BarTender.Print.OverwriteOptions)task.OverwriteOptions;
 
 
                 getFormatImage.PageRange = task.PageRange;
@@ -933,7 +933,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -944,7 +944,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                            {
                                                Category = m.Category,
                                                ID = m.ID,
-                                               Severity = m.Severity,
+                                               Severity = (Contracts.MessageSeverity)m.Severity,
                                                Text = m.Text
                                            };
                     serviceTask.Response.Add(messageResult);
@@ -1388,7 +1388,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     {
                         return true;
                     }
-                    if (BarTenderLicensingRegistryInfo.IsValidTrial())
+                    if (BarTenderLicensingRegistryInfo.ValidTrial)
                     {
                         return true;
                     }

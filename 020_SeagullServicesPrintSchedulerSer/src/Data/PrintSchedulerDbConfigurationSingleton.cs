@@ -17,7 +17,7 @@ namespace Seagull.Services.PrintScheduler.Server.Data
         const string _dataFolder = "Data";
 
         private static readonly PrintSchedulerDbConfigurationSingleton _instance = new PrintSchedulerDbConfigurationSingleton();
-        private static string _dbFileTemplate = "PrintSchedulerDb{0}.sdf";
+        private static string _dbFileTemplate = "PrintSchedulerDb{0}.db";
 
         PrintSchedulerDbConfigurationSingleton()
         {
@@ -61,8 +61,8 @@ namespace Seagull.Services.PrintScheduler.Server.Data
 
                 var instanceName = FindInstanceName();
                 // The file name includes the service endpoint port, e.g. port 8080 gives
-                // PrintSchedulerDb[8080].sdf, so several instances on one machine keep separate
-                // databases; without a match the name is PrintSchedulerDb.sdf.
+                // PrintSchedulerDb[8080].db, so several instances on one machine keep separate
+                // databases; without a match the name is PrintSchedulerDb.db.
                 var databaseName = string.Format(_dbFileTemplate, instanceName);
                 var filePath = Path.Combine(folder, databaseName);
 
@@ -74,9 +74,7 @@ namespace Seagull.Services.PrintScheduler.Server.Data
         {
             get
             {
-                // Max Database Size is in megabytes; 4091 stays just under the 4 GB ceiling of SQL
-                // Server Compact.
-                return ("Data Source=" + DatabaseFilePath + ";Max Database Size=4091");
+                return ("Data Source=" + DatabaseFilePath);
             }
         }
 

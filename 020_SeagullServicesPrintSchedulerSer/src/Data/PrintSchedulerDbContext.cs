@@ -3,7 +3,7 @@ using System.Data.Entity;
 namespace Seagull.Services.PrintScheduler.Server.Data
 {
     /// <summary>
-    /// Entity Framework context over a SQL Server Compact file.
+    /// Entity Framework context over a SQLite file (the provider is registered by PrintSchedulerDbConfiguration).
     /// </summary>
     public class PrintSchedulerDbContext : DbContext
     {
@@ -15,14 +15,13 @@ namespace Seagull.Services.PrintScheduler.Server.Data
             // The connection factory is static on Database, so constructing a context with either
             // constructor changes the factory for every context created afterwards in the process.
             Database.DefaultConnectionFactory =
-                new System.Data.Entity.Infrastructure.SqlCeConnectionFactory("System.Data.SqlServerCe.4.0", "",
-                                                                             _dbConfiguration.ConnectionString);
+                new SQLiteConnectionFactory(_dbConfiguration.ConnectionString);
         }
 
         public PrintSchedulerDbContext(string connectionString)
         {
             Database.DefaultConnectionFactory =
-                new System.Data.Entity.Infrastructure.SqlCeConnectionFactory("System.Data.SqlServerCe.4.0", "", connectionString);
+                new SQLiteConnectionFactory(connectionString);
         }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
