@@ -388,6 +388,10 @@ namespace Seagull.Services.Hosts.PrintScheduler.WindowsService
             {
                 // Service not running
             }
+            catch (NotImplementedException)
+            {
+                // No service control manager on this host (Mono): no service is running.
+            }
 
             // Get our PID so we can filter ourselves out and not match this running instance of the executable
             int currentProcessId = Process.GetCurrentProcess().Id;
@@ -401,7 +405,16 @@ namespace Seagull.Services.Hosts.PrintScheduler.WindowsService
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
 
             // Get the results from our query.
-            ManagementObjectCollection managementObjectCollection = searcher.Get();
+            ManagementObjectCollection managementObjectCollection;
+            try
+            {
+                managementObjectCollection = searcher.Get();
+            }
+            catch (NotImplementedException)
+            {
+                // No WMI on this host (Mono): no other process of the service can be seen.
+                return alreadyRunning;
+            }
 
             // Loop through our ManagementObject list.
             foreach (ManagementObject managementObject in managementObjectCollection)

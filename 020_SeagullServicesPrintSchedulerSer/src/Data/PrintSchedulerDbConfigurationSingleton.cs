@@ -74,7 +74,7 @@ namespace Seagull.Services.PrintScheduler.Server.Data
         {
             get
             {
-                return ("Data Source=" + DatabaseFilePath);
+                return ("Data Source=" + DatabaseFilePath + ";Enlist=False");
             }
         }
 
