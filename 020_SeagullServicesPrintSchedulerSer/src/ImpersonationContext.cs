@@ -16,9 +16,12 @@ namespace Seagull.Services.PrintScheduler.Server
         {
             // Impersonates only at the Impersonation level; with any other level the thread keeps
             // the service identity and IsImpersonating is false.
-            if (ServiceSecurityContext.Current.WindowsIdentity.ImpersonationLevel == TokenImpersonationLevel.Impersonation)
+            // Without a Windows caller (no WCF security context, as on Mono) the thread keeps the
+            // service identity too.
+            var caller = ServiceSecurityContext.Current != null ? ServiceSecurityContext.Current.WindowsIdentity : null;
+            if (caller != null && caller.ImpersonationLevel == TokenImpersonationLevel.Impersonation)
             {
-                _impersonationContext = ServiceSecurityContext.Current.WindowsIdentity.Impersonate();
+                _impersonationContext = caller.Impersonate();
             }
         }
 

@@ -215,7 +215,14 @@ namespace Seagull.Services.PrintScheduler.Server
             {
                 return new BtBatchTaskResponse {ExceptionMessage = Properties.PrintingResources.Msg_EditionRequirement};
             }
+            return QueueBtBatch(btBatch);
+        }
 
+        /// <summary>
+        /// Queues the batch; SubmitBtBatch calls it once the edition allows it.
+        /// </summary>
+        internal BtBatchTaskResponse QueueBtBatch(PrintSchedulerBTXMLTask btBatch)
+        {
             if (btBatch == null)
                 return new BtBatchTaskResponse {ExceptionMessage = "No batch task defined", ID = System.Guid.Empty};
 
@@ -372,7 +379,14 @@ namespace Seagull.Services.PrintScheduler.Server
             {
                 return new PrintTaskResponse {ExceptionMessage = Properties.PrintingResources.Msg_EditionRequirement};
             }
+            return QueuePrint(task);
+        }
 
+        /// <summary>
+        /// Queues the print task; Print calls it once the edition allows it.
+        /// </summary>
+        internal PrintTaskResponse QueuePrint(PrintSchedulerPrintTask task)
+        {
             if (task == null)
                 return new PrintTaskResponse{ExceptionMessage="No print task defined",ID=System.Guid.Empty, PrintTask = task};
 
@@ -669,6 +683,14 @@ namespace Seagull.Services.PrintScheduler.Server
             {
                 return new ExportFormatToImageResponse {ExceptionMessage = Properties.PrintingResources.Msg_EditionRequirement};
             }
+            return QueueExportFormatToImage(request);
+        }
+
+        /// <summary>
+        /// Queues the export; ExportFormatToImage calls it once the edition allows it.
+        /// </summary>
+        internal ExportFormatToImageResponse QueueExportFormatToImage(ExportFormatToImageRequest request)
+        {
             if (request.ExportFormatToImageTask == null)
                 return new ExportFormatToImageResponse() {ExceptionMessage = "A valid task must be defined in the request.", ID = System.Guid.Empty};
 
