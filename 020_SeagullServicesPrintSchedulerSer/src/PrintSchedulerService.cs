@@ -215,7 +215,14 @@ namespace Seagull.Services.PrintScheduler.Server
             {
                 return new BtBatchTaskResponse {ExceptionMessage = Properties.PrintingResources.Msg_EditionRequirement};
             }
+            return QueueBtBatch(btBatch);
+        }
 
+        /// <summary>
+        /// Queues the batch; SubmitBtBatch calls it once the edition allows it.
+        /// </summary>
+        internal BtBatchTaskResponse QueueBtBatch(PrintSchedulerBTXMLTask btBatch)
+        {
             if (btBatch == null)
                 return new BtBatchTaskResponse {ExceptionMessage = "No batch task defined", ID = System.Guid.Empty};
 
@@ -289,7 +296,7 @@ namespace Seagull.Services.PrintScheduler.Server
                 if (task.Exception is PrintEngineException)
                 {
                     var cast = task.Exception as PrintEngineException;
-                    result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                    result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                 }
             }
             serviceTask.PrintStatus = this.GetTaskStatus(id);
@@ -302,7 +309,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                         {
                                             Category = m.Category,
                                             ID = m.ID,
-                                            Severity = m.Severity,
+                                            Severity = (Contracts.MessageSeverity)m.Severity,
                                             Text = m.Text
                                         };
                 serviceTask.Response.Add(messageResult);
@@ -338,7 +345,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -349,7 +356,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                             {
                                                 Category = m.Category,
                                                 ID = m.ID,
-                                                Severity = m.Severity,
+                                                Severity = (Contracts.MessageSeverity)m.Severity,
                                                 Text = m.Text
                                             };
                     serviceTask.Response.Add(messageResult);
@@ -372,7 +379,14 @@ namespace Seagull.Services.PrintScheduler.Server
             {
                 return new PrintTaskResponse {ExceptionMessage = Properties.PrintingResources.Msg_EditionRequirement};
             }
+            return QueuePrint(task);
+        }
 
+        /// <summary>
+        /// Queues the print task; Print calls it once the edition allows it.
+        /// </summary>
+        internal PrintTaskResponse QueuePrint(PrintSchedulerPrintTask task)
+        {
             if (task == null)
                 return new PrintTaskResponse{ExceptionMessage="No print task defined",ID=System.Guid.Empty, PrintTask = task};
 
@@ -576,7 +590,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        response.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        response.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -587,7 +601,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     {
                         Category = m.Category,
                         ID = m.ID,
-                        Severity = m.Severity,
+                        Severity = (Contracts.MessageSeverity)m.Severity,
                         Text = m.Text
                     };
                     serviceTask.Response.Add(messageResult);
@@ -669,6 +683,14 @@ namespace Seagull.Services.PrintScheduler.Server
             {
                 return new ExportFormatToImageResponse {ExceptionMessage = Properties.PrintingResources.Msg_EditionRequirement};
             }
+            return QueueExportFormatToImage(request);
+        }
+
+        /// <summary>
+        /// Queues the export; ExportFormatToImage calls it once the edition allows it.
+        /// </summary>
+        internal ExportFormatToImageResponse QueueExportFormatToImage(ExportFormatToImageRequest request)
+        {
             if (request.ExportFormatToImageTask == null)
                 return new ExportFormatToImageResponse() {ExceptionMessage = "A valid task must be defined in the request.", ID = System.Guid.Empty};
 
@@ -699,8 +721,8 @@ namespace Seagull.Services.PrintScheduler.Server
                                        ? new Tasks.ExportImageToFileTask(task.LabelFormatFileName, task.FileName)
                                        : new Tasks.ExportImageToFileTask(task.LabelFormatFileName, task.DocumentPassword, task.FileName);
 
-                    getFormatToImage.Colors = task.ColorDepth;
-                    getFormatToImage.ImageType = task.ImageType;
+                    getFormatToImage.Colors = (Seagull.BarTender.Print.ColorDepth)task.ColorDepth;
+                    getFormatToImage.ImageType = (Seagull.BarTender.Print.ImageType)task.ImageType;
 
                     if (task.Resolution != null)
                     {
@@ -709,14 +731,14 @@ namespace Seagull.Services.PrintScheduler.Server
                         else if (task.Resolution.Height > 0 || task.Resolution.Width > 0)
                             getFormatToImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.Width, task.Resolution.Height);
                         else
-                            getFormatToImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.ImageResolution);
+                            getFormatToImage.Resolution = new Seagull.BarTender.Print.Resolution((Seagull.BarTender.Print.ImageResolution)task.Resolution.ImageResolution);
                     }
 
                     if (task.DocumentProperties != null)
                     {
                         this.SetLabelFormatProperties(getFormatToImage.LabelFormat, task.DocumentProperties);
                     }
-                    getFormatToImage.OverwriteOptions = task.OverwriteOptions;
+                    getFormatToImage.OverwriteOptions = (Seagull.BarTender.Print.OverwriteOptions)task.OverwriteOptions;
                     getFormatToImage.CloseFormatAfterCompletion = task.CloseFormatAfterCompletion;
 
                     getFormatToImage.TreatErrorMessagesAsFailure = task.TreatErrorMessagesAsFailure;
@@ -776,7 +798,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -787,7 +809,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                             {
                                                 Category = m.Category,
                                                 ID = m.ID,
-                                                Severity = m.Severity,
+                                                Severity = (Contracts.MessageSeverity)m.Severity,
                                                 Text = m.Text
                                             };
                     serviceTask.Response.Add(messageResult);
@@ -862,7 +884,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     else if (task.Resolution.Height > 0 || task.Resolution.Width > 0)
                         getFormatImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.Width, task.Resolution.Height);
                     else
-                        getFormatImage.Resolution = new Seagull.BarTender.Print.Resolution(task.Resolution.ImageResolution);
+                        getFormatImage.Resolution = new Seagull.BarTender.Print.Resolution((Seagull.BarTender.Print.ImageResolution)task.Resolution.ImageResolution);
                 }
 
                 if (task.DocumentProperties != null)
@@ -872,11 +894,11 @@ namespace Seagull.Services.PrintScheduler.Server
 
                 getFormatImage.BackgroundColor = task.BackgroundColor;
                 getFormatImage.CloseFormatAfterCompletion = task.CloseFormatAfterCompletion;
-                getFormatImage.Colors = task.ColorDepth;
-                getFormatImage.ImageType = task.ImageType;
+                getFormatImage.Colors = (Seagull.BarTender.Print.ColorDepth)task.ColorDepth;
+                getFormatImage.ImageType = (Seagull.BarTender.Print.ImageType)task.ImageType;
                 getFormatImage.IncludeBorder = task.IncludeBorder;
                 getFormatImage.IncludeMargins = task.IncludeMargins;
-                getFormatImage.OverwriteOptions = task.OverwriteOptions;
+                getFormatImage.OverwriteOptions = (Seagull.BarTender.Print.OverwriteOptions)task.OverwriteOptions;
 
 
                 getFormatImage.PageRange = task.PageRange;
@@ -933,7 +955,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     if (task.Exception is PrintEngineException)
                     {
                         var cast = task.Exception as PrintEngineException;
-                        result.PrintEngineExceptionErrorCode = cast.ErrorId;
+                        result.PrintEngineExceptionErrorCode = (Contracts.PrintEngineExceptionErrorCode)cast.ErrorId;
                     }
                 }
 
@@ -944,7 +966,7 @@ namespace Seagull.Services.PrintScheduler.Server
                                            {
                                                Category = m.Category,
                                                ID = m.ID,
-                                               Severity = m.Severity,
+                                               Severity = (Contracts.MessageSeverity)m.Severity,
                                                Text = m.Text
                                            };
                     serviceTask.Response.Add(messageResult);
@@ -1388,7 +1410,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     {
                         return true;
                     }
-                    if (BarTenderLicensingRegistryInfo.IsValidTrial())
+                    if (BarTenderLicensingRegistryInfo.ValidTrial)
                     {
                         return true;
                     }
