@@ -25,7 +25,7 @@ namespace Seagull.Services.PrintScheduler
         }
 
         /// <summary>The service's address; the host listens at it.</summary>
-        public static string GetAddress(string serverName, int portNumber, string instanceName)
+        private static string GetAddress(string serverName, int portNumber, string instanceName)
         {
             return string.Format("net.tcp://{0}:{1}/PrintScheduler/{2}", serverName, portNumber, instanceName);
         }
