@@ -216,6 +216,10 @@ namespace Seagull.Security
             Logging = 1,
             DigitalSignatures = 2,
             Encryption = 3,
+            // Names the Administration Console modules use (011, 046): aliases, then a feature of its own.
+            Security = ConfigAndEnforcement,
+            Signing = DigitalSignatures,
+            FundamentalPrintFunctions = 4,
         }
     }
 }

@@ -38,6 +38,30 @@ namespace Seagull.Administration.Module.Security.ViewModels {
         private readonly AutoNotifyProperty<bool> _isEnabled; // Whether or not this viewmodel is currently enabled for data changes
         private IEnumerable<SecurityPermission> _currentUserPermissions; // The current effective permissions for the current user (for all security)
 
+        /// <summary>
+        /// The page's feature decides its editions; one permissions model is built per application of the action source.
+        /// </summary>
+        protected ActionViewModel(Licensing.SecurityFeature securityFeature, IDictionary<SecurityApplication, ApplicationActionElement> actionSource,
+            ISystemServiceStatusModel systemServiceStatusModel, ISystemDbStatusModel systemDbStatusModel,
+            SystemDatabaseWizardHelper systemDatabaseWizardHelper, IEventAggregator eventAggregator)
+        {
+            InitializationInProgress = true;
+            _securityFeature = securityFeature;
+            _actionSource = actionSource;
+            _systemServiceStatusModel = systemServiceStatusModel;
+            _systemDbStatusModel = systemDbStatusModel;
+            _systemDatabaseWizardHelper = systemDatabaseWizardHelper;
+            _listCaption = new AutoNotifyProperty<string>(() => ListCaption, NotifyOfPropertyChange, true);
+            _isEnabled = new AutoNotifyProperty<bool>(() => IsEnabled, NotifyOfPropertyChange, true);
+
+            Applications = new ObservableDictionaryWithItemAndChangeTracking<SecurityApplication, ActionPermissionsViewModel>();
+            InitApplications();
+            Applications.AcceptChanges();
+            Applications.ItemChanged += Applications_ItemChanged;
+            eventAggregator.Subscribe(this);
+            InitializationInProgress = false;
+        }
+
         ~ActionViewModel()
         {
             Applications.ItemChanged -= Applications_ItemChanged;

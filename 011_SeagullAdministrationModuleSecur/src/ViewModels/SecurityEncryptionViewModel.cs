@@ -47,6 +47,40 @@ namespace Seagull.Administration.Module.Security.ViewModels
         private IEnumerable<SecurityPermission> _currentUserPermissions;
         #endregion
 
+        [Ninject.Inject]
+        public SecurityEncryptionViewModel(SecurityModel securityModel, NewEncryptionKeyViewModel newKeyViewModel,
+            ISystemServiceStatusModel systemServiceStatusModel, ISystemDbStatusModel systemDbStatusModel,
+            SystemDatabaseWizardHelper systemDatabaseWizardHelper, INotification notification, IEventAggregator eventAggregator)
+        {
+            InitializationInProgress = true;
+            eventAggregator.Subscribe(this);
+
+            _securityModel = securityModel;
+            _newKeyViewModel = newKeyViewModel;
+            _systemServiceStatusModel = systemServiceStatusModel;
+            _systemDbStatusModel = systemDbStatusModel;
+            _systemDatabaseWizardHelper = systemDatabaseWizardHelper;
+            _notification = notification;
+            _isEnabled = new AutoNotifyProperty<bool>(() => IsSecurityEnabled, NotifyOfPropertyChange, true);
+            _securityModel.PropertyChanged += SecurityModel_PropertyChanged;
+
+            DisplayName = Resources.SecurityEncryptionViewModel_DisplayName;
+            Category = AdministrationModuleCategories.SecurityCategory;
+            PageId = "Security/Encryption";
+            SortKey = Resources.SecurityEncryptionViewModel_SortKey;
+            IsRoot = false;
+            HelpPath = GetHelpPath();
+            HelpKeyword = "Sec_Encryption.html";
+
+            InitKeyCollection();
+            if (_securityModel.ActiveKey != null)
+            {
+                SetActiveKey();
+            }
+            IsSecurityEnabled = _securityModel.IsSecurityEnabled;
+            InitializationInProgress = false;
+        }
+
         #region Private Methods
         /// <summary>
         /// Rebuilds the view model list from the model. AcceptChanges has to come before the

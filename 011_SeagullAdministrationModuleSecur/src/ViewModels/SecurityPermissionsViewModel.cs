@@ -42,6 +42,43 @@ namespace Seagull.Administration.Module.Security.ViewModels
         private SecurityPrincipalViewModel _selectedSecurityPrincipal;
         private IEnumerable<SecurityPermission> _currentUserPermissions;
 
+        [Ninject.Inject]
+        public SecurityPermissionsViewModel(SecurityModel securityModel, UserSearchViewModel searchViewModel,
+            EffectivePermissionsViewModel effectivePermissionsViewModel, ISystemServiceStatusModel systemServiceStatusModel,
+            ISystemDbStatusModel systemDbStatusModel, SystemDatabaseWizardHelper systemDatabaseWizardHelper,
+            INotification notification, IEventAggregator eventAggregator)
+        {
+            InitializationInProgress = true;
+            eventAggregator.Subscribe(this);
+
+            _securityModel = securityModel;
+            _searchViewModel = searchViewModel;
+            _effectivePermissionsViewModel = effectivePermissionsViewModel;
+            _systemServiceStatusModel = systemServiceStatusModel;
+            _systemDbStatusModel = systemDbStatusModel;
+            _systemDatabaseWizardHelper = systemDatabaseWizardHelper;
+            _notification = notification;
+            _isSecurityEnabled = new AutoNotifyProperty<bool>(() => IsSecurityEnabled, NotifyOfPropertyChange, true);
+            _bypassSecurity = new AutoNotifyProperty<bool>(() => BypassSecurity, NotifyOfPropertyChange, true);
+            _systemServiceStatus = new AutoNotifyProperty<SystemServiceStatus>(() => SystemServiceStatus, NotifyOfPropertyChange, true);
+
+            SecurityPrincipals = new ObservableCollectionWithItemAndChangeTracking<SecurityPrincipalViewModel>();
+            ((INotifyPropertyChanged)SecurityPrincipals).PropertyChanged += SecurityPrincipals_PropertyChanged;
+            _securityModel.PropertyChanged += SecurityModel_PropertyChanged;
+
+            DisplayName = Resources.SecurityPermissionsViewModel_DisplayName;
+            Category = AdministrationModuleCategories.SecurityCategory;
+            PageId = "Security/Permissions";
+            SortKey = Resources.SecurityPermissionsViewModel_SortKey;
+            IsRoot = false;
+            HelpPath = GetHelpPath();
+            HelpKeyword = "Sec_Permissions.html";
+
+            SystemServiceStatus = _systemServiceStatusModel.Status;
+            IsSecurityEnabled = _securityModel.IsSecurityEnabled;
+            InitializationInProgress = false;
+        }
+
         private void SecurityModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == PropertyUtility.GetPropertyName(() => _securityModel.IsSecurityEnabled))

@@ -7,5 +7,6 @@ namespace Seagull.Administration.Module.Security.ViewModels
     {
         Domain,
         Local,
+        User,
     }
 }
