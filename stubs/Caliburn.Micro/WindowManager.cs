@@ -149,6 +149,12 @@ namespace Caliburn.Micro
             foreach (var named in NamedElements(element))
             {
                 var property = type.GetProperty(named.Name);
+                if (property != null && named is ContentControl && !(named is ButtonBase) && IsModel(property.PropertyType))
+                {
+                    // A content control named like a property that holds a view model shows that model's view.
+                    named.SetBinding(ContentControl.ContentProperty, new Binding(named.Name) { Mode = BindingMode.OneWay, Converter = new ModelToViewConverter() });
+                    continue;
+                }
                 if (property != null)
                 {
                     var target = DefaultProperty(named);
@@ -164,6 +170,28 @@ namespace Caliburn.Micro
                     if (type.GetProperty("Can" + named.Name) != null)
                         button.SetBinding(UIElement.IsEnabledProperty, "Can" + named.Name);
                 }
+            }
+        }
+
+        private static bool IsModel(Type type)
+        {
+            return !type.IsValueType && type != typeof(string) && !typeof(UIElement).IsAssignableFrom(type);
+        }
+
+        private class ModelToViewConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                if (value == null || value is string || value is UIElement)
+                    return value;
+                var view = ViewLocator.LocateForModel(value, null);
+                Bind(value, view, null);
+                return view;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                throw new NotSupportedException();
             }
         }
 
