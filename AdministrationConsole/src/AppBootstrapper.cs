@@ -24,7 +24,24 @@ namespace Seagull.Administration.Console
         private readonly IKernel _kernel = new StandardKernel();
         private AdministrationViewModel _console;
 
+        public IKernel Kernel
+        {
+            get { return _kernel; }
+        }
+
         public void Start(string[] commandLine)
+        {
+            Configure(commandLine);
+            _kernel.Get<IEventAggregator>().Subscribe(this);
+            _console = _kernel.Get<AdministrationViewModel>();
+            _console.DisplayName = _kernel.Get<AdministrationModuleContext>().ApplicationName;
+            _kernel.Get<IWindowManager>().ShowWindow(_console);
+        }
+
+        /// <summary>
+        /// The context from the command line and the installed edition, the host services, then 004's bindings.
+        /// </summary>
+        public void Configure(string[] commandLine)
         {
             var context = new AdministrationModuleContext(ParseArgs(commandLine), Resources.ApplicationName,
                 Licensing.Edition, Licensing.IsTrial, Elevation.IsElevated());
@@ -36,11 +53,6 @@ namespace Seagull.Administration.Console
             _kernel.Bind<IFileNameService>().To<FileNameService>().InSingletonScope();
             _kernel.Bind<Log>().ToSelf().InSingletonScope();
             _kernel.Load(new[] { new NinjectBindings() });
-
-            _kernel.Get<IEventAggregator>().Subscribe(this);
-            _console = _kernel.Get<AdministrationViewModel>();
-            _console.DisplayName = context.ApplicationName;
-            _kernel.Get<IWindowManager>().ShowWindow(_console);
         }
 
         /// <summary>

@@ -215,7 +215,7 @@ namespace Ninject.Extensions.Conventions.Syntax
 
         public ISelectSyntax From(IEnumerable<Assembly> assemblies)
         {
-            types = assemblies.SelectMany(a => a.GetExportedTypes()).ToList();
+            types = assemblies.SelectMany(StandardKernel.ExportedTypes).ToList();
             return this;
         }
 
@@ -227,7 +227,7 @@ namespace Ninject.Extensions.Conventions.Syntax
 
         public IJoinFilterWhereExcludeIncludeBindSyntax InheritedFrom<T>()
         {
-            types = types.Where(t => typeof(T).IsAssignableFrom(t)).ToList();
+            types = types.Where(t => StandardKernel.IsAssignable(typeof(T), t)).ToList();
             return this;
         }
 

@@ -65,14 +65,40 @@ namespace Ninject
         /// <summary>Loads every public, non-abstract module class found in the assemblies.</summary>
         public void Load(IEnumerable<Assembly> assemblies)
         {
-            Load(assemblies.SelectMany(a => a.GetExportedTypes())
-                .Where(t => typeof(INinjectModule).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+            Load(assemblies.SelectMany(ExportedTypes)
+                .Where(t => IsAssignable(typeof(INinjectModule), t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .Select(t => (INinjectModule)Activator.CreateInstance(t)));
         }
 
         public IBindingToSyntax<T> Bind<T>()
         {
             return new BindingBuilder<T>(this, typeof(T));
+        }
+
+        /// <summary>The public types of an assembly that load (where a type's base library is absent, the others).</summary>
+        public static IEnumerable<Type> ExportedTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetExportedTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null && t.IsPublic);
+            }
+        }
+
+        /// <summary>False also for a type that does not load (a field or base type from an absent library).</summary>
+        public static bool IsAssignable(Type service, Type type)
+        {
+            try
+            {
+                return service.IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         public void AddBinding(IBinding binding)
