@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using Seagull.Administration.Module.Security.ViewModels;
 
 namespace Seagull.Administration.Module.Security.Views.SecurityPrincipal
 {
@@ -13,6 +15,26 @@ namespace Seagull.Administration.Module.Security.Views.SecurityPrincipal
         public Permissions()
         {
             InitializeComponent();
+        }
+
+        private SecurityPrincipalViewModel Principal
+        {
+            get { return DataContext as SecurityPrincipalViewModel; }
+        }
+
+        private void AllowAll_Click(object sender, RoutedEventArgs e)
+        {
+            Principal?.AllowAll();
+        }
+
+        private void DenyAll_Click(object sender, RoutedEventArgs e)
+        {
+            Principal?.DenyAll();
+        }
+
+        private void ResetToDefaults_Click(object sender, RoutedEventArgs e)
+        {
+            Principal?.ResetToDefaults();
         }
     }
 }
