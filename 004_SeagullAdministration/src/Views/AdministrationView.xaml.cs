@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using Seagull.Administration.ViewModels;
 
 namespace Seagull.Administration.Views
 {
@@ -13,6 +15,18 @@ namespace Seagull.Administration.Views
         public AdministrationView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The tree's selection is read-only in WPF, so a chosen node is handed to the view model here.
+        /// </summary>
+        private void ModuleList_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            var console = DataContext as AdministrationViewModel;
+            if (console != null && e.NewValue is ModuleListItemViewModel)
+            {
+                console.SelectedModule = (ModuleListItemViewModel)e.NewValue;
+            }
         }
     }
 }
