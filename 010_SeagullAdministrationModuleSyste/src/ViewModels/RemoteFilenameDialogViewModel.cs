@@ -36,6 +36,15 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
         /// <summary>
         /// Accessor for the file name.
         /// </summary>
+        [Ninject.Inject]
+        public RemoteFilenameDialogViewModel(FileAndPathValidator fileAndPathValidator, IWindowManager windowManager)
+        {
+            _fileAndPathValidator = fileAndPathValidator;
+            _windowManager = windowManager;
+            _fileName = new AutoNotifyProperty<string>(() => FileName, NotifyOfPropertyChange, true);
+            _canAccept = new AutoNotifyProperty<bool>(() => CanAccept, NotifyOfPropertyChange, true);
+        }
+
         public string FileName
         {
             get { return _fileName.Value; }

@@ -83,6 +83,37 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
         /// </summary>
         private readonly AutoNotifyProperty<SystemServiceStatus> _systemServiceStatus;
 
+        [Ninject.Inject]
+        public SystemDbAdminTasksViewModel(SharedDataModel sharedDataModel, IAdminTasksModel adminTasksModel,
+            IConnectionStatusModel connectionStatusModel, ISystemServiceStatusModel systemServiceStatusModel,
+            ISystemDbStatusModel systemDbStatusModel, RemoteFilenameDialogViewModel remoteFilenameDialogViewModel,
+            SystemDbSizeViewModel sizeViewModel, INotification notification, IFileNameService fileNameService,
+            SystemDatabaseWizardHelper wizardHelper, IEventAggregator eventAggregator)
+        {
+            _sharedDataModel = sharedDataModel;
+            _adminTasksModel = adminTasksModel;
+            _connectionStatusModel = connectionStatusModel;
+            _systemServiceStatusModel = systemServiceStatusModel;
+            _systemDbStatusModel = systemDbStatusModel;
+            _remoteFilenameDialogViewModel = remoteFilenameDialogViewModel;
+            _sizeViewModel = sizeViewModel;
+            _notification = notification;
+            _fileNameService = fileNameService;
+            _wizardHelper = wizardHelper;
+            eventAggregator.Subscribe(this);
+            _systemServiceStatus = new AutoNotifyProperty<SystemServiceStatus>(() => SystemServiceStatus, NotifyOfPropertyChange, true);
+
+            DisplayName = Resources.SystemDbAdminTasksViewModel_DisplayName;
+            Category = AdministrationModuleCategories.SystemDataBaseCategory;
+            PageId = "SystemDatabase/AdminTasks";
+            SortKey = Resources.SystemDbAdminTasksViewModel_SortKey;
+            IsRoot = false;
+            Editions = Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.Logging);
+            HelpPath = GetHelpPath();
+            HelpKeyword = "SystemDatabase_AdminTasks.html";
+            SystemServiceStatus = _systemServiceStatusModel.Status;
+        }
+
         private string GetHelpPath()
         {
             return HelpUtility.GetLocalizedHelpFilePath(@"Help\AdminConsole.chm");

@@ -64,6 +64,53 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
 		/// Only a local run blocks the action here; RunNow also checks IsMaintenanceRunning, which
 		/// can be true when this flag is false.
 		/// </summary>
+        [Ninject.Inject]
+        public SystemDbMaintenanceViewModel(IMaintenanceSetupModel setupModel, IMaintenanceStatusModel statusModel,
+            SharedDataModel sharedDataModel, IConnectionStatusModel connectionStatusModel,
+            ISystemServiceStatusModel systemServiceStatusModel, ISystemDbStatusModel systemDbStatusModel,
+            IFileNameService fileNameService, INotification notificationService, FileAndPathValidator fileAndPathValidator,
+            SystemDatabaseWizardHelper wizardHelper, IEventAggregator eventAggregator)
+        {
+            _setupModel = setupModel;
+            _statusModel = statusModel;
+            _sharedDataModel = sharedDataModel;
+            _connectionStatusModel = connectionStatusModel;
+            _systemServiceStatusModel = systemServiceStatusModel;
+            _systemDbStatusModel = systemDbStatusModel;
+            _fileNameService = fileNameService;
+            _notificationService = notificationService;
+            _fileAndPathValidator = fileAndPathValidator;
+            _wizardHelper = wizardHelper;
+            eventAggregator.Subscribe(this);
+
+            _isMaintenanceEnabled = new AutoNotifyPropertyWithChangeTracking<bool>(() => IsMaintenanceEnabled, UpdateHasDataChanged, true);
+            _deleteAfterAge = new AutoNotifyPropertyWithChangeTracking<int>(() => DeleteAfterAge, UpdateHasDataChanged, true);
+            _deleteAfterAgeUnit = new AutoNotifyPropertyWithChangeTracking<PeriodUnitType>(() => DeleteAfterAgeUnit, UpdateHasDataChanged, true);
+            _maintenanceRecurrence = new AutoNotifyPropertyWithChangeTracking<DataServiceMaintenanceTasksTaskFrequencyType>(() => MaintenanceRecurrence, UpdateHasDataChanged, true);
+            _maintenanceStartTime = new AutoNotifyPropertyWithChangeTracking<DateTime>(() => MaintenanceStartTime, UpdateHasDataChanged, true);
+            _archiveDeletedRecords = new AutoNotifyPropertyWithChangeTracking<bool>(() => ArchiveDeletedRecords, UpdateHasDataChanged, true);
+            _archiveFile = new AutoNotifyPropertyWithChangeTracking<string>(() => ArchiveFile, UpdateHasDataChanged, true);
+            _appendDateAndTimeToArchive = new AutoNotifyPropertyWithChangeTracking<bool>(() => AppendDateAndTimeToArchive, UpdateHasDataChanged, true);
+            _maintenanceDayOfWeek = new AutoNotifyPropertyWithChangeTracking<DayOfWeek>(() => MaintenanceDayOfWeek, UpdateHasDataChanged, true);
+            _properties = new IRevertibleChangeTracking[] { _isMaintenanceEnabled, _deleteAfterAge, _deleteAfterAgeUnit, _maintenanceRecurrence,
+                _maintenanceStartTime, _archiveDeletedRecords, _archiveFile, _appendDateAndTimeToArchive, _maintenanceDayOfWeek };
+            _lastRunTime = new AutoNotifyProperty<DateTime?>(() => LastRunTime, NotifyOfPropertyChange, true);
+            _nextRunTime = new AutoNotifyProperty<DateTime?>(() => NextRunTime, NotifyOfPropertyChange, true);
+            _lastRunStatus = new AutoNotifyProperty<RunStatus?>(() => LastRunStatus, NotifyOfPropertyChange, true);
+            _errorMessage = new AutoNotifyProperty<string>(() => ErrorMessage, NotifyOfPropertyChange, true);
+            _systemServiceStatus = new AutoNotifyProperty<SystemServiceStatus>(() => SystemServiceStatus, NotifyOfPropertyChange, true);
+
+            DisplayName = Resources.SystemDbMaintenanceViewModel_DisplayName;
+            Category = AdministrationModuleCategories.SystemDataBaseCategory;
+            PageId = "SystemDatabase/Maintenance";
+            SortKey = Resources.SystemDbMaintenanceViewModel_SortKey;
+            IsRoot = false;
+            Editions = Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.Logging);
+            HelpPath = GetHelpPath();
+            HelpKeyword = "SystemDatabase_Maintenance.html";
+            SystemServiceStatus = _systemServiceStatusModel.Status;
+        }
+
 		public bool CanRunNow
         {
             get

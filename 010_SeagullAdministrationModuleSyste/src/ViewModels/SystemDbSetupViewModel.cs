@@ -29,6 +29,42 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
     public class SystemDbSetupViewModel : AdministrationModuleScreen<SystemDbSetupViewModel>,
         IHandle<SaveSetupDataMessage>, IHandle<CurrentUserPermissionsChangedMessage>, ISystemDatabaseWizardClient
     {
+        [Inject]
+        public SystemDbSetupViewModel(IConnectionStatusModel connectionModel, ISystemDbSetupModel systemDbSetupModel,
+            ISystemServiceStatusModel systemServiceStatusModel, ISystemDbStatusModel systemDbStatusModel,
+            SharedDataModel sharedDataModel, SystemDatabaseWizardHelper wizardHelper, IEventAggregator eventAggregator)
+        {
+            _connectionModel = connectionModel;
+            _systemDbSetupModel = systemDbSetupModel;
+            _systemServiceStatusModel = systemServiceStatusModel;
+            _systemDbStatusModel = systemDbStatusModel;
+            _sharedDataModel = sharedDataModel;
+            _wizardHelper = wizardHelper;
+            eventAggregator.Subscribe(this);
+
+            _systemServiceStatus = new AutoNotifyProperty<SystemServiceStatus>(() => SystemServiceStatus, NotifyOfPropertyChange, true);
+            _databaseServerName = new AutoNotifyProperty<string>(() => DatabaseServerName, NotifyOfPropertyChange, true);
+            _databaseName = new AutoNotifyProperty<string>(() => DatabaseName, NotifyOfPropertyChange, true);
+            _databaseVersion = new AutoNotifyProperty<string>(() => DatabaseVersion, NotifyOfPropertyChange, true);
+            _logToEventLog = new AutoNotifyPropertyWithChangeTracking<bool>(() => LogToEventLog, UpdateHasDataChanged, true);
+            _logToSystemDb = new AutoNotifyPropertyWithChangeTracking<bool>(() => LogToSystemDb, UpdateHasDataChanged, true);
+            _systemDbTraceLevel = new AutoNotifyPropertyWithChangeTracking<TraceLevel>(() => SystemDbTraceLevel, UpdateHasDataChanged, true);
+            _eventLogTraceLevel = new AutoNotifyPropertyWithChangeTracking<TraceLevel>(() => EventLogTraceLevel, UpdateHasDataChanged, true);
+            _isCacheEnabled = new AutoNotifyPropertyWithChangeTracking<bool>(() => IsCacheEnabled, UpdateHasDataChanged, true);
+            _cacheSize = new AutoNotifyPropertyWithChangeTracking<int>(() => CacheSize, UpdateHasDataChanged, true);
+            _properties = new IRevertibleChangeTracking[] { _logToEventLog, _logToSystemDb, _systemDbTraceLevel, _eventLogTraceLevel, _isCacheEnabled, _cacheSize };
+
+            DisplayName = Properties.Resources.SystemDbSetupViewModel_DisplayName;
+            Category = AdministrationModuleCategories.SystemDataBaseCategory;
+            PageId = "SystemDatabase";
+            SortKey = Properties.Resources.SystemDbSetupViewModel_SortKey;
+            IsRoot = true;
+            Editions = Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.Logging);
+            HelpPath = GetHelpPath();
+            HelpKeyword = "SystemDatabase.html";
+            SystemServiceStatus = _systemServiceStatusModel.Status;
+        }
+
         public string ConnectionErrorMessage
         {
             get { return _systemDbStatusModel.ConnectionErrorMessage; }

@@ -14,6 +14,16 @@ namespace Seagull.Framework.Utility
             return string.Equals(first, second, System.StringComparison.InvariantCultureIgnoreCase);
         }
 
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
+        public static bool IsNotNullOrEmpty(this string value)
+        {
+            return !string.IsNullOrEmpty(value);
+        }
+
         /// <summary>
         /// Turns a file-name wildcard into an anchored regular expression: * matches any run of
         /// characters, ? one character, everything else itself. "*.txt" gives "^.*\.txt$". Null and
