@@ -7,9 +7,9 @@ namespace Seagull.Security
     {
         #region Enums
 
-        public enum ErrorHandlingOption { Deny, Cache, DenyAll = Deny, UseCached = Cache }
+        public enum ErrorHandlingOption { Deny, Cache }
 
-        public enum MethodOption { Unspecified, Local, File, Database, LocalFile = Local, SharedFile = File, Sql = Database, SystemDatabase = Database }
+        public enum MethodOption { Unspecified, Local, File, Database }
 
         #endregion
 

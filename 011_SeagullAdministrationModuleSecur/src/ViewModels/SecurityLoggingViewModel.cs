@@ -224,7 +224,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
                             break;
                     }
                 }
-                else if (_securityModel.StorageMethod == SecurityStorageElement.MethodOption.SystemDatabase)
+                else if (_securityModel.StorageMethod == SecurityStorageElement.MethodOption.Database)
                 {
                     switch (SystemDatabaseStatus)
                     {

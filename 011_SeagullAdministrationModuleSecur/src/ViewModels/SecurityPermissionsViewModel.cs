@@ -541,7 +541,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
                         break;
                 }
             }
-            else if (_securityModel.StorageMethod == SecurityStorageElement.MethodOption.Sql)
+            else if (_securityModel.StorageMethod == SecurityStorageElement.MethodOption.Database)
             {
                 switch (SystemDatabaseStatus)
                 {

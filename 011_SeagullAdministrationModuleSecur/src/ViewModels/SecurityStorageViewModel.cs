@@ -458,7 +458,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             get
             {
-                return (StorageMethod == SecurityStorageElement.MethodOption.SharedFile ||
+                return (StorageMethod == SecurityStorageElement.MethodOption.File ||
                     StorageMethod == SecurityStorageElement.MethodOption.Database);
             }
         }
@@ -491,16 +491,16 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             get
             {
-                return StorageMethod == SecurityStorageElement.MethodOption.LocalFile;
+                return StorageMethod == SecurityStorageElement.MethodOption.Local;
             }
             set
             {
                 // Only a true value is acted on; radio buttons unchecking send false, which must
                 // not change the method.
                 if (value &&
-                    StorageMethod != SecurityStorageElement.MethodOption.LocalFile)
+                    StorageMethod != SecurityStorageElement.MethodOption.Local)
                 {
-                    StorageMethod = SecurityStorageElement.MethodOption.LocalFile;
+                    StorageMethod = SecurityStorageElement.MethodOption.Local;
                 }
             }
         }
@@ -509,14 +509,14 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             get
             {
-                return StorageMethod == SecurityStorageElement.MethodOption.SharedFile;
+                return StorageMethod == SecurityStorageElement.MethodOption.File;
             }
             set
             {
                 if (value &&
-                    StorageMethod != SecurityStorageElement.MethodOption.SharedFile)
+                    StorageMethod != SecurityStorageElement.MethodOption.File)
                 {
-                    StorageMethod = SecurityStorageElement.MethodOption.SharedFile;
+                    StorageMethod = SecurityStorageElement.MethodOption.File;
                 }
             }
         }
@@ -562,16 +562,16 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             get
             {
-                return ErrorHandlingMethod == SecurityStorageElement.ErrorHandlingOption.DenyAll;
+                return ErrorHandlingMethod == SecurityStorageElement.ErrorHandlingOption.Deny;
             }
             // A false value is ignored so that an unchecking radio button does not clear the
             // option.
             set
             {
                 if (value &&
-                    ErrorHandlingMethod != SecurityStorageElement.ErrorHandlingOption.DenyAll)
+                    ErrorHandlingMethod != SecurityStorageElement.ErrorHandlingOption.Deny)
                 {
-                    ErrorHandlingMethod = SecurityStorageElement.ErrorHandlingOption.DenyAll;
+                    ErrorHandlingMethod = SecurityStorageElement.ErrorHandlingOption.Deny;
                 }
             }
         }
@@ -580,14 +580,14 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             get
             {
-                return ErrorHandlingMethod == SecurityStorageElement.ErrorHandlingOption.UseCached;
+                return ErrorHandlingMethod == SecurityStorageElement.ErrorHandlingOption.Cache;
             }
             set
             {
                 if (value &&
-                    ErrorHandlingMethod != SecurityStorageElement.ErrorHandlingOption.UseCached)
+                    ErrorHandlingMethod != SecurityStorageElement.ErrorHandlingOption.Cache)
                 {
-                    ErrorHandlingMethod = SecurityStorageElement.ErrorHandlingOption.UseCached;
+                    ErrorHandlingMethod = SecurityStorageElement.ErrorHandlingOption.Cache;
                 }
             }
         }
