@@ -7,10 +7,13 @@ namespace Seagull.Administration.Console
     /// </summary>
     public partial class App : Application
     {
+        // Held here: the event aggregator keeps its subscribers only weakly.
+        private readonly AppBootstrapper _bootstrapper = new AppBootstrapper();
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            new AppBootstrapper().Start(e.Args);
+            _bootstrapper.Start(e.Args);
         }
     }
 }
