@@ -107,7 +107,7 @@ namespace Caliburn.Micro
 
     public static class ViewLocator
     {
-        /// <summary>The view of a model: a type in the model's assembly named by replacing "ViewModel" with "View" (or dropping "Model").</summary>
+        /// <summary>The view of a model: a type in the model's assembly named by replacing "ViewModel" with "View" (or dropping "Model"); else its base class's.</summary>
         public static UIElement LocateForModel(object model, object context)
         {
             var viewAware = model as IViewAware;
@@ -115,15 +115,21 @@ namespace Caliburn.Micro
             if (existing != null && !(existing is Window && ((Window)existing).IsLoaded))
                 return existing;
             var modelType = model.GetType();
-            var name = modelType.FullName;
-            if (modelType.IsGenericType)
-                name = name.Substring(0, name.IndexOf('`'));
-            var candidates = new List<string> { name.Replace("ViewModel", "View") };
-            if (name.EndsWith("Model"))
-                candidates.Add(name.Substring(0, name.Length - "Model".Length));
-            if (context != null)
-                candidates.Insert(0, candidates[0].Substring(0, candidates[0].LastIndexOf('.') + 1) + context);
-            var viewType = candidates.Select(n => modelType.Assembly.GetType(n)).FirstOrDefault(t => t != null && typeof(UIElement).IsAssignableFrom(t));
+            Type viewType = null;
+            // A model without a view of its own shows the view of its nearest base class that has one.
+            for (var type = modelType; type != null && viewType == null; type = type.BaseType)
+            {
+                var name = type.FullName;
+                if (type.IsGenericType)
+                    name = name.Substring(0, name.IndexOf('`'));
+                var candidates = new List<string> { name.Replace("ViewModel", "View") };
+                if (name.EndsWith("Model"))
+                    candidates.Add(name.Substring(0, name.Length - "Model".Length));
+                if (context != null)
+                    candidates.Insert(0, candidates[0].Substring(0, candidates[0].LastIndexOf('.') + 1) + context);
+                var assembly = type.Assembly;
+                viewType = candidates.Select(n => assembly.GetType(n)).FirstOrDefault(t => t != null && typeof(UIElement).IsAssignableFrom(t));
+            }
             if (viewType == null)
                 return new TextBlock { Text = "Cannot find view for " + modelType.FullName + "." };
             return (UIElement)Activator.CreateInstance(viewType);
