@@ -279,6 +279,8 @@ namespace Seagull.BarTender.Print
         public MessageSeverity Severity { get; private set; }
 
         public string Text { get; private set; }
+
+        public MessageSource Source { get; private set; }
     }
 
     public class Messages : IEnumerable<Message>
@@ -286,6 +288,10 @@ namespace Seagull.BarTender.Print
         private readonly List<Message> _items = new List<Message>();
 
         internal void Add(Message message) { lock (_items) _items.Add(message); }
+
+        public int Count { get { lock (_items) return _items.Count; } }
+
+        public Message this[int index] { get { lock (_items) return _items[index]; } }
 
         public IEnumerator<Message> GetEnumerator() { lock (_items) return _items.ToList().GetEnumerator(); }
 

@@ -84,6 +84,9 @@ namespace Seagull.BarTender.PrintServer
             TaskEngines.Clear();
         }
 
+        /// <summary>Raised when an engine fails outside a task.</summary>
+        public event EventHandler<EngineErrorEventArgs> ErrorOccurred;
+
         public void AbortTask(Tasks.Task task)
         {
             task.Abort();
@@ -97,6 +100,10 @@ namespace Seagull.BarTender.PrintServer
         public bool Recoverable { get; set; }
 
         public string RecoverableQueueName { get; set; }
+
+        public bool IsPaused { get; private set; }
+
+        public void Resume() { IsPaused = false; }
 
         public void QueueTask(Tasks.Task task)
         {

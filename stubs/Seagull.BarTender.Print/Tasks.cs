@@ -47,6 +47,9 @@ namespace Seagull.BarTender.PrintServer.Tasks
 
         public string InteractiveUserName { get; set; }
 
+        /// <summary>Raised once the task has run to its result.</summary>
+        public event EventHandler<TaskEventArgs> Completed;
+
         protected abstract void OnRun();
 
         internal void Abort()
@@ -85,6 +88,9 @@ namespace Seagull.BarTender.PrintServer.Tasks
             {
                 Status = _abortRequested ? TaskStatus.Aborted : status;
             }
+            var completed = Completed;
+            if (completed != null)
+                completed(this, new TaskEventArgs(this));
         }
     }
 
@@ -122,6 +128,10 @@ namespace Seagull.BarTender.PrintServer.Tasks
     public class XMLScriptTask : Task
     {
         private readonly string _script;
+
+        public XMLScriptTask(string script, XMLSourceType sourceType, bool createMessages) : this(script, sourceType)
+        {
+        }
 
         public XMLScriptTask(string script, XMLSourceType sourceType)
         {
