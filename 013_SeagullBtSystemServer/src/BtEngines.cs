@@ -246,7 +246,7 @@ namespace Seagull.BtSystem.Server
                 {
                     string message = String.Format(BtStrings.IDS_REQUEST_FAILED,
                         BtStrings.IDS_DATASERVICE_NAME, BtStrings.IDS_BARTENDER) + ": " + DataServiceTrace.ExceptionCompositeMessage(exception);
-                    PmtMessage Error = Support.CreateError(message, MsgNum.BtEngines10131);
+                    PmtMessage Error = Support.Utils.CreateError(message, MsgNum.BtEngines10131);
                     requestResult.Messages = new PmtMessage[1] { Error };
                 }
             }

@@ -6,6 +6,7 @@ using System.Threading;
 
 using Seagull.BtSystem;
 using Seagull.BtSystem.Diagnostics;
+using Seagull.BtSystem.Support;
 namespace Seagull.BtSystem.Server
 {
     /// <summary>

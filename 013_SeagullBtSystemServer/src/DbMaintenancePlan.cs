@@ -51,7 +51,7 @@ namespace Seagull.BtSystem.Server
                         }
                         else
                         {
-                            m_planInfo.ErrorMessage =  dsTask.ErrorMessage;
+                            m_planInfo.ErrorMessage =  (string)dsTask.ErrorMessage;
                         }
                     }
                 }
@@ -259,7 +259,7 @@ namespace Seagull.BtSystem.Server
                 }
                 else
                 {
-                    m_planInfo.ErrorMessage = dsTask.ErrorMessage;
+                    m_planInfo.ErrorMessage = (string)dsTask.ErrorMessage;
                 }
             }
 
@@ -268,7 +268,7 @@ namespace Seagull.BtSystem.Server
             if (dsTask.ErrorMessage != System.DBNull.Value)
             {
                 // Update cached error message also
-                ErrorMessage = dsTask.ErrorMessage;
+                ErrorMessage = (string)dsTask.ErrorMessage;
             }
 
             if (dsPlan == null)

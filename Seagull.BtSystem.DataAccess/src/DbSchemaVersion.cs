@@ -34,16 +34,16 @@ namespace Seagull.BtSystem.DataAccess
         }
 
         /// <summary>Reads the highest version applied; false when the table can't be read.</summary>
-        public static bool GetVersion(DbConnection connection, out int version, out string build)
+        public static bool GetVersion(IDbConnection connection, out int version, out string build)
         {
             version = 0;
             build = string.Empty;
             try
             {
-                using (DbCommand command = connection.CreateCommand())
+                using (IDbCommand command = connection.CreateCommand())
                 {
                     command.CommandText = EntityFactory.UpdateScripts.UpdateTableReadScript;
-                    using (DbDataReader reader = command.ExecuteReader())
+                    using (IDataReader reader = command.ExecuteReader())
                     {
                         if (!reader.Read() || reader.IsDBNull(0))
                             return false;

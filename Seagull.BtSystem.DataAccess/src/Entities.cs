@@ -93,7 +93,7 @@ namespace Seagull.BtSystem.DataAccess
         public DsMaintenancePlansEntity() : base("DsMaintenancePlans", "PlanID") { }
 
         public int PlanID { get { return ID; } set { ID = value; } }
-        public int Categories { get { return Get<int>("Categories", default(int)); } set { Set("Categories", value); } }
+        public string Categories { get { return Get<string>("Categories", default(string)); } set { Set("Categories", value); } }
         public string DeviceName { get { return Get<string>("DeviceName", default(string)); } set { Set("DeviceName", value); } }
         public bool DoBackup { get { return Get<bool>("DoBackup", default(bool)); } set { Set("DoBackup", value); } }
         public bool DoPurge { get { return Get<bool>("DoPurge", default(bool)); } set { Set("DoPurge", value); } }

@@ -69,6 +69,12 @@ namespace Seagull.Librarian
             return local;
         }
 
+        /// <summary>Whether the file exists: a local path on disk, else in its repository.</summary>
+        public bool Exists(string path)
+        {
+            return GetPathType(path) == PathType.Local ? File.Exists(path) : RepositoryFile.FromPath(path, null).Exists();
+        }
+
         /// <summary>Writes the working file back to the repository; isLatestVersion tells whether that worked.</summary>
         public void Submit(string path, string fileSystemPath, IntPtr owner, SubmitType submitType, ref bool isLatestVersion)
         {

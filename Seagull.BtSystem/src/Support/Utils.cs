@@ -19,13 +19,15 @@ namespace Seagull.BtSystem.Support
             get { return Environment.MachineName; }
         }
 
-        /// <summary>The host name without its domain.</summary>
-        public static string SimpleHostName(string host)
+        /// <summary>This host's name without its domain.</summary>
+        public static string SimpleHostName
         {
-            if (string.IsNullOrEmpty(host))
-                return host;
-            int dot = host.IndexOf('.');
-            return dot > 0 && !char.IsDigit(host[0]) ? host.Substring(0, dot) : host;
+            get
+            {
+                string host = System.Net.Dns.GetHostName();
+                int dot = host.IndexOf('.');
+                return dot > 0 ? host.Substring(0, dot) : host;
+            }
         }
 
         /// <summary>IDs below 1 (int.MinValue marks none) are not rows.</summary>
