@@ -9,6 +9,8 @@ using System.Runtime.Remoting.Lifetime;
 using Seagull.BtSystem.Diagnostics;
 using Seagull.BtSystem.Support;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BtSystem.Tests")]
+
 namespace Seagull.BtSystem.Server
 {
     /// <summary>

@@ -41,9 +41,13 @@ namespace Seagull.BtSystem.Support
             return GetServicePath(null, out path);
         }
 
+        /// <summary>The cache folder, ending in a separator: the job threads add their file names to it.</summary>
         public static bool GetCachePath(out string path)
         {
-            return GetServicePath("Cache", out path);
+            bool found = GetServicePath("Cache", out path);
+            if (found)
+                path += Path.DirectorySeparatorChar;
+            return found;
         }
 
         public static bool GetTempPath(out string path)

@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Seagull.BtSystem;
+using Seagull.BtSystem.Client;
+using Seagull.BtSystem.Network;
+using Seagull.BtSystem.Server;
+using Seagull.BtSystem.Support;
+using Seagull.Framework.IPC.NamedPipes;
+using Xunit;
+
+namespace BtSystem.Tests
+{
+    [Collection("Service")]
+    public class ServiceTests
+    {
+        private readonly ServiceFixture _service;
+
+        public ServiceTests(ServiceFixture service)
+        {
+            _service = service;
+        }
+
+        [Fact]
+        public void ServicePropertiesAreSavedWithTheConnectionStringEncryptedAndLoadedBack()
+        {
+            ServiceProperties properties = ServiceProperties.Instance;
+            properties.Save();
+            string saved = File.ReadAllText(_service.ConfigFile);
+            Assert.DoesNotContain("secret", saved);
+            Assert.Contains("CipherValue", saved);
+
+            properties.DataServiceOptions.Database.ConnectionString.Value = "changed";
+            properties.Load();
+
+            Assert.Equal(ServiceFixture.DownConnectionString, properties.DataServiceOptions.Database.ConnectionString.Value);
+        }
+
+        [Fact]
+        public void ClientReachesTheRemotingObjectsWhichRunUpToTheDatabaseConnection()
+        {
+            var connection = new ServerStatelessConnection(new Peer("localhost"));
+            connection.Connect();
+
+            string error = null;
+            Assert.False(connection.GetDataService<ISystemData>().CanConnect(ref error));
+            Assert.False(string.IsNullOrEmpty(error));
+            Assert.ThrowsAny<Exception>(() => connection.GetDataService<ISystemData>().GetData("settings"));
+
+            string properties = connection.GetDataService<IServerProperties>().GetServiceProperties(false, 1, null);
+            Assert.Equal(ServiceFixture.DownConnectionString, XmlDataService.Deserialize(properties).Database.ConnectionString.Value);
+
+            connection.GetDataService<IMessageLog>().LogTraceMessage(Guid.NewGuid(), "text", MsgNum.ID_REMOTE_WRITE, "Error", "Test",
+                "Ignore", "Tests", "1.0", 1, 1, 0, 0, 1, Guid.NewGuid());
+        }
+
+        [Fact]
+        public void JobQueueSpillsToItsDiskCacheWhileTheDatabaseIsDownAndKeepsTheEntry()
+        {
+            string cache;
+            Utils.GetCachePath(out cache);
+            foreach (string file in Directory.GetFiles(cache, "SpillTest0.*.eds"))
+                File.Delete(file);
+            ServiceProperties.Instance.DataServiceSettings.ThreadQueueSizeInRam = 1;
+            var jobs = new JobThreadManager("SpillTest", 1);
+            jobs.StartAll();
+            try
+            {
+                var log = new MessageLog(jobs);
+                for (int i = 0; i < 2; i++)
+                    log.LogTraceMessage(Guid.NewGuid(), "text " + i, MsgNum.ID_REMOTE_WRITE, "Error", "Test", "Ignore", "Tests", "1.0", 1, 1, 0, 0, 1, Guid.NewGuid());
+                Thread.Sleep(2000);
+
+                string[] files = Directory.GetFiles(cache, "SpillTest0.*.eds");
+                Assert.Single(files);
+                Assert.True(new FileInfo(files[0]).Length > 0);
+                Assert.False(jobs.IsJobQueueEmpty());
+            }
+            finally
+            {
+                jobs.StopAll();
+                ServiceProperties.Instance.DataServiceSettings.ThreadQueueSizeInRam = new Settings().ThreadQueueSizeInRam;
+                foreach (string file in Directory.GetFiles(cache, "SpillTest0.*.eds"))
+                    File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void PrintRequestIsRefusedByTheEnginesLicenceCheck()
+        {
+            const string script = "<XMLScript Version=\"2.0\"><Command><Print><Format>label.btw</Format></Print></Command></XMLScript>";
+
+            BtRequestResult result = BtRequestManager.Instance.Execute(script);
+
+            PmtMessage message = Assert.Single(result.Messages);
+            Assert.Equal((int)MsgNum.SDKEnginesStart10107, message.Id);
+            Assert.Contains(Seagull.BtSystem.BtStringResources.BtStrings.IDS_BARTENDER, message.Text);
+        }
+
+        [Fact]
+        public void PurgeNotifierSendsItsCodeToAPipeClient()
+        {
+            using (var client = new ClientPipeConnection(SDSNotifier.PortName))
+            {
+                client.Connect();
+                byte[] received = null;
+                for (int i = 0; i < 50 && received == null; i++)
+                {
+                    Thread.Sleep(100);
+                    SDSNotifier.Instance.NotifyClients(SDSClientNotifyTask.ShutDown);
+                    received = client.ReadBytes();
+                }
+                Assert.Equal(SDSClientNotifyTask.ShutDown, BitConverter.ToInt32(received, 0));
+            }
+        }
+    }
+
+    public class MaintenanceScheduleTests
+    {
+        [Fact]
+        public void WeeklyPlanRunsNextOnItsWeekdayAtItsTime()
+        {
+            var plan = new DbMaintenancePlan();
+            plan.Recurrence = EMaintenancePeriods.EMaintenancePeriodWeeks;
+            plan.WeekDay = DayOfWeek.Wednesday;
+            plan.ScheduledTime = new DateTime(2000, 1, 1, 2, 30, 0);
+
+            plan.CalculateNextRunTime();
+
+            DateTime next = plan.NextRunTime.ToLocalTime();
+            Assert.Equal(DayOfWeek.Wednesday, next.DayOfWeek);
+            Assert.Equal(new TimeSpan(2, 30, 0), next.TimeOfDay);
+            Assert.InRange(next - DateTime.Now, TimeSpan.Zero, TimeSpan.FromDays(7));
+        }
+
+        [Fact]
+        public void DailyPlanWhoseTimeHasPassedRunsTomorrow()
+        {
+            var plan = new DbMaintenancePlan();
+            plan.Recurrence = EMaintenancePeriods.EMaintenancePeriodDays;
+            plan.ScheduledTime = DateTime.Now.AddMinutes(-1);
+
+            plan.CalculateNextRunTime();
+
+            Assert.Equal(DateTime.Today.AddDays(1), plan.NextRunTime.ToLocalTime().Date);
+        }
+    }
+}
