@@ -24,6 +24,8 @@ namespace BtSystem.Tests
             Utils.GetConfigPath(out dir);
             _configFile = Path.Combine(dir, "Config.xml");
             _savedConfig = File.Exists(_configFile) ? File.ReadAllBytes(_configFile) : null;
+            // A job retrying against the down database holds its thread: stopping waits this long.
+            ServiceProperties.Instance.DataServiceSettings.ThreadShutDownTimeout = 2;
             DataServiceSingleton.Start();
             ServiceProperties.Instance.DataServiceOptions.Database.ConnectionString.Value = DownConnectionString;
             ServiceProperties.Instance.Apply(false);
