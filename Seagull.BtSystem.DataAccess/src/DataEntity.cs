@@ -102,7 +102,7 @@ namespace Seagull.BtSystem.DataAccess
         {
             if (m_bySubKey && m_values.ContainsKey("SecondaryKey"))
                 return new List<string> { "SecondaryKey" };
-            if (!bySelected || Utils.IsValidId(ID))
+            if (!bySelected || Support.Utils.IsValidID(ID))
                 return m_values.ContainsKey(m_idColumn) ? new List<string> { m_idColumn } : new List<string>();
             return m_selected.Where(c => c != m_idColumn).ToList();
         }
@@ -185,7 +185,7 @@ namespace Seagull.BtSystem.DataAccess
         /// <summary>Saves the row unless one with the same selected columns exists; either way ID is the row's.</summary>
         public int SaveUnique(out bool bUnique)
         {
-            bUnique = !Utils.IsValidId(LookupKey(false, true));
+            bUnique = !Support.Utils.IsValidID(LookupKey(false, true));
             return bUnique ? Save() : ID;
         }
 
@@ -223,14 +223,6 @@ namespace Seagull.BtSystem.DataAccess
             Connection.Open();
             using (DbCommand command = NewCommand(string.Format("DELETE FROM [{0}] WHERE [{1}] = @{1}", m_table, m_idColumn), new[] { m_idColumn }))
                 return command.ExecuteNonQuery();
-        }
-    }
-
-    internal static class Utils
-    {
-        public static bool IsValidId(int id)
-        {
-            return id > 0;
         }
     }
 }
