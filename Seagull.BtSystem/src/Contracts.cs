@@ -101,8 +101,9 @@ namespace Seagull.BtSystem
         public int Id { get; set; }
         public string Text { get; set; }
         public string Severity { get; set; }
-        public string Category { get; set; }
+        public string Type { get; set; }
         public string Response { get; set; }
+        public float Version { get; set; }
         public string AppName { get; set; }
         public string AppVersion { get; set; }
         public int AppVersionId { get; set; }
@@ -112,14 +113,22 @@ namespace Seagull.BtSystem
         public int AppInstancePid { get; set; }
         public Guid AppInstanceGuid { get; set; }
 
+        /// <summary>The message's category: its Type.</summary>
+        [XmlIgnore]
+        public string Category
+        {
+            get { return Type; }
+            set { Type = value; }
+        }
+
         public static XmlMessage Deserialize(string xml)
         {
             return XmlHelper.Deserialize<XmlMessage>(xml);
         }
 
-        public string Serialize()
+        public static string Serialize(XmlMessage message)
         {
-            return XmlHelper.Serialize(this);
+            return XmlHelper.Serialize(message);
         }
     }
 
