@@ -93,6 +93,21 @@ namespace Seagull.BtSystem.DataAccess.SqlClient
 
         public string InstanceName { get; set; }
 
+        /// <summary>The full name with this machine's name given as "(local)", the same on every machine.</summary>
+        public string FullGenericLocalName
+        {
+            get
+            {
+                string server = IsLocalSQLServer(ServerName) ? "(local)" : ServerName;
+                return string.IsNullOrEmpty(InstanceName) ? server : server + "\\" + InstanceName;
+            }
+        }
+
+        public static bool IsLocalSQLServer(string serverName)
+        {
+            return !string.IsNullOrEmpty(serverName) && MsSqlSearcher.IsLocalServer(serverName);
+        }
+
         public string FullName
         {
             get { return string.IsNullOrEmpty(InstanceName) ? ServerName : ServerName + "\\" + InstanceName; }

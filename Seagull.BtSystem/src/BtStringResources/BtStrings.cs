@@ -59,5 +59,6 @@ namespace Seagull.BtSystem.BtStringResources
         public static string IDS_STOP_ENGINES_ERROR { get { return _resources.GetString("IDS_STOP_ENGINES_ERROR"); } }
         public static string IDS_UNKNOWN { get { return _resources.GetString("IDS_UNKNOWN"); } }
         public static string IDS_WEEKS { get { return _resources.GetString("IDS_WEEKS"); } }
+        public static string IDS_SYSTEM_DATABASE_DB_NAME { get { return _resources.GetString("IDS_SYSTEM_DATABASE_DB_NAME"); } }
     }
 }
