@@ -56,6 +56,17 @@ namespace BtSystem.Tests
         }
 
         [Fact]
+        public void LocalClientReachesTheServiceOverTheLocalChannel()
+        {
+            var helper = new ServiceClientHelper();
+            helper.DataServiceConnection.ConnectLocal();
+
+            string error = null;
+            Assert.False(helper.DataServiceConnection.GetDataService<ISystemData>().CanConnect(ref error));
+            Assert.False(string.IsNullOrEmpty(error));
+        }
+
+        [Fact]
         public void JobQueueSpillsToItsDiskCacheWhileTheDatabaseIsDownAndKeepsTheEntry()
         {
             string cache;
