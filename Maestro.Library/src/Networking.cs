@@ -95,6 +95,7 @@ namespace Maestro.Library.Networking
         void ForgetPeers(StringCollection computerGuids);
         void AddPeers(StringCollection computerNames);
         void UpdateNetworkDataSet(DataSet updates, NetworkDataType dataType, Hashtable properties);
+        void RouteEvent(int messageID, string contextXml);
     }
 
     /// <summary>
@@ -170,6 +171,14 @@ namespace Maestro.Library.Networking
         public void UpdateNetworkDataSet(DataSet updates, NetworkDataType dataType, Hashtable properties)
         {
             Call(() => { _printManager.UpdateNetworkDataSet(updates, dataType, properties); return true; });
+        }
+
+        /// <summary>
+        /// Hands an event to the service's event router.
+        /// </summary>
+        public void RouteEvent(int messageID, string contextXml)
+        {
+            Call(() => { _printManager.RouteEvent(messageID, contextXml); return true; });
         }
 
         private T Call<T>(Func<T> call)
