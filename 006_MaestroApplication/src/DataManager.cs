@@ -14,6 +14,8 @@ using Seagull.Framework.IO;
 using Seagull.Framework.XML;
 using Maestro.Shared;
 using BusinessLogic.Shared;
+using Maestro.Library;
+using EventSystem.Configuration;
 
 namespace Maestro.Application
 {
@@ -733,7 +735,7 @@ namespace Maestro.Application
             {
                 foreach (NetworkDataSet.JobStatusRow jobStatusRow in jobStatusRows)
                 {
-                    string newStatus = Formatting.GetJobStatusText(jobStatusRow.StatusFlags);
+                    string newStatus = Maestro.Shared.Formatting.GetJobStatusText(jobStatusRow.StatusFlags);
                     // The status text is derived from StatusFlags rather than trusted from the
                     // sender; a change also marks JobStatus for AcceptChanges.
                     if (newStatus != jobStatusRow.Status)

@@ -7,7 +7,7 @@ namespace Maestro.Application
         public static void ShowTopic(string url)
         {
             // Opens the given topic in the help file at HelpPath, owned by the main form.
-            Help.ShowHelp(MainForm.Instance, Maestro.Application.Identity.Component.HelpPath, url);
+            Help.ShowHelp(MainForm.Instance, Maestro.Identity.Component.HelpPath, url);
         }
     }
 }

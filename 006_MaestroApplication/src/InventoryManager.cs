@@ -11,6 +11,7 @@ using BTS.Client;
 using Maestro.Library;
 using Maestro.Library.Networking;
 using Maestro.Library.Configuration;
+using Maestro.Application.Settings;
 using Maestro.Application.Controls;
 
 namespace Maestro.Application

@@ -72,7 +72,7 @@ namespace Maestro.Application
 		{
 			CultureSupport.UpdateCurrentUICulture();
 
-			Licensing.RegisterCodejock();
+			Controls.Licensing.RegisterCodejock();
 			TraceControl.InitializeTraceControl();
 
 			bool startApplication = true;

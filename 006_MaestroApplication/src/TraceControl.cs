@@ -5,6 +5,7 @@ using System.IO;
 using Microsoft.Win32;
 
 using BtSystem.Configuration;
+using EventSystem.Configuration;
 
 /// <summary>
 /// Namespace for maestro application code

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Drawing.Printing;
 using Seagull.Framework.Utility;
 using Microsoft.Win32;
+using EventSystem.Configuration;
+using Maestro.Library;
 
 namespace Maestro.Application
 {
@@ -124,7 +126,7 @@ namespace Maestro.Application
 							filterState = FilterState.Blocked;
 							foreach (string installedInstance in installedInstanceNames)
 							{
-								if (Utility.EqualInvariantCultureIgnoreCase(instanceName, installedInstance))
+								if (StringUtility.EqualInvariantCultureIgnoreCase(instanceName, installedInstance))
 								{
 									filterState = FilterState.Normal;
 									break;

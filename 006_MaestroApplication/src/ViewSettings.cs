@@ -2,6 +2,7 @@ using Seagull.Framework.Utility;
 using Microsoft.Win32;
 using XtremeReportControl;
 using XtremeDockingPane;
+using EventSystem.Configuration;
 
 namespace Maestro.Application
 {

@@ -1,4 +1,21 @@
-// Namespaces the program's files name in using lines; their types live elsewhere or are not needed.
-namespace Maestro.Library.Configuration { }
-namespace Maestro.Library.UserPreferences { }
-namespace Maestro.Library.DataServices { }
+// Namespaces of this library that the program imports without using a type from them.
+namespace Maestro.Library.Configuration
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maestro.Library.UserPreferences
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Maestro.Library.DataServices
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -5836,6 +5836,10 @@ namespace Maestro.Library {
             
             private System.Data.DataColumn columnUsageLevelRed;
             
+            private System.Data.DataColumn columnUsed;
+            
+            private System.Data.DataColumn columnInstalledUTC;
+            
             private System.Data.DataColumn columnDeleted;
             
             private System.Data.DataColumn columnLastUpdatedTicks;
@@ -5921,6 +5925,18 @@ namespace Maestro.Library {
                 }
             }
             
+            internal System.Data.DataColumn UsedColumn {
+                get {
+                    return this.columnUsed;
+                }
+            }
+            
+            internal System.Data.DataColumn InstalledUTCColumn {
+                get {
+                    return this.columnInstalledUTC;
+                }
+            }
+            
             internal System.Data.DataColumn DeletedColumn {
                 get {
                     return this.columnDeleted;
@@ -5951,7 +5967,7 @@ namespace Maestro.Library {
                 this.Rows.Add(row);
             }
             
-            public ItemAssociationRow AddItemAssociationRow(string AssociationGuid, string OwnerGuid, string ItemGuid, string Tracking, bool TrackingEnabled, double UsageLevelMaximum, double UsageLevelYellow, double UsageLevelRed, bool Deleted, long LastUpdatedTicks) {
+            public ItemAssociationRow AddItemAssociationRow(string AssociationGuid, string OwnerGuid, string ItemGuid, string Tracking, bool TrackingEnabled, double UsageLevelMaximum, double UsageLevelYellow, double UsageLevelRed, double Used, System.DateTime InstalledUTC, bool Deleted, long LastUpdatedTicks) {
                 ItemAssociationRow rowItemAssociationRow = ((ItemAssociationRow)(this.NewRow()));
                 rowItemAssociationRow.ItemArray = new object[] {
                         AssociationGuid,
@@ -5962,6 +5978,8 @@ namespace Maestro.Library {
                         UsageLevelMaximum,
                         UsageLevelYellow,
                         UsageLevelRed,
+                        Used,
+                        InstalledUTC,
                         Deleted,
                         LastUpdatedTicks};
                 this.Rows.Add(rowItemAssociationRow);
@@ -5996,6 +6014,8 @@ namespace Maestro.Library {
                 this.columnUsageLevelMaximum = this.Columns["UsageLevelMaximum"];
                 this.columnUsageLevelYellow = this.Columns["UsageLevelYellow"];
                 this.columnUsageLevelRed = this.Columns["UsageLevelRed"];
+                this.columnUsed = this.Columns["Used"];
+                this.columnInstalledUTC = this.Columns["InstalledUTC"];
                 this.columnDeleted = this.Columns["Deleted"];
                 this.columnLastUpdatedTicks = this.Columns["LastUpdatedTicks"];
             }
@@ -6017,6 +6037,10 @@ namespace Maestro.Library {
                 this.Columns.Add(this.columnUsageLevelYellow);
                 this.columnUsageLevelRed = new System.Data.DataColumn("UsageLevelRed", typeof(double), null, System.Data.MappingType.Element);
                 this.Columns.Add(this.columnUsageLevelRed);
+                this.columnUsed = new System.Data.DataColumn("Used", typeof(double), null, System.Data.MappingType.Element);
+                this.Columns.Add(this.columnUsed);
+                this.columnInstalledUTC = new System.Data.DataColumn("InstalledUTC", typeof(System.DateTime), null, System.Data.MappingType.Element);
+                this.Columns.Add(this.columnInstalledUTC);
                 this.columnDeleted = new System.Data.DataColumn("Deleted", typeof(bool), null, System.Data.MappingType.Element);
                 this.Columns.Add(this.columnDeleted);
                 this.columnLastUpdatedTicks = new System.Data.DataColumn("LastUpdatedTicks", typeof(long), null, System.Data.MappingType.Element);
@@ -6190,6 +6214,34 @@ namespace Maestro.Library {
                 }
             }
             
+            public double Used {
+                get {
+                    try {
+                        return ((double)(this[this.tableItemAssociation.UsedColumn]));
+                    }
+                    catch (System.InvalidCastException e) {
+                        throw new System.Data.StrongTypingException("StrongTyping_CananotAccessDBNull", e);
+                    }
+                }
+                set {
+                    this[this.tableItemAssociation.UsedColumn] = value;
+                }
+            }
+            
+            public System.DateTime InstalledUTC {
+                get {
+                    try {
+                        return ((System.DateTime)(this[this.tableItemAssociation.InstalledUTCColumn]));
+                    }
+                    catch (System.InvalidCastException e) {
+                        throw new System.Data.StrongTypingException("StrongTyping_CananotAccessDBNull", e);
+                    }
+                }
+                set {
+                    this[this.tableItemAssociation.InstalledUTCColumn] = value;
+                }
+            }
+            
             public bool Deleted {
                 get {
                     try {
@@ -6272,6 +6324,22 @@ namespace Maestro.Library {
             
             public void SetUsageLevelRedNull() {
                 this[this.tableItemAssociation.UsageLevelRedColumn] = System.Convert.DBNull;
+            }
+            
+            public bool IsUsedNull() {
+                return this.IsNull(this.tableItemAssociation.UsedColumn);
+            }
+            
+            public void SetUsedNull() {
+                this[this.tableItemAssociation.UsedColumn] = System.Convert.DBNull;
+            }
+            
+            public bool IsInstalledUTCNull() {
+                return this.IsNull(this.tableItemAssociation.InstalledUTCColumn);
+            }
+            
+            public void SetInstalledUTCNull() {
+                this[this.tableItemAssociation.InstalledUTCColumn] = System.Convert.DBNull;
             }
             
             public bool IsDeletedNull() {

@@ -394,6 +394,15 @@ namespace AxXtremeReportControl
             }
         }
 
+        /// <summary>
+        /// The row at a point of the control, or null over its empty area.
+        /// </summary>
+        public ReportRow HitTest(System.Drawing.Point point)
+        {
+            ListViewItem item = _list.GetItemAt(point.X, point.Y);
+            return item == null ? null : _rows.List.Find(r => r.ListItem == item);
+        }
+
         public void BeginInit() { }
         public void EndInit() { }
     }

@@ -9,6 +9,8 @@ using System.Diagnostics;
 using System.Collections.Specialized;
 
 using Maestro.Library.Networking;
+using Maestro.Library;
+using Seagull.Framework.Utility;
 
 namespace Maestro.Application.Computers;
 

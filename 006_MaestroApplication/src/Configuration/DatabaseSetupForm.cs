@@ -142,7 +142,7 @@ namespace Maestro.Application.Configuration
 
             string version;
             // The version string is read only in the schema mismatch case.
-            SqlDatabaseSetupStatus status = setup.TestDatabaseConnection( out version );
+            SqlDatabaseSetupStatus status = (SqlDatabaseSetupStatus)setup.TestDatabaseConnection( out version );
             switch ( status )
             {
                 case SqlDatabaseSetupStatus.NoError:

@@ -25,6 +25,7 @@ using Maestro.Application.Properties;
 
 
 using EventSystem.Configuration;
+using Maestro.Library;
 
 
 namespace Maestro.Application.Events
@@ -349,7 +350,7 @@ namespace Maestro.Application.Events
 				// Updated on every insert, so after a batch this refers to the last event
 				// inserted.
 				lastMessage = String.Format(Resources.statusMessageFormat, category,
-					Formatting.Severity(evt.Severity), evt.Message);
+					Maestro.Shared.Formatting.Severity(evt.Severity), evt.Message);
 				lastMessageRecord = record;
 
 				// Trimming after each insert bounds the report and the counters even inside a long

@@ -9,6 +9,7 @@ using Maestro.Application.Properties;
 
 using Seagull.Framework.Controls;
 using Seagull.Framework.Utility;
+using Maestro.Library;
 
 namespace Maestro.Application.Inventory
 {

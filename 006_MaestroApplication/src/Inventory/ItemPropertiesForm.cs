@@ -15,6 +15,8 @@ namespace Maestro.Application.Inventory
     using Seagull.Framework.Filters;
     using Maestro.Library.Networking;
     using System.Drawing.Drawing2D;
+    using Maestro.Library;
+    using EventSystem.Utility;
 
     /// <summary>
     /// Properties form for item definition.
@@ -870,7 +872,7 @@ namespace Maestro.Application.Inventory
         /// </summary>
         private void ItemPropertiesForm_HelpRequested(object sender, HelpEventArgs hlpevent)
         {
-            HelpUtility.ShowTopic("ItemPropertiesForm.html");
+            Maestro.Application.HelpUtility.ShowTopic("ItemPropertiesForm.html");
             hlpevent.Handled = true;
         }
 

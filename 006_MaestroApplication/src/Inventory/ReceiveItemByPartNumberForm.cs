@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using System.Data;
 using EventSystem;
 using EventSystem.Utility;
+using Maestro.Library;
+using EventSystem.Configuration;
 
 namespace Maestro.Application.Inventory {
     /// <summary>

@@ -3,6 +3,8 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Diagnostics;
 using Seagull.Framework;
+using Maestro.Library;
+using EventSystem.Configuration;
 
 namespace Maestro.Application.Inventory
 {

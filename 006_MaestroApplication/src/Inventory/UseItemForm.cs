@@ -7,6 +7,8 @@ using Seagull.Framework.Controls;
 using Seagull.Framework.Interop;
 using Seagull.Framework.Utility;
 using Seagull.Framework;
+using Maestro.Library;
+using EventSystem.Configuration;
 
 namespace Maestro.Application.Inventory
     {
