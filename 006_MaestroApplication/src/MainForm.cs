@@ -145,7 +145,8 @@ namespace Maestro.Application
             inventoryList.DoubleClick += (s, e) => EditItem(SelectedItemGuid);
             inventoryMenu.Enabled = Licensing.IsFeatureLicensed(Licensing.MaestroFeature.Inventory);
 
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
+            Load += (s, e) => split.SplitterDistance = 260;
             split.Panel1.Controls.Add(computersTree);
             split.Panel2.Controls.Add(panes);
 

@@ -86,15 +86,16 @@ namespace Maestro.Library.Networking
     }
 
     /// <summary>
-    /// What each computer's service offers to the program over the network.
+    /// What each computer's service offers to the program over the network. Data sets travel as their
+    /// XML (schema included).
     /// </summary>
     public interface IPrintManager
     {
-        DataSet GetNetworkDataSet();
+        string GetNetworkDataSet();
         StringDictionary ExecutePrintScript(string script, bool returnOutput);
         void ForgetPeers(StringCollection computerGuids);
         void AddPeers(StringCollection computerNames);
-        void UpdateNetworkDataSet(DataSet updates, NetworkDataType dataType, Hashtable properties);
+        void UpdateNetworkDataSet(string updates, NetworkDataType dataType, Hashtable properties);
         void RouteEvent(int messageID, string contextXml);
     }
 
@@ -105,7 +106,6 @@ namespace Maestro.Library.Networking
     {
         public const string ObjectUri = "PrintManager";
         private static readonly Dictionary<string, string> _ipAddresses = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private static bool _channelRegistered;
         private readonly IPrintManager _printManager;
         private readonly string _host;
 
@@ -113,11 +113,9 @@ namespace Maestro.Library.Networking
         {
             lock (_ipAddresses)
             {
-                if (!_channelRegistered)
-                {
+                // Another library of the program may have registered the TCP channel already.
+                if (ChannelServices.GetChannel("tcp") == null)
                     ChannelServices.RegisterChannel(new TcpClientChannel(), false);
-                    _channelRegistered = true;
-                }
                 string ip;
                 _host = _ipAddresses.TryGetValue(host, out ip) ? ip : host;
             }
@@ -143,7 +141,24 @@ namespace Maestro.Library.Networking
 
         public DataSet GetNetworkDataSet()
         {
-            return Call(() => _printManager.GetNetworkDataSet());
+            return FromXml(Call(() => _printManager.GetNetworkDataSet()));
+        }
+
+        public static string ToXml(DataSet dataSet)
+        {
+            using (System.IO.StringWriter writer = new System.IO.StringWriter())
+            {
+                dataSet.WriteXml(writer, XmlWriteMode.WriteSchema);
+                return writer.ToString();
+            }
+        }
+
+        public static NetworkDataSet FromXml(string xml)
+        {
+            NetworkDataSet dataSet = new NetworkDataSet();
+            using (System.IO.StringReader reader = new System.IO.StringReader(xml))
+                dataSet.ReadXml(reader, XmlReadMode.IgnoreSchema);
+            return dataSet;
         }
 
         public void ExecutePrintScript(string script)
@@ -170,7 +185,8 @@ namespace Maestro.Library.Networking
 
         public void UpdateNetworkDataSet(DataSet updates, NetworkDataType dataType, Hashtable properties)
         {
-            Call(() => { _printManager.UpdateNetworkDataSet(updates, dataType, properties); return true; });
+            string xml = ToXml(updates);
+            Call(() => { _printManager.UpdateNetworkDataSet(xml, dataType, properties); return true; });
         }
 
         /// <summary>

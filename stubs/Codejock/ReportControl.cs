@@ -253,6 +253,12 @@ namespace AxXtremeReportControl
 
         public event EventHandler SelectionChanged;
 
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            Populate();
+        }
+
         public ReportColumns Columns { get; private set; }
         public ReportRecords Records { get; private set; }
         public ReportRows Rows { get { return _rows; } }
