@@ -72,7 +72,7 @@ namespace MaestroService
                 NetworkDataSet answer = (NetworkDataSet)_data.Copy();
                 answer.Events.Clear();
                 foreach (NetworkDataSet.EventsRow row in _newEvents)
-                    answer.Events.ImportRow(row);
+                    answer.Events.LoadDataRow(row.ItemArray, true);
                 _newEvents.Clear();
                 return PrintManagerProxy.ToXml(answer);
             }

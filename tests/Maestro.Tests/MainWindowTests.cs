@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Maestro.Application;
+using Maestro.Application.Computers;
+using Maestro.Application.Events;
+using Maestro.Library.Networking;
+using Maestro.Library.Scripting;
+using Seagull.Security;
+using EventSystem.Utility;
+using AxXtremeReportControl;
+using Xunit;
+
+namespace Maestro.Tests
+{
+    [Collection("Maestro")]
+    public class MainWindowTests
+    {
+        private readonly MaestroFixture _fixture;
+
+        public MainWindowTests(MaestroFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void StartPermissionPassesWithoutSecuritySettings()
+        {
+            SecurityManager.Instance.ConnectTcp();
+            Assert.True(SecurityManager.Instance.HasPermission(SecurityPermission.ApplicationStart));
+        }
+
+        [Fact]
+        public void MainWindowShowsTheLocalComputerOfTheService()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            Assert.Contains("(ServiceRunning)", _fixture.ComputerNode(ComputerUtility.NodeComputerName).Text);
+        }
+
+        [Fact]
+        public void AddedComputerShowsAndRemovedComputerLeaves()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            using (AddComputersForm form = new AddComputersForm())
+            {
+                form.Show();
+                MaestroFixture.Find<TextBox>(form).Single(t => t.Multiline).Text = "localhost";
+                ((Button)form.AcceptButton).PerformClick();
+            }
+            Assert.True(MaestroFixture.Pump(() => _fixture.ComputerNode("LOCALHOST") != null, 20));
+
+            List<string> guids = new List<string> { (string)_fixture.ComputerNode("LOCALHOST").Tag };
+            Assert.True(Actions.RemoveComputerAllowed(guids));
+            new PrintManagerProxy("localhost").ForgetPeers(new StringCollection { guids[0] });
+            Assert.True(MaestroFixture.Pump(() => _fixture.ComputerNode("LOCALHOST") == null, 20));
+        }
+
+        [Fact]
+        public void LocalComputerCannotBeRemoved()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            Assert.False(Actions.RemoveComputerAllowed(new List<string> { (string)_fixture.ComputerNode(ComputerUtility.NodeComputerName).Tag }));
+        }
+
+        [Fact]
+        public void EventsPaneListsFiltersAndClearsEvents()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            AxReportControl report = MaestroFixture.Find<AxReportControl>(mainForm.EventsPane).Single();
+            int before = report.Records.Count;
+            EventUtility.RouteEvent(201, "<Event><Computer Name=\"PC1\"/></Event>");
+            EventUtility.RouteEvent(202, "<Event><Computer Name=\"PC2\"/></Event>");
+            Assert.True(MaestroFixture.Pump(() => report.Records.Count >= before + 2, 20));
+            Assert.Contains(report.Rows.Cast<XtremeReportControl.ReportRow>(), r => (string)r.Record[0].Value == "PC2 is offline.");
+
+            mainForm.EventsPane.ShowEvents(true, false, true, false);
+            Assert.DoesNotContain(report.Rows.Cast<XtremeReportControl.ReportRow>(), r => (string)r.Record[0].Value == "PC2 is offline.");
+            mainForm.EventsPane.ShowEvents(true, true, true, false);
+
+            report.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Name == "eventsMenu_ClearEvents").PerformClick();
+            Assert.Equal(0, report.Rows.Count);
+            Assert.Equal(0, DataManager.Instance.GetEventTableCount());
+        }
+
+        [Fact]
+        public void PrintScriptIsSentToTheComputerWithTheProgressDialog()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            PrintScriptResult[] results = mainForm.SendPrintScript("<XMLScript Version=\"2.0\"><Command/></XMLScript>", new List<string> { ComputerUtility.NodeComputerName });
+
+            Assert.Null(Assert.Single(results).Exception);
+            Assert.Contains(Directory.GetFiles(Path.Combine(_fixture.ServiceDataFolder, "Scripts")),
+                f => File.ReadAllText(f).Contains("<Command/>"));
+        }
+
+        [Fact]
+        public void MalformedPrintScriptComesBackAsItsError()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            PrintScriptResult[] results = mainForm.SendPrintScript("<XMLScript>", new List<string> { ComputerUtility.NodeComputerName });
+            Assert.NotNull(Assert.Single(results).Exception);
+        }
+
+        [Fact]
+        public void PanesGatedByLicenceShowAsUnlicensed()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            TabControl panes = MaestroFixture.Find<TabControl>(mainForm).Single();
+            foreach (string pane in new[] { "Recent Jobs", "Inventory" })
+                Assert.Equal("The " + pane + " pane is not licensed.", panes.TabPages.Cast<TabPage>().Single(p => p.Text == pane).Controls[0].Text);
+            Assert.False(DataManager.Instance.TrackEvent_Inventory());
+            Assert.False(DataManager.Instance.TrackEvent_PrinterOrJob(ComputerUtility.NodeComputerName, "Printer"));
+        }
+    }
+}
