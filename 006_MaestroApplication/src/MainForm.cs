@@ -443,6 +443,11 @@ namespace Maestro.Application
 
         private void NewItem()
         {
+            // An item needs a type: without any, the types are defined first.
+            if (!ItemPropertiesForm.HasItemTypes())
+                ShowDialog(new DefineTypesForm());
+            if (!ItemPropertiesForm.HasItemTypes())
+                return;
             NetworkDataSet.ItemDefinitionRow row = InventoryManager.Instance.NewResourceRow();
             using (ItemPropertiesForm form = new ItemPropertiesForm { Item = row, CanModifyItem = true, CanModifyStoreroomLevels = true })
             {
