@@ -131,6 +131,8 @@ namespace Maestro.Application
         private void InitializeLayout()
         {
             computersTree.Dock = DockStyle.Fill;
+            computersTree.ContextMenuStrip = ComputerMenu();
+            computersTree.NodeMouseClick += (s, e) => computersTree.SelectedNode = e.Node;
             computersTree.ImageList = ImageManager.SmallImageList;
             computersTree.HideSelection = false;
 
@@ -156,6 +158,48 @@ namespace Maestro.Application
             Controls.Add(split);
             Controls.Add(status);
             Controls.Add(menu);
+        }
+
+        /// <summary>
+        /// The computer actions, each offered when its check allows it for the selected computer.
+        /// </summary>
+        private ContextMenuStrip ComputerMenu()
+        {
+            ContextMenuStrip computerMenu = new ContextMenuStrip();
+            Action<string, Func<List<string>, bool>, Action<List<string>>> add = (text, allowed, action) =>
+            {
+                ToolStripItem item = computerMenu.Items.Add(text, null, (s, e) => RunAction(action));
+                item.Tag = allowed;
+            };
+            add("Add Computers...", Actions.AddComputersAllowed, guids => Actions.AddComputers());
+            add("Remove Computer", Actions.RemoveComputerAllowed, guids => RemoveSelectedComputers());
+            add("Server Properties", Actions.ServerPropertiesAllowed, Actions.ServerProperties);
+            add("Printers Folder", Actions.OpenPrintersFolderAllowed, Actions.OpenPrintersFolder);
+            add("Add Printer...", Actions.AddPrinterWizardAllowed, Actions.AddPrinterWizard);
+            add("Add Driver...", Actions.AddDriverWizardAllowed, Actions.AddDriverWizard);
+            add("Manage Computer", Actions.ManageComputerAllowed, Actions.ManageComputer);
+            add("Remote Desktop", Actions.RemoteDesktopAllowed, Actions.RemoteDesktop);
+            computerMenu.Opening += (s, e) =>
+            {
+                foreach (ToolStripItem item in computerMenu.Items)
+                    item.Enabled = ((Func<List<string>, bool>)item.Tag)(SelectedComputerGuids);
+            };
+            return computerMenu;
+        }
+
+        /// <summary>
+        /// Actions that start Windows tools report, where the tool is missing, what starting it reported.
+        /// </summary>
+        private void RunAction(Action<List<string>> action)
+        {
+            try
+            {
+                action(SelectedComputerGuids);
+            }
+            catch (Exception exception)
+            {
+                MessageUtility.Error(exception.Message);
+            }
         }
 
         /// <summary>
