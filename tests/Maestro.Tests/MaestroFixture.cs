@@ -101,6 +101,7 @@ namespace Maestro.Tests
             if (!_service.HasExited)
                 _service.Kill();
             _service.WaitForExit();
+            Directory.Delete(Folder, true);
         }
     }
 

@@ -85,6 +85,26 @@ namespace Maestro.Tests
         }
 
         [Fact]
+        public void MessagesLeftOutOfTheEventFilterDoNotShow()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            AxReportControl report = MaestroFixture.Find<AxReportControl>(mainForm.EventsPane).Single();
+            string tracked = DataManager.Instance.GetEventFilterString(true);
+            DataManager.Instance.SetEventFilterString("201");
+            try
+            {
+                EventUtility.RouteEvent(202, "<Event><Computer Name=\"PC3\"/></Event>");
+                EventUtility.RouteEvent(201, "<Event><Computer Name=\"PC3\"/></Event>");
+                Assert.True(MaestroFixture.Pump(() => report.Records.Cast<XtremeReportControl.ReportRecord>().Any(r => (string)r[0].Value == "PC3 is online."), 20));
+                Assert.DoesNotContain(report.Records.Cast<XtremeReportControl.ReportRecord>(), r => (string)r[0].Value == "PC3 is offline.");
+            }
+            finally
+            {
+                DataManager.Instance.SetEventFilterString(tracked);
+            }
+        }
+
+        [Fact]
         public void PrintScriptIsSentToTheComputerWithTheProgressDialog()
         {
             MainForm mainForm = _fixture.MainForm;
