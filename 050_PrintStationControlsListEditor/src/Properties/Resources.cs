@@ -194,5 +194,68 @@ namespace PrintStation.Controls.ListEditor.Properties {
                 return ResourceManager.GetString("ToolTip_PasteDynamicItem", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's New command.
+        /// </summary>
+        public static string Command_NewDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_NewDynamicItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's Delete command.
+        /// </summary>
+        public static string Command_DeleteDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_DeleteDynamicItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's Cut command.
+        /// </summary>
+        public static string Command_CutDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_CutDynamicItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's Copy command.
+        /// </summary>
+        public static string Command_CopyDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_CopyDynamicItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's Paste command.
+        /// </summary>
+        public static string Command_PasteDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_PasteDynamicItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's MoveUp command.
+        /// </summary>
+        public static string Command_MoveUpDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_MoveUpDynamicItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string for the context menu's MoveDown command.
+        /// </summary>
+        public static string Command_MoveDownDynamicItem {
+            get {
+                return ResourceManager.GetString("Command_MoveDownDynamicItem", resourceCulture);
+            }
+        }
     }
 }
