@@ -11,7 +11,7 @@ namespace Seagull.BarTender.Print
         FileNotFound = 9, DecryptionKeyNotFound = 10, NewerDocumentVersion = 11, Unknown = 999
     }
 
-    public enum XMLSourceType { Direct, ScriptFile }
+    public enum XMLSourceType { Direct, ScriptFile, Filename = ScriptFile }
 
     public enum ImageType { BMP, GIF, JPEG, PNG, TIFF }
 

@@ -272,6 +272,14 @@ namespace Seagull.BarTender.Print
             ID = severity == MessageSeverity.Error ? 3900 : 3000;
         }
 
+        public Message(string text, int id, MessageSeverity severity, string category)
+        {
+            Text = text;
+            ID = id;
+            Severity = severity;
+            Category = category;
+        }
+
         public string Category { get; private set; }
 
         public int ID { get; private set; }
@@ -285,7 +293,7 @@ namespace Seagull.BarTender.Print
     {
         private readonly List<Message> _items = new List<Message>();
 
-        internal void Add(Message message) { lock (_items) _items.Add(message); }
+        public void Add(Message message) { lock (_items) _items.Add(message); }
 
         public IEnumerator<Message> GetEnumerator() { lock (_items) return _items.ToList().GetEnumerator(); }
 

@@ -11,7 +11,7 @@ using Seagull.BarTender.PrintServer.RestartSchedule;
 
 namespace Seagull.BarTender.PrintServer
 {
-    public enum TaskStatus { None, Pending, Complete, Fail, Error, Aborted, ForcefullyAborted }
+    public enum TaskStatus { None, Pending, Complete, Fail, Error, Aborted, ForcefullyAborted, Completed = Complete }
 
     public enum VisibleWindows { None, All, InteractiveDialogs, StartingLabelDialogOnly }
 
@@ -151,12 +151,20 @@ namespace Seagull.BarTender.PrintServer
             }
         }
 
+        /// <summary>
+        /// Ends the engine's process, which the task manager replaces by a fresh one. The stand-in's engine keeps no
+        /// state between tasks, so its thread goes on as that fresh engine.
+        /// </summary>
+        public void Terminate()
+        {
+        }
+
         private void Run()
         {
             Tasks.Task task;
             while (_queue.TryTake(out task, _stop.Token))
             {
-                task.Execute();
+                task.Execute(this);
             }
         }
     }

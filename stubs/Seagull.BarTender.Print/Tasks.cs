@@ -47,6 +47,13 @@ namespace Seagull.BarTender.PrintServer.Tasks
 
         public string InteractiveUserName { get; set; }
 
+        /// <summary>Raised when the task has run to its result, when it was aborted, and when it failed.</summary>
+        public event EventHandler<TaskEventArgs> Completed;
+
+        public event EventHandler<TaskEventArgs> Aborted;
+
+        public event EventHandler<TaskEventArgs> ErrorOccurred;
+
         protected abstract void OnRun();
 
         internal void Abort()
@@ -62,7 +69,7 @@ namespace Seagull.BarTender.PrintServer.Tasks
         /// <summary>
         /// Runs the task: an exception fails it, an error message fails it when error messages count as failure.
         /// </summary>
-        internal void Execute()
+        internal void Execute(TaskEngine engine)
         {
             lock (this)
             {
@@ -85,7 +92,21 @@ namespace Seagull.BarTender.PrintServer.Tasks
             {
                 Status = _abortRequested ? TaskStatus.Aborted : status;
             }
+            var handler = Status == TaskStatus.Complete ? Completed : Status == TaskStatus.Aborted ? Aborted : ErrorOccurred;
+            if (handler != null)
+                handler(this, new TaskEventArgs(engine));
         }
+    }
+
+    public class TaskEventArgs : EventArgs
+    {
+        public TaskEventArgs(TaskEngine taskEngine)
+        {
+            TaskEngine = taskEngine;
+        }
+
+        /// <summary>The engine that ran the task.</summary>
+        public TaskEngine TaskEngine { get; private set; }
     }
 
     /// <summary>Runs a command line of the engine program: /F= the document, /PRN= the printer, /C= the copies, /P prints.</summary>

@@ -223,7 +223,7 @@ namespace PrintStation.DocumentLibrary
                 _foldersReadOnly = new ReadOnlyObservableCollection<Seagull.Repository.RepositoryFolder>(_folders);
 
                 //Get the repository at the given path
-                Repository repository = Repository.CreateInstance(path);
+                Repository repository = Repository.CreateInstance(path, new RepositorySettings());
                 if (repository == null)
                 {
                     // Returning here also skips setting Path, so Path stays null when the location
@@ -238,7 +238,7 @@ namespace PrintStation.DocumentLibrary
                 lock (_files)
                 {
                     //Get the list of files in the root folder
-                    foreach (RepositoryFile file in repository.GetFiles())
+                    foreach (RepositoryFile file in repository.GetFiles(null))
                     {
                         // Hidden files are left out only during the load; AddFile adds any file it
                         // is given.
@@ -251,7 +251,7 @@ namespace PrintStation.DocumentLibrary
 
                 lock (_folders)
                 {
-                    foreach (RepositoryFolder folder in repository.GetFolders())
+                    foreach (RepositoryFolder folder in repository.GetFolders(null))
                     {
                         // Every folder the repository returns is kept, with no Hidden check.
                         _folders.Add(folder);
