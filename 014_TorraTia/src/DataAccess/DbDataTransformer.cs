@@ -14,9 +14,9 @@ namespace TorraTia.DataAccess
     using Seagull.Data.ClientBase;
     using Seagull.Data.Databases;
     using Seagull.Data.TextFileClient;
-    using Configuration.Interfaces;
-    using Configuration.Model;
-    using Configuration.ConnectionDialog.Utility;
+    using TorraTia.Interfaces;
+    using TorraTia.Model;
+    using TorraTia.ConnectionDialog.Utility;
     using FieldData = Seagull.Data.XmlSerialization.FieldData;
 
 

@@ -9,6 +9,8 @@ using System.Text;
 using DataAccInt = TorraTia.Interfaces;
 using DataAcc = TorraTia.DataAccess;
 using DataAccUt = TorraTia.Utility;
+using Core = Seagull.Data.Core;
+using Data = Seagull.Data;
 
 namespace TorraTia.Model
 {

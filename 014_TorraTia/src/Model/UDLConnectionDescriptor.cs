@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 
 using TorraTia.DataAccess;
 using TorraTia.Repositories;
-using TorraTia.Resources;
 
 namespace TorraTia.Model
 {

@@ -6,8 +6,8 @@ namespace TorraTia.ConnectionDialog.ViewModels
     using System.Linq;
     using System.IO;
     using System.ComponentModel.DataAnnotations;
-    using Wizards.ViewModels;
-    using Configuration.Properties;
+    using TorraTia.ViewModels;
+    using TorraTia.Properties;
     using Utility;
     using Seagull.Framework.Extensions;
     using Seagull.Wpf;
