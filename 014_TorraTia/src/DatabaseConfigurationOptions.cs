@@ -33,6 +33,6 @@ namespace TorraTia
         public bool ShowInTaskbar { get; set; }
         public IWpfWindowSettingService SettingsService { get; set; }
         public ConnectionType SelectedConnectionType { get; set; }
-        public DynamicDictionary CustomSettings { get; set; }
+        public DynamicConcurrentDictionary CustomSettings { get; set; }
     }
 }

@@ -63,7 +63,7 @@ namespace TorraTia.Interfaces
 		/// <summary>
 		/// Holds extra settings in a dynamic dictionary.
 		/// </summary>
-		DynamicDictionary CustomSettings { get; set; }
+		DynamicConcurrentDictionary CustomSettings { get; set; }
 
 		ListSAPIDocSegmentDescriptionsHandler SAPMasterDescriptionsHandler { get; set; }
 
