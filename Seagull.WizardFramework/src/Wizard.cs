@@ -13,11 +13,16 @@ namespace Seagull.WizardFramework
     }
 
     /// <summary>
-    /// A page of a wizard: the page that follows it (null for the last one).
+    /// A page of a wizard: the page that follows it (null for the last one), and whether the user may move on to it
+    /// or finish the wizard here.
     /// </summary>
     public interface IWizardPage : IScreen
     {
         IWizardPage NextPage { get; }
+
+        bool CanMoveNext { get; }
+
+        bool CanFinish { get; }
     }
 
     /// <summary>
@@ -93,6 +98,69 @@ namespace Seagull.WizardFramework
     }
 
     /// <summary>
+    /// A step that ends when its task does (back on the thread that started it, where it has a synchronization
+    /// context).
+    /// </summary>
+    public class TaskResult : IResult
+    {
+        private readonly System.Threading.Tasks.Task _task;
+
+        public TaskResult(System.Threading.Tasks.Task task)
+        {
+            _task = task;
+        }
+
+        public event EventHandler<ResultCompletionEventArgs> Completed;
+
+        public void Execute(ActionExecutionContext context)
+        {
+            var scheduler = System.Threading.SynchronizationContext.Current != null
+                ? System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()
+                : System.Threading.Tasks.TaskScheduler.Default;
+            _task.ContinueWith(task =>
+            {
+                if (Completed != null)
+                {
+                    Completed(this, new ResultCompletionEventArgs { Error = task.Exception, WasCancelled = task.IsCanceled });
+                }
+            }, scheduler);
+        }
+    }
+
+    /// <summary>
+    /// Runs a page's steps in turn, each when the one before has completed, then calls done (also after a step
+    /// that failed or was cancelled, which ends the run).
+    /// </summary>
+    public static class StepRunner
+    {
+        public static void Run(IEnumerable<IResult> steps, object target, Action done)
+        {
+            Next(steps.GetEnumerator(), new ActionExecutionContext { Target = target }, done);
+        }
+
+        private static void Next(IEnumerator<IResult> steps, ActionExecutionContext context, Action done)
+        {
+            if (!steps.MoveNext())
+            {
+                done();
+                return;
+            }
+            IResult step = steps.Current;
+            EventHandler<ResultCompletionEventArgs> completed = null;
+            completed = (sender, e) =>
+            {
+                step.Completed -= completed;
+                if (e.Error == null && !e.WasCancelled)
+                    Next(steps, context, done);
+                else
+                    done();
+            };
+            step.Completed += completed;
+            step.Execute(context);
+        }
+    }
+
+    /// <summary>
     /// Steps that show the wait cursor while a wizard step works, and take it away.
     /// </summary>
     public class BusyLoader : IResult
@@ -126,6 +194,44 @@ namespace Seagull.WizardFramework
             {
                 Completed(this, new ResultCompletionEventArgs());
             }
+        }
+    }
+}
+
+namespace Seagull.WizardFramework
+{
+    using System.Windows;
+    using Caliburn.Micro;
+
+    /// <summary>
+    /// The wizard's message box: its buttons, title and text are set, then it is shown as a dialog.
+    /// </summary>
+    public interface IWizardMessageBox
+    {
+        void Initialize(MessageBoxButton buttons, string title, string message);
+    }
+
+    public class WizardMessageBoxViewModel : Screen, IWizardMessageBox
+    {
+        public MessageBoxButton Buttons { get; private set; }
+
+        public string Message { get; private set; }
+
+        public void Initialize(MessageBoxButton buttons, string title, string message)
+        {
+            Buttons = buttons;
+            DisplayName = title;
+            Message = message;
+        }
+
+        public void Ok()
+        {
+            TryClose(true);
+        }
+
+        public void Cancel()
+        {
+            TryClose(false);
         }
     }
 }

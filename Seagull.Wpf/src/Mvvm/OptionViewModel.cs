@@ -8,7 +8,7 @@ namespace Seagull.Wpf.Mvvm
         private bool _isEnabled;
         private bool _isSelected;
 
-        public OptionViewModel(string displayName, T value, bool isEnabled)
+        public OptionViewModel(string displayName, T value, bool isEnabled = true)
         {
             _displayName = displayName;
             Value = value;
@@ -16,6 +16,12 @@ namespace Seagull.Wpf.Mvvm
         }
 
         public T Value { get; private set; }
+
+        /// <summary>Value, under the name some callers use.</summary>
+        public T OptionValue
+        {
+            get { return Value; }
+        }
 
         public string DisplayName
         {
@@ -33,6 +39,13 @@ namespace Seagull.Wpf.Mvvm
         {
             get { return _isEnabled; }
             set { SetProperty(ref _isEnabled, value, () => IsEnabled); }
+        }
+
+        /// <summary>IsEnabled, under the name some callers use.</summary>
+        public bool IsOptionEnabled
+        {
+            get { return IsEnabled; }
+            set { IsEnabled = value; }
         }
 
         public bool IsSelected

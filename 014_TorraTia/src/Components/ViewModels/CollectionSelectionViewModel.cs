@@ -10,7 +10,7 @@ namespace TorraTia.Components.ViewModels
 	/// Two lists of a data source's items (tables, fields): all items and those in use, in their order of use,
 	/// with the in-use items the user selected.
 	/// </summary>
-	internal class CollectionSelectionViewModel : PropertyNotifierBase
+	internal class CollectionSelectionViewModel : ParentedNotifierScreenBase
 	{
 		public CollectionSelectionViewModel(ISchemaEngine engine, IDatabaseConnectionDescriptor connection)
 		{

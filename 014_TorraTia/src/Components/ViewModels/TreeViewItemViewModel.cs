@@ -15,6 +15,7 @@ namespace TorraTia.Components.ViewModels
         private string _displayName;
         private bool _isSelected;
         private bool _isExpanded;
+        private bool _isVisible = true;
 
         private TreeViewItemViewModel()
         {
@@ -35,6 +36,17 @@ namespace TorraTia.Components.ViewModels
         public ObservableCollection<TreeViewItemViewModel> Children { get; private set; }
 
         public TreeViewItemViewModel Parent { get; set; }
+
+        public bool HasParent
+        {
+            get { return Parent != null; }
+        }
+
+        public bool IsVisible
+        {
+            get { return _isVisible; }
+            set { SetProperty(ref _isVisible, value, () => IsVisible); }
+        }
 
         /// <summary>
         /// False for a node that stays expanded.
