@@ -21,6 +21,8 @@ namespace TorraTia.Interfaces
         string DataWildcard { get; }
         string QueryPromptPrefix { get; }
         string FinalString { get; }      
+        string DataStartQuote { get; }
+        string DataEndQuote { get; }
         ConnectionType DbConnectionType { get; }
 
         #endregion
@@ -30,6 +32,7 @@ namespace TorraTia.Interfaces
         string QuoteName( string name );
         string QuoteEscapeName( string name );
         string UnQuoteName( string name );
+        string QuoteDataWithProvider( int connectionType, int providerDataType, string connectionString, string data );
 
         /// <summary>
         /// Clear empties the names gathered by AddName and AddRange before a new path is built.

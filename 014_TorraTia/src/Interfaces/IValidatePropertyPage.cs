@@ -13,6 +13,7 @@ namespace TorraTia.Interfaces
     {
         NoneRequired,
         Passed,
-        Failed
+        Failed,
+        Success = Passed
     }
 }

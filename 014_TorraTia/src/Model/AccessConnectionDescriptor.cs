@@ -16,7 +16,7 @@ namespace TorraTia.Model
         public AccessConnectionDescriptor(string connectionString)
             : base(ConnectionType.Access, connectionString)
         {
-            this.SchemaProvider = new DbSchemaProviderAccess(DbProviderFactories.GetFactory(this.ProviderFactoryName), new DescriptorFactory(new DefaultSyntaxHelper(ConnectionType.Access, "")));
+            this.SchemaProvider = new DbSchemaProviderAccess(DbProviderFactories.GetFactory(ProviderFactoryName), new DescriptorFactory(new DefaultSyntaxHelper(ConnectionType.Access, "")));
         }
 
 

@@ -55,7 +55,7 @@ namespace TorraTia.Model
 		public bool IsRoot { get; protected set; }
 		public string DatabaseConnectionsPath { get; set; }
 
-		public RecordSetContainer(string databaseConnectionsPath, bool isRoot, RecordSetContainer parent)
+		public RecordSetContainer(string databaseConnectionsPath, bool isRoot, RecordSetContainer parent = null)
 		{
 			DatabaseConnectionsPath = databaseConnectionsPath;
 			IsRoot = isRoot;

@@ -745,7 +745,7 @@ namespace TorraTia.Model
         /// Matches either the plain or the quoted escaped form of the name or alias. A blank name
         /// or an empty list asserts and returns null.
         /// </summary>
-        public TableDescriptor FindTable(string nameOrAlias, bool fromSelected, bool ignoreCase)
+        public TableDescriptor FindTable(string nameOrAlias, bool fromSelected = true, bool ignoreCase = false)
         {
             List<TableDescriptor> tablesToSearch = fromSelected ? SelectedTables : LoadedTables;
             if (string.IsNullOrWhiteSpace(nameOrAlias) || tablesToSearch == null || tablesToSearch.Count == 0)

@@ -6,5 +6,5 @@ namespace TorraTia.Model
     /// <summary>
     /// ConnectionError marks a record set whose connection could not be used.
     /// </summary>
-    public enum RecordSetError { None, ConnectionError }
+    public enum RecordSetError { None, ConnectionError, Ok = None, NoError = None }
 }

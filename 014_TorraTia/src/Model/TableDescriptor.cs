@@ -135,7 +135,7 @@ namespace TorraTia.Model
 			return Columns.Any(column => NameContainsSeparator(column.Name));
 		}
 
-		public ColumnDescriptor FindColumn(string nameOrAlias, bool ignoreCase)
+		public ColumnDescriptor FindColumn(string nameOrAlias, bool ignoreCase = false)
 		{
 			if (Columns == null || Columns.Count == 0)
 				return null;
@@ -155,7 +155,7 @@ namespace TorraTia.Model
 			});
 		}
 
-		public bool RecordSetBasedPath(IQuotedIdentifier identifier, List<string> pathList, PathOptions options, int maxParentLevel)
+		public bool RecordSetBasedPath(IQuotedIdentifier identifier, List<string> pathList, PathOptions options = PathOptions.None, int maxParentLevel = 0)
 		{
 			// If the base path cannot be built, the list is left as the builder left it and false
 			// is returned.

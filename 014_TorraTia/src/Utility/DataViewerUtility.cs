@@ -125,7 +125,7 @@ namespace TorraTia.Utility
                 // the key field be found before preview rows are requested.
                 if (_table.Columns == null || _table.Columns.Count == 0 || _table.KeyColumn == null)
                 {
-                    IList<TableDescriptor> tables = new List<TableDescriptor>() { _table };
+                    List<TableDescriptor> tables = new List<TableDescriptor>() { _table };
 
                     _schemaEngine.UpdateColumns(_connection, tables, out _error);                               
                 }
@@ -209,7 +209,7 @@ namespace TorraTia.Utility
             if (_recordSet != null)
             {
                 var map = new Dictionary<string, string>();
-                _recordSet.GetColumnAliasMap(map);
+                _recordSet.GetColumnAliasMap(map, false, false);
                 // An empty alias map is stored as null rather than as an empty dictionary.
                 _viewer.ColumnAliases = (map.Count > 0) ? map : null;
             }

@@ -8,14 +8,23 @@ namespace Seagull.Wpf.Mvvm
         private bool _isEnabled;
         private bool _isSelected;
 
-        public OptionViewModel(string displayName, T value, bool isEnabled = true)
+        public OptionViewModel(string displayName, T value, bool isEnabled = true, string description = null)
         {
             _displayName = displayName;
             Value = value;
             _isEnabled = isEnabled;
+            _description = description;
+        }
+
+        /// <summary>An option with a sort key for lists ordered by it.</summary>
+        public OptionViewModel(string displayName, T value, int sortValue, bool isEnabled) : this(displayName, value, isEnabled)
+        {
+            SortValue = sortValue;
         }
 
         public T Value { get; private set; }
+
+        public int SortValue { get; private set; }
 
         /// <summary>Value, under the name some callers use.</summary>
         public T OptionValue

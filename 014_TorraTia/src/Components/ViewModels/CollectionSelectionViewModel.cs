@@ -23,7 +23,7 @@ namespace TorraTia.Components.ViewModels
 
 		protected ISchemaEngine SchemaEngine { get; private set; }
 
-		protected IDatabaseConnectionDescriptor Connection { get; private set; }
+		public IDatabaseConnectionDescriptor Connection { get; set; }
 
 		public ObservableCollection<IAliasableItem> AllItems { get; private set; }
 

@@ -17,7 +17,7 @@ namespace TorraTia.Components.ViewModels
         private bool _isExpanded;
         private bool _isVisible = true;
 
-        private TreeViewItemViewModel()
+        protected TreeViewItemViewModel()
         {
             Children = new ObservableCollection<TreeViewItemViewModel>();
             CanCollapse = true;
@@ -89,26 +89,27 @@ namespace TorraTia.Components.ViewModels
         }
 
         /// <summary>
-        /// Visits node and its descendants depth first until visit returns true; returns whether it did.
+        /// Visits node and its descendants depth first until visit returns true; returns that node (null when none).
         /// </summary>
-        public static bool WalkUntil(TreeViewItemViewModel node, Func<TreeViewItemViewModel, bool> visit)
+        public static TreeViewItemViewModel WalkUntil(TreeViewItemViewModel node, Func<TreeViewItemViewModel, bool> visit)
         {
             if (node == null || node == Placeholder)
             {
-                return false;
+                return null;
             }
             if (visit(node))
             {
-                return true;
+                return node;
             }
             foreach (var child in node.Children)
             {
-                if (WalkUntil(child, visit))
+                var found = WalkUntil(child, visit);
+                if (found != null)
                 {
-                    return true;
+                    return found;
                 }
             }
-            return false;
+            return null;
         }
 
         public override string ToString()

@@ -20,7 +20,11 @@ namespace TorraTia.ConnectionDialog.Model
       Transformer = transformer;
     }
 
-    public string ReserveName(string name, bool allowNullName = false)
+    /// <summary>
+    /// With ignoreSuffixDifference, a free name in the transformer's numbered form also takes its number, so that a
+    /// generated name can't repeat it.
+    /// </summary>
+    public string ReserveName(string name, bool allowNullName = false, bool ignoreSuffixDifference = false)
     {
       if (Transformer == null)
         return null;
@@ -35,6 +39,9 @@ namespace TorraTia.ConnectionDialog.Model
       // being rejected.
       if (!_uniqueNames.Contains(name))
       {
+        int id;
+        if (ignoreSuffixDifference && Transformer.ExtractUserFriendyNumber(name, out id))
+          _idManager.Reserve(id);
         _uniqueNames.Add(name);
         return name;
       }

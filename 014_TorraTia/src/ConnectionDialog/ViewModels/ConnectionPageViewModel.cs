@@ -59,7 +59,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
                 if (RecordSet == null)
                     return Resources.UnknownText;
 
-                return DatabaseConfigurationHelper.GetConnectionTypeName(RecordSet.Connection.DbConnectionType, true);
+                return DatabaseConfigurationHelper.GetConnectionTypeName(RecordSet.Connection.DbConnectionType);
             }
         }
 

@@ -948,7 +948,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
             
             if (cycleComplete)
             {
-                if (recordSet.CurrentError != RecordSetDescriptor.ErrorCondition.None)
+                if (recordSet.CurrentError != RecordSetError.None)
                 {
                     ReportErrorCondition(recordSet);
                 }
@@ -1495,7 +1495,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
         public void DisplayRecordSetError(RecordSetDescriptor recordSet)
         {
             // Nothing is shown when the record set has no error condition.
-            if (recordSet == null || recordSet.CurrentError == RecordSetDescriptor.ErrorCondition.None)
+            if (recordSet == null || recordSet.CurrentError == RecordSetError.None)
             {
                 return;
             }
@@ -1508,7 +1508,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
 
         public string FormatRecordSetError(RecordSetDescriptor recordSet)
         {
-            if (recordSet == null || recordSet.CurrentError == RecordSetDescriptor.ErrorCondition.None)
+            if (recordSet == null || recordSet.CurrentError == RecordSetError.None)
             {
                 return null;
             }

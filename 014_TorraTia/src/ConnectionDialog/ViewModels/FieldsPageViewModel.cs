@@ -107,7 +107,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
             SupportsEditableFieldTypes = RecordSet.SupportsEditableFieldTypes;
 
             // Columns load lazily, and only when the record set has no init error.
-            if (RecordSet.CurrentError == RecordSetInitError.None && !RecordSet.SelectedColumnsLoaded)
+            if (RecordSet.CurrentError == RecordSetError.None && !RecordSet.SelectedColumnsLoaded)
             {
                 RecordSet.LoadSelectedColumns(SchemaEngine);
             }
@@ -129,7 +129,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
 
         public override void SavePageValues()
         {
-            if (RecordSet == null || RecordSet.CurrentError != RecordSetInitError.None)
+            if (RecordSet == null || RecordSet.CurrentError != RecordSetError.None)
             {
                 return;
             }

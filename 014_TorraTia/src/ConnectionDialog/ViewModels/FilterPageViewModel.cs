@@ -377,7 +377,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
                 ColumnAliases.Clear();
             // Aliases are filled in again on every load, and the same dictionary object is kept
             // when one exists.
-            RecordSet.GetColumnAliasMap(ColumnAliases, nullOnlyTerminated: true, getAdaptedName: false);
+            RecordSet.GetColumnAliasMap(ColumnAliases, false, false);
 
             // Data counts as available only when the fetch threw nothing and a table with rows
             // came back. An empty table still counts.

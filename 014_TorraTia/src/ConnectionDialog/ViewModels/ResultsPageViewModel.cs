@@ -68,7 +68,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
             Exception e;
             // The row limiter is off and the count is capped by RecordCountLimit instead; column
             // names are mapped to database names.
-            DataTable dataTable = SchemaEngine.GetDataExtended(RecordSet, MapToDbColumnNames: true, UseRowLimiter: false, RecordsToReturn: Options.RecordCountLimit, exception: out e);
+            DataTable dataTable = SchemaEngine.GetDataExtended(RecordSet, true, false, Options.RecordCountLimit, out e);
             // Cleared after the fetch so later queries do not substitute prompt variables again.
             RecordSet.ReplaceFilterVariables = false;
             // Restores the untouched text so the saved record set keeps its prompts rather than
@@ -92,7 +92,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
             DataViewerPanel.IsDataAvailable = true;
 
             var columnAliasMap = new Dictionary<string, string>();
-            RecordSet.GetColumnAliasMap(columnAliasMap, columnNamesOnly: true);
+            RecordSet.GetColumnAliasMap(columnAliasMap, false, false);
             // An empty alias map is passed as null, so the viewer shows raw column names.
             DataViewerPanel.ColumnAliases = columnAliasMap.Count > 0 ? columnAliasMap : null;
 
@@ -139,7 +139,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
                 DataViewerPanel.IsDataAvailable = true;
 
                 var columnAliasMap = new Dictionary<string, string>();
-                rootContainer.GetColumnAliasMap(columnAliasMap, columnNamesOnly: true);
+                rootContainer.GetColumnAliasMap(columnAliasMap, false);
                 DataViewerPanel.ColumnAliases = columnAliasMap.Count > 0 ? columnAliasMap : null;
 
                 DataViewerPanel.TableData = dataTable.AsDataView();

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using TorraTia.Components.ViewModels;
 using TorraTia.ConnectionDialog.Interfaces;
 using TorraTia.Model;

@@ -107,7 +107,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
             NotifyOfPropertyChange(() => IsSqlReadOnly);
             // The generated text is refreshed on every page load; edits made in generated mode are
             // discarded here.
-            _generatedSql = SchemaEngine.GenerateSelect(RecordSet);
+            _generatedSql = SchemaEngine.GenerateSelect(RecordSet, 0);
             NotifyOfPropertyChange(() => SqlStatement);
             UpdateEnables();
         }
@@ -157,7 +157,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
                 {
                     if (string.IsNullOrWhiteSpace(_generatedSql))
                     {
-                        _generatedSql = SchemaEngine.GenerateSelect(RecordSet);
+                        _generatedSql = SchemaEngine.GenerateSelect(RecordSet, 0);
                     }
                     refreshPreview = !string.IsNullOrWhiteSpace(_generatedSql);
                 }
