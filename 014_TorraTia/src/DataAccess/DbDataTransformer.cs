@@ -8,7 +8,9 @@ namespace TorraTia.DataAccess
     using Seagull.Framework.Logging;
     using Seagull.Framework.Serialization;
     using Seagull.Framework.Utility;
+    using Seagull.Data;
     using Seagull.Data.Core;
+    using Seagull.Data.SharedConnections;
     using Seagull.Data.XmlSerialization;
     using Seagull.Data.XmlSerialization.XmlSerializationUtility;
     using Seagull.Data.ClientBase;

@@ -11,6 +11,9 @@ using Seagull.Data.Core;
 using Seagull.Data.Core.Extensions;
 using Seagull.Data.XmlSerialization;
 using TorraTia.Utility;
+using Seagull.Data;
+using Databases = Seagull.Data.Databases;
+using Framework = Seagull.Framework;
 
 namespace TorraTia.DataAccess
 {

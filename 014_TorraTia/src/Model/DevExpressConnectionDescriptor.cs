@@ -18,7 +18,7 @@ namespace TorraTia.Model
             SchemaProvider = new DbSchemaProviderSqlServer(
                                           DbProviderFactories.GetFactory(ProviderFactoryName),
                                           new DescriptorFactory(
-                                              new DefaultSyntaxHelper(_connectionType)));
+                                              new DefaultSyntaxHelper(DbConnectionType)));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace TorraTia.Model
 			{
                 SchemaProvider = new DbSchemaProviderSAPIDocFile(new SAPIDocFileClientFactory(providerParametersString),
                     new DescriptorFactory(
-                            new DefaultSyntaxHelper(_connectionType)));
+                            new DefaultSyntaxHelper(DbConnectionType)));
 			}
 
             SupportsDynamicRefresh = false;
@@ -64,7 +64,7 @@ namespace TorraTia.Model
 
                 SchemaProvider = new DbSchemaProviderSAPIDocFile(new SAPIDocFileClientFactory(ProviderParametersString),
                     new DescriptorFactory(
-                            new DefaultSyntaxHelper(_connectionType)));
+                            new DefaultSyntaxHelper(DbConnectionType)));
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Data.Common;
 using System.Data.SqlClient;
 using TorraTia.DataAccess;
+using Core = Seagull.Data.Core;
 
 namespace TorraTia.Model
 {

@@ -7,6 +7,7 @@ namespace TorraTia.Components.ViewModels
 
 	using TorraTia.Model;
 	using Seagull.Wpf.Mvvm;
+	using Framework = Seagull.Framework;
 
 	internal class JoinTableViewModel : PropertyNotifierBase
 	{

@@ -8,6 +8,7 @@ namespace TorraTia.ConnectionDialog.Model
   using TorraTia.Properties;
   using TorraTia.Utility;
   using Seagull.Data.Core;
+  using Seagull.Data.SharedConnections;
   using Seagull.Wpf.Mvvm;
   using System.Collections.Generic;
   using System.Diagnostics;

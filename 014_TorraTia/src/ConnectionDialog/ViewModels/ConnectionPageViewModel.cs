@@ -9,6 +9,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
     using TorraTia.ViewModels;
     using TorraTia.Properties;
     using Utility;
+    using TorraTia.Utility;
     using Seagull.Framework.Extensions;
     using Seagull.Wpf;
     using Seagull.Wpf.Mvvm.Services;

@@ -3,6 +3,7 @@ using Caliburn.Micro;
 using TorraTia.ConnectionDialog.Utility;
 using TorraTia.Properties;
 using Seagull.Data.Core;
+using Seagull.Data.SharedConnections;
 using Seagull.Wpf.Mvvm;
 using Seagull.WizardFramework;
 using System.Linq.Expressions;
