@@ -642,8 +642,8 @@ namespace TorraTia.DataAccess
                     // pass XML to RS2 and get reader
                     RecordSetOptions options = new RecordSetOptions()
                     {
-                         FilterVariables = new Framework.Utility.MultiStringReplacer(),
-                         ReadMethod = RecordSet.DatabaseReadMethod.DataReader,
+                         FilterVariables = new FilterVariables(),
+                         ReadMethod = RecordSet.DatabaseReadMethod.ForwardReadOnly,
                          FetchAllFields = true,
                          DatabaseConnectionsPath = recordSetContainer.DatabaseConnectionsPath // project specific
                     };
