@@ -1,0 +1,240 @@
+using System.Collections.Generic;
+using System.Data.OleDb;
+using System.Linq;
+using Caliburn.Micro;
+using TorraTia.Components.ViewModels;
+using TorraTia.Interfaces;
+using TorraTia.Model;
+using TorraTia.Properties;
+
+namespace TorraTia.ViewModels
+{
+	/// <summary>
+	/// A page of a connection to a file (Access, Excel, UDL, SAP IDoc): the file's path.
+	/// </summary>
+	internal abstract class FileConnectionPageViewModelBase<TViewModel> : ConnectionPageViewModelBase<TViewModel>
+		where TViewModel : FileConnectionPageViewModelBase<TViewModel>
+	{
+		protected FileConnectionPageViewModelBase(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher, string title)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = title;
+		}
+
+		public string FileName
+		{
+			get { return ((IFileBasedConnectionDescriptor)Connection).PathName; }
+			set
+			{
+				((IFileBasedConnectionDescriptor)Connection).PathName = value;
+				NotifyOfPropertyChange("FileName");
+				CanMoveNext = IsPageComplete();
+			}
+		}
+
+		protected override bool IsPageComplete()
+		{
+			return System.IO.File.Exists(FileName);
+		}
+	}
+
+	internal class AccessConnectionPageViewModel : FileConnectionPageViewModelBase<AccessConnectionPageViewModel>
+	{
+		public AccessConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.AccessPage_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.AccessRecordSet; } }
+	}
+
+	internal class ExcelConnectionPageViewModel : FileConnectionPageViewModelBase<ExcelConnectionPageViewModel>
+	{
+		public ExcelConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.ExcelPage_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.ExcelRecordSet; } }
+	}
+
+	internal class UDLConnectionPageViewModel : FileConnectionPageViewModelBase<UDLConnectionPageViewModel>
+	{
+		public UDLConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.UDLConnectionPage_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.UDLRecordSet; } }
+	}
+
+	/// <summary>
+	/// The SAP IDoc file page (offered only where SAP support is licensed).
+	/// </summary>
+	internal class SAPIDocConnectionPageViewModel : ConnectionPageViewModelBase<SAPIDocConnectionPageViewModel>
+	{
+		public SAPIDocConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = Resources.SAPIDocOptionsPage_Title;
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.SAPIDocRecordSet; } }
+
+		protected override bool IsPageComplete()
+		{
+			return !string.IsNullOrWhiteSpace(Connection.ConnectionString);
+		}
+	}
+
+	/// <summary>
+	/// A page of a connection to a database server: server, database and logon in its connection panel.
+	/// </summary>
+	internal abstract class ServerConnectionPageViewModelBase<TViewModel> : ConnectionPageViewModelBase<TViewModel>
+		where TViewModel : ServerConnectionPageViewModelBase<TViewModel>
+	{
+		protected ServerConnectionPageViewModelBase(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher, string title)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = title;
+		}
+
+		public DbConnectionPanelViewModel ConnectionPanel { get; private set; }
+
+		protected override void OnActivate()
+		{
+			ConnectionPanel = new DbConnectionPanelViewModel(Connection);
+			ConnectionPanel.PropertyChanged += (sender, e) => CanMoveNext = IsPageComplete();
+			NotifyOfPropertyChange("ConnectionPanel");
+			base.OnActivate();
+		}
+
+		protected override bool IsPageComplete()
+		{
+			return !string.IsNullOrWhiteSpace(Connection.DataSource) || !string.IsNullOrWhiteSpace(Connection.DatabaseName);
+		}
+	}
+
+	internal class SqlServerConnectionPageViewModel : ServerConnectionPageViewModelBase<SqlServerConnectionPageViewModel>
+	{
+		public SqlServerConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.SqlServerPage_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.SqlServerRecordSet; } }
+	}
+
+	internal class OracleConnectionPageViewModel : ServerConnectionPageViewModelBase<OracleConnectionPageViewModel>
+	{
+		public OracleConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.OraclePage_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.OracleRecordSet; } }
+	}
+
+	internal class DB2ConnectionPageViewModel : ServerConnectionPageViewModelBase<DB2ConnectionPageViewModel>
+	{
+		public DB2ConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.DB2Page_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.DB2RecordSet; } }
+	}
+
+	internal class InformixConnectionPageViewModel : ServerConnectionPageViewModelBase<InformixConnectionPageViewModel>
+	{
+		public InformixConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher, Resources.InformixPage_Title)
+		{
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.InformixRecordSet; } }
+	}
+
+	/// <summary>
+	/// The OLE DB page after the provider is chosen: the provider's connection string.
+	/// </summary>
+	internal class OleDbConnectionPageViewModel : ConnectionPageViewModelBase<OleDbConnectionPageViewModel>
+	{
+		public OleDbConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = Resources.OleDbConnectionPage_Title;
+		}
+
+		public string SelectOleDbProviderDescription
+		{
+			get { return Resources.OleDbConnectionPagePrompt; }
+		}
+
+		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.OleDbRecordSet; } }
+
+		public string ConnectionString
+		{
+			get { return Connection.ConnectionString; }
+			set
+			{
+				Connection.ConnectionString = value;
+				NotifyOfPropertyChange("ConnectionString");
+				CanMoveNext = IsPageComplete();
+			}
+		}
+
+		protected override bool IsPageComplete()
+		{
+			return !string.IsNullOrWhiteSpace(Connection.ConnectionString);
+		}
+	}
+
+	/// <summary>
+	/// The first OLE DB page: the providers installed (OLE DB's enumerator, Windows only; none elsewhere).
+	/// </summary>
+	internal class OleDbSelectionPageViewModel : DbWizardPageViewModelBase<OleDbSelectionPageViewModel>
+	{
+		private string _selectedProvider;
+
+		public OleDbSelectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = Resources.OleDbSelectionPage_Title;
+		}
+
+		public string SelectOleDbProviderDescription
+		{
+			get { return Resources.OleDbSelectionPagePrompt; }
+		}
+
+		public List<string> ProviderList { get; private set; }
+
+		public string SelectedProviderList
+		{
+			get { return _selectedProvider; }
+			set
+			{
+				if (SetProperty(ref _selectedProvider, value, () => SelectedProviderList))
+				{
+					ConnectionOptions.OleDbRecordSet.Connection.ConnectionString = "Provider=" + value;
+					SetNextPage<OleDbConnectionPageViewModel>(this);
+					CanMoveNext = value != null;
+				}
+			}
+		}
+
+		protected override void OnInitialize()
+		{
+			base.OnInitialize();
+			try
+			{
+				ProviderList = new OleDbEnumerator().GetElements().Rows.Cast<System.Data.DataRow>().Select(row => (string)row["SOURCES_NAME"]).ToList();
+			}
+			catch (System.Exception)
+			{
+				ProviderList = new List<string>();
+			}
+		}
+	}
+}
