@@ -188,6 +188,32 @@ namespace TorraTia.ViewModels
 		{
 			return !string.IsNullOrWhiteSpace(Connection.ConnectionString);
 		}
+
+		/// <summary>
+		/// Once, when the page is first shown: the provider's Data Links dialog completes the connection string
+		/// (where Windows' OLE DB service components are missing, the string is left to be typed).
+		/// </summary>
+		public void SetupConnectionIfNeeded()
+		{
+			if (_setUp)
+			{
+				return;
+			}
+			_setUp = true;
+			try
+			{
+				string connectionString = TorraTia.DataAccess.DbSchemaProviderOleDb.GetConnectionStringFromMSDataLinkPropertiesDialog(System.IntPtr.Zero, Connection.ConnectionString);
+				if (!string.IsNullOrEmpty(connectionString))
+				{
+					ConnectionString = connectionString;
+				}
+			}
+			catch (System.Exception)
+			{
+			}
+		}
+
+		private bool _setUp;
 	}
 
 	/// <summary>
