@@ -311,6 +311,42 @@ namespace TorraTia.DataAccess
         }
 
         /// <summary>
+        /// Reads the tables of the provider's Tables schema collection, by the column names the provider gives
+        /// (a provider whose collection has no schema column leaves the owner empty).
+        /// </summary>
+        protected bool ReadTablesFromSchemaCollection(DbConnection connection, List<TableDescriptor> tables, out Exception error, bool useFilter)
+        {
+            error = null;
+            tables.Clear();
+            try
+            {
+                DataTable schemaTable = connection.GetSchema(TablesCollectionName);
+                bool hasSchema = schemaTable.Columns.Contains(TableSchemaColumn);
+                foreach (DataRow row in schemaTable.Rows)
+                {
+                    string typeName = row[TableTypeColumn].ToString();
+                    if (useFilter && SelectedTableTypes != TableTypes.None && !IsTableTypeSelected(typeName))
+                    {
+                        continue;
+                    }
+                    TableDescriptor table = ElementFactory.CreateTableDescriptor(row[TableNameColumn].ToString(), hasSchema ? row[TableSchemaColumn].ToString() : null);
+                    table.TableType = TypeNameToTableType(typeName);
+                    if (table.TableType == TableTypes.Unknown)
+                    {
+                        table.TypeName = typeName;
+                    }
+                    tables.Add(table);
+                }
+            }
+            catch (Exception e)
+            {
+                error = e;
+                return false;
+            }
+            return tables.Count > 0;
+        }
+
+        /// <summary>
         /// Reads schema only, never row data; a row without a name is skipped, and returns true
         /// only if a column was added.
         /// </summary>

@@ -15,7 +15,7 @@ namespace TorraTia.Model
             : base(ConnectionType.ODBC)
         {
             Builder = new OdbcConnectionStringBuilder(connectionString);
-            SchemaProvider = new DbSchemaProviderBase(OdbcFactory.Instance, new DescriptorFactory(new DefaultSyntaxHelper(ConnectionType.ODBC)));
+            SchemaProvider = new DbSchemaProviderOdbc(OdbcFactory.Instance, new DescriptorFactory(new DefaultSyntaxHelper(ConnectionType.ODBC)));
         }
 
         public override string ConnectionString
