@@ -112,6 +112,22 @@ namespace TorraTia.Wizard.Components.ViewModels
             }
         }
 
+        /// <summary>
+        /// The node of groupRule under parent, named name; its commands go out through eventPublisher.
+        /// </summary>
+        public SAPIDocSegmentGroupTreeViewItemViewModel(MultilineRule groupRule, string name, TreeViewItemViewModel parent, IEventAggregator eventPublisher)
+            : base(name, parent)
+        {
+            GroupRule = groupRule;
+            _eventPublisher = eventPublisher;
+            _isSelectedPropertyName = "IsSelected";
+            IsExpanded = true;
+            CreateGroupTypes();
+            var combining = groupRule.CombineWith == MultilineRule.CombiningOperator.OR ? SegmentNodeGrouping.OrOption : SegmentNodeGrouping.AndOption;
+            SelectedGroupType = GroupTypes.First(option => option.OptionValue == combining);
+            _isInitialized = true;
+        }
+
         static SAPIDocSegmentGroupTreeViewItemViewModel()
         {
             CommandMappings.Add(SegmentNodeGrouping.ClearAll,

@@ -123,6 +123,47 @@ namespace TorraTia.Wizard.Components.ViewModels
 
         #endregion
         
+        /// <summary>
+        /// The node of rule (a child of parentGroupRule) under parent, named name, offering the segments of allFields.
+        /// </summary>
+        public SAPIDocSegmentRuleTreeViewItemViewModel(List<SAPIDocFieldViewModel> allFields, MultilineRule parentGroupRule, SimpleRule rule, string name, TorraTia.Components.ViewModels.TreeViewItemViewModel parent)
+            : base(name, parent)
+        {
+            _allFields = allFields;
+            _parentGroup = parentGroupRule;
+            _rule = rule;
+            _isSelectedPropertyName = "IsSelected";
+            Segments = new RangeObservableCollection<SAPIDocSegmentViewModel>();
+            BuildSegmentList();
+            ComparisonDataTypes = new ReadOnlyCollection<SAPIDocComparisonDataTypeViewModel>(new List<SAPIDocComparisonDataTypeViewModel>
+            {
+                new SAPIDocComparisonDataTypeViewModel(Properties.Resources.CompareAsString, SimpleRule.DataType.String),
+                new SAPIDocComparisonDataTypeViewModel(Properties.Resources.CompareAsInt, SimpleRule.DataType.Integer),
+                new SAPIDocComparisonDataTypeViewModel(Properties.Resources.CompareAsFloat, SimpleRule.DataType.Float),
+            });
+            Operators = new ReadOnlyCollection<OptionViewModel<SimpleRule.Operator>>(new List<OptionViewModel<SimpleRule.Operator>>
+            {
+                new OptionViewModel<SimpleRule.Operator>(Properties.Resources.EqualityEqual, SimpleRule.Operator.Equal),
+                new OptionViewModel<SimpleRule.Operator>(Properties.Resources.EqualityNotEqual, SimpleRule.Operator.NotEqual),
+                new OptionViewModel<SimpleRule.Operator>(Properties.Resources.EqualityLess, SimpleRule.Operator.LessThan),
+                new OptionViewModel<SimpleRule.Operator>(Properties.Resources.EqualityGreater, SimpleRule.Operator.GreaterThan),
+                new OptionViewModel<SimpleRule.Operator>(Properties.Resources.EqualityLessOrEqual, SimpleRule.Operator.LessThanOrEqual),
+                new OptionViewModel<SimpleRule.Operator>(Properties.Resources.EqualityGreaterOrEqual, SimpleRule.Operator.GreaterThanOrEqual),
+            });
+            SelectedComparisonDataType = ComparisonDataTypes.First(option => option.OptionValue == rule.CriteriaType);
+            SelectedOperator = Operators.First(option => option.OptionValue == rule.Comparison);
+            _criteria = rule.Criteria;
+            var field = allFields == null ? null : allFields.FirstOrDefault(f => f.SegmentName == rule.SegmentName && f.Name == rule.FieldName);
+            if (field != null)
+            {
+                UseFieldInRule(field);
+            }
+            foreach (var option in ComparisonDataTypes)
+                option.PropertyChanged += OnComparisonPropertyChanged;
+            foreach (var option in Operators)
+                option.PropertyChanged += OnOperatorPropertyChanged;
+        }
+
         #region Event Handlers
 
         /// <summary>
