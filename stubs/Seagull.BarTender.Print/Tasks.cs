@@ -94,19 +94,8 @@ namespace Seagull.BarTender.PrintServer.Tasks
             }
             var handler = Status == TaskStatus.Complete ? Completed : Status == TaskStatus.Aborted ? Aborted : ErrorOccurred;
             if (handler != null)
-                handler(this, new TaskEventArgs(engine));
+                handler(this, new TaskEventArgs(this, engine));
         }
-    }
-
-    public class TaskEventArgs : EventArgs
-    {
-        public TaskEventArgs(TaskEngine taskEngine)
-        {
-            TaskEngine = taskEngine;
-        }
-
-        /// <summary>The engine that ran the task.</summary>
-        public TaskEngine TaskEngine { get; private set; }
     }
 
     /// <summary>Runs a command line of the engine program: /F= the document, /PRN= the printer, /C= the copies, /P prints.</summary>
@@ -143,6 +132,10 @@ namespace Seagull.BarTender.PrintServer.Tasks
     public class XMLScriptTask : Task
     {
         private readonly string _script;
+
+        public XMLScriptTask(string script, XMLSourceType sourceType, bool createMessages) : this(script, sourceType)
+        {
+        }
 
         public XMLScriptTask(string script, XMLSourceType sourceType)
         {
