@@ -10,6 +10,7 @@ namespace Seagull.BtSystem.BtStringResources
         private static readonly ResourceManager _resources =
             new ResourceManager("Seagull.BtSystem.BtStringResources.BtStrings", typeof(BtStrings).Assembly);
 
+        public static string IDS_CANT_OPEN_ACCDB_WITH_JET { get { return _resources.GetString("IDS_CANT_OPEN_ACCDB_WITH_JET"); } }
         public static string IDS_AN_ERROR_OCCURRED_WHILE_CHANGING_SERVER_CONFIGURATION { get { return _resources.GetString("IDS_AN_ERROR_OCCURRED_WHILE_CHANGING_SERVER_CONFIGURATION"); } }
         public static string IDS_AN_ERROR_OCCURRED_WHILE_LOADING_THE_JOB_QUEUE { get { return _resources.GetString("IDS_AN_ERROR_OCCURRED_WHILE_LOADING_THE_JOB_QUEUE"); } }
         public static string IDS_AN_ERROR_OCCURRED_WHILE_SAVING_THE_JOB_QUEUE { get { return _resources.GetString("IDS_AN_ERROR_OCCURRED_WHILE_SAVING_THE_JOB_QUEUE"); } }
