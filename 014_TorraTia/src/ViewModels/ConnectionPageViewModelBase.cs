@@ -94,6 +94,19 @@ namespace TorraTia.ViewModels
 			get { return ConnectionOptions.TextFileRecordSet; }
 		}
 
+		/// <summary>
+		/// A new text connection reads the file in the system's code page.
+		/// </summary>
+		protected override void OnActivate()
+		{
+			var text = (ITextFileConnectionDescriptor)Connection;
+			if (text.CodePage == 0)
+			{
+				text.CodePage = System.Text.Encoding.Default.CodePage;
+			}
+			base.OnActivate();
+		}
+
 		public string FileName
 		{
 			get { return ((ITextFileConnectionDescriptor)Connection).PathName; }
