@@ -125,7 +125,7 @@ namespace TorraTia.ViewModels
 	}
 
 	/// <summary>
-	/// The ODBC page: a data source (DSN) or a driver connection string.
+	/// The ODBC page: a data source (DSN) or a file data source (FILEDSN), or a driver connection string.
 	/// </summary>
 	internal class ODBCSelectionPageViewModel : ConnectionPageViewModelBase<ODBCSelectionPageViewModel>
 	{
@@ -140,6 +140,8 @@ namespace TorraTia.ViewModels
 			get { return ConnectionOptions.ODBCRecordSet; }
 		}
 
+		private string _folder;
+
 		public string ConnectionString
 		{
 			get { return Connection.ConnectionString; }
@@ -148,6 +150,28 @@ namespace TorraTia.ViewModels
 				Connection.ConnectionString = value;
 				NotifyOfPropertyChange("ConnectionString");
 				CanMoveNext = IsPageComplete();
+			}
+		}
+
+		/// <summary>
+		/// The file data source's path (the view's file name box).
+		/// </summary>
+		public string FileNameControl
+		{
+			get { return ((System.Data.Odbc.OdbcConnectionStringBuilder)((ConnectionDescriptorBase)Connection).Builder).ContainsKey("FILEDSN") ? (string)((ConnectionDescriptorBase)Connection).Builder["FILEDSN"] : null; }
+			set
+			{
+				ConnectionString = "FILEDSN=" + value;
+				NotifyOfPropertyChange("FileNameControl");
+			}
+		}
+
+		public void Browse()
+		{
+			string fileName = TorraTia.Utility.DatabaseConfigurationHelper.GetOpenFileName(Resources.ODBCSelectionPage_Title, "*.dsn", "File DSN (*.dsn)|*.dsn", false, ref _folder);
+			if (fileName != null)
+			{
+				FileNameControl = fileName;
 			}
 		}
 

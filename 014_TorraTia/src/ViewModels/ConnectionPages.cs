@@ -15,33 +15,51 @@ namespace TorraTia.ViewModels
 	internal abstract class FileConnectionPageViewModelBase<TViewModel> : ConnectionPageViewModelBase<TViewModel>
 		where TViewModel : FileConnectionPageViewModelBase<TViewModel>
 	{
-		protected FileConnectionPageViewModelBase(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher, string title)
+		private readonly string _openTitle;
+		private readonly string _openFilter;
+		private string _folder;
+
+		protected FileConnectionPageViewModelBase(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher, string title, string openTitle, string openFilter)
 			: base(options, engine, eventPublisher)
 		{
 			DisplayName = title;
+			_openTitle = openTitle;
+			_openFilter = openFilter;
 		}
 
-		public string FileName
+		/// <summary>
+		/// The file's path (the view's file name box).
+		/// </summary>
+		public string FileNameControl
 		{
 			get { return ((IFileBasedConnectionDescriptor)Connection).PathName; }
 			set
 			{
 				((IFileBasedConnectionDescriptor)Connection).PathName = value;
-				NotifyOfPropertyChange("FileName");
+				NotifyOfPropertyChange("FileNameControl");
 				CanMoveNext = IsPageComplete();
+			}
+		}
+
+		public void Browse()
+		{
+			string fileName = TorraTia.Utility.DatabaseConfigurationHelper.GetOpenFileName(_openTitle, string.Empty, _openFilter, false, ref _folder);
+			if (fileName != null)
+			{
+				FileNameControl = fileName;
 			}
 		}
 
 		protected override bool IsPageComplete()
 		{
-			return System.IO.File.Exists(FileName);
+			return System.IO.File.Exists(FileNameControl);
 		}
 	}
 
 	internal class AccessConnectionPageViewModel : FileConnectionPageViewModelBase<AccessConnectionPageViewModel>
 	{
 		public AccessConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
-			: base(options, engine, eventPublisher, Resources.AccessPage_Title)
+			: base(options, engine, eventPublisher, Resources.AccessPage_Title, Resources.OpenAccessFileTitle, Resources.OpenAccessFileFilter)
 		{
 		}
 
@@ -51,7 +69,7 @@ namespace TorraTia.ViewModels
 	internal class ExcelConnectionPageViewModel : FileConnectionPageViewModelBase<ExcelConnectionPageViewModel>
 	{
 		public ExcelConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
-			: base(options, engine, eventPublisher, Resources.ExcelPage_Title)
+			: base(options, engine, eventPublisher, Resources.ExcelPage_Title, Resources.OpenExcelFileTitle, Resources.OpenExcelFileFilter)
 		{
 		}
 
@@ -61,7 +79,7 @@ namespace TorraTia.ViewModels
 	internal class UDLConnectionPageViewModel : FileConnectionPageViewModelBase<UDLConnectionPageViewModel>
 	{
 		public UDLConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
-			: base(options, engine, eventPublisher, Resources.UDLConnectionPage_Title)
+			: base(options, engine, eventPublisher, Resources.UDLConnectionPage_Title, Resources.OpenUDLFile_Title, Resources.OpenUDLFileFilter)
 		{
 		}
 
