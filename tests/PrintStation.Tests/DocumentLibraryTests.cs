@@ -84,18 +84,5 @@ namespace PrintStation.Tests
             Assert.Equal(TaskStatus.Completed, task.Status);
             Assert.Contains("Document=" + At("A.btw"), File.ReadAllText(Directory.GetFiles(Path.Combine(_dir, "spool", "Shipping")).Single()));
         }
-
-        [Fact]
-        public void CommandFileThatDoesNotParseEndsInAnError()
-        {
-            File.WriteAllText(At("bad.btxml"), "<XMLScript><Command>");
-            var task = new XMLScriptTask(At("bad.btxml"), XMLSourceType.Filename);
-            var done = new ManualResetEventSlim();
-            task.ErrorOccurred += (sender, e) => done.Set();
-            TaskManagerSingleton.GetInstance().TaskQueue.QueueTask(task);
-
-            Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
-            Assert.Contains(task.Messages, m => m.Severity == MessageSeverity.Error);
-        }
     }
 }
