@@ -11,7 +11,7 @@ namespace Seagull.BarTender.Print
         FileNotFound = 9, DecryptionKeyNotFound = 10, NewerDocumentVersion = 11, Unknown = 999
     }
 
-    public enum XMLSourceType { Direct, ScriptFile, String = Direct }
+    public enum XMLSourceType { Direct, ScriptFile, String = Direct, Filename = ScriptFile }
 
     public enum MessageSource { Engine, UserCode }
 

@@ -45,7 +45,12 @@ namespace Seagull.BarTender.PrintServer.Tasks
     {
         public TaskEventArgs(Tasks.Task task) { Task = task; }
 
+        public TaskEventArgs(Tasks.Task task, TaskEngine taskEngine) : this(task) { TaskEngine = taskEngine; }
+
         public Tasks.Task Task { get; private set; }
+
+        /// <summary>The engine that ran the task.</summary>
+        public TaskEngine TaskEngine { get; private set; }
     }
 }
 

@@ -47,8 +47,12 @@ namespace Seagull.BarTender.PrintServer.Tasks
 
         public string InteractiveUserName { get; set; }
 
-        /// <summary>Raised once the task has run to its result.</summary>
+        /// <summary>Raised when the task has run to its result, when it was aborted, and when it failed.</summary>
         public event EventHandler<TaskEventArgs> Completed;
+
+        public event EventHandler<TaskEventArgs> Aborted;
+
+        public event EventHandler<TaskEventArgs> ErrorOccurred;
 
         protected abstract void OnRun();
 
@@ -65,7 +69,7 @@ namespace Seagull.BarTender.PrintServer.Tasks
         /// <summary>
         /// Runs the task: an exception fails it, an error message fails it when error messages count as failure.
         /// </summary>
-        internal void Execute()
+        internal void Execute(TaskEngine engine)
         {
             lock (this)
             {
@@ -88,9 +92,9 @@ namespace Seagull.BarTender.PrintServer.Tasks
             {
                 Status = _abortRequested ? TaskStatus.Aborted : status;
             }
-            var completed = Completed;
-            if (completed != null)
-                completed(this, new TaskEventArgs(this));
+            var handler = Status == TaskStatus.Complete ? Completed : Status == TaskStatus.Aborted ? Aborted : ErrorOccurred;
+            if (handler != null)
+                handler(this, new TaskEventArgs(this, engine));
         }
     }
 

@@ -8,15 +8,17 @@ namespace TorraTia.DataAccess
     using Seagull.Framework.Logging;
     using Seagull.Framework.Serialization;
     using Seagull.Framework.Utility;
+    using Seagull.Data;
     using Seagull.Data.Core;
+    using Seagull.Data.SharedConnections;
     using Seagull.Data.XmlSerialization;
     using Seagull.Data.XmlSerialization.XmlSerializationUtility;
     using Seagull.Data.ClientBase;
     using Seagull.Data.Databases;
     using Seagull.Data.TextFileClient;
-    using Configuration.Interfaces;
-    using Configuration.Model;
-    using Configuration.ConnectionDialog.Utility;
+    using TorraTia.Interfaces;
+    using TorraTia.Model;
+    using TorraTia.ConnectionDialog.Utility;
     using FieldData = Seagull.Data.XmlSerialization.FieldData;
 
 

@@ -11,6 +11,9 @@ using Seagull.Data.Core;
 using Seagull.Data.Core.Extensions;
 using Seagull.Data.XmlSerialization;
 using TorraTia.Utility;
+using Seagull.Data;
+using Databases = Seagull.Data.Databases;
+using Framework = Seagull.Framework;
 
 namespace TorraTia.DataAccess
 {
@@ -639,8 +642,8 @@ namespace TorraTia.DataAccess
                     // pass XML to RS2 and get reader
                     RecordSetOptions options = new RecordSetOptions()
                     {
-                         FilterVariables = new Framework.Utility.MultiStringReplacer(),
-                         ReadMethod = RecordSet.DatabaseReadMethod.DataReader,
+                         FilterVariables = new FilterVariables(),
+                         ReadMethod = RecordSet.DatabaseReadMethod.ForwardReadOnly,
                          FetchAllFields = true,
                          DatabaseConnectionsPath = recordSetContainer.DatabaseConnectionsPath // project specific
                     };

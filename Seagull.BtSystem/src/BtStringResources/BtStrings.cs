@@ -64,6 +64,7 @@ namespace Seagull.BtSystem.BtStringResources
         public static string IDS_UNKNOWN { get { return _resources.GetString("IDS_UNKNOWN", Culture); } }
         public static string IDS_WEEKS { get { return _resources.GetString("IDS_WEEKS", Culture); } }
         public static string IDS_SYSTEM_DATABASE_DB_NAME { get { return _resources.GetString("IDS_SYSTEM_DATABASE_DB_NAME", Culture); } }
+        public static string IDS_CANT_OPEN_ACCDB_WITH_JET { get { return _resources.GetString("IDS_CANT_OPEN_ACCDB_WITH_JET", Culture); } }
         public static string IDS_BACKUP_FILE_EXTENSION { get { return _resources.GetString("IDS_BACKUP_FILE_EXTENSION"); } }
         public static string IDS_BACKUP_FILE_MASK { get { return _resources.GetString("IDS_BACKUP_FILE_MASK"); } }
         public static string IDS_CONNECTED { get { return _resources.GetString("IDS_CONNECTED"); } }

@@ -6,9 +6,10 @@ namespace TorraTia.ConnectionDialog.ViewModels
     using System.Linq;
     using System.IO;
     using System.ComponentModel.DataAnnotations;
-    using Wizards.ViewModels;
-    using Configuration.Properties;
+    using TorraTia.ViewModels;
+    using TorraTia.Properties;
     using Utility;
+    using TorraTia.Utility;
     using Seagull.Framework.Extensions;
     using Seagull.Wpf;
     using Seagull.Wpf.Mvvm.Services;
@@ -59,7 +60,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
                 if (RecordSet == null)
                     return Resources.UnknownText;
 
-                return DatabaseConfigurationHelper.GetConnectionTypeName(RecordSet.Connection.DbConnectionType, true);
+                return DatabaseConfigurationHelper.GetConnectionTypeName(RecordSet.Connection.DbConnectionType);
             }
         }
 
