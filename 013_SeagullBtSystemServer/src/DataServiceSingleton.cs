@@ -17,7 +17,7 @@ namespace Seagull.BtSystem.Server
     /// The System Database service: loads its properties from Config.xml, runs the job threads
     /// that write to the database, the maintenance manager and the purge notifier, and serves
     /// its .NET Remoting objects, each under its interface name (ISystemData, IMessageLog,
-    /// IServerProperties), on the local channel "Seagull.BtSystem.Server" and on TCP at the
+    /// IServerProperties, IDbMaintenance), on the local channel "Seagull.BtSystem.Server" and on TCP at the
     /// ServerPort setting.
     /// </summary>
     public static class DataServiceSingleton
@@ -62,6 +62,7 @@ namespace Seagull.BtSystem.Server
 
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(SystemData), typeof(ISystemData).Name, WellKnownObjectMode.Singleton);
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(ServerProperties), typeof(IServerProperties).Name, WellKnownObjectMode.Singleton);
+                RemotingConfiguration.RegisterWellKnownServiceType(typeof(DbMaintenanceService), typeof(IDbMaintenance).Name, WellKnownObjectMode.Singleton);
                 RemotingServices.Marshal(s_messageLog, typeof(IMessageLog).Name, typeof(IMessageLog));
                 // The message log lives as long as the service: its lease is renewed here.
                 s_sponsor = new ClientSponsor(TimeSpan.FromMinutes(1));
@@ -161,5 +162,39 @@ namespace Seagull.BtSystem.Server
     /// </summary>
     public class BtEnginesDirect : BtEnginesSdk
     {
+    }
+
+    /// <summary>
+    /// The database maintenance as clients reach it: the maintenance manager's plans and the
+    /// maintenance owner record shared by the hosts of one database.
+    /// </summary>
+    public class DbMaintenanceService : MarshalByRefObject, IDbMaintenance
+    {
+        public int Backup(string connectionString, string backupFile, bool differential)
+        {
+            return DbMaintenanceManager.Instance.RunBackup(connectionString, backupFile, differential);
+        }
+
+        public int Restore(string backupFile) { return DbMaintenanceManager.Instance.RunRestore(backupFile); }
+        public int Purge() { return DbMaintenanceManager.Instance.RunPurge(); }
+        public int RunImmediately() { return DbMaintenanceManager.Instance.RunImmediately(); }
+        public DbMaintenanceInfo GetQueuedPlanInfo(int planId) { return DbMaintenanceManager.Instance.GetQueuedPlanInfo(planId); }
+        public DbMaintenanceInfo GetScheduledPlanInfo(int planId, int timeout) { return DbMaintenanceManager.Instance.GetScheduledPlanInfo(planId, timeout); }
+        public bool IsMaintenanceRunning(out string hostName) { return DbMaintenanceManager.Instance.IsMaintenanceRunning(out hostName); }
+        public bool EnableMaintenance(bool onOff) { return DbMaintenanceOwner.Instance.EnableMaintenance(onOff); }
+        public bool BecomePrimary(bool force) { return DbMaintenanceOwner.Instance.BecomePrimary(force); }
+        public void RefreshPlans(bool readTask) { DbMaintenanceManager.Instance.RefreshPlans(readTask); }
+
+        public bool IsMaintenanceEnabled()
+        {
+            DbMaintenanceOwner.Instance.Refresh();
+            return DbMaintenanceOwner.Instance.IsEnabled;
+        }
+
+        /// <summary>The database server's local time now; DateTime.MinValue when it cannot be read.</summary>
+        public DateTime GetServerTime()
+        {
+            return DbMaintenanceOwner.Instance.Refresh() ? DbMaintenanceOwner.Instance.ServerTime : DateTime.MinValue;
+        }
     }
 }

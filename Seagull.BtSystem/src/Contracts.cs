@@ -43,6 +43,26 @@ namespace Seagull.BtSystem
     }
 
     /// <summary>
+    /// The service's database maintenance (server side: Seagull.BtSystem.Server.DbMaintenanceService).
+    /// The calls that start a plan answer its ID, or int.MaxValue while maintenance is busy.
+    /// </summary>
+    public interface IDbMaintenance
+    {
+        int Backup(string connectionString, string backupFile, bool differential);
+        int Restore(string backupFile);
+        int Purge();
+        int RunImmediately();
+        DbMaintenanceInfo GetQueuedPlanInfo(int planId);
+        DbMaintenanceInfo GetScheduledPlanInfo(int planId, int timeout);
+        bool IsMaintenanceRunning(out string hostName);
+        bool IsMaintenanceEnabled();
+        bool EnableMaintenance(bool onOff);
+        bool BecomePrimary(bool force);
+        void RefreshPlans(bool readTask);
+        DateTime GetServerTime();
+    }
+
+    /// <summary>
     /// A message of the product's message list, as print responses carry it.
     /// </summary>
     [Serializable]

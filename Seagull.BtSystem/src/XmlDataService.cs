@@ -217,7 +217,7 @@ namespace Seagull.BtSystem
         Weekly
     }
 
-    public enum DataServiceMaintenanceTasksTaskPeriodUnitType
+    public enum PeriodUnitType
     {
         Days,
         Weeks,
@@ -231,7 +231,7 @@ namespace Seagull.BtSystem
         public string Name { get; set; }
         public DataServiceMaintenanceTasksTaskActionType Type { get; set; }
         public int OlderThan { get; set; }
-        public DataServiceMaintenanceTasksTaskPeriodUnitType PeriodUnit { get; set; }
+        public PeriodUnitType PeriodUnit { get; set; }
         public string ArchiveFile { get; set; }
         public bool ArchiveFileSerialized { get; set; }
         public DataServiceMaintenanceTasksTaskSchedule Schedule { get; set; }

@@ -424,7 +424,7 @@ namespace Seagull.Administration.Module.SystemDb.Models
             var hostName = string.Empty;
             if(conn.IsMaintenanceRunning(out hostName, ref ignored))
             {
-                LogPublisher.Error((int) msgNum, hostName);
+                LogPublisher.Error((int) msgNum, SeagullMessage.GetFormat(msgNum), hostName);
                 return true;
             }
             return false;

@@ -148,4 +148,134 @@ namespace Seagull.BtSystem.DataAccess.SqlClient
             }
         }
     }
+
+    /// <summary>Bytes used and reserved by the System Database's parts and the sizes of its files; null when unread.</summary>
+    [Serializable]
+    public class DatabaseSizeInfo
+    {
+        public long? MessagesUsedBytes { get; set; }
+        public long? MessagesReservedBytes { get; set; }
+        public long? TemplateDataUsedBytes { get; set; }
+        public long? TemplateDataReservedBytes { get; set; }
+        public long? DocumentUsedBytes { get; set; }
+        public long? DocumentReservedBytes { get; set; }
+        public long? LabelImageUsedBytes { get; set; }
+        public long? LabelImageReservedBytes { get; set; }
+        public long? LibrarianUsedBytes { get; set; }
+        public long? LibrarianReservedBytes { get; set; }
+        public long? MaestroUsedBytes { get; set; }
+        public long? MaestroReservedBytes { get; set; }
+        public long? GlobalDataUsedBytes { get; set; }
+        public long? GlobalDataReservedBytes { get; set; }
+        public long? IntegrationsUsedBytes { get; set; }
+        public long? IntegrationsReservedBytes { get; set; }
+        public long? PrintJobUsedBytes { get; set; }
+        public long? PrintJobReservedBytes { get; set; }
+        public long? DatabaseSizeBytes { get; set; }
+        public long? TransLogSizeBytes { get; set; }
+    }
+
+    /// <summary>
+    /// Reads the System Database's sizes from SQL Server: the space of each table, classed into the
+    /// database's parts by the table's name, and the sizes of its data and log files. The print
+    /// jobs are their template data, documents and label images together.
+    /// </summary>
+    public class SqlClassifier
+    {
+        private const string cnsSizeQuery =
+            "SELECT t.name, SUM(s.used_page_count) * 8192, SUM(s.reserved_page_count) * 8192 FROM sys.dm_db_partition_stats s " +
+            "JOIN sys.tables t ON t.object_id = s.object_id GROUP BY t.name; " +
+            "SELECT type, SUM(CAST(size AS bigint)) * 8192 FROM sys.database_files GROUP BY type";
+
+        // Name prefixes of each part's tables, in the order Messages, TemplateData, Document, LabelImage,
+        // Librarian, Maestro, GlobalData, Integrations; other tables belong to no part.
+        private static readonly string[][] s_parts =
+        {
+            new[] { "Message", "Applications", "Servers", "StringResources" },
+            new[] { "BtPrintJob", "BtLabelData" },
+            new[] { "BtFormat", "BtObject" },
+            new[] { "BtLabelImage" },
+            new[] { "Lib" },
+            new[] { "Pm", "Printers" },
+            new[] { "Global" },
+            new[] { "Integration" }
+        };
+
+        private readonly string m_connectionString;
+
+        public SqlClassifier(string connectionString)
+        {
+            m_connectionString = connectionString;
+        }
+
+        /// <summary>The part (index into the order above) a table belongs to; -1 for none.</summary>
+        public static int Classify(string table)
+        {
+            for (int i = 0; i < s_parts.Length; i++)
+                if (s_parts[i].Any(prefix => table.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
+                    return i;
+            return -1;
+        }
+
+        /// <summary>Fills info; false, with info unchanged, when the database cannot be read.</summary>
+        public bool ReadDbSizeInfo(DatabaseSizeInfo info)
+        {
+            var used = new long[s_parts.Length];
+            var reserved = new long[s_parts.Length];
+            long? data = null, log = null;
+            try
+            {
+                using (var connection = new SqlConnection(m_connectionString))
+                using (var command = new SqlCommand(cnsSizeQuery, connection))
+                {
+                    connection.Open();
+                    using (SqlDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            int part = Classify(reader.GetString(0));
+                            if (part >= 0)
+                            {
+                                used[part] += reader.GetInt64(1);
+                                reserved[part] += reader.GetInt64(2);
+                            }
+                        }
+                        reader.NextResult();
+                        while (reader.Read())
+                        {
+                            if (reader.GetByte(0) == 0)
+                                data = reader.GetInt64(1);
+                            else if (reader.GetByte(0) == 1)
+                                log = reader.GetInt64(1);
+                        }
+                    }
+                }
+            }
+            catch (SqlException)
+            {
+                return false;
+            }
+            info.MessagesUsedBytes = used[0];
+            info.MessagesReservedBytes = reserved[0];
+            info.TemplateDataUsedBytes = used[1];
+            info.TemplateDataReservedBytes = reserved[1];
+            info.DocumentUsedBytes = used[2];
+            info.DocumentReservedBytes = reserved[2];
+            info.LabelImageUsedBytes = used[3];
+            info.LabelImageReservedBytes = reserved[3];
+            info.LibrarianUsedBytes = used[4];
+            info.LibrarianReservedBytes = reserved[4];
+            info.MaestroUsedBytes = used[5];
+            info.MaestroReservedBytes = reserved[5];
+            info.GlobalDataUsedBytes = used[6];
+            info.GlobalDataReservedBytes = reserved[6];
+            info.IntegrationsUsedBytes = used[7];
+            info.IntegrationsReservedBytes = reserved[7];
+            info.PrintJobUsedBytes = used[1] + used[2] + used[3];
+            info.PrintJobReservedBytes = reserved[1] + reserved[2] + reserved[3];
+            info.DatabaseSizeBytes = data;
+            info.TransLogSizeBytes = log;
+            return true;
+        }
+    }
 }

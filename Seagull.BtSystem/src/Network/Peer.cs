@@ -11,5 +11,18 @@ namespace Seagull.BtSystem.Network
         }
 
         public string Name { get; private set; }
+
+        /// <summary>The host's full DNS name; its name when DNS does not know it.</summary>
+        public string GetFullName()
+        {
+            try
+            {
+                return System.Net.Dns.GetHostEntry(Name).HostName;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return Name;
+            }
+        }
     }
 }

@@ -50,6 +50,15 @@ namespace Seagull.BtSystem.Support
             return found;
         }
 
+        /// <summary>The default folder of backups and archives, ending in a separator: file names are added to it.</summary>
+        public static bool GetArchivePath(out string path)
+        {
+            bool found = GetServicePath("Archive", out path);
+            if (found)
+                path += Path.DirectorySeparatorChar;
+            return found;
+        }
+
         public static bool GetTempPath(out string path)
         {
             return GetServicePath("Temp", out path);

@@ -13,7 +13,18 @@ namespace Seagull.BtSystem.UI
         {
             ErrorAccessSecurityXML = 1,
             ErrorSecuritySettingsNotFound = 2,
-            ErrorLaunchApplication = 3
+            ErrorLaunchApplication = 3,
+            MaintenanceLock = 4,
+            MaintenanceDataService = 5,
+            IgnoreInvalidPath = 6,
+            MaintenanceBackupCompletedUnified = 7,
+            MaintenanceRestoreCompletedUnified = 8,
+            MaintenancePurgeCompletedUnified = 9,
+            MaintenancePurgeFailedUnified = 10,
+            MaintenanceCompletedUnified = 11,
+            MaintenanceCompleted1 = 12,
+            MaintenanceCompleted2 = 13,
+            MaintenanceBackupRestoreCommand = 14
         }
 
         private static readonly ResourceManager _resources =
@@ -21,7 +32,13 @@ namespace Seagull.BtSystem.UI
 
         public static string GetText(MsgNum msgNum, params string[] parameters)
         {
-            return string.Format(_resources.GetString(msgNum.ToString()), parameters);
+            return string.Format(GetFormat(msgNum), parameters);
+        }
+
+        /// <summary>The message's text with its {n} placeholders.</summary>
+        public static string GetFormat(MsgNum msgNum)
+        {
+            return _resources.GetString(msgNum.ToString());
         }
 
         public static DialogResult Show(MsgNum msgNum, params string[] parameters)
@@ -33,6 +50,30 @@ namespace Seagull.BtSystem.UI
         {
             return MessageBox.Show(owner, GetText(msgNum, parameters), Application.ProductName,
                                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+    }
+
+    /// <summary>
+    /// Publishes a numbered message to the user: its text, formatted from the arguments, goes to the
+    /// trace listeners and to a message box.
+    /// </summary>
+    public static class LogPublisher
+    {
+        public static void Error(int id, string format, params object[] args)
+        {
+            Publish(id, format, args, MessageBoxIcon.Error);
+        }
+
+        public static void Information(int id, string format, params object[] args)
+        {
+            Publish(id, format, args, MessageBoxIcon.Information);
+        }
+
+        private static void Publish(int id, string format, object[] args, MessageBoxIcon icon)
+        {
+            string text = string.Format(format, args);
+            System.Diagnostics.Trace.WriteLine(string.Format("{0} {1}: {2}", icon, id, text));
+            MessageBox.Show(text, UiHelper.AppName, MessageBoxButtons.OK, icon);
         }
     }
 }
