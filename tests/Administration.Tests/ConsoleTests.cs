@@ -121,6 +121,7 @@ namespace Administration.Tests
             Assert.Equal(Licensing.Edition, context.BarTenderEdition);
             var names = kernel.Get<PluginLocator>().Plugins.Select(a => a.GetName().Name).ToList();
             Assert.Contains("Seagull.Administration.Module.Security", names);
+            Assert.Contains("Seagull.Administration.Module.SystemDb", names);
             Assert.DoesNotContain("Seagull.Administration.Module.CloudStorage", names);
 
             var storage = StoragePage();
