@@ -67,6 +67,25 @@ namespace BtSystem.Tests
         }
 
         [Fact]
+        public void ConsoleClientEditsTheServiceSettingsAndItsMaintenanceCallsRunUpToTheDatabase()
+        {
+            var helper = new ServiceClientHelper();
+            Assert.True(helper.Connect());
+            Assert.Equal(ServiceFixture.DownConnectionString, helper.ConnectionStr);
+            long saved = helper.CacheMinSize;
+            helper.CacheMinSize = 500;
+            helper.SubmitServiceProperties();
+            Assert.Equal(500, ServiceProperties.Instance.DataServiceOptions.Database.Cache.StopIfFreeDiskSpaceLessThan);
+            ServiceProperties.Instance.DataServiceOptions.Database.Cache.StopIfFreeDiskSpaceLessThan = saved;
+
+            Exception ex = null;
+            Assert.Null(helper.DataServiceConnection.GetScheduledPlanInfo(0, 1, ref ex));
+            Assert.False(helper.DataServiceConnection.IsMaintenanceEnabled(ref ex));
+            int plan = helper.DataServiceConnection.Purge(ref ex);
+            Assert.True(plan == int.MaxValue || DbMaintenanceInfo.IsUninitializedId(plan));
+        }
+
+        [Fact]
         public void JobQueueSpillsToItsDiskCacheWhileTheDatabaseIsDownAndKeepsTheEntry()
         {
             string cache;
