@@ -35,7 +35,7 @@ namespace BarTender.Services.Integrations.Actions
             this.BatchScriptTimeout = -1;
 
             this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_PrintBatchAction_Name;
-            this.TypeName = BarTenderBatchAction.MakeActionTypeName(this.Name);
+            this.TypeName = MakeActionTypeName(this.Name);
 
             // The name is set before the type name because the type name is derived from it.
             this.IsInteractive = false;

@@ -31,7 +31,7 @@ namespace BarTender.Services.Integrations.Actions
 			this.AdditionalReferenceAssemblies = new List<string>();
 
 			this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_ScriptAction_Name;
-			this.TypeName = ScriptAction.MakeActionTypeName(this.Name);
+			this.TypeName = MakeActionTypeName(this.Name);
 		}
 
 		[XmlElement]

@@ -26,7 +26,7 @@ namespace BarTender.Services.Integrations.Actions
 			this.Source = new DataTarget();
 			this.XSL = new DataTarget();
             this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_XSLStyleSheetAction_Name;
-            this.TypeName = XslTransformAction.MakeActionTypeName(this.Name);
+            this.TypeName = MakeActionTypeName(this.Name);
 			this.TransformOutputVariable = "EventData";
 		}
 

@@ -24,7 +24,7 @@ namespace BarTender.Services.Integrations.Integrations
             // array.
             this.DaysOfMonth = new int[] { 1 };
             this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_DeploymentAction_Name;
-            this.TypeName = DeploymentScheduleIntegration.MakeIntegrationTypeName(this.Name);
+            this.TypeName = MakeIntegrationTypeName(this.Name);
 		}
 
         [XmlElement]

@@ -72,7 +72,7 @@ namespace BarTender.Services.Integrations.Integrations
 			this.FailureRenameExtension = "failed";
 
 			this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_FileTriggerIntegration_Name;
-			this.TypeName = FileTriggerIntegration.MakeIntegrationTypeName(this.Name);
+			this.TypeName = MakeIntegrationTypeName(this.Name);
 		}
 
 		#region Properties

@@ -34,7 +34,7 @@ namespace BarTender.Services.Integrations.Integrations
             this.RepeatDuration = new TimeSpan();
 
             this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_ScheduledEventIntegration_Name;
-            this.TypeName = ScheduledEventIntegration.MakeIntegrationTypeName(this.Name);
+            this.TypeName = MakeIntegrationTypeName(this.Name);
 		}
 
         #region Properties

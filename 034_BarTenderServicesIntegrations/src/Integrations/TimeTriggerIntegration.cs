@@ -24,7 +24,7 @@ namespace BarTender.Services.Integrations.Integrations
 			this.IntervalCount = 1;
 
             this.Name = BarTender.Services.Integrations.Properties.Resources.DefaultValue_ScheduledEventIntegration_Name;
-            this.TypeName = TimeTriggerIntegration.MakeIntegrationTypeName(this.Name);
+            this.TypeName = MakeIntegrationTypeName(this.Name);
 		}
 
 		#region Properties
