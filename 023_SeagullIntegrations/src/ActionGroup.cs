@@ -532,7 +532,7 @@ namespace Seagull.Integrations
 		/// Gets log field dictionary.
 		/// </summary>
 		[XmlIgnore]
-		public object IntegrationLogFields { get { return _integrationlogFieldsDictionary; } }
+		public dynamic IntegrationLogFields { get { return _integrationlogFieldsDictionary; } }
 
 		/// <summary>
 		/// Gets or sets the log fields dictionary.

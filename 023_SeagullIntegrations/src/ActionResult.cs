@@ -41,7 +41,7 @@ namespace Seagull.Integrations
         /// If the action is built in [Data Integrator] as Native Action, this member is not used to store action result.
         /// </para>
         /// </summary>
-        public object Properties
+        public dynamic Properties
         {
             // This is the same instance as PropertiesDictionary, exposed as object. It has no
             // setter, so XmlSerializer skips it and the data is written only once, under

@@ -20,7 +20,7 @@ namespace Seagull.Integrations
 			get; set;
 		}
 		
-		public object Properties
+		public dynamic Properties
 		{
 			get { return PropertiesDictionary; }
 		}

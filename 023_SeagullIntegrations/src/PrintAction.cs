@@ -578,7 +578,7 @@ namespace Seagull.Integrations
                     // Only the last error message is kept, and it becomes the description of an
                     // Error status.
                     PrintMessage errorMessage = null;
-                    foreach (ActionMessage msg in shortResponse.Messages)
+                    foreach (Seagull.Services.PrintScheduler.ActionMessage msg in shortResponse.Messages)
                     {
                         PrintMessage printMsg = FromServiceMessage(msg);
                         PrintActionUtility.AddResultResponseMessage(customOutput, printMsg);
@@ -593,12 +593,12 @@ namespace Seagull.Integrations
                         // severity logs as Info.
                         switch (msg.Severity)
                         {
-                            case ActionMessage.MessageSeverity.Info: 
+                            case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Info: 
                                 break; // InfoMessage = 0, represents our default value of MessageLevel.Info
-                            case ActionMessage.MessageSeverity.Warning: 
+                            case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Warning: 
                                 messageLevel = ActionMessageLevel.Warning; 
                                 break; //WarningMessage = 1
-                            case ActionMessage.MessageSeverity.Error: messageLevel = ActionMessageLevel.Error; break; //ErrorMessage = 2
+                            case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Error: messageLevel = ActionMessageLevel.Error; break; //ErrorMessage = 2
                         }
                         WriteMessage(actionContext, messageLevel, msg.Text);
                     }
@@ -709,7 +709,7 @@ namespace Seagull.Integrations
                 return list;
             }
 
-            public static PrintMessage FromServiceMessage(ActionMessage msg)
+            public static PrintMessage FromServiceMessage(Seagull.Services.PrintScheduler.ActionMessage msg)
             {
                 var printMsg = new PrintMessage();
                 printMsg.Category = msg.Category;
@@ -719,9 +719,9 @@ namespace Seagull.Integrations
                 // An unknown severity leaves the default severity of PrintMessage.
                 switch (msg.Severity)
                 {
-                    case ActionMessage.MessageSeverity.Error: printMsg.Severity = PrintMessageSeverity.Error; break;
-                    case ActionMessage.MessageSeverity.Info: printMsg.Severity = PrintMessageSeverity.Information; break;
-                    case ActionMessage.MessageSeverity.Warning: printMsg.Severity = PrintMessageSeverity.Warning; break;
+                    case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Error: printMsg.Severity = PrintMessageSeverity.Error; break;
+                    case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Info: printMsg.Severity = PrintMessageSeverity.Information; break;
+                    case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Warning: printMsg.Severity = PrintMessageSeverity.Warning; break;
                 }
 
                 return printMsg;

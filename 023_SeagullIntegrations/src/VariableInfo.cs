@@ -34,6 +34,8 @@ namespace Seagull.Integrations {
       /// <summary>
       /// Constructor for value provided by a function
       /// </summary>
+      public VariableInfo(String variableName, Type variableType) : this(variableName, variableType, (Object)null) { }
+
       public VariableInfo(String variableName, Type variableType, Func<Object> sampleValueProvider) {
          this.VariableName = variableName;
          this.VariableType = variableType;

@@ -25,7 +25,10 @@ namespace Seagull.Data
         public enum DatabaseReadMethod
 		{
 			ForwardReadOnly,
-			RandomRead
+			RandomRead,
+			// Names the integration engine (023) uses.
+			ReadOnFirstUse = ForwardReadOnly,
+			ReadOnStart = RandomRead
 		}
 
 		[Flags]

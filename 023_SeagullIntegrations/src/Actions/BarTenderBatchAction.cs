@@ -293,13 +293,13 @@ namespace Seagull.Integrations.Actions
                     // Any severity not listed here is reported at Info level.
                     switch (serviceMessage.Severity)
                     {
-                        case ActionMessage.MessageSeverity.Error:
+                        case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Error:
                             messageLevel = ActionMessageLevel.Error;
                             break;
-                        case ActionMessage.MessageSeverity.Information:
+                        case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Information:
                             messageLevel = ActionMessageLevel.Info;
                             break;
-                        case ActionMessage.MessageSeverity.Warning:
+                        case Seagull.Services.PrintScheduler.ActionMessage.MessageSeverity.Warning:
                             messageLevel = ActionMessageLevel.Warning;
                             break;
                         default:

@@ -83,7 +83,7 @@ namespace Seagull.Integrations.Actions
             try
             {
                 // Copy the file and potentially overwrite destination
-                FileTarget.Copy(sourceFile: sourceFile, destinationFile: destinationFile, overwriteDestinationFile: actionCopy.Overwrite, cancelToken: this.CancelToken);
+                FileTarget.Copy(sourceFile, destinationFile, actionCopy.Overwrite, this.CancelToken);
 
                 // write the message for better debugging
                 this.WriteMessage(

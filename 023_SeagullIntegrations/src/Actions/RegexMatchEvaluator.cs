@@ -25,7 +25,11 @@ namespace Seagull.Integrations.Actions
             /// <summary>
             /// Insert text after the marched text.
             /// </summary>
-            InsertAfter
+            InsertAfter,
+
+            // The names callers use.
+            Before = InsertBefore,
+            After = InsertAfter
         }
 
         #endregion

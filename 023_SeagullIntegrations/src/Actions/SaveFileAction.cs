@@ -334,7 +334,7 @@ namespace Seagull.Integrations.Actions
 
                     break;
                 }
-                catch (IO.IOException exception)
+                catch (System.IO.IOException exception)
                 {
                     if (!exception.IsFileLockedOut())
                         throw;

@@ -1,4 +1,4 @@
-using Seagull.Framework.Collections;
+﻿using Seagull.Framework.Collections;
 using Seagull.Framework.Threading;
 using Seagull.Integrations.Integrations;
 using Seagull.Integrations.Properties;
@@ -11,9 +11,9 @@ using System.Linq;
 using System.Net.Mail;
 using System.Threading;
 using Fvio = System.Net.Mime;
-using Xml = System.Xml.Serialization;
 
 namespace Seagull.Integrations.Actions {
+    using Xml = System.Xml.Serialization;
     /// <summary>
     /// Defines an Integration Action used to send an email message.
     /// </summary>

@@ -17,6 +17,7 @@ using Seagull.Integrations.Actions;
 using Seagull.Integrations.Integrations;
 using Seagull.Integrations.Properties;
 using Seagull.Framework.Serialization;
+using Seagull.Framework.Encryption;
 
 namespace Seagull.Integrations.Converter
 {
@@ -1470,9 +1471,9 @@ namespace Seagull.Integrations.Converter
 				// Reflection failures are ignored.
 				foreach (var property in action.GetType().GetProperties())
 				{
-					if (property.PropertyType == typeof(Seagull.Framework.Serialization.DataTarget))
+					if (property.PropertyType == typeof(DataTarget))
 					{
-						Seagull.Framework.Serialization.DataTarget target = property.GetValue(action, null) as Seagull.Framework.Serialization.DataTarget;
+						DataTarget target = property.GetValue(action, null) as DataTarget;
 						if (target != null && target.DataSystem != null && target.DataSystem.GetType() == typeof(DataSystem))
 						{
 							target.DataSystem.Value = (SerializableString)CharacterAssistantConverter.RestoreControlChars((string)target.DataSystem.Value, false);

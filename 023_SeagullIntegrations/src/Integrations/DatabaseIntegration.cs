@@ -9,6 +9,7 @@ using Seagull.Framework.Serialization;
 using Seagull.Framework.Extensions;
 using Seagull.Support.Data;
 using Seagull.Data.XmlSerialization;
+using Seagull.Data.XmlSerialization.XmlSerializationUtility;
 using Seagull.Framework.Collections;
 using Seagull.Support.Collections.Generic;
 

@@ -26,6 +26,10 @@ namespace Seagull.Integrations.Integrations
         /// one second expired, but then a third file would arrive 0.7 seconds later.</remarks>
         ///
         [XmlEnum]
-        Polling
+        Polling,
+
+        /// <summary>The name callers use for Immediate.</summary>
+        [XmlIgnore]
+        FileSystemWatcher = Immediate
     }
 }

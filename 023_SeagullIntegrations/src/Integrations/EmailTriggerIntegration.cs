@@ -335,7 +335,7 @@ namespace Seagull.Integrations.Integrations
             infos.Add(new VariableInfo("EmailContentDescription", typeof(string), "Description"));
             infos.Add(new VariableInfo("EmailContentLocation", typeof(string), "http://www.sample.com/images/ietflogo.gif"));
             infos.Add(new VariableInfo("EmailContentType", typeof(string), string.Empty));
-            infos.Add(new VariableInfo("EmailImportance", typeof(MailPriority), (Func<object>)null));
+            infos.Add(new VariableInfo("EmailImportance", typeof(System.Net.Mail.MailPriority), (Func<object>)null));
             infos.Add(new VariableInfo("EmailDateReceived", typeof(string), "M/d/yyyy"));
             infos.Add(new VariableInfo("EmailDateSent", typeof(string), "M/d/yyyy"));
             infos.Add(new VariableInfo("EmailMessageID", typeof(string), "33cdd74d6b89ab2250ecd75b40a41405@sample.com"));

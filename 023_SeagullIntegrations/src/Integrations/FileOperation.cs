@@ -19,6 +19,10 @@ namespace Seagull.Integrations.Integrations
 
         /// <summary>Timestamp the output file so that the new output file does not overwrite any existing output file.</summary>
         [XmlEnum]
-        Timestamp
+        Timestamp,
+
+        /// <summary>The name callers use for Replace.</summary>
+        [XmlIgnore]
+        Overwrite = Replace
     }
 }

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Timers;
 using Seagull.Framework.Extensions;
 using Seagull.Framework.Logging;
-using Seagull.Integrations.Framework.Integration.Business;
 using Seagull.Repository;
 using Seagull.Repository.FileTargets;
 

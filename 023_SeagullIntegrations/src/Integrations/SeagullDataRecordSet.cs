@@ -13,7 +13,7 @@ namespace Seagull.Integrations.Integrations
     using Seagull.Data;
     using Seagull.Data.Core;
     using Seagull.Data.Databases;
-    using Seagull.Data.RecordSet;
+    using static Seagull.Data.RecordSet;
     using Seagull.Data.XmlSerialization;
     using Seagull.Data.XmlSerialization.XmlSerializationUtility;
     using Seagull.Framework.Serialization;

@@ -63,7 +63,7 @@ namespace Seagull.Integrations.Integrations
 					// while buffered data remains rather than waiting for another signal.
 					do {
 						ThrowIfCanceled();
-						if (TriggerEvent.ProcessData(resolveContent: true)) {
+						if (TriggerEvent.ProcessData(true)) {
 							bool success = false;
 							try
 							{
@@ -187,7 +187,7 @@ namespace Seagull.Integrations.Integrations
 			_encoding = System.Text.Encoding.UTF8;
 			// A fresh instance defaults to an idle trigger with a 200 timeout, UTF-8 text and
 			// empty welcome and reply messages.
-			TriggerEvent = new IdleStreamDataEvent(timeoutInterval: 200);
+			TriggerEvent = new IdleStreamDataEvent(200);
 			WelcomeMessage = string.Empty;
 			ResponseMessage = string.Empty;
 			Name = Resources.DefaultValue_SerialPortIntegration_Name;

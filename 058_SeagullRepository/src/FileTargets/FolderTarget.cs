@@ -105,5 +105,10 @@ namespace Seagull.Repository.FileTargets
         {
             return folderTarget == null || string.IsNullOrWhiteSpace(folderTarget.Path);
         }
+
+        public virtual FolderTarget ResolveFileSystem(Seagull.Framework.Collections.DynamicConcurrentDictionary variableDictionary)
+        {
+            return new FolderTarget { Path = this.Path, FileSystem = this.FileSystem.Substitute(variableDictionary), CancelToken = this.CancelToken };
+        }
     }
 }

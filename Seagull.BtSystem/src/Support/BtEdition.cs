@@ -1,4 +1,4 @@
-namespace Seagull.BtSystem.Support
+﻿namespace Seagull.BtSystem.Support
 {
     /// <summary>
     /// Installed edition as the licensing code reports it. None: no licence found.
@@ -18,7 +18,11 @@ namespace Seagull.BtSystem.Support
         Trial,
         Standard,
         NamedSeat,
-        HwFree
+        HwFree,
+        // Names the integration engine's actions require (023): aliases.
+        Service = AutomationEdition,
+        EntSrv = EnterpriseAutomationEdition,
+        EnterpriseXXLrg2_10 = EnterpriseAutomationEdition
     }
 
     /// <summary>
