@@ -49,7 +49,7 @@ namespace Seagull.Integrations
         public IntegrationAction()
         {
             InitializeProperties_IntegrationAction();
-            InitializeObjectFields();
+            InitializeObjectFields_IntegrationAction();
         }
 
         public void InitializeProperties_IntegrationAction()
@@ -74,6 +74,11 @@ namespace Seagull.Integrations
         /// Sets the run-time fields (not saved) to their start state; a clone gets its own.
         /// </summary>
         internal virtual void InitializeObjectFields()
+        {
+            InitializeObjectFields_IntegrationAction();
+        }
+
+        private void InitializeObjectFields_IntegrationAction()
         {
             _logFields = new VariableDictionary();
             _messages = new ActionMessageCollection();
@@ -456,6 +461,11 @@ namespace Seagull.Integrations
                     Result = actionContext;
                     return actionContext;
                 }
+
+                // The variables saved with the action (an integration's or a group's) are set for it
+                // and for the actions after it.
+                if (Private_VariableDictionary.Count > 0)
+                    ((VariableDictionary)actionContext.Variables).MergeFrom(Private_VariableDictionary);
 
                 ActionContext result = RunWithRetries(actionContext);
                 Result = result;

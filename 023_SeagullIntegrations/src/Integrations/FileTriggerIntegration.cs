@@ -1384,7 +1384,8 @@ namespace Seagull.Integrations.Integrations
             DeleteFileNoException(tokenFileTarget);
 
             var tokenFolderTarget = new FolderTarget { Path = Path.Combine(scanFolder.Path, _tokenFileName), FileSystem = scanFolder.FileSystem, CancelToken = CancelToken };
-            tokenFolderTarget.Delete(true);
+            if (tokenFolderTarget.Exists())
+                tokenFolderTarget.Delete(true);
 
             if (tokenFolderTarget.Exists())
                 throw new InvalidIntegrationActionException(Properties.Resources.Msg_FileTriggerIntegration_ScanFolderContainsTokenFile, fileTriggerIntegration.DisplayName, _tokenFileName, scanFolder.Path);
