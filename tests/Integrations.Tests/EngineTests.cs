@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Threading;
+using Seagull.Integrations;
+using Seagull.Integrations.Converter;
+using Xunit;
+
+namespace Integrations.Tests
+{
+    public class EngineTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ie-" + Guid.NewGuid().ToString("N"));
+
+        public EngineTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private string Save(string value, string name, string attributes = "")
+        {
+            return $@"<SaveFileAction Name=""Save"" {attributes}><Source><Value>{value}</Value></Source><File Path=""{_dir}\{name}""><FileSystem.System /></File></SaveFileAction>";
+        }
+
+        private static ActionGroup LoadGroup(string actions)
+        {
+            var file = IntegrationFile.FromXML($"<IntegrationFile><ActionGroup><Actions><ActionGroup Name=\"Test\"><Actions>{actions}</Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
+            return (ActionGroup)file.Actions[0];
+        }
+
+        [Fact]
+        public void CancelStopsARunningGroup()
+        {
+            var group = LoadGroup(@"<DelayAction Name=""Long"" DelayMilliseconds=""20000"" />" + Save("never", "never.txt"));
+
+            group.Run(false);
+            Thread.Sleep(300);
+            group.Cancel();
+
+            Assert.Equal(WaitStatus.Canceled, group.Wait(5000));
+            Assert.False(File.Exists(Path.Combine(_dir, "never.txt")));
+        }
+
+        [Fact]
+        public void PlaybackRunsALoggedEventAgainOnItsVariables()
+        {
+            var group = LoadGroup(Save("%OrderNumber%", "order.txt"));
+            var logged = new IntegrationActionState();
+            logged.State["OrderNumber"] = "4711";
+
+            group.PlaybackSynchronously(IntegrationActionState.FromXML<IntegrationActionState>(logged.ToXml()));
+
+            Assert.Equal("4711", File.ReadAllText(Path.Combine(_dir, "order.txt")));
+        }
+
+        [Theory]
+        [InlineData("yes", "hi Ann")]
+        [InlineData("no", null)]
+        public void CSharpConditionDecidesWhetherTheCSharpScriptRuns(string go, string expected)
+        {
+            var group = LoadGroup($@"
+                <SetVariablesAction Name=""Vars""><Variables><Variable Name=""Go"" Type=""System.String, mscorlib"">{go}</Variable><Variable Name=""Name"" Type=""System.String, mscorlib"">Ann</Variable></Variables></SetVariablesAction>
+                <ScriptAction Name=""Greet"" Type=""CSharp"" RunType=""UseConditionExpression"">
+                  <ConditionExpression><Expression>Variables.Go == ""yes""</Expression><Language>CSharp</Language></ConditionExpression>
+                  <Script><Value>public void Main() {{ RunScriptContext.OutputVariables[""Greeting""] = ""hi "" + RunScriptContext.InputVariables[""Name""]; }}</Value></Script>
+                </ScriptAction>
+                {Save("%Greeting%", "greeting.txt", "RunType=\"UseConditionExpression\"><ConditionExpression><Expression>Variables.Contains(\"Greeting\")</Expression></ConditionExpression")}");
+
+            group.RunSynchronously(false);
+
+            Assert.True(group.Status == IntegrationActionStatus.RanToCompletion, group.TplTask.Exception?.Flatten().InnerException?.ToString());
+            Assert.Equal(expected, File.Exists(Path.Combine(_dir, "greeting.txt")) ? File.ReadAllText(Path.Combine(_dir, "greeting.txt")) : null);
+        }
+
+        [Theory]
+        [InlineData(@"<WebRequestIntegration Name=""Http"" Port=""18080"" ServiceName=""Orders"" />")]
+        [InlineData(@"<SocketIntegration Name=""Tcp"" Port=""18081"" />")]
+        [InlineData(@"<ActionGroup Name=""G""><Actions><XslTransformAction Name=""Xsl"" /></Actions></ActionGroup>")]
+        public void EditionGatedJobsAreRefusedWithoutTheEdition(string xml)
+        {
+            var file = IntegrationFile.FromXML($"<IntegrationFile><ActionGroup><Actions>{xml}</Actions></ActionGroup></IntegrationFile>");
+            var action = file.Actions[0];
+
+            action.RunSynchronously();
+
+            Assert.Equal(IntegrationActionStatus.Faulted, action.Status);
+            Assert.Contains("edition", action.LastErrorMessage, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void CommandLineBecomesABtXmlScript()
+        {
+            string btxml = new BtCommandLineToBtXmlTransformer().Transform("/AF=\"C:\\Labels\\Box.btw\" /P /C=3 /PRN=\"Zebra\"");
+
+            Assert.Contains("Box.btw", btxml);
+            Assert.Contains("<IdenticalCopiesOfLabel>3</IdenticalCopiesOfLabel>", btxml);
+            Assert.Contains("Zebra", btxml);
+        }
+
+        [Fact]
+        public void ModelIntegrationFileIsSavedAndReadBack()
+        {
+            var file = new BarTender.Services.Integrations.IntegrationFile { Name = "Orders" };
+            var trigger = new BarTender.Services.Integrations.Integrations.FileTriggerIntegration { Name = "Drop" };
+            trigger.Actions.Actions.Add(new BarTender.Services.Integrations.Actions.DelayAction { DelayMilliseconds = 5 });
+            file.Actions.Actions.Add(trigger);
+
+            var read = BarTender.Services.Integrations.IntegrationFile.FromXML(file.ToXML());
+
+            var readTrigger = (BarTender.Services.Integrations.Integrations.FileTriggerIntegration)read.Actions.Actions[0];
+            Assert.Equal("Orders", read.Name);
+            Assert.Equal("Drop", readTrigger.Name);
+            Assert.Equal(5, ((BarTender.Services.Integrations.Actions.DelayAction)readTrigger.Actions.Actions[0]).DelayMilliseconds);
+        }
+    }
+}
