@@ -33,6 +33,21 @@ namespace Integrations.Tests
         }
 
         [Fact]
+        public void TimeTriggerRunsItsActionsAtEachInterval()
+        {
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <TimeTriggerIntegration Name=""Tick"" IntervalMilliseconds=""100"" IntervalCount=""3""><ActionGroup><Actions>
+                {Save("x", "ticks.txt", "SaveMode=\"Append\"")}</Actions></ActionGroup></TimeTriggerIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (Integration)file.Actions[0];
+
+            trigger.Run();
+
+            Assert.Equal(WaitStatus.Completed, trigger.Wait(10000));
+            Assert.Equal("xxx", File.ReadAllText(Path.Combine(_dir, "ticks.txt")));
+            Assert.Equal(3, trigger.SuccessTriggerCount);
+        }
+
+        [Fact]
         public void CancelStopsARunningGroup()
         {
             var group = LoadGroup(@"<DelayAction Name=""Long"" DelayMilliseconds=""20000"" />" + Save("never", "never.txt"));
