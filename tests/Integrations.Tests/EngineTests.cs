@@ -48,6 +48,21 @@ namespace Integrations.Tests
         }
 
         [Fact]
+        public void WaitForFileWaitsUntilAFileArrivesThenTheMessageNamesIt()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "in"));
+            var group = LoadGroup($@"
+                <WaitForFileAction Name=""Wait"" DetectionMethod=""Polling"" PollingInterval=""100"" Filter=""*.csv""><ScanFolder Path=""file://{_dir}/in"" /></WaitForFileAction>
+                <MessageAction Name=""Say"" Level=""Info"" MessagingEnabled=""true"" MinimumMessageLevel=""Info""><Message><Value>got %FileName%</Value></Message></MessageAction>");
+            System.Threading.Tasks.Task.Delay(400).ContinueWith(t => File.WriteAllText(Path.Combine(_dir, "in", "data.csv"), "1,2"));
+
+            group.RunSynchronously(false);
+
+            Assert.True(group.Status == IntegrationActionStatus.RanToCompletion, group.TplTask.Exception?.Flatten().InnerException?.ToString());
+            Assert.Contains(group[1].MessageCollection.ToList(), m => m.Text.StartsWith("got ") && m.Text.Contains("data.csv"));
+        }
+
+        [Fact]
         public void CancelStopsARunningGroup()
         {
             var group = LoadGroup(@"<DelayAction Name=""Long"" DelayMilliseconds=""20000"" />" + Save("never", "never.txt"));
