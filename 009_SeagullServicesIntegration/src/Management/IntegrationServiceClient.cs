@@ -56,6 +56,11 @@ namespace Seagull.Services.Integration.Management
         {
         }
 
+        private IntegrationServiceClient(Binding binding, string serverName, int portNumber, string instanceName)
+            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/{2}/Management", serverName, portNumber, instanceName)), binding, TokenImpersonationLevel.Identification)
+        {
+        }
+
         private IntegrationServiceClient(string endPointConfigurationName)
             : base(endPointConfigurationName, null, TokenImpersonationLevel.Identification)
         {

@@ -8,5 +8,7 @@ namespace Seagull.Services.Integration.Management
         Replace,
         Update,
         New,
+        // No method yet: the deployment has not answered.
+        Invalid = -1,
     }
 }

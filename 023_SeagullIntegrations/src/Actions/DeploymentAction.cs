@@ -223,8 +223,8 @@ namespace Seagull.Integrations.Actions
 		/// <returns></returns>
 		protected override ActionContext OnRun(ActionContext actionContext, IntegrationAction actionProperties)
 		{
-			IntegrationFile integrationFile = null;
-			DeployMethod deployMethod = DeployMethod.Invalid;
+			Seagull.Services.Integration.Management.IntegrationFile integrationFile = null;
+			Seagull.Services.Integration.Management.DeployMethod deployMethod = Seagull.Services.Integration.Management.DeployMethod.Invalid;
 			try
 			{
 				var status = string.Format(Properties.Resources.DeploymentAction_AttemptingToDeploy, Path.GetFileName(this.SourcePath), this.Server);
@@ -321,7 +321,7 @@ namespace Seagull.Integrations.Actions
 
 			// this is called when deployment fails and retry is specific - both default to true
 			var timeBetweenRetryMillisec = this.TimeBetweenRetries * 1000;
-			IntegrationFile integrationFile = null;
+			Seagull.Services.Integration.Management.IntegrationFile integrationFile = null;
 
 			try
 			{
@@ -352,7 +352,7 @@ namespace Seagull.Integrations.Actions
 					}
 				}
 
-				DeployMethod outDeployMethod = DeployMethod.Invalid;
+				Seagull.Services.Integration.Management.DeployMethod outDeployMethod = Seagull.Services.Integration.Management.DeployMethod.Invalid;
 				DeploySettings ds = new DeploySettings();
 				ds.IsTest = this.IsTest;
 				ds.XMLContent = this.IntegrationFile.ToXML();

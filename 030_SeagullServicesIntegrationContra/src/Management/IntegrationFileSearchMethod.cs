@@ -12,6 +12,9 @@ namespace Seagull.Services.Integration.Contracts.Management
         ByName = 0,
         
         [EnumMember]
-        ByGUID = 1
+        ByGUID = 1,
+        // The names the integration service client uses.
+        Name = ByName,
+        GUID = ByGUID
     }
 }

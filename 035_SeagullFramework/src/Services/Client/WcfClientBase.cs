@@ -38,6 +38,10 @@ namespace Seagull.Framework.Services.Client
             Channel = WcfClientChannelFactoryCache<T>.GetChannel(null, binding ?? TcpBinding, remoteAddress, impersonationLevel);
         }
 
+        protected WcfClientBase(EndpointAddress remoteAddress) : this(remoteAddress, null, TokenImpersonationLevel.Identification) { }
+
+        protected WcfClientBase(string endpointConfigurationName) : this(endpointConfigurationName, null, TokenImpersonationLevel.Identification) { }
+
         /// <summary>
         /// The net.tcp binding the clients use when none is given.
         /// </summary>
