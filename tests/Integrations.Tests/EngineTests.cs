@@ -109,6 +109,7 @@ namespace Integrations.Tests
         [Theory]
         [InlineData(@"<WebRequestIntegration Name=""Http"" Port=""18080"" ServiceName=""Orders"" />")]
         [InlineData(@"<SocketIntegration Name=""Tcp"" Port=""18081"" />")]
+        [InlineData(@"<UdpConnectionIntegration Name=""Udp"" />")]
         [InlineData(@"<ActionGroup Name=""G""><Actions><XslTransformAction Name=""Xsl"" /></Actions></ActionGroup>")]
         public void EditionGatedJobsAreRefusedWithoutTheEdition(string xml)
         {
