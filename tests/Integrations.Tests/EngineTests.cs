@@ -48,6 +48,20 @@ namespace Integrations.Tests
         }
 
         [Fact]
+        public void ScheduledTriggerRunsItsActionsWhenDue()
+        {
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <ScheduledEventIntegration Name=""Once"" ScheduleMethod=""OneTime"" StartTime=""{DateTime.Now.AddSeconds(3):s}""><ActionGroup><Actions>
+                {Save("due", "due.txt")}</Actions></ActionGroup></ScheduledEventIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (Integration)file.Actions[0];
+
+            trigger.Run();
+
+            Assert.Equal(WaitStatus.Completed, trigger.Wait(10000));
+            Assert.Equal("due", File.ReadAllText(Path.Combine(_dir, "due.txt")));
+        }
+
+        [Fact]
         public void WaitForFileWaitsUntilAFileArrivesThenTheMessageNamesIt()
         {
             Directory.CreateDirectory(Path.Combine(_dir, "in"));
