@@ -819,7 +819,7 @@ namespace Seagull.Integrations
                 };
                 fields["IntegrationActionState"] = state.ToXml();
             }
-            _log.Write(ToLogLevel(level), fields, text.Replace("{", "{{").Replace("}", "}}"));
+            _log.Write(ToLogLevel(level), fields, text);
         }
 
         private static LogLevel ToLogLevel(ActionMessageLevel level)
