@@ -77,6 +77,35 @@ namespace Integrations.Tests
         }
 
         [Fact]
+        public void SendWebRequestPostsTheSourceAndKeepsTheResponse()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var http = new System.Net.HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            var served = System.Threading.Tasks.Task.Run(() =>
+            {
+                var context = http.GetContext();
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                byte[] answer = System.Text.Encoding.UTF8.GetBytes("got " + body);
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            });
+            var group = LoadGroup($@"
+                <SendWebRequestAction Name=""Post"" Method=""POST"" ContentType=""TextPlain""><Source><Value>order 7</Value></Source><URL>http://127.0.0.1:{port}/orders</URL></SendWebRequestAction>
+                {Save("%Response%", "response.txt")}");
+
+            group.RunSynchronously(false);
+            http.Stop();
+
+            Assert.True(group.Status == IntegrationActionStatus.RanToCompletion, group.TplTask.Exception?.Flatten().InnerException?.ToString());
+            Assert.Equal("got order 7", File.ReadAllText(Path.Combine(_dir, "response.txt")));
+        }
+
+        [Fact]
         public void CancelStopsARunningGroup()
         {
             var group = LoadGroup(@"<DelayAction Name=""Long"" DelayMilliseconds=""20000"" />" + Save("never", "never.txt"));

@@ -167,7 +167,7 @@ namespace Seagull.Integrations.Actions
                     }
                     if (properties.Method != WebRequestMethod.GET && properties.Method != WebRequestMethod.HEAD)
                     {
-                        byte[] data = properties.Source.Encoding.ToSystemTextEncoding().GetBytes(body);
+                        byte[] data = Encoding.UTF8.GetBytes(body);
                         request.ContentType = properties.ContentType.ToUserString();
                         request.ContentLength = data.Length;
                         using (Stream stream = request.GetRequestStream())
