@@ -193,7 +193,9 @@ namespace Seagull.Security
     {
         User,
         Group,
-        Computer
+        Computer,
+        Domain,
+        Local
     }
 
     public enum EncryptionAlgorithm

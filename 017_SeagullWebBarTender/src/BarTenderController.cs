@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using Seagull.BarTender.Print;
+using Seagull.BtSystem.Support;
 using Seagull.Forms;
 using Seagull.Framework;
 using Seagull.Librarian.Core;

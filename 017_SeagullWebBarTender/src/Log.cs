@@ -98,7 +98,7 @@ namespace Seagull.Web.BarTender
 		/// <param name="exception">The exception to be logged; may be null.</param>
 		/// <param name="customMessage">A custom message to accompany the exception message.</param>
 		/// <param name="customMessageArgs">Any custom message arguments.</param>
-		public static void Exception(Exception exception, string customMessage, params object[] customMessageArgs)
+		public static void Exception(Exception exception, string customMessage = "", params object[] customMessageArgs)
 		{
 			string message = FormatMessageWithCallerInformation(customMessage) + ": Exception occurred";
 			if (exception != null)

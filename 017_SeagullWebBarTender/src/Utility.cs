@@ -78,7 +78,7 @@ namespace Seagull.Web.BarTender
       }
 
       // remove any leading/trailing folder separators
-      string sanitizedPath = path != Path.GetPathRoot(path) ? path.Trim(dirSeparatorChar1, dirSeparatorChar2) : path;
+      string sanitizedPath = path != System.IO.Path.GetPathRoot(path) ? path.Trim(dirSeparatorChar1, dirSeparatorChar2) : path;
 
       // Use the appropropriate slash based on the input
       if (!isFullPath || sanitizedPath.ToLowerInvariant().StartsWith("lib://".ToLowerInvariant()))
@@ -397,7 +397,7 @@ namespace Seagull.Web.BarTender
         string installDir = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Seagull Scientific\BarTender", "Last Execution Directory", string.Empty);
         if (!string.IsNullOrEmpty(installDir))
         {
-          _librarianInstalled = File.Exists(Path.Combine(installDir, "Librarian.exe"));
+          _librarianInstalled = File.Exists(System.IO.Path.Combine(installDir, "Librarian.exe"));
         }
       }
       catch (Exception e)

@@ -9,7 +9,6 @@ using Seagull.Security;
 using Seagull.Web.BarTender.Database;
 using Seagull.Web.BarTender.PrintPortal;
 using System.Data.SqlClient;
-using System.Data.SqlServerCe;
 using System.Linq;
 using Seagull.Web.BarTender.Properties;
 using System.Web.Security;

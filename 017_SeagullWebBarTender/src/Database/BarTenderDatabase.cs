@@ -71,7 +71,7 @@ namespace Seagull.Web.BarTender.Database
 		{
 			// Lock out Entity Frameworks ability to setup the database for us.  If the database doesnt exist we
 			// dont want to blow it away.
-			Database.SetInitializer<BarTenderSystemDatabaseContext>(null);
+			System.Data.Entity.Database.SetInitializer<BarTenderSystemDatabaseContext>(null);
 		}
 
 		public BarTenderSystemDatabaseContext(SystemDatabaseConnectionOptions connectionOptions)
@@ -79,7 +79,7 @@ namespace Seagull.Web.BarTender.Database
 		{
 			// Lock out Entity Frameworks ability to setup the database for us.  If the Database doesnt exist we
 			// dont want to blow it away.
-			Database.SetInitializer<BarTenderSystemDatabaseContext>(null);
+			System.Data.Entity.Database.SetInitializer<BarTenderSystemDatabaseContext>(null);
 		}
 
 		protected override void OnModelCreating(DbModelBuilder modelBuilder)

@@ -312,7 +312,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                 // root c:\site gives the relative path "docs/a" and the location c:\site\docs\a.
                 var relativeLocation = Location.Replace('\\', '/').TrimStart('/');
                 RelativePath = relativeLocation;
-                Location = Path.Combine(applicationRoot, relativeLocation).Replace('/', '\\');
+                Location = System.IO.Path.Combine(applicationRoot, relativeLocation).Replace('/', '\\');
             }
 
             if (!string.IsNullOrEmpty(RelativePath))

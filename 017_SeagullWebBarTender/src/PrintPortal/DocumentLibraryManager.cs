@@ -258,7 +258,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                      !documentLibrary.Location.ToLowerInvariant().StartsWith(libraryBaseUri.ToLowerInvariant()))
                     // If you have relative path set and the system library has changed (e.g. Server was moved)
                 {
-                    documentLibrary.Location = Path.Combine(libraryBaseUri, documentLibrary.RelativePath.Replace('/', '\\').TrimStart('\\'));
+                    documentLibrary.Location = System.IO.Path.Combine(libraryBaseUri, documentLibrary.RelativePath.Replace('/', '\\').TrimStart('\\'));
                     documentLibrary.UpdateValue();
                     needToResave = true;
                 }

@@ -64,7 +64,7 @@ namespace Seagull.Web.BarTender.PrintPortal
             // To get here without a fatal error print data must not be null
             if (printData == null)
             {
-                this.Log.Error("Print data is null. Redirecting to main browse page.");
+                Log.Error("Print data is null. Redirecting to main browse page.");
                 return HandleInvalidPrintData(printData);
             }
 
@@ -93,7 +93,7 @@ namespace Seagull.Web.BarTender.PrintPortal
             printData.GetQueryStringDataEntryValues();
 
             PrintingModel printingModel = new PrintingModel(printData, WebPrintServiceSupport.GetClientPrintType(printData.AdminSettings), true);
-            this.Log.Trace("Returning print page for document {0}", printData.Filename);
+            Log.Trace("Returning print page for document {0}", printData.Filename);
 
             ViewBag.ShowDocumentExtensions = ShowDocumentExtensions();
 
@@ -124,22 +124,22 @@ namespace Seagull.Web.BarTender.PrintPortal
 		[HttpPost]
 		public ActionResult PrintCallback(PrintData printData)
 		{
-            this.Log.Trace("Entering PrintCallback on server.");
+            Log.Trace("Entering PrintCallback on server.");
 
 			if (printData == null)
 			{
-                this.Log.Error("Print data is null. Redirecting to main browse page.");
+                Log.Error("Print data is null. Redirecting to main browse page.");
                 return HandleInvalidPrintData(printData);
 			}
 
             // Make sure print data is all set up ready to go
-            this.Log.Trace("Beginning initialization of print data.");
+            Log.Trace("Beginning initialization of print data.");
 			printData.Initialize();
-            this.Log.Trace("Done initialization of print data.");
+            Log.Trace("Done initialization of print data.");
 			
 			if (!printData.IsValid)
 			{
-                this.Log.Trace("Print data is not valid. Redirecting to error.");
+                Log.Trace("Print data is not valid. Redirecting to error.");
                 return HandleInvalidPrintData(printData);
 			}
 
@@ -170,7 +170,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 			// Printing
 			if (printData.DoPrint)
 			{
-                this.Log.Trace("Handling print request for {0}", printData.Filename);
+                Log.Trace("Handling print request for {0}", printData.Filename);
 
 				if (printData.SelectedPrinter != null && !string.IsNullOrEmpty(printData.SelectedPrinter.Source))
 				{
@@ -199,7 +199,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 					}
 				}
 
-                this.Log.Trace("Done handling print request for {0}", printData.Filename);
+                Log.Trace("Done handling print request for {0}", printData.Filename);
 			}
 			
 			// Preview
@@ -1024,13 +1024,13 @@ namespace Seagull.Web.BarTender.PrintPortal
 			// Check if the parent path is valid
 			if (printData.ContainingFolderRelativePathValid && !string.IsNullOrEmpty(printData.ContainingFolderRelativePath))
 			{
-				this.Log.Info("Parent path appears valid, redirecting to browse page. RootFolderName={0}. Parent path={1}", printData.RootFolderName, printData.ContainingFolderRelativePath);
+				Log.Info("Parent path appears valid, redirecting to browse page. RootFolderName={0}. Parent path={1}", printData.RootFolderName, printData.ContainingFolderRelativePath);
                 return RedirectToAction("Default", "Error", new { area = "PrintPortal", url = cancelRedirectURL });
 			}
             
 			if (printData.LibraryValid)
             {
-                this.Log.Info("Repository id is valid but path is not. Redirecting to main browse page for repository {0}.", printData.RootFolderName);
+                Log.Info("Repository id is valid but path is not. Redirecting to main browse page for repository {0}.", printData.RootFolderName);
                 return RedirectToAction("Default", "Error", new { area = "PrintPortal", url = cancelRedirectURL });
 			}
 			

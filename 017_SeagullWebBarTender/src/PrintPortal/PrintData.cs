@@ -681,8 +681,8 @@ namespace Seagull.Web.BarTender.PrintPortal
                 // The library root is sanitized with visableOnly true, and the relative path with
                 // visableOnly false. The combined result is sanitized again with true, so the
                 // final Filename is always run through the visible-only form.
-                string rootLibraryAbsolutePath = Utility.SanitizeRepositoryPathString(currentLib.Location, visableOnly: true);
-                this.Filename = Utility.SanitizeRepositoryPathString(Seagull.Repository.Path.Combine(rootLibraryAbsolutePath, Utility.SanitizeRepositoryPathString(this.RelativePath, visableOnly: false)), visableOnly: true);
+                string rootLibraryAbsolutePath = Utility.SanitizeRepositoryPathString(currentLib.Location, isFullPath: true);
+                this.Filename = Utility.SanitizeRepositoryPathString(Seagull.Repository.Path.Combine(rootLibraryAbsolutePath, Utility.SanitizeRepositoryPathString(this.RelativePath, isFullPath: false)), isFullPath: true);
                 bool fileExists = false;                
                 // The existence check runs inside ScopedSecurityContext and ends when the using
                 // block is disposed. Later file access does not run under that context.

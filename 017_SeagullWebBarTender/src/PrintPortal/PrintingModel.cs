@@ -330,13 +330,13 @@ namespace Seagull.Web.BarTender.PrintPortal
             {
                 HasPrinted = true;
 
-                ActionMessage message = new ActionMessage();
-                message.Category = Resources.BarTenderPrintPortal;
-                message.ID = 10000;
-                message.Severity = ActionMessage.MessageSeverity.Error;
-                message.Text = Resources.PDFPrintDisabledMessage;
+                ActionMessage disabledMessage = new ActionMessage();
+                disabledMessage.Category = Resources.BarTenderPrintPortal;
+                disabledMessage.ID = 10000;
+                disabledMessage.Severity = ActionMessage.MessageSeverity.Error;
+                disabledMessage.Text = Resources.PDFPrintDisabledMessage;
 
-                PrintResponse = new PrintResponse(new List<ActionMessage>{ message });
+                PrintResponse = new PrintResponse(new List<ActionMessage>{ disabledMessage });
                 PrintResponse.PrintType = PrintResponse.PrintTypes.PDF;
                 return;
             }
@@ -399,8 +399,8 @@ namespace Seagull.Web.BarTender.PrintPortal
             Log.Trace("Done generating PDF pages for {0}.", PrintData.Filename);
 
             List<ActionMessage> allMessages = new List<ActionMessage>();
-            foreach (var message in response.ActionMessages)
-                allMessages.Add(message);
+            foreach (var actionMessage in response.ActionMessages)
+                allMessages.Add(actionMessage);
 
             // When the document needs data entry, the result is returned before any pages are
             // joined, so the user can supply the values and print again.
@@ -569,7 +569,7 @@ namespace Seagull.Web.BarTender.PrintPortal
             exportDocumentAction.Image.ColorDepth = Seagull.Services.PrintScheduler.ExportImage.ExportColorDepth.PNG24bit;
             exportDocumentAction.Image.ImageResolution = new Seagull.Services.PrintScheduler.ExportImage.Resolution(250, 500);
             // The export overwrites this session's existing preview for the document.
-            exportDocumentAction.OverwriteOption = OverwriteOptions.Overwrite;
+            exportDocumentAction.OverwriteOption = Seagull.Services.PrintScheduler.Contracts.OverwriteOptions.Overwrite;
             exportDocumentAction.Document.PrintSetup.Printer = 
                 PrintData.SelectedPrinter.Source.ToLowerInvariant() != "pdf" ? PrintData.SelectedPrinter.ServerPrinterName : PrintData.GetDocumentsCurrentServerPrinterName();
 

@@ -26,6 +26,12 @@ namespace Seagull.BtSystem.Support
             return false;
         }
 
+        /// <summary>The Enterprise edition (the print server's) or a running trial.</summary>
+        public static bool IsEPSOrTrial()
+        {
+            return IsEnterpriseAutomationEdition() || ValidTrial;
+        }
+
         public static bool IsEnterpriseAutomationEdition()
         {
             return Edition == BarTenderEdition.EnterpriseAutomation;

@@ -52,7 +52,7 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
         public Color BackColor { get; set; }
         public string HelpText { get; set; }
 
-        public Object Properties { get; set; }
+        public dynamic Properties { get; set; }
 
         public string TempFilesPath { get; set; }
         public bool IsLinkedControl { get; set; }
