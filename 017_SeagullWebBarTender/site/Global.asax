@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Seagull.Web.BarTender.MvcApplication" Language="C#" %>
