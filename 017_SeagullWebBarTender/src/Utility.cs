@@ -77,8 +77,8 @@ namespace Seagull.Web.BarTender
         return path.TrimEnd(dirSeparatorChar1, dirSeparatorChar2).Replace(dirSeparatorChar1, dirSeparatorChar2);
       }
 
-      // remove any leading/trailing folder separators
-      string sanitizedPath = path != System.IO.Path.GetPathRoot(path) ? path.Trim(dirSeparatorChar1, dirSeparatorChar2) : path;
+      // remove any leading/trailing folder separators (a full path keeps its leading one: the root of a Unix path)
+      string sanitizedPath = path != System.IO.Path.GetPathRoot(path) ? (isFullPath ? path.TrimEnd(dirSeparatorChar1, dirSeparatorChar2) : path.Trim(dirSeparatorChar1, dirSeparatorChar2)) : path;
 
       // Use the appropropriate slash based on the input
       if (!isFullPath || sanitizedPath.ToLowerInvariant().StartsWith("lib://".ToLowerInvariant()))

@@ -1,0 +1,108 @@
+using System;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Web.Tests
+{
+    /// <summary>
+    /// The Print Portal served from a copy of 017's site (bin: the suite's out/) by fastcgi-mono-server4 behind nginx on
+    /// 127.0.0.1, with an empty System Database made from the site's schema and a document library of a local folder.
+    /// </summary>
+    public class PortalSite : IDisposable
+    {
+        private readonly Process _fastCgi, _nginx;
+        public readonly string Root, BaseUrl;
+
+        public PortalSite()
+        {
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(repo, "017_SeagullWebBarTender")))
+                repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+            string work = Path.Combine(Path.GetTempPath(), "printportal-" + Guid.NewGuid().ToString("N"));
+            Root = Path.Combine(work, "site");
+            Copy(Path.Combine(repo, "017_SeagullWebBarTender", "site"), Root);
+            Process.Start("ln", "-s " + Path.Combine(repo, "out") + " " + Path.Combine(Root, "bin")).WaitForExit();
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
+            {
+                connection.Open();
+                using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(Root, "App_Data", "SystemDatabase.sql")), connection))
+                    command.ExecuteNonQuery();
+            }
+            Directory.CreateDirectory(Path.Combine(Root, "documents"));
+            foreach (string name in new[] { "Shipping Label.btw", "Pallet Label.btw", "Product.btw" })
+                File.WriteAllText(Path.Combine(Root, "documents", name), "document");
+
+            int fastCgiPort = FreePort(), httpPort = FreePort();
+            BaseUrl = "http://127.0.0.1:" + httpPort;
+            string conf = Path.Combine(work, "nginx.conf");
+            File.WriteAllText(conf, "worker_processes 1; daemon off; pid " + work + "/nginx.pid; error_log " + work + "/nginx-error.log;\n" +
+                "events { worker_connections 64; }\nhttp { access_log off; client_body_temp_path " + work + "/body; fastcgi_temp_path " + work + "/fcgi;\n" +
+                " server { listen 127.0.0.1:" + httpPort + "; location / { include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO \"\";\n" +
+                "  fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; fastcgi_pass 127.0.0.1:" + fastCgiPort + "; } } }\n");
+            var fastCgi = new ProcessStartInfo("fastcgi-mono-server4", "/applications=/:" + Root + "/ /socket=tcp:127.0.0.1:" + fastCgiPort) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            fastCgi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            _fastCgi = Process.Start(fastCgi);
+            _fastCgi.OutputDataReceived += delegate { };
+            _fastCgi.ErrorDataReceived += delegate { };
+            _fastCgi.BeginOutputReadLine();
+            _fastCgi.BeginErrorReadLine();
+            _nginx = Process.Start(new ProcessStartInfo("nginx", "-c " + conf) { UseShellExecute = false });
+            foreach (int port in new[] { fastCgiPort, httpPort })
+                for (int i = 0; i < 300; i++)
+                {
+                    try { new TcpClient("127.0.0.1", port).Close(); break; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+        }
+
+        /// <summary>A client that keeps its cookies and does not follow redirects.</summary>
+        public HttpClient NewClient()
+        {
+            var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false };
+            return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+        }
+
+        public object QueryDatabase(string sql)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
+            {
+                connection.Open();
+                using (var command = new SQLiteCommand(sql, connection))
+                    return command.ExecuteScalar();
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from).Where(f => !f.EndsWith(".db")))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from).Where(d => !new[] { "bin", "Logs" }.Contains(Path.GetFileName(d))))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            foreach (Process process in new[] { _nginx, _fastCgi })
+            {
+                Process.Start("kill", process.Id.ToString()).WaitForExit();
+                process.WaitForExit(5000);
+            }
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Seagull.IO;
+using Xunit;
+
+namespace Web.Tests
+{
+    /// <summary>The portal as installed: the settings ask for no authentication.</summary>
+    public class PortalTests : IClassFixture<PortalSite>
+    {
+        private readonly PortalSite _site;
+
+        public PortalTests(PortalSite site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void LoginWithoutAuthenticationSignsInTheDefaultUser()
+        {
+            HttpResponseMessage response = _site.NewClient().GetAsync("/Account/Login").Result;
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".MONOAUTH="));
+            Assert.Equal(1L, _site.QueryDatabase("select count(*) from PrintPortalUsers where UserName = 'DefaultPrintPortalUser'"));
+        }
+
+        [Fact]
+        public void LibraryOfALocalFolderIsSearched()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string html = client.PostAsync("/PrintPortal/Browse/SearchCallback/Documents",
+                new FormUrlEncodedContent(new Dictionary<string, string> { { "SearchText", "*Label*" } })).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("Shipping Label", html);
+            Assert.Contains("Pallet Label", html);
+            Assert.DoesNotContain("Product", html);
+        }
+
+        [Fact]
+        public void PrintPageIsRefusedWithoutALicence()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            HttpResponseMessage response = client.GetAsync("/PrintPortal/Print/Documents/Product.btw").Result;
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            Assert.Contains("FatalError", response.Headers.Location.ToString());
+        }
+
+        [Fact]
+        public void QueryVersionNamesThePortal()
+        {
+            string json = _site.NewClient().GetStringAsync("/API/QueryVersion").Result;
+            Assert.Contains("\"PrintPortalName\":\"BarTender Print Portal\"", json);
+        }
+
+        [Fact]
+        public void HelpArchiveUnpacksAndDocumentPartsAreRead()
+        {
+            string zip = Path.GetFullPath("help-test.zip"), folder = Path.GetFullPath("help-test");
+            File.Delete(zip);
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("en/PrintPortal.htm").Open()))
+                writer.Write("<html>help</html>");
+            using (var archive = new XArchive(zip))
+            {
+                Assert.True(archive.UnpackArchive(folder));
+                Assert.Equal("<html>help</html>", archive.ExtractText("en/PrintPortal.htm"));
+                Assert.Null(archive.ExtractText("DataEntryForms.xml"));
+            }
+            Assert.True(File.Exists(Path.Combine(folder, "en", "PrintPortal.htm")));
+        }
+    }
+
+    /// <summary>The administrator turns authentication on; the login page then asks for credentials.</summary>
+    public class AuthenticationTests : IClassFixture<PortalSite>
+    {
+        private readonly PortalSite _site;
+
+        public AuthenticationTests(PortalSite site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void SavedSettingsAreReadBackAndTheLoginPageRefusesBadCredentials()
+        {
+            HttpClient admin = _site.NewClient();
+            admin.GetAsync("/Account/Login").Wait();
+            HttpResponseMessage saved = admin.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "AdminSettings.AuthenticationType", "AuthenticationOverHTTP" },
+                { "CompatiblePrinterModelsJSON", "[]" },
+                { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"RelativePath\":\"documents\"}]" }
+            })).Result;
+            Assert.Equal(HttpStatusCode.Found, saved.StatusCode);
+            Assert.Contains("AuthenticationOverHTTP", (string)_site.QueryDatabase("select SettingsXML from PrintPortalSettings"));
+
+            HttpClient user = _site.NewClient();
+            HttpResponseMessage page = user.GetAsync("/Account/Login").Result;
+            Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+            string token = Regex.Match(page.Content.ReadAsStringAsync().Result, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            string refused = user.PostAsync("/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "__RequestVerificationToken", token }, { "UserName", "nobody" }, { "Password", "wrong" }
+            })).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("Bad user name or password", refused);
+        }
+    }
+}
