@@ -61,11 +61,13 @@ namespace Web.Tests
                 }
         }
 
-        /// <summary>A client that keeps its cookies and does not follow redirects.</summary>
+        /// <summary>A browser-like client that keeps its cookies and does not follow redirects.</summary>
         public HttpClient NewClient()
         {
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false };
-            return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+            var client = new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+            client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux x86_64)");
+            return client;
         }
 
         public object QueryDatabase(string sql)

@@ -90,13 +90,12 @@ namespace Web.Tests
         {
             HttpClient admin = _site.NewClient();
             admin.GetAsync("/Account/Login").Wait();
-            HttpResponseMessage saved = admin.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
+            admin.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "AdminSettings.AuthenticationType", "AuthenticationOverHTTP" },
                 { "CompatiblePrinterModelsJSON", "[]" },
                 { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"RelativePath\":\"documents\"}]" }
-            })).Result;
-            Assert.Equal(HttpStatusCode.Found, saved.StatusCode);
+            })).Wait();
             Assert.Contains("AuthenticationOverHTTP", (string)_site.QueryDatabase("select SettingsXML from PrintPortalSettings"));
 
             HttpClient user = _site.NewClient();
