@@ -11,7 +11,7 @@ using System.Threading;
 namespace Web.Tests
 {
     /// <summary>
-    /// The Print Portal served from a copy of 017's site (bin: the suite's out/) by fastcgi-mono-server4 behind nginx on
+    /// The Print Portal served from a copy of 017's site (bin: the site's own build output) by fastcgi-mono-server4 behind nginx on
     /// 127.0.0.1, with an empty System Database made from the site's schema and a document library of a local folder.
     /// </summary>
     public class PortalSite : IDisposable
@@ -27,7 +27,7 @@ namespace Web.Tests
             string work = Path.Combine(Path.GetTempPath(), "printportal-" + Guid.NewGuid().ToString("N"));
             Root = Path.Combine(work, "site");
             Copy(Path.Combine(repo, "017_SeagullWebBarTender", "site"), Root);
-            Process.Start("ln", "-s " + Path.Combine(repo, "out") + " " + Path.Combine(Root, "bin")).WaitForExit();
+            Process.Start("ln", "-s " + Path.Combine(repo, "017_SeagullWebBarTender", "site", "bin") + " " + Path.Combine(Root, "bin")).WaitForExit();
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
             {
                 connection.Open();
@@ -38,6 +38,10 @@ namespace Web.Tests
             foreach (string name in new[] { "Shipping Label.btw", "Pallet Label.btw", "Product.btw" })
                 File.WriteAllText(Path.Combine(Root, "documents", name), "document");
 
+            // The print scheduler the portal calls: a loopback port of its own (no scheduler runs there).
+            string webConfig = Path.Combine(Root, "Web.config");
+            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<appSettings>",
+                "<appSettings>\n    <add key=\"ServiceSettings.DefaultPort\" value=\"" + FreePort() + "\" />"));
             int fastCgiPort = FreePort(), httpPort = FreePort();
             BaseUrl = "http://127.0.0.1:" + httpPort;
             string conf = Path.Combine(work, "nginx.conf");

@@ -58,6 +58,13 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void PrinterStatusOfAPrinterTheSpoolerDoesNotKnowIsAFailure()
+        {
+            string json = _site.NewClient().GetStringAsync("/API/GetPrinterStatus/NoSuchPrinter").Result;
+            Assert.Contains("\"success\":false", json);
+        }
+
+        [Fact]
         public void HelpArchiveUnpacksAndDocumentPartsAreRead()
         {
             string zip = Path.GetFullPath("help-test.zip"), folder = Path.GetFullPath("help-test");
