@@ -1,6 +1,5 @@
 using System;
 using System.Drawing.Imaging;
-using System.IO;
 
 namespace Seagull.Framework.About
 {
@@ -14,7 +13,7 @@ namespace Seagull.Framework.About
                 Properties.Resources.About.Save(path, ImageFormat.Png);
                 return true;
             }
-            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException || exception is System.Runtime.InteropServices.ExternalException)
+            catch (Exception)
             {
                 return false;
             }
