@@ -77,8 +77,8 @@ namespace Seagull.Web.BarTender
         return path.TrimEnd(dirSeparatorChar1, dirSeparatorChar2).Replace(dirSeparatorChar1, dirSeparatorChar2);
       }
 
-      // remove any leading/trailing folder separators
-      string sanitizedPath = path != Path.GetPathRoot(path) ? path.Trim(dirSeparatorChar1, dirSeparatorChar2) : path;
+      // remove any leading/trailing folder separators (a full path keeps its leading one: the root of a Unix path)
+      string sanitizedPath = path != System.IO.Path.GetPathRoot(path) ? (isFullPath ? path.TrimEnd(dirSeparatorChar1, dirSeparatorChar2) : path.Trim(dirSeparatorChar1, dirSeparatorChar2)) : path;
 
       // Use the appropropriate slash based on the input
       if (!isFullPath || sanitizedPath.ToLowerInvariant().StartsWith("lib://".ToLowerInvariant()))
@@ -397,7 +397,7 @@ namespace Seagull.Web.BarTender
         string installDir = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Seagull Scientific\BarTender", "Last Execution Directory", string.Empty);
         if (!string.IsNullOrEmpty(installDir))
         {
-          _librarianInstalled = File.Exists(Path.Combine(installDir, "Librarian.exe"));
+          _librarianInstalled = File.Exists(System.IO.Path.Combine(installDir, "Librarian.exe"));
         }
       }
       catch (Exception e)
