@@ -62,7 +62,9 @@ namespace Integrations.Tests
             var integration = FileTrigger(detection, string.Format(TransformAndSave, _dir));
 
             integration.Run();
-            File.WriteAllText(Path.Combine(_dir, "in", "a.txt"), "hello world");
+            // Written beside the folder, then moved in whole, so the poll never sees a half-written file.
+            File.WriteAllText(Path.Combine(_dir, "a.tmp"), "hello world");
+            File.Move(Path.Combine(_dir, "a.tmp"), Path.Combine(_dir, "in", "a.txt"));
             try
             {
                 Assert.True(WaitFor(() => File.Exists(Path.Combine(_dir, "out.txt")) && !File.Exists(Path.Combine(_dir, "in", "a.txt"))), integration.Actions.LastErrorMessage);
