@@ -51,6 +51,20 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void PdfPrintBehindTheLicenceCheckAnswersAfterTheSchedulerIsUnreachable()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            HttpResponseMessage response = client.PostAsync("/PrintPortal/Print/PrintCallback/Documents/Product.btw", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "DoPrint", "true" }, { "HasSetStartingPosition", "true" }, { "SelectedPrinterInfo", "{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}" }
+            })).Result;
+            // The scheduler call fails (nothing listens); the System Database stays usable and the job, with no server printer here, goes to the error page.
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            Assert.Contains("/PrintPortal/Error", response.Headers.Location.ToString());
+        }
+
+        [Fact]
         public void QueryVersionNamesThePortal()
         {
             string json = _site.NewClient().GetStringAsync("/API/QueryVersion").Result;
