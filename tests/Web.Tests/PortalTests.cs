@@ -35,7 +35,7 @@ namespace Web.Tests
             client.GetAsync("/Account/Login").Wait();
             string html = client.PostAsync("/PrintPortal/Browse/SearchCallback/Documents",
                 new FormUrlEncodedContent(new Dictionary<string, string> { { "SearchText", "*Label*" } })).Result.Content.ReadAsStringAsync().Result;
-            Assert.Contains("Shipping Label", html);
+            Assert.Contains("href=\"/PrintPortal/Print/Documents/Shipping%20Label.btw\"", html);
             Assert.Contains("Pallet Label", html);
             Assert.DoesNotContain("Product", html);
         }

@@ -245,7 +245,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                         var fileCount = subfolder.GetFiles().Count;
 
                         var i = new RepositoryBrowserItem(subfolder, DocumentLibrary.LibraryDisplayName, fileCount, subFolderCount, thumbnailPhysicalPath, "~/Content/Cache/Thumbnail/");
-                        i.RelativePath = Utility.SanitizeRepositoryPathString(subfolder.FullName.Replace(RootRepositoryPath, ""), false);
+                        i.RelativePath = Utility.SanitizeRepositoryPathString(Utility.SanitizeRepositoryPathString(subfolder.FullName, true).Replace(RootRepositoryPath, ""), false);
 
                         items.Add(i);
                     }
@@ -272,7 +272,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                     }
 
                     var i = new RepositoryBrowserItem(file, DocumentLibrary.LibraryDisplayName, thumbnailPhysicalPath, "~/Content/Cache/Thumbnail/");
-                    i.RelativePath = Utility.SanitizeRepositoryPathString(file.FullName.Replace(RootRepositoryPath, ""), false);
+                    i.RelativePath = Utility.SanitizeRepositoryPathString(Utility.SanitizeRepositoryPathString(file.FullName, true).Replace(RootRepositoryPath, ""), false);
                     items.Add(i);
                 }
             }
