@@ -111,12 +111,14 @@ namespace Web.Tests
         {
             HttpClient admin = _site.NewClient();
             admin.GetAsync("/Account/Login").Wait();
-            admin.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
+            HttpResponseMessage saved = admin.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "AdminSettings.AuthenticationType", "AuthenticationOverHTTP" },
                 { "CompatiblePrinterModelsJSON", "[]" },
                 { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"RelativePath\":\"documents\"}]" }
-            })).Wait();
+            })).Result;
+            Assert.Equal(HttpStatusCode.Found, saved.StatusCode);
+            Assert.Equal("/", saved.Headers.Location.ToString());
             Assert.Contains("AuthenticationOverHTTP", (string)_site.QueryDatabase("select SettingsXML from PrintPortalSettings"));
 
             HttpClient user = _site.NewClient();

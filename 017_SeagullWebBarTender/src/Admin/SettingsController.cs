@@ -84,7 +84,7 @@ namespace Seagull.Web.BarTender.Admin
             if (ServerSettings.DemoMode)
             {
             ViewBag.SaveSuccess = true;
-                return RedirectToAction("Index", "Home", new {CurrentPageName = ""});
+                return RedirectToAction("Index", "Home", new { area = "", CurrentPageName = "" });
             }
 
             var result = false;
@@ -123,7 +123,7 @@ namespace Seagull.Web.BarTender.Admin
             if (ViewBag.SaveSuccess)
             {
                 Log.Info(@"Setting changes have been saved successfully");
-                return RedirectToAction("Index", "Home", new { CurrentPageName = "" });
+                return RedirectToAction("Index", "Home", new { area = "", CurrentPageName = "" });
             }
 
             return View("Default", model);
