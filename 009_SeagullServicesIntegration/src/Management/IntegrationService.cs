@@ -170,7 +170,7 @@ namespace Seagull.Services.Integration.Management
 
                 AddIntegrationFileResponse fileResponse = client.AddIntegrationFile(addRequest);
 
-                outDeployMethod = fileResponse.DeployMethod;
+                outDeployMethod = (DeployMethod)fileResponse.DeployMethod;
 
                 if (fileResponse.IntegrationFile != null)
                 {
@@ -202,7 +202,7 @@ namespace Seagull.Services.Integration.Management
 
                 AddIntegrationFileResponse fileResponse = client.AddIntegrationFile(addRequest);
 
-                outDeployMethod = fileResponse.DeployMethod;
+                outDeployMethod = (DeployMethod)fileResponse.DeployMethod;
                 deployMessages = fileResponse.Messages;
 
                 if (fileResponse.IntegrationFile != null)
@@ -281,7 +281,7 @@ namespace Seagull.Services.Integration.Management
             using (IntegrationServiceClient client = CreateServiceClient())
             {
                 FindIntegrationFileRequest request = new FindIntegrationFileRequest();
-                request.SearchMethod = IntegrationFileSearchMethod.GUID;
+                request.SearchMethod = IntegrationFileSearchMethod.ByGUID;
                 request.GUID = integrationFileGUID;
                 request.ReturnXmlContent = returnXmlContent;
 
@@ -302,7 +302,7 @@ namespace Seagull.Services.Integration.Management
             using (IntegrationServiceClient client = CreateServiceClient())
             {
                 FindIntegrationFileRequest request = new FindIntegrationFileRequest();
-                request.SearchMethod = IntegrationFileSearchMethod.Name;
+                request.SearchMethod = IntegrationFileSearchMethod.ByName;
                 request.Name = integrationFileName;
                 request.ReturnXmlContent = returnXmlContent;
 
@@ -346,7 +346,7 @@ namespace Seagull.Services.Integration.Management
             using (IntegrationServiceClient client = CreateServiceClient())
             {
                 // Converted implicitly from the status filter before being sent.
-                IntegrationCollectionFilter filter = statusFilter;
+                IntegrationCollectionFilter filter = (IntegrationCollectionFilter)statusFilter;
 
                 List<IntegrationContract> integrationContracts = client.GetIntegrationCollection(filter);
 
@@ -384,7 +384,7 @@ namespace Seagull.Services.Integration.Management
                     Valid = integrationActionStatusPointContract.Valid,
                     Name = integrationActionStatusPointContract.Name,
                     GUID = integrationActionStatusPointContract.GUID,
-                    Status = integrationActionStatusPointContract.Status,
+                    Status = (ActionStatus)integrationActionStatusPointContract.Status,
                     ErrorCountSinceStart = integrationActionStatusPointContract.ErrorCountSinceStart,
                     LastErrorMessage = integrationActionStatusPointContract.LastErrorMessage,
                     EventCountSinceStart = integrationActionStatusPointContract.EventCountSinceStart
@@ -457,7 +457,7 @@ namespace Seagull.Services.Integration.Management
                         Valid = integrationActionStatusPointContract.Valid,
                         Name = integrationActionStatusPointContract.Name,
                         GUID = integrationActionStatusPointContract.GUID,
-                        Status = integrationActionStatusPointContract.Status,
+                        Status = (ActionStatus)integrationActionStatusPointContract.Status,
                         ErrorCountSinceStart = integrationActionStatusPointContract.ErrorCountSinceStart,
                         LastErrorMessage = integrationActionStatusPointContract.LastErrorMessage,
                         EventCountSinceStart = integrationActionStatusPointContract.EventCountSinceStart
@@ -647,7 +647,7 @@ namespace Seagull.Services.Integration.Management
             to.IntegrationFileGUID = from.IntegrationFileGUID;
             to.Description = from.Description;
             to.ErrorCountSinceStart = from.ErrorCountSinceStart;
-            to.Status = from.Status;
+            to.Status = (ActionStatus)from.Status;
             // Adds to the existing list instead of replacing it; the target must start with a
             // non-null list, and a null source list throws.
             to.PerformanceCounterPathNames.AddRange(from.PerformanceCounterPathNames.ToList<string>());

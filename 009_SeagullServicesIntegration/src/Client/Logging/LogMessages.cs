@@ -222,7 +222,7 @@ namespace Seagull.Services.Integration.Client.Logging
             msg.MessageType = message.Message.MessageType;
             msg.MessageTimestampTicks = message.Message.MessageTimestampTicks;
             msg.MessageNumber = message.Message.MessageNumber;
-            msg.SeverityLevel = message.Message.SeverityLevel;
+            msg.SeverityLevel = (AutomationMessageSeverityLevel)message.Message.SeverityLevel;
             msg.Message = message.Message.Message;
             msg.ActionGUID = message.Message.ActionGUID;
             msg.ParentGUID = message.Message.ParentGUID;

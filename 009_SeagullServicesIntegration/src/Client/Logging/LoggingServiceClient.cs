@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Security.Principal;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
@@ -22,12 +23,12 @@ namespace Seagull.Services.Integration.Client.Logging
         }
 
         internal LoggingServiceClient(string serverName, int portNumber)
-            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/Logging", serverName, portNumber)))
+            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/Logging", serverName, portNumber)), null, TokenImpersonationLevel.Identification)
         {
         }
 
         internal LoggingServiceClient(string endPointConfigurationName)
-            : base(endPointConfigurationName)
+            : base(endPointConfigurationName, null, TokenImpersonationLevel.Identification)
         {
         }
 

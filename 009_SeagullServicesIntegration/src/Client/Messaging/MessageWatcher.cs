@@ -183,7 +183,7 @@ namespace Seagull.Services.Integration.Client.Messaging
             {
                 MessageType = message.Message.MessageType,
                 MessageTimestampTicks = message.Message.MessageTimestampTicks,
-                SeverityLevel = message.Message.SeverityLevel,
+                SeverityLevel = (AutomationMessageSeverityLevel)message.Message.SeverityLevel,
                 MachineName = message.Message.MachineName,
                 MessageNumber = message.Message.MessageNumber,
                 Source = message.Message.Source,

@@ -20,6 +20,11 @@ namespace Seagull.Services.Integration.Client.Messaging
         {
         }
 
+        public MessagingClientServiceClient(Binding binding, EndpointAddress remoteAddress)
+            : base(remoteAddress, binding, TokenImpersonationLevel.Identification)
+        {
+        }
+
         public SendMessageToClientResponse SendMessageToClient(SendMessageToClientRequest request)
         {
             return Channel.SendMessageToClient(request);

@@ -26,7 +26,7 @@ namespace Seagull.Services.Integration.Client.Messaging
                     MessageTimestampTicks = taskMessage.MessageTimestampTicks,
                     MessageTimestamp = taskMessage.MessageTimestamp,
                     MessageNumber = taskMessage.MessageNumber,
-                    SeverityLevel = taskMessage.SeverityLevel,
+                    SeverityLevel = (AutomationMessageSeverityLevelContract)taskMessage.SeverityLevel,
                     Message = taskMessage.Message,
                     User = taskMessage.User,
                     MachineName = taskMessage.MachineName,

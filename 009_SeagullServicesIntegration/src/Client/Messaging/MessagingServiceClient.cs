@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Security.Principal;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using Seagull.Framework;
@@ -21,12 +22,12 @@ namespace Seagull.Services.Integration.Client.Messaging
         }
 
         internal MessagingServiceClient(string serverName, int portNumber)
-            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/Messaging", serverName, portNumber)))
+            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/Messaging", serverName, portNumber)), null, TokenImpersonationLevel.Identification)
         {
         }
 
         internal MessagingServiceClient(string endPointConfigurationName)
-            : base(endPointConfigurationName)
+            : base(endPointConfigurationName, null, TokenImpersonationLevel.Identification)
         {
         }
 
