@@ -168,7 +168,7 @@ namespace Seagull.Services.Integration.Server
                 return new AddIntegrationFileResponse()
                 {
                     IntegrationFile = integrationFileContract,
-                    DeployMethod = deployMethod,
+                    DeployMethod = (DeployMethodContract)deployMethod,
                     Messages = messages
                 };
             }
@@ -391,7 +391,7 @@ namespace Seagull.Services.Integration.Server
                             {
                                 foreach (IntegrationAction action in document.Actions)
                                 {
-                                    if (action.Status == IntegrationActionStatus.Failed)
+                                    if (action.Status == Seagull.Integrations.IntegrationActionStatus.Faulted)
                                     {
                                         CopyActionAndAddToCollection(action, integrationCollection, document.GUID);
                                     }
@@ -406,7 +406,7 @@ namespace Seagull.Services.Integration.Server
                             {
                                 foreach (IntegrationAction action in document.Actions)
                                 {
-                                    if (action.Status != IntegrationActionStatus.Failed)
+                                    if (action.Status != Seagull.Integrations.IntegrationActionStatus.Faulted)
                                     {
                                         CopyActionAndAddToCollection(action, integrationCollection, document.GUID);
                                     }
@@ -478,9 +478,9 @@ namespace Seagull.Services.Integration.Server
                         return response;
 
                     //Copy action object to contract
-                    if (action is Integration)
+                    if (action is Seagull.Integrations.Integration)
                     {
-                        foreach (IntegrationAction integrationAction in (action as Integration).Actions)
+                        foreach (IntegrationAction integrationAction in (action as Seagull.Integrations.Integration).Actions)
                         {
                             CopyActionAndAddToCollection(integrationAction, actionCollection);
                         }
@@ -840,7 +840,7 @@ namespace Seagull.Services.Integration.Server
             to.IntegrationFileGUID = documentGUID;
             to.Description = from.Description;
             to.ErrorCountSinceStart = from.ErrorCountSinceStart;
-            to.Status = from.Status;
+            to.Status = (Seagull.Services.Integration.Contracts.Management.IntegrationActionStatus)from.Status;
             // PerformanceCounterPathNames must already be a non-null list on a new contract,
             // because this appends to it.
             to.PerformanceCounterPathNames.AddRange(from.PerformanceCounters.ToList());
@@ -848,7 +848,7 @@ namespace Seagull.Services.Integration.Server
             to.IsActionGroup = from.IsActionGroup;
             // Only an Integration can be disabled here, through its startup type. Every other
             // action reports enabled.
-            to.IsEnabled = from is Integration ? (from as Integration).StartupType != IntegrationStartupType.Disabled : true;
+            to.IsEnabled = from is Seagull.Integrations.Integration ? (from as Seagull.Integrations.Integration).StartupType != IntegrationStartupType.Disabled : true;
         }
 
         /// <summary>
@@ -865,9 +865,9 @@ namespace Seagull.Services.Integration.Server
             to.PerformanceCounterPathNames.AddRange(from.PerformanceCounters.ToList());
             to.TypeName = from.TypeName;
             to.IsActionGroup = from.IsActionGroup;
-            // For plain actions the run type decides the enabled flag: ActionRunType.Disabled
+            // For plain actions the run type decides the enabled flag: ActionRunType.Never
             // gives false.
-            to.IsEnabled = from != null ? from.RunType != ActionRunType.Disabled : true;
+            to.IsEnabled = from != null ? from.RunType != ActionRunType.Never : true;
         }
 
         /// <summary>
@@ -893,7 +893,7 @@ namespace Seagull.Services.Integration.Server
             response.Name = from.Name;
             response.GUID = from.GUID;
             response.ErrorCountSinceStart = from.ErrorCountSinceStart;
-            response.Status = from.Status;
+            response.Status = (Seagull.Services.Integration.Contracts.Management.IntegrationActionStatus)from.Status;
             response.ErrorCountSinceStart = from.ErrorCountSinceStart;
             response.LastErrorMessage = from.LastErrorMessage;
 
@@ -908,9 +908,9 @@ namespace Seagull.Services.Integration.Server
             response.StopDateTimeUtcTicks = actionRunStatistics.StopDateTimeUtc == null ? 0 : actionRunStatistics.StopDateTimeUtc.Value.Ticks;
         
             //Event counters
-            if (from is Integration)
+            if (from is Seagull.Integrations.Integration)
             {
-                Integration integration = from as Integration;
+                Seagull.Integrations.Integration integration = from as Seagull.Integrations.Integration;
 
                 //Copy event information
                 response.EventCountSinceStart = integration.TriggerCount;

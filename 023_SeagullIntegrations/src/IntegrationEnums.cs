@@ -346,6 +346,26 @@
         ///     Deploys as a new integration file.
         /// </summary>
         New = 2,
+
+        /// <summary>
+        ///     The integration service's name for New: the file joins the deployed files.
+        /// </summary>
+        Merge = New,
+
+        /// <summary>
+        ///     The integration service's name for Update: the deployed file takes the new variables and integrations.
+        /// </summary>
+        MergeVariables = Update,
+
+        /// <summary>
+        ///     A deployment request that is queued.
+        /// </summary>
+        Queued = 3,
+
+        /// <summary>
+        ///     A deployment request that overwrites the deployed file.
+        /// </summary>
+        Overwrite = 4,
     }
 
     /// <summary>

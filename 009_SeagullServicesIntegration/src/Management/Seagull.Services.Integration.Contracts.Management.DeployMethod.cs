@@ -8,5 +8,7 @@ namespace Seagull.Services.Integration.Management
         Replace,
         Update,
         New,
+        Queued,
+        Overwrite,
     }
 }

@@ -21,7 +21,7 @@ namespace Seagull.Services.Integration.Server.Data
     const string _seagullFolder = "Seagull";
     const string _servicesFolder = "Services";
     const string _dataFolder = "Data";
-    static string _dbFileTemplate = "IntegrationDb{0}.sdf"; //Instance name is to be substituted to create a complete file name
+    static string _dbFileTemplate = "IntegrationDb{0}.db"; //Instance name is to be substituted to create a complete file name
 
     IntegrationDbConfigurationSingleton()
     {
@@ -46,7 +46,7 @@ namespace Seagull.Services.Integration.Server.Data
         result = Path.Combine(result, _dataFolder);
         CreateDirectoryIfNeeded(result);
 
-        // An empty instance name yields "IntegrationDb.sdf", which is shared by every instance
+        // An empty instance name yields "IntegrationDb.db", which is shared by every instance
         // whose config has no matching endpoint.
         string instanceName = FindInstanceName();
         var fileName = string.Format(_dbFileTemplate, instanceName);
@@ -60,21 +60,20 @@ namespace Seagull.Services.Integration.Server.Data
     {
       get
       {
-        // Max Database Size is in megabytes; 4091 keeps the file just under the SQL Server Compact
-        // 4 GB limit.
-        return "Data Source=" + DatabaseFilePath + ";Max Database Size=4091";
+        // A SQLite file; GUIDs are kept as text, so the logging SQL can compare them with strings.
+        return "Data Source=" + DatabaseFilePath + ";Enlist=False;BinaryGUID=False";
       }
     }
 
     /// <summary>
     /// Returns the port of the first IIntegrationService endpoint in brackets, e.g. port 8080 gives
-    /// "[8080]" and the file "IntegrationDb[8080].sdf". Any config error gives an empty string.
+    /// "[8080]" and the file "IntegrationDb[8080].db". Any config error gives an empty string.
     /// </summary>
     private string FindInstanceName()
     {
       try
       {
-				Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+				System.Configuration.Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 				ServiceModelSectionGroup sectionGroup = ServiceModelSectionGroup.GetSectionGroup(configuration);
 
 				if(sectionGroup != null && sectionGroup.Services != null)

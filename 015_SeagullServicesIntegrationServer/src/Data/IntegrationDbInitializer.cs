@@ -3,15 +3,23 @@ using System.Data.Entity;
 namespace Seagull.Services.Integration.Server.Data
 {
     /// <summary>
-    /// Seed runs only when the database is created or recreated after a model change, so anything
-    /// added here is lost and redone on each recreation.
+    /// Creates the Integration_Files table where the database file lacks it (the SQLite provider
+    /// creates no schema); stored files are kept.
     /// </summary>
-    public class IntegrationDbInitializer : DropCreateDatabaseIfModelChanges<IntegrationDbContext>
+    public class IntegrationDbInitializer : IDatabaseInitializer<IntegrationDbContext>
     {
-        protected override void Seed(IntegrationDbContext context)
-        {
-            base.Seed(context);
+        private const string CreateFilesTable =
+            "CREATE TABLE IF NOT EXISTS Integration_Files (FileID integer PRIMARY KEY, GUID uniqueidentifier NOT NULL, " +
+            "Name nvarchar, SourcePath nvarchar, Contents blob)";
 
+        public void InitializeDatabase(IntegrationDbContext context)
+        {
+            context.Database.ExecuteSqlCommand(CreateFilesTable);
+            Seed(context);
+        }
+
+        protected virtual void Seed(IntegrationDbContext context)
+        {
             context.SaveChanges();
         }
 

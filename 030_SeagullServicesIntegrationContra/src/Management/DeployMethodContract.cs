@@ -18,6 +18,12 @@ namespace Seagull.Services.Integration.Contracts.Management
 
         /// <summary>Application will be added as a new version. Multiple version may server simultaneously</summary>
         [EnumMember]
-        New
+        New,
+        /// <summary>A request that is queued.</summary>
+        [EnumMember]
+        Queued,
+        /// <summary>A request that overwrites the deployed file.</summary>
+        [EnumMember]
+        Overwrite
     }
 }

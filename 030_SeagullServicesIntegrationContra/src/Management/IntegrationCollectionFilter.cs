@@ -8,6 +8,12 @@ namespace Seagull.Services.Integration.Contracts.Management
         All = 0,
         Running,
         Stopped,
-        Errors
+        Errors,
+        /// <summary>The service's name for Errors: actions with errors since their start.</summary>
+        FailedActions = Errors,
+        /// <summary>The service's name for Stopped: actions that have not failed.</summary>
+        StatusStopped = Stopped,
+        /// <summary>Actions whose status is failed.</summary>
+        StatusFail = 4
     }
 }
