@@ -429,6 +429,10 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
             {
 
             }
+            catch (NotImplementedException)
+            {
+                // No service control manager on this host (Mono): no service is running.
+            }
 
             var currentProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
 
@@ -444,7 +448,16 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
 
             System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(query);
 
-            var moCollection = searcher.Get();
+            ManagementObjectCollection moCollection;
+            try
+            {
+                moCollection = searcher.Get();
+            }
+            catch (NotImplementedException)
+            {
+                // No WMI on this host (Mono): no other process of the service can be seen.
+                return runningServiceFound;
+            }
 
             foreach (ManagementObject obj in moCollection)
             {
@@ -801,6 +814,12 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
                     default:
                         return false;
                 }
+            }
+            catch (NotImplementedException)
+            {
+                // No service control manager on this host (Mono), so no port sharing service: each
+                // service listens on a port of its own.
+                return true;
             }
             catch
             {
