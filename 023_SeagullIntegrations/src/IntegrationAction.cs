@@ -49,7 +49,9 @@ namespace Seagull.Integrations
         public IntegrationAction()
         {
             InitializeProperties_IntegrationAction();
-            InitializeObjectFields();
+            // Not the virtual InitializeObjectFields: a derived class's fields are not set up yet
+            // (Integration initializes its own in its constructor).
+            InitializeActionObjectFields();
         }
 
         public void InitializeProperties_IntegrationAction()
@@ -74,6 +76,11 @@ namespace Seagull.Integrations
         /// Sets the run-time fields (not saved) to their start state; a clone gets its own.
         /// </summary>
         internal virtual void InitializeObjectFields()
+        {
+            InitializeActionObjectFields();
+        }
+
+        private void InitializeActionObjectFields()
         {
             _logFields = new VariableDictionary();
             _messages = new ActionMessageCollection();

@@ -50,11 +50,6 @@ namespace Seagull.Services.Hosts.Integration.Messaging
 
             // The management service's storage folder is named after the instance it is created for.
             WcfDomainCache.SetValue("InstanceName", _instanceName);
-            int managementPort = testInstance ? port + TestInstancePortOffset : port;
-            int automationPort = testInstance ? managementPort + 1 : port + AutomationPortOffset;
-            Open(new IntegrationService(), typeof(IIntegrationService), string.Format(address, managementPort, _instanceName + "/Management"));
-            Open(new IntegrationAutomationService(), typeof(IIntegrationAutomationService), string.Format(address, automationPort, "Automation/" + _instanceName));
-
             if (!testInstance)
             {
                 var loggingService = new LoggingService();
@@ -72,6 +67,12 @@ namespace Seagull.Services.Hosts.Integration.Messaging
                 Open(messagingQueueService, typeof(IMessagingQueueService), string.Format(address, port + MessagingQueuePortOffset, "MessagingQueue"));
                 Open(new LoggingQueueService(loggingService), typeof(ILoggingQueueService), string.Format(address, port + LoggingQueuePortOffset, "LoggingQueue"));
             }
+
+            // Opened after the queues, so that the messages of loading the stored files reach them.
+            int managementPort = testInstance ? port + TestInstancePortOffset : port;
+            int automationPort = testInstance ? managementPort + 1 : port + AutomationPortOffset;
+            Open(new IntegrationService(), typeof(IIntegrationService), string.Format(address, managementPort, _instanceName + "/Management"));
+            Open(new IntegrationAutomationService(), typeof(IIntegrationAutomationService), string.Format(address, automationPort, "Automation/" + _instanceName));
         }
 
         public void Stop()
