@@ -37,6 +37,11 @@ namespace Seagull.Services.Integration.Server
                 response.WaitStatus = actionRequest.Wait();
             }
             response = actionRequest.GetResponse(response) as IntegrationActionResponse;
+            if (actionRequest.WaitForResponse)
+            {
+                // The response was filled while the actions ran: it takes the status they ended with.
+                response.ActionStatus = actionRequest.Status;
+            }
             if (string.IsNullOrEmpty(response.LastErrorMessage))
             {
                 response.LastErrorMessage = actionRequest.LastErrorMessage;

@@ -38,10 +38,10 @@ namespace IntegrationService.Tests
             return new Client.IntegrationService("127.0.0.1", Port, "Service");
         }
 
-        /// <summary>An integration file of one manually started schedule that shows a message.</summary>
+        /// <summary>An integration file of one manually started daily schedule (due in 12 hours) that shows a message.</summary>
         public static Model.IntegrationFile NewFile(string name)
         {
-            var schedule = new ScheduledEventIntegration { Name = "Schedule", GUID = Guid.NewGuid(), StartupType = IntegrationStartupType.Manual };
+            var schedule = new ScheduledEventIntegration { Name = "Schedule", GUID = Guid.NewGuid(), StartupType = IntegrationStartupType.Manual, StartTime = DateTime.Now.AddHours(12) };
             schedule.Actions.Actions.Add(new MessageAction { Name = "Message", GUID = Guid.NewGuid(), Message = new DataTarget { Value = "Hello from " + name } });
             var file = new Model.IntegrationFile { Name = name, GUID = Guid.NewGuid() };
             file.Actions.Actions.Add(schedule);
@@ -51,14 +51,11 @@ namespace IntegrationService.Tests
         public Client.IntegrationFile Deploy(Model.IntegrationFile file)
         {
             Client.DeployMethod method;
-            System.IO.File.WriteAllText("/tmp/i3scratch/file.xml", file.ToXML());
             return Management().DeployIntegrationFileFromContent(new DeploySettings { XMLContent = file.ToXML(), SourcePath = Path.Combine(Path.GetTempPath(), file.Name + ".btin") }, out method);
         }
 
         public void Dispose()
         {
-            Program.Stop();
-            System.IO.File.WriteAllText("/tmp/i3scratch/svc.txt", Program.Process.StandardOutput.ReadToEnd());
             Program.Dispose();
         }
     }
