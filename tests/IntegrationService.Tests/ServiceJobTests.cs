@@ -183,6 +183,7 @@ namespace IntegrationService.Tests
             var logged = new List<AutomationMessage>();
             new LogMessages { Server = "127.0.0.1", Port = _service.Port + 1 }.Retrieve(logged.Add, e => { throw e; }, null);
             Assert.Contains(logged, m => m.Message.Contains(file.Name));
+            _service.Management().RemoveIntegrationFile(file.GUID);
         }
 
         [Fact]
