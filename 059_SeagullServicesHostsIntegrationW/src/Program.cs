@@ -193,6 +193,8 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
                                 System.Environment.SetEnvironmentVariable("DeploymentServiceRepository", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
                             }
                             StartWcfServicesInConsole(instanceName, startWithPrintScheduler, configParameters);
+                            // Ends the process here: threads of closed WCF connections can keep it from exiting.
+                            Environment.Exit(0);
                         }
                     }
                     catch (Exception)
