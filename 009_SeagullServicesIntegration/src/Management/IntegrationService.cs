@@ -281,7 +281,7 @@ namespace Seagull.Services.Integration.Management
             using (IntegrationServiceClient client = CreateServiceClient())
             {
                 FindIntegrationFileRequest request = new FindIntegrationFileRequest();
-                request.SearchMethod = IntegrationFileSearchMethod.GUID;
+                request.SearchMethod = IntegrationFileSearchMethod.ByGUID;
                 request.GUID = integrationFileGUID;
                 request.ReturnXmlContent = returnXmlContent;
 
@@ -302,7 +302,7 @@ namespace Seagull.Services.Integration.Management
             using (IntegrationServiceClient client = CreateServiceClient())
             {
                 FindIntegrationFileRequest request = new FindIntegrationFileRequest();
-                request.SearchMethod = IntegrationFileSearchMethod.Name;
+                request.SearchMethod = IntegrationFileSearchMethod.ByName;
                 request.Name = integrationFileName;
                 request.ReturnXmlContent = returnXmlContent;
 

@@ -8,6 +8,8 @@ namespace Seagull.Services.Integration.Management
         Replace,
         Update,
         New,
+        Queued,
+        Overwrite,
         // No method yet: the deployment has not answered.
         Invalid = -1,
     }
