@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using Seagull.Integrations;
+using Xunit;
+
+namespace Integrations.Tests
+{
+    // Edition-gated jobs run behind the check: the run skips validation (which checks the edition), as a
+    // caller that has validated the file does.
+    public class EditionGatedTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ie-" + Guid.NewGuid().ToString("N"));
+
+        public EditionGatedTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private static ActionGroup LoadGroup(string actions)
+        {
+            var file = IntegrationFile.FromXML($"<IntegrationFile><ActionGroup><Actions><ActionGroup Name=\"Test\"><Actions>{actions}</Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
+            return (ActionGroup)file.Actions[0];
+        }
+
+        private string Save(string value, string name)
+        {
+            return $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{_dir}\{name}""><FileSystem.System /></File></SaveFileAction>";
+        }
+
+        private static void AssertRan(IntegrationAction action)
+        {
+            Assert.True(action.Status == IntegrationActionStatus.RanToCompletion, action.TplTask.Exception?.Flatten().InnerException?.ToString());
+        }
+
+        [Fact]
+        public void XslTransformTurnsTheSourceIntoItsOutputVariable()
+        {
+            string xsl = SecurityElement.Escape(@"<xsl:stylesheet version=""1.0"" xmlns:xsl=""http://www.w3.org/1999/XSL/Transform""><xsl:output method=""text""/><xsl:template match=""/"">qty=<xsl:value-of select=""order/@qty""/></xsl:template></xsl:stylesheet>");
+            var group = LoadGroup($@"
+                <XslTransformAction Name=""Xsl"" TransformType=""Custom"" TransformOutputVariable=""Out""><Source><Value>{SecurityElement.Escape(@"<order qty=""12""/>")}</Value></Source><XSL><Value>{xsl}</Value></XSL></XslTransformAction>
+                {Save("%Out%", "out.txt")}");
+
+            group.RunSynchronously(false);
+
+            AssertRan(group);
+            Assert.Equal("qty=12", File.ReadAllText(Path.Combine(_dir, "out.txt")));
+        }
+
+        [Fact]
+        public void SendSocketSendsTheSourceToALoopbackListener()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var received = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                    return new StreamReader(client.GetStream()).ReadToEnd();
+            });
+            var group = LoadGroup($@"<SendSocketAction Name=""Send"" HostName=""127.0.0.1"" Port=""{port}"" Protocol=""Tcp"" KeepAlive=""false""><Source><Value>label 42</Value></Source></SendSocketAction>");
+
+            group.RunSynchronously(false);
+
+            AssertRan(group);
+            Assert.True(received.Wait(5000));
+            listener.Stop();
+            Assert.Equal("label 42", received.Result);
+        }
+    }
+}
