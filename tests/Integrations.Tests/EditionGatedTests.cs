@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security;
 using Seagull.Integrations;
+using Seagull.Integrations.Integrations;
 using Xunit;
 
 namespace Integrations.Tests
@@ -73,6 +74,33 @@ namespace Integrations.Tests
             Assert.True(received.Wait(5000));
             listener.Stop();
             Assert.Equal("label 42", received.Result);
+        }
+    
+        [Fact]
+        public void TcpConnectionTriggerRunsItsActionsAndAnswersTheClient()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new TcpClient();
+            client.Connect((IPEndPoint)listener.LocalEndpoint);
+            client.ReceiveTimeout = 5000;
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <TcpConnectionIntegration Name=""Tcp""><ResponseMessage>ok %EventData%\r\n</ResponseMessage><TriggerEvent.CharacterSequence><CharacterSequence>#</CharacterSequence></TriggerEvent.CharacterSequence>
+                <ActionGroup><Actions>{Save("%EventData%", "tcp.txt")}</Actions></ActionGroup></TcpConnectionIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (TcpConnectionIntegration)file.Actions[0];
+            trigger.ConnectedSocket = listener.AcceptSocket();
+            listener.Stop();
+            var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+            var reader = new StreamReader(client.GetStream());
+
+            trigger.Run(false);
+            writer.Write("box 9#");
+            string answer = reader.ReadLine();
+            client.Close();
+
+            Assert.True(WaitStatus.Completed == trigger.Wait(5000), trigger.TplTask.Exception?.Flatten().InnerException?.ToString() + trigger.LastErrorMessage);
+            Assert.Equal("ok box 9", answer);
+            Assert.Equal("box 9", File.ReadAllText(Path.Combine(_dir, "tcp.txt")));
         }
     }
 }
