@@ -102,5 +102,28 @@ namespace Integrations.Tests
             Assert.Equal("ok box 9", answer);
             Assert.Equal("box 9", File.ReadAllText(Path.Combine(_dir, "tcp.txt")));
         }
+    
+        [Fact]
+        public void UdpConnectionTriggerRunsItsActionsOnADatagramAndAnswersTheSender()
+        {
+            var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            client.Client.ReceiveTimeout = 5000;
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <UdpConnectionIntegration Name=""Udp""><ResponseMessage>ok %EventData%</ResponseMessage><TriggerEvent.CharacterSequence><CharacterSequence>#</CharacterSequence></TriggerEvent.CharacterSequence>
+                <ActionGroup><Actions>{Save("%EventData%", "udp.txt")}</Actions></ActionGroup></UdpConnectionIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (UdpConnectionIntegration)file.Actions[0];
+            trigger.ClientEndPoint = client.Client.LocalEndPoint;
+
+            trigger.Run(false);
+            byte[] datagram = System.Text.Encoding.UTF8.GetBytes("pallet 3#");
+            trigger.OnDataArrived(datagram, datagram.Length); // as the UDP listener hands each datagram on
+            var from = new IPEndPoint(IPAddress.Any, 0);
+            string answer = System.Text.Encoding.UTF8.GetString(client.Receive(ref from));
+            client.Close();
+
+            Assert.True(WaitStatus.Completed == trigger.Wait(5000), trigger.TplTask.Exception?.Flatten().InnerException?.ToString());
+            Assert.Equal("ok pallet 3", answer);
+            Assert.Equal("pallet 3", File.ReadAllText(Path.Combine(_dir, "udp.txt")));
+        }
     }
 }
