@@ -125,5 +125,30 @@ namespace Integrations.Tests
             Assert.Equal("ok pallet 3", answer);
             Assert.Equal("pallet 3", File.ReadAllText(Path.Combine(_dir, "udp.txt")));
         }
+    
+        [Fact]
+        public void HttpTriggerRunsItsActionsAndAnswersWithTheResponseTheyBuild()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}{WebRequestIntegration.GetUrlPathPrefix("Orders")}");
+            http.Start();
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <WebRequestIntegration Name=""Http"" Port=""{port}"" ServiceName=""Orders""><ActionGroup><Actions>
+                <SetVariablesAction Name=""Vars""><Variables><Variable Name=""Response"" Type=""System.String, mscorlib"">accepted</Variable></Variables></SetVariablesAction>
+                {Save("%EventData%", "http.txt")}</Actions></ActionGroup></WebRequestIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (WebRequestIntegration)file.Actions[0];
+            var state = new WebRequestIntegrationState(new ActionContext(), trigger) { ServiceName = trigger.ServiceName, Listener = http };
+            var client = System.Threading.Tasks.Task.Run(() => new WebClient().UploadString($"http://127.0.0.1:{port}/Integration/Orders/Execute", "crate 5"));
+
+            trigger.HandleRequest(state, http.GetContext); // the listener's request, past the edition check
+
+            Assert.Equal("accepted", client.Result);
+            http.Stop();
+            Assert.Equal("crate 5", File.ReadAllText(Path.Combine(_dir, "http.txt")));
+        }
     }
 }

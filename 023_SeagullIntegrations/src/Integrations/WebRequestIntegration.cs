@@ -353,8 +353,6 @@ namespace Seagull.Integrations.Integrations
 		/// <param name="result">The result.</param>
 		private void RequestHandler(IAsyncResult result)
 		{
-			Boolean eventHasTriggered;
-
 			// Verify the we're not stopped or canceled
 			if (!this.KeepRunning || this.CancelToken.IsCancellationRequested)
 			{ 
@@ -362,9 +360,23 @@ namespace Seagull.Integrations.Integrations
 				return; 
 			}
 
-			eventHasTriggered					= false;
-
 			WebRequestIntegrationState state	= (WebRequestIntegrationState)result.AsyncState;
+			HandleRequest(state, () =>
+			{
+				HttpListenerContext context = state.Listener.EndGetContext(result);
+
+				// Start a new handler (i.e. allow multiple sessions to coexist).
+				StartNewRequestHandler(state);
+				return context;
+			});
+		}
+
+		/// <summary>
+		/// Handles one request past the edition and run checks above: acceptRequest gets its context.
+		/// </summary>
+		internal void HandleRequest(WebRequestIntegrationState state, Func<HttpListenerContext> acceptRequest)
+		{
+			Boolean eventHasTriggered			= false;
 			UpdateExecutingRequestCount(state, true);
 
 			// A. Setup
@@ -382,10 +394,7 @@ namespace Seagull.Integrations.Integrations
 				try
 				{
 					// 1. Get & validate request
-					httpListenerContext = state.Listener.EndGetContext(result);
-
-					// Start a new handler (i.e. allow multiple sessions to coexist).
-					StartNewRequestHandler(state);
+					httpListenerContext = acceptRequest();
 
 					// Frame event in unique guid.
 					MarkIntegrationEvent(Guid.NewGuid());
