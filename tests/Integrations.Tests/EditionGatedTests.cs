@@ -150,5 +150,32 @@ namespace Integrations.Tests
             http.Stop();
             Assert.Equal("crate 5", File.ReadAllText(Path.Combine(_dir, "http.txt")));
         }
+    
+        [Fact]
+        public void ReadSocketClientReadsFromALoopbackPeerAndAnswersIt()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var peer = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    client.ReceiveTimeout = 5000;
+                    new StreamWriter(client.GetStream()) { AutoFlush = true }.Write("item 7#");
+                    return new StreamReader(client.GetStream()).ReadLine();
+                }
+            });
+            var group = LoadGroup($@"
+                <ReadSocketClientAction Name=""Read"" HostName=""127.0.0.1"" Port=""{port}"" Protocol=""Tcp""><ResponseMessage>ok\r\n</ResponseMessage><TriggerEvent.CharacterSequence><CharacterSequence>#</CharacterSequence></TriggerEvent.CharacterSequence></ReadSocketClientAction>
+                {Save("%EventData%", "read.txt")}");
+
+            group.RunSynchronously(false);
+
+            AssertRan(group);
+            Assert.Equal("ok", peer.Result);
+            listener.Stop();
+            Assert.Equal("item 7", File.ReadAllText(Path.Combine(_dir, "read.txt")));
+        }
     }
 }
