@@ -177,5 +177,30 @@ namespace Integrations.Tests
             listener.Stop();
             Assert.Equal("item 7", File.ReadAllText(Path.Combine(_dir, "read.txt")));
         }
+    
+        [Fact]
+        public void ReadSocketAcceptsALoopbackClientAndReadsItsMessage()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var group = LoadGroup($@"
+                <ReadSocketAction Name=""Read"" HostIPAddress=""127.0.0.1"" Port=""{port}"" Protocol=""Tcp""><ResponseMessage>ok\r\n</ResponseMessage><TriggerEvent.CharacterSequence><CharacterSequence>#</CharacterSequence></TriggerEvent.CharacterSequence></ReadSocketAction>
+                {Save("%EventData%", "listen.txt")}");
+
+            group.Run(false);
+            var client = new TcpClient();
+            for (int i = 0; !client.Connected && i < 50; i++)
+                try { client.Connect(IPAddress.Loopback, port); } catch (SocketException) { System.Threading.Thread.Sleep(100); }
+            client.ReceiveTimeout = 5000;
+            new StreamWriter(client.GetStream()) { AutoFlush = true }.Write("box 1#");
+            string answer = new StreamReader(client.GetStream()).ReadLine();
+            client.Close();
+
+            Assert.Equal(WaitStatus.Completed, group.Wait(5000));
+            Assert.Equal("ok", answer);
+            Assert.Equal("box 1", File.ReadAllText(Path.Combine(_dir, "listen.txt")));
+        }
     }
 }
