@@ -202,5 +202,28 @@ namespace Integrations.Tests
             Assert.Equal("ok", answer);
             Assert.Equal("box 1", File.ReadAllText(Path.Combine(_dir, "listen.txt")));
         }
+    
+        [Fact]
+        public void TextBecomesARecordSetAndEachRecordRunsTheActions()
+        {
+            string csv = Path.Combine(_dir, "orders.csv");
+            File.WriteAllText(csv, "Item,Qty\r\nbolt,3\r\nnut,5\r\n");
+            var setup = new Seagull.Data.XmlSerialization.DatabaseSetupData();
+            setup.DatabaseConnections.Add(new Seagull.Data.XmlSerialization.DatabaseConnectionData { Name = "@Orders", Type = Seagull.Data.Core.ConnectionType.TextFile,
+                ConnectionString = "pathname=" + csv + ";codepage=65001;delimitation=Comma;first record is header=true" });
+            setup.RecordSets.Add(new Seagull.Data.XmlSerialization.RecordSetData { Name = "Orders", Connection = "@Orders", Primary = true,
+                SelectCommand = new Seagull.Data.XmlSerialization.SelectCommandData { Command = "SELECT * FROM [orders]" } });
+            var group = LoadGroup($@"
+                <TransformTextToRecordSetAction Name=""Parse"" RecordSetVariableName=""Orders""><ConnectionInfo>{SecurityElement.Escape(Seagull.Framework.Serialization.Serializer.ToString(setup))}</ConnectionInfo>
+                  <Text><DataSystem.File><File Path=""{csv}""><FileSystem.System /></File></DataSystem.File></Text></TransformTextToRecordSetAction>
+                <ForEachDatabaseRecordAction Name=""Each""><Actions>
+                  <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%=%Qty%;</Value></Source><File Path=""{_dir}\each.txt""><FileSystem.System /></File></SaveFileAction>
+                </Actions><RecordSet.DataTarget><Value>%Orders%</Value></RecordSet.DataTarget></ForEachDatabaseRecordAction>");
+
+            group.RunSynchronously(false);
+
+            AssertRan(group);
+            Assert.Equal("bolt=3;nut=5;", File.ReadAllText(Path.Combine(_dir, "each.txt")));
+        }
     }
 }
