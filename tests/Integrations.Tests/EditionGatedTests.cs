@@ -36,6 +36,16 @@ namespace Integrations.Tests
             return $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{_dir}\{name}""><FileSystem.System /></File></SaveFileAction>";
         }
 
+        private static string TextFileSetup(string csv)
+        {
+            var setup = new Seagull.Data.XmlSerialization.DatabaseSetupData();
+            setup.DatabaseConnections.Add(new Seagull.Data.XmlSerialization.DatabaseConnectionData { Name = "@Orders", Type = Seagull.Data.Core.ConnectionType.TextFile,
+                ConnectionString = "pathname=" + csv + ";codepage=65001;delimitation=Comma;first record is header=true" });
+            setup.RecordSets.Add(new Seagull.Data.XmlSerialization.RecordSetData { Name = "Orders", Connection = "@Orders", Primary = true,
+                SelectCommand = new Seagull.Data.XmlSerialization.SelectCommandData { Command = "SELECT * FROM [orders]" } });
+            return SecurityElement.Escape(Seagull.Framework.Serialization.Serializer.ToString(setup));
+        }
+
         private static void AssertRan(IntegrationAction action)
         {
             Assert.True(action.Status == IntegrationActionStatus.RanToCompletion, action.TplTask.Exception?.Flatten().InnerException?.ToString());
@@ -208,13 +218,9 @@ namespace Integrations.Tests
         {
             string csv = Path.Combine(_dir, "orders.csv");
             File.WriteAllText(csv, "Item,Qty\r\nbolt,3\r\nnut,5\r\n");
-            var setup = new Seagull.Data.XmlSerialization.DatabaseSetupData();
-            setup.DatabaseConnections.Add(new Seagull.Data.XmlSerialization.DatabaseConnectionData { Name = "@Orders", Type = Seagull.Data.Core.ConnectionType.TextFile,
-                ConnectionString = "pathname=" + csv + ";codepage=65001;delimitation=Comma;first record is header=true" });
-            setup.RecordSets.Add(new Seagull.Data.XmlSerialization.RecordSetData { Name = "Orders", Connection = "@Orders", Primary = true,
-                SelectCommand = new Seagull.Data.XmlSerialization.SelectCommandData { Command = "SELECT * FROM [orders]" } });
+            string setup = TextFileSetup(csv);
             var group = LoadGroup($@"
-                <TransformTextToRecordSetAction Name=""Parse"" RecordSetVariableName=""Orders""><ConnectionInfo>{SecurityElement.Escape(Seagull.Framework.Serialization.Serializer.ToString(setup))}</ConnectionInfo>
+                <TransformTextToRecordSetAction Name=""Parse"" RecordSetVariableName=""Orders""><ConnectionInfo>{setup}</ConnectionInfo>
                   <Text><DataSystem.File><File Path=""{csv}""><FileSystem.System /></File></DataSystem.File></Text></TransformTextToRecordSetAction>
                 <ForEachDatabaseRecordAction Name=""Each""><Actions>
                   <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%=%Qty%;</Value></Source><File Path=""{_dir}\each.txt""><FileSystem.System /></File></SaveFileAction>
@@ -224,6 +230,27 @@ namespace Integrations.Tests
 
             AssertRan(group);
             Assert.Equal("bolt=3;nut=5;", File.ReadAllText(Path.Combine(_dir, "each.txt")));
+        }
+    
+        [Fact]
+        public void DatabaseTriggerRunsItsActionsOnTheRecordsPastTheLastValue()
+        {
+            string csv = Path.Combine(_dir, "orders.csv");
+            File.WriteAllText(csv, "Id,Item\r\n1,bolt\r\n2,nut\r\n3,washer\r\n");
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <DatabaseIntegration Name=""Db"" PollInterval=""100"" MaxTriggerCount=""1""><ConnectionInfo>{TextFileSetup(csv)}</ConnectionInfo>
+                <DbDetectionMethod.FieldIncreasing FieldName=""Id"" DefaultLastValue=""2"" />
+                <ActionGroup><Actions><ForEachDatabaseRecordAction Name=""Each""><Actions>
+                  <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%;</Value></Source><File Path=""{_dir}\db.txt""><FileSystem.System /></File></SaveFileAction>
+                </Actions><RecordSet.DataTarget><Value>%EventData%</Value></RecordSet.DataTarget></ForEachDatabaseRecordAction></Actions></ActionGroup></DatabaseIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (Integration)file.Actions[0];
+
+            trigger.Run();
+
+            Assert.True(WaitStatus.Completed == trigger.Wait(10000), trigger.LastErrorMessage);
+            Assert.Equal("nut;washer;", File.ReadAllText(Path.Combine(_dir, "db.txt")));
+            Assert.Contains("DefaultLastValue=\"4\"", File.ReadAllText(trigger.DefaultPropertyFilePath)); // the state file keeps the next value
+            File.Delete(trigger.DefaultPropertyFilePath);
         }
     }
 }
