@@ -44,9 +44,15 @@ namespace Seagull.Integrations.Actions {
             var smtpClient = new SmtpClient (mailSetup.Smtp.MailServer,
                                                       mailSetup.Smtp.OutgoingPort) {
                                                           Timeout = mailSetup.Timeout,
-                                                          EnableSsl = enableSsl,
-                                                          UseDefaultCredentials = true
+                                                          EnableSsl = enableSsl
                                                       };
+            try {
+                smtpClient.UseDefaultCredentials = true;
+            }
+            catch (NotImplementedException) {
+                // Mono has no default (Windows) credentials: the server is contacted without any,
+                // as on a host whose process has none to offer.
+            }
 
             if (mailSetup.Smtp.RequireAuthentication) {
                 // Default credentials must be switched off before explicit Credentials are
