@@ -62,5 +62,65 @@ namespace Integrations.Tests
             Assert.Contains("Subject: Order A-17", received.Result);
             Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("ship A-17")), received.Result);
         }
+    
+        // A loopback POP3 peer holding one message; returns the commands it was sent.
+        private static Task<string> Pop3Peer(string message, out int port)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            return Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                    var commands = new StringBuilder();
+                    writer.WriteLine("+OK ready");
+                    for (string line; (line = reader.ReadLine()) != null; )
+                    {
+                        string verb = line.Split(' ')[0].ToUpperInvariant();
+                        commands.Append(verb == "PASS" ? "PASS" : line).Append(';');
+                        if (verb == "CAPA" || verb == "UIDL" || verb == "AUTH")
+                            writer.WriteLine("-ERR no");
+                        else if (verb == "STAT")
+                            writer.WriteLine("+OK 1 " + message.Length);
+                        else if (verb == "LIST")
+                            writer.WriteLine(line.Contains(" ") ? "+OK 1 " + message.Length : "+OK\r\n1 " + message.Length + "\r\n.");
+                        else if (verb == "RETR")
+                            writer.WriteLine("+OK\r\n" + message + "\r\n.");
+                        else
+                            writer.WriteLine("+OK");
+                        if (verb == "QUIT")
+                            break;
+                    }
+                    listener.Stop();
+                    return commands.ToString();
+                }
+            });
+        }
+
+        [Fact]
+        public void Pop3TriggerRunsItsActionsOnTheMailBodyThenDeletesTheMail()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ie-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var commands = Pop3Peer("From: a@example.com\r\nTo: b@example.com\r\nSubject: Labels\r\n\r\nprint 12", out int port);
+            string password = Seagull.Framework.Serialization.Serializer.ToString(new Seagull.Framework.Encryption.EncryptedString { Value = "pw" }, "Password");
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <EmailTriggerIntegration Name=""Mail"" CheckInterval=""100"" MaxTriggerCount=""1"" EmailDetectionAction=""Delete"">
+                <MailSetup Timeout=""5000""><Pop3Setup MailServer=""127.0.0.1"" IncomingPort=""{port}"" UserName=""u"" EmailAddress=""u@example.com"">{password}</Pop3Setup><SmtpSetup MailServer=""127.0.0.1"" EmailAddressFrom=""u@example.com"" /></MailSetup><ActionGroup><Actions>
+                <SaveFileAction Name=""Save""><Source><Value>%EmailSubject%: %EventData%</Value></Source><File Path=""{dir}\mail.txt""><FileSystem.System /></File></SaveFileAction>
+                </Actions></ActionGroup></EmailTriggerIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (Integration)file.Actions[0];
+
+            trigger.Run();
+
+            Assert.True(WaitStatus.Completed == trigger.Wait(10000), trigger.LastErrorMessage);
+            Assert.True(commands.Wait(5000));
+            Assert.Equal("Labels: print 12", File.ReadAllText(Path.Combine(dir, "mail.txt")).Trim());
+            Assert.Contains("DELE 1;", commands.Result);
+            Directory.Delete(dir, true);
+        }
     }
 }
