@@ -38,13 +38,8 @@ namespace Seagull.Integrations
         public SerialPort GetSerialPortConnection(string portName, int baudRate, Parity parity, int dataBits, StopBits stopBits, out string connectionString)
         {
             connectionString = SerialPortKey(portName, baudRate, parity, dataBits, stopBits);
-            var port = this[connectionString] as SerialPort;
-            if (port == null)
-            {
-                port = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
-                this[connectionString] = port;
-            }
-            return port;
+            // Only a connection already held is handed out; on a miss the caller opens its own with the full port settings.
+            return this[connectionString] as SerialPort;
         }
 
         public void SetSerialPortConnection(SerialPort port)
