@@ -962,7 +962,8 @@ namespace Seagull.Forms.Controls
 		private void AddQuantityColumn()
 		{
 			gridControl.ForceInitialize();
-			_columnQuantity = gridView.Columns.AddField("Quantity");
+			// InitializeColumns runs again on each setting change; the column already added is reused, not added twice.
+			_columnQuantity = gridView.Columns.ColumnByFieldName("Quantity") ?? gridView.Columns.AddField("Quantity");
 			_columnQuantity.Caption = Resources.Quantity;
 			_columnQuantity.VisibleIndex = 0;
 			_columnQuantity.UnboundType = UnboundColumnType.Integer;

@@ -305,18 +305,15 @@ namespace DevExpress.XtraGrid.Views.Grid
                 shown.DefaultCellStyle.Alignment = column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Center ? DataGridViewContentAlignment.MiddleCenter :
                     column.AppearanceCell.TextOptions.HAlignment == HorzAlignment.Far ? DataGridViewContentAlignment.MiddleRight : DataGridViewContentAlignment.MiddleLeft;
                 shown.Frozen = column.Fixed == FixedStyle.Left;
+                shown.AutoSizeMode = OptionsView.ColumnAutoWidth && !shown.Frozen ? DataGridViewAutoSizeColumnMode.Fill : DataGridViewAutoSizeColumnMode.None;
                 grid.Columns.Add(shown);
             }
             grid.RowCount = grid.Columns.Count > 0 ? _rows.Count : 0;
             grid.RowHeadersVisible = OptionsView.ShowIndicator;
             grid.RowHeadersWidth = Math.Max(_indicatorWidth, 24);
             grid.ColumnHeadersVisible = OptionsView.ShowColumnHeaders;
-            grid.AutoSizeColumnsMode = OptionsView.ColumnAutoWidth ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
             grid.AllowUserToResizeColumns = OptionsCustomization.AllowColumnResizing;
-            if (Appearance.HeaderPanel.Font != null)
-            {
-                grid.ColumnHeadersDefaultCellStyle.Font = Appearance.HeaderPanel.Font;
-            }
+            grid.ColumnHeadersDefaultCellStyle.Font = Appearance.HeaderPanel.Font;
             ScrollTo(FocusedRowHandle);
             GridControl.EmbeddedNavigator.UpdatePosition(FocusedRowHandle, _rows.Count);
             grid.Invalidate();
@@ -662,10 +659,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             Color back = (OptionsView.EnableAppearanceEvenRow && rowHandle % 2 == 0) || (OptionsView.EnableAppearanceOddRow && rowHandle % 2 == 1) ? SystemColors.Control : SystemColors.Window;
             style.BackColor = style.SelectionBackColor = selected ? SystemColors.Highlight : back;
             style.ForeColor = style.SelectionForeColor = selected ? SystemColors.HighlightText : SystemColors.WindowText;
-            if (Appearance.Row.Font != null)
-            {
-                style.Font = Appearance.Row.Font;
-            }
+            style.Font = Appearance.Row.Font;
         }
 
         internal IndicatorObjectInfoArgs DrawRowIndicator(int rowHandle)

@@ -33,10 +33,17 @@ namespace DevExpress.Utils
         public HorzAlignment HAlignment { get; set; }
     }
 
-    /// <summary>How a grid part, column cell or editor is drawn: its font and text alignment.</summary>
+    /// <summary>How a grid part, column cell or editor is drawn: its font (the default font until set) and text alignment.</summary>
     public class AppearanceObject
     {
-        public Font Font { get; set; }
+        private Font _font;
+
+        public Font Font
+        {
+            get { return _font ?? Control.DefaultFont; }
+            set { _font = value; }
+        }
+
         public TextOptions TextOptions { get; } = new TextOptions();
     }
 
