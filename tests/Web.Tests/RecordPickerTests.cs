@@ -85,5 +85,21 @@ namespace Web.Tests
                 Assert.Equal("1(2),3,5", picker.RecordSelection);
             }
         }
+
+        [Fact]
+        public void SavedViewIsRestoredByTheNextPicker()
+        {
+            using (RecordPicker first = new RecordPicker { ViewSettingId = "web1-picker-test" })
+            using (RecordPicker next = new RecordPicker { ViewSettingId = "web1-picker-test" })
+            {
+                first.RecordSet = Customers();
+                first.GridColumns["Rs.web1-picker.City"].SortOrder = DevExpress.Data.ColumnSortOrder.Descending;
+                first.SaveView();
+
+                next.RecordSet = Customers();
+                next.LoadView();
+                Assert.Equal("Bo", next.DataSource.Tables[0].Rows[next.GridColumns[0].View.GetDataSourceRowIndex(0)][0]);
+            }
+        }
     }
 }
