@@ -12,12 +12,13 @@ namespace Web.Tests
 {
     /// <summary>
     /// The Print Portal served from a copy of 017's site (bin: the site's own build output) by fastcgi-mono-server4 behind nginx on
-    /// 127.0.0.1, with an empty System Database made from the site's schema and a document library of a local folder.
+    /// 127.0.0.1, with an empty System Database made from the site's schema, a document library of a local folder, a
+    /// server printer (a raw queue of a CUPS daemon of its own) and the print scheduler on a loopback port.
     /// </summary>
     public class PortalSite : IDisposable
     {
-        private readonly Process _fastCgi, _nginx;
-        public readonly string Root, BaseUrl;
+        private readonly Process _fastCgi, _nginx, _cupsd, _scheduler;
+        public readonly string Root, BaseUrl, Spool;
 
         public PortalSite()
         {
@@ -38,10 +39,32 @@ namespace Web.Tests
             foreach (string name in new[] { "Shipping Label.btw", "Pallet Label.btw", "Product.btw" })
                 File.WriteAllText(Path.Combine(Root, "documents", name), "document");
 
-            // The print scheduler the portal calls: a loopback port of its own (no scheduler runs there).
+            // The print scheduler the portal calls, on a loopback port of its own; its engine writes jobs to Spool.
+            int schedulerPort = FreePort();
             string webConfig = Path.Combine(Root, "Web.config");
             File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<appSettings>",
-                "<appSettings>\n    <add key=\"ServiceSettings.DefaultPort\" value=\"" + FreePort() + "\" />"));
+                "<appSettings>\n    <add key=\"ServiceSettings.DefaultPort\" value=\"" + schedulerPort + "\" />"));
+            Spool = Path.Combine(work, "spool");
+            var scheduler = new ProcessStartInfo("mono", Path.Combine(repo, "out", "PrintScheduler.Service.exe") + " /console /InstanceName=Service /ConfigParameter=PrintSchedulerPort=" + schedulerPort)
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            scheduler.EnvironmentVariables["BARTENDER_SPOOL"] = Spool;
+            _scheduler = Process.Start(scheduler);
+            while (_scheduler.StandardOutput.ReadLine() != "All services are running.") { }
+
+            // A CUPS daemon of its own on a socket in the work folder, with one raw queue, "Label Printer", printing to /dev/null.
+            string cups = Path.Combine(work, "cups");
+            foreach (string dir in new[] { "spool", "cache", "state", "tmp" })
+                Directory.CreateDirectory(Path.Combine(cups, dir));
+            File.WriteAllText(Path.Combine(cups, "cupsd.conf"), "Listen " + cups + "/cups.sock\nLogLevel warn\n<Location />\n  Order allow,deny\n  Allow all\n</Location>\n");
+            File.WriteAllText(Path.Combine(cups, "cups-files.conf"), "FileDevice Yes\nServerRoot " + cups + "\nRequestRoot " + cups + "/spool\nCacheDir " + cups +
+                "/cache\nStateDir " + cups + "/state\nTempDir " + cups + "/tmp\nErrorLog " + cups + "/error_log\nAccessLog " + cups + "/access_log\n");
+            _cupsd = Process.Start(new ProcessStartInfo("cupsd", "-f -c " + cups + "/cupsd.conf -s " + cups + "/cups-files.conf") { UseShellExecute = false });
+            var lpadmin = new ProcessStartInfo("lpadmin", "-p LabelPrinter -D \"Label Printer\" -E -v file:///dev/null") { UseShellExecute = false };
+            lpadmin.EnvironmentVariables["CUPS_SERVER"] = cups + "/cups.sock";
+            for (int i = 0; i < 50 && !File.Exists(cups + "/cups.sock"); i++)
+                Thread.Sleep(100);
+            Process.Start(lpadmin).WaitForExit();
+
             int fastCgiPort = FreePort(), httpPort = FreePort();
             BaseUrl = "http://127.0.0.1:" + httpPort;
             string conf = Path.Combine(work, "nginx.conf");
@@ -51,6 +74,7 @@ namespace Web.Tests
                 "  fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; fastcgi_pass 127.0.0.1:" + fastCgiPort + "; } } }\n");
             var fastCgi = new ProcessStartInfo("fastcgi-mono-server4", "/applications=/:" + Root + "/ /socket=tcp:127.0.0.1:" + fastCgiPort) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             fastCgi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            fastCgi.EnvironmentVariables["CUPS_SERVER"] = cups + "/cups.sock";
             _fastCgi = Process.Start(fastCgi);
             _fastCgi.OutputDataReceived += delegate { };
             _fastCgi.ErrorDataReceived += delegate { };
@@ -72,6 +96,21 @@ namespace Web.Tests
             var client = new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
             client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux x86_64)");
             return client;
+        }
+
+        /// <summary>Posts a print or preview callback for Documents/Product.btw to the printer given as the page's JSON.</summary>
+        public string Post(HttpClient client, string action, string printer)
+        {
+            return client.PostAsync("/PrintPortal/Print/" + action + "/Documents/Product.btw", new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "DoPrint", (action == "PrintCallback").ToString() }, { "HasSetStartingPosition", "true" }, { "SelectedPrinterInfo", printer }
+            })).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>The portal's log.</summary>
+        public string Log
+        {
+            get { return File.ReadAllText(Path.Combine(Root, "App_Data", "Logs", "PrintPortal.log")); }
         }
 
         public object QueryDatabase(string sql)
@@ -104,11 +143,13 @@ namespace Web.Tests
 
         public void Dispose()
         {
-            foreach (Process process in new[] { _nginx, _fastCgi })
+            _scheduler.StandardInput.WriteLine();
+            foreach (Process process in new[] { _nginx, _fastCgi, _cupsd })
             {
                 Process.Start("kill", process.Id.ToString()).WaitForExit();
                 process.WaitForExit(5000);
             }
+            _scheduler.WaitForExit(30000);
         }
     }
 }

@@ -50,18 +50,35 @@ namespace Web.Tests
             Assert.Contains("FatalError", response.Headers.Location.ToString());
         }
 
-        [Fact]
-        public void PdfPrintBehindTheLicenceCheckAnswersAfterTheSchedulerIsUnreachable()
+        // Server and PDF prints reach the print scheduler on loopback, whose edition check refuses them on this unlicensed machine.
+        [Theory]
+        [InlineData("{\"Source\":\"server\",\"PrinterName\":\"LabelPrinter\",\"ServerPrinterName\":\"LabelPrinter\"}", "Print job error message")]
+        [InlineData("{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}", "Pdfprint failure message")]
+        public void PrintToAServerPrinterOrPdfIsRefusedByTheSchedulersEditionCheck(string printer, string message)
         {
             HttpClient client = _site.NewClient();
             client.GetAsync("/Account/Login").Wait();
-            HttpResponseMessage response = client.PostAsync("/PrintPortal/Print/PrintCallback/Documents/Product.btw", new FormUrlEncodedContent(new Dictionary<string, string>
+            client.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
             {
-                { "DoPrint", "true" }, { "HasSetStartingPosition", "true" }, { "SelectedPrinterInfo", "{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}" }
-            })).Result;
-            // The scheduler call fails (nothing listens); the System Database stays usable and the job, with no server printer here, goes to the error page.
-            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-            Assert.Contains("/PrintPortal/Error", response.Headers.Location.ToString());
+                { "AdminSettings.AuthenticationType", "NoAuthentication" }, { "AdminSettings.AllowPDFPrinting", "true" },
+                { "CompatiblePrinterModelsJSON", "[]" }, { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"Location\":\"documents\"}]" }
+            })).Wait();
+            string html = _site.Post(client, "PrintCallback", printer);
+            Assert.Contains("<div class=\"failure\"", html);
+            Assert.Contains(message, html);
+            Assert.Contains("requires the Automation or Enterprise Automation edition", _site.Log);
+            Assert.False(Directory.Exists(_site.Spool));
+        }
+
+        [Fact]
+        public void PreviewImageIsTheDocumentIconWhenTheSchedulerRefusesTheExport()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string html = _site.Post(client, "PreviewImageCallback", "{\"Source\":\"server\",\"PrinterName\":\"LabelPrinter\",\"ServerPrinterName\":\"LabelPrinter\"}");
+            string src = Regex.Match(html, "<img id=\"preview\" src=\"([^\"?]+)").Groups[1].Value;
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_site.Root, "Content", "Images", "btw.png")), client.GetByteArrayAsync(src).Result);
+            Assert.Contains("Exception occurred exporting preview image: Exception occurred: This operation requires", _site.Log);
         }
 
         [Fact]

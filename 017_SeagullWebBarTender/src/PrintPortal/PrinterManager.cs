@@ -272,6 +272,14 @@ namespace Seagull.Web.BarTender.PrintPortal
 					printersList.Add(pi);
 				}
 			}
+			catch (NotImplementedException)
+			{
+				// No WMI here (Mono): the printers the spooler lists, with their WMI properties missing.
+				foreach (string printerName in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+				{
+					printersList.Add(new PrinterInfo(printerName, PrinterSource.Server));
+				}
+			}
 			catch (Exception ex)
 			{
 				Log.Exception(ex, "Error retrieving all server printer information.");
