@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -79,6 +81,36 @@ namespace Web.Tests
             string src = Regex.Match(html, "<img id=\"preview\" src=\"([^\"?]+)").Groups[1].Value;
             Assert.Equal(File.ReadAllBytes(Path.Combine(_site.Root, "Content", "Images", "btw.png")), client.GetByteArrayAsync(src).Result);
             Assert.Contains("Exception occurred exporting preview image: Exception occurred: This operation requires", _site.Log);
+        }
+
+        [Fact]
+        public void UploadedImageIsCroppedToTheFaceFound()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            var face = new MemoryStream();
+            using (var image = new Bitmap(240, 300))
+            using (Graphics graphics = Graphics.FromImage(image))
+            {
+                graphics.Clear(Color.FromArgb(40, 40, 40));
+                graphics.FillEllipse(new SolidBrush(Color.FromArgb(200, 200, 200)), 40, 40, 160, 210);
+                graphics.FillRectangle(Brushes.DimGray, 65, 105, 45, 10);
+                graphics.FillRectangle(Brushes.DimGray, 130, 105, 45, 10);
+                graphics.FillEllipse(Brushes.Black, 72, 122, 32, 18);
+                graphics.FillEllipse(Brushes.Black, 136, 122, 32, 18);
+                graphics.FillEllipse(Brushes.DarkGray, 108, 160, 24, 30);
+                graphics.FillEllipse(Brushes.DimGray, 90, 205, 60, 16);
+                image.Save(face, ImageFormat.Png);
+            }
+            string id = System.Guid.NewGuid().ToString();
+            var form = new MultipartFormDataContent();
+            form.Add(new StringContent("{\"ID\":\"" + id + "\",\"EnableFaceDetection\":true,\"TempFilesPath\":\"" + _site.Root + "/Content/Cache/DataEntry\"}"), "ImageCapture_" + id + "_modelState");
+            form.Add(new ByteArrayContent(face.ToArray()), "ImageCapture_" + id, "face.png");
+            string json = client.PostAsync("/PrintPortal/Print/DataEntryImageCaptureUploadCallback/" + id, form).Result.Content.ReadAsStringAsync().Result;
+
+            Assert.Contains("CroppedImagePath\\\":\\\"~/Content/Cache/DataEntry/imagecapture-cropped-" + id + ".png", json);
+            using (var cropped = new Bitmap(Path.Combine(_site.Root, "Content", "Cache", "DataEntry", "imagecapture-cropped-" + id + ".png")))
+                Assert.InRange(cropped.Width, 150, 220);
         }
 
         [Fact]
