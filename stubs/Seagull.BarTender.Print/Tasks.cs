@@ -128,7 +128,7 @@ namespace Seagull.BarTender.PrintServer.Tasks
         }
     }
 
-    /// <summary>Runs an XML script: each Print command prints its Format; the response tells each command's result.</summary>
+    /// <summary>Runs an XML script: each Print command prints its Format, an ExportPrintPreviewToImage exports the preview; the response tells each result.</summary>
     public class XMLScriptTask : Task
     {
         private readonly string _script;
@@ -175,6 +175,27 @@ namespace Seagull.BarTender.PrintServer.Tasks
                         format.Print(Messages);
                         result.Add(new XAttribute("JobCompleted", "true"), new XAttribute("JobLastStatus", "Printed"));
                     }
+                }
+                // The print preview of the script's format: one blank page, as a PDF or a PNG, named by the file name template.
+                foreach (var export in script.Root.Elements("ExportPrintPreviewToImage"))
+                {
+                    var format = new LabelFormat((string)script.Descendants("Format").First());
+                    format.Open();
+                    format.PageSetup.Units = Units.Inches;
+                    string page = Path.Combine((string)export.Element("Folder"), ((string)export.Element("FileNameTemplate")).Replace("%PageNumber%", "1"));
+                    Directory.CreateDirectory(Path.GetDirectoryName(page));
+                    if ((string)export.Element("ImageFormatType") == "PDF")
+                        using (var pdf = new PdfSharp.Pdf.PdfDocument())
+                        {
+                            var pdfPage = pdf.AddPage();
+                            pdfPage.Width = PdfSharp.Drawing.XUnit.FromInch(format.PageSetup.PaperWidth);
+                            pdfPage.Height = PdfSharp.Drawing.XUnit.FromInch(format.PageSetup.PaperHeight);
+                            pdf.Save(page);
+                        }
+                    else
+                        using (var image = new Bitmap((int)(format.PageSetup.PaperWidth * 96), (int)(format.PageSetup.PaperHeight * 96)))
+                            image.Save(page, ImageFormat.Png);
+                    response.Add(new XElement("ExportPrintPreviewToImage"));
                 }
             }
             finally

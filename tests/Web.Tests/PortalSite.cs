@@ -18,9 +18,16 @@ namespace Web.Tests
     public class PortalSite : IDisposable
     {
         private readonly Process _fastCgi, _nginx, _cupsd, _scheduler;
+        private readonly IDisposable _schedulerHost;
         public readonly string Root, BaseUrl, Spool;
 
-        public PortalSite()
+        /// <summary>The portal with the print scheduler program (016) on loopback.</summary>
+        public PortalSite() : this(null)
+        {
+        }
+
+        /// <summary>The portal with a print scheduler hosted in the test process on the given port.</summary>
+        protected PortalSite(Func<int, IDisposable> hostScheduler)
         {
             string repo = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(repo, "017_SeagullWebBarTender")))
@@ -29,7 +36,7 @@ namespace Web.Tests
             Root = Path.Combine(work, "site");
             Copy(Path.Combine(repo, "017_SeagullWebBarTender", "site"), Root);
             Process.Start("ln", "-s " + Path.Combine(repo, "017_SeagullWebBarTender", "site", "bin") + " " + Path.Combine(Root, "bin")).WaitForExit();
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db") + ""))
             {
                 connection.Open();
                 using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(Root, "App_Data", "SystemDatabase.sql")), connection))
@@ -45,13 +52,17 @@ namespace Web.Tests
             File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<appSettings>",
                 "<appSettings>\n    <add key=\"ServiceSettings.DefaultPort\" value=\"" + schedulerPort + "\" />"));
             Spool = Path.Combine(work, "spool");
-            var scheduler = new ProcessStartInfo("mono", Path.Combine(repo, "out", "PrintScheduler.Service.exe") + " /console /InstanceName=Service /ConfigParameter=PrintSchedulerPort=" + schedulerPort)
-                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-            scheduler.EnvironmentVariables["BARTENDER_SPOOL"] = Spool;
-            _scheduler = Process.Start(scheduler);
-            while (_scheduler.StandardOutput.ReadLine() != "All services are running.") { }
+            Environment.SetEnvironmentVariable("BARTENDER_SPOOL", Spool);
+            if (hostScheduler != null)
+                _schedulerHost = hostScheduler(schedulerPort);
+            else
+            {
+                _scheduler = Process.Start(new ProcessStartInfo("mono", Path.Combine(repo, "out", "PrintScheduler.Service.exe") + " /console /InstanceName=Service /ConfigParameter=PrintSchedulerPort=" + schedulerPort)
+                    { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+                while (_scheduler.StandardOutput.ReadLine() != "All services are running.") { }
+            }
 
-            // A CUPS daemon of its own on a socket in the work folder, with one raw queue, "Label Printer", printing to /dev/null.
+            // A CUPS daemon of its own on a socket in the work folder, with one raw queue, LabelPrinter, printing to /dev/null.
             string cups = Path.Combine(work, "cups");
             foreach (string dir in new[] { "spool", "cache", "state", "tmp" })
                 Directory.CreateDirectory(Path.Combine(cups, dir));
@@ -59,7 +70,7 @@ namespace Web.Tests
             File.WriteAllText(Path.Combine(cups, "cups-files.conf"), "FileDevice Yes\nServerRoot " + cups + "\nRequestRoot " + cups + "/spool\nCacheDir " + cups +
                 "/cache\nStateDir " + cups + "/state\nTempDir " + cups + "/tmp\nErrorLog " + cups + "/error_log\nAccessLog " + cups + "/access_log\n");
             _cupsd = Process.Start(new ProcessStartInfo("cupsd", "-f -c " + cups + "/cupsd.conf -s " + cups + "/cups-files.conf") { UseShellExecute = false });
-            var lpadmin = new ProcessStartInfo("lpadmin", "-p LabelPrinter -D \"Label Printer\" -E -v file:///dev/null") { UseShellExecute = false };
+            var lpadmin = new ProcessStartInfo("lpadmin", "-p LabelPrinter -E -v file:///dev/null") { UseShellExecute = false };
             lpadmin.EnvironmentVariables["CUPS_SERVER"] = cups + "/cups.sock";
             for (int i = 0; i < 50 && !File.Exists(cups + "/cups.sock"); i++)
                 Thread.Sleep(100);
@@ -115,7 +126,7 @@ namespace Web.Tests
 
         public object QueryDatabase(string sql)
         {
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db") + ""))
             {
                 connection.Open();
                 using (var command = new SQLiteCommand(sql, connection))
@@ -143,13 +154,17 @@ namespace Web.Tests
 
         public void Dispose()
         {
-            _scheduler.StandardInput.WriteLine();
+            if (_schedulerHost != null)
+                _schedulerHost.Dispose();
+            else
+                _scheduler.StandardInput.WriteLine();
             foreach (Process process in new[] { _nginx, _fastCgi, _cupsd })
             {
                 Process.Start("kill", process.Id.ToString()).WaitForExit();
                 process.WaitForExit(5000);
             }
-            _scheduler.WaitForExit(30000);
+            if (_scheduler != null)
+                _scheduler.WaitForExit(30000);
         }
     }
 }

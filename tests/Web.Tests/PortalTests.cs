@@ -6,6 +6,8 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using Seagull.IO;
 using Xunit;
 
@@ -179,6 +181,59 @@ namespace Web.Tests
                 { "__RequestVerificationToken", token }, { "UserName", "nobody" }, { "Password", "wrong" }
             })).Result.Content.ReadAsStringAsync().Result;
             Assert.Contains("Bad user name or password", refused);
+        }
+    }
+}
+
+namespace Web.Tests
+{
+    /// <summary>The portal's print, preview and PDF jobs on a print scheduler entered just past its edition check.</summary>
+    public class PastTheCheckTests : IClassFixture<PastTheCheckSite>
+    {
+        private const string LabelPrinter = "{\"Source\":\"server\",\"PrinterName\":\"LabelPrinter\",\"ServerPrinterName\":\"LabelPrinter\"}";
+        private readonly PortalSite _site;
+
+        public PastTheCheckTests(PastTheCheckSite site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void PrintToAServerPrinterWritesTheJobForIt()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            Assert.Contains("<div class=\"success\"", _site.Post(client, "PrintCallback", LabelPrinter));
+            string job = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter"))));
+            Assert.Contains("Printer=LabelPrinter", job);
+            Assert.Contains("Product.btw", job);
+        }
+
+        [Fact]
+        public void PreviewImageIsTheDocumentsExport()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string src = Regex.Match(_site.Post(client, "PreviewImageCallback", LabelPrinter), "<img id=\"preview\" src=\"([^\"?]+)").Groups[1].Value;
+            using (var image = new Bitmap(new MemoryStream(client.GetByteArrayAsync(src).Result)))
+                Assert.Equal(new Size(250, 500), image.Size);
+        }
+
+        [Fact]
+        public void PdfPrintLinksTheMergedDocument()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            client.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "AdminSettings.AuthenticationType", "NoAuthentication" }, { "AdminSettings.AllowPDFPrinting", "true" },
+                { "CompatiblePrinterModelsJSON", "[]" }, { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"Location\":\"documents\"}]" }
+            })).Wait();
+            string html = _site.Post(client, "PrintCallback", "{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}");
+            string href = Regex.Match(html, "<a id=\"pdf\" href=\"([^\"]+)\"").Groups[1].Value;
+            Assert.EndsWith("/Product.pdf", href);
+            using (PdfDocument pdf = PdfReader.Open(new MemoryStream(client.GetByteArrayAsync(href).Result), PdfDocumentOpenMode.Import))
+                Assert.Equal(1, pdf.PageCount);
         }
     }
 }
