@@ -26,7 +26,7 @@ namespace Web.Tests
         {
         }
 
-        /// <summary>The portal with a print scheduler hosted in the test process on the given port.</summary>
+        /// <summary>The portal with a print scheduler the test hosts on the given port.</summary>
         protected PortalSite(Func<int, IDisposable> hostScheduler)
         {
             string repo = AppDomain.CurrentDomain.BaseDirectory;
@@ -36,7 +36,7 @@ namespace Web.Tests
             Root = Path.Combine(work, "site");
             Copy(Path.Combine(repo, "017_SeagullWebBarTender", "site"), Root);
             Process.Start("ln", "-s " + Path.Combine(repo, "017_SeagullWebBarTender", "site", "bin") + " " + Path.Combine(Root, "bin")).WaitForExit();
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db") + ""))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
             {
                 connection.Open();
                 using (var command = new SQLiteCommand(File.ReadAllText(Path.Combine(Root, "App_Data", "SystemDatabase.sql")), connection))
@@ -126,7 +126,7 @@ namespace Web.Tests
 
         public object QueryDatabase(string sql)
         {
-            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db") + ""))
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
             {
                 connection.Open();
                 using (var command = new SQLiteCommand(sql, connection))
