@@ -1,9 +1,13 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using Seagull.IO;
 using Xunit;
 
@@ -50,18 +54,65 @@ namespace Web.Tests
             Assert.Contains("FatalError", response.Headers.Location.ToString());
         }
 
-        [Fact]
-        public void PdfPrintBehindTheLicenceCheckAnswersAfterTheSchedulerIsUnreachable()
+        // Server and PDF prints reach the print scheduler on loopback, whose edition check refuses them on this unlicensed machine.
+        [Theory]
+        [InlineData("{\"Source\":\"server\",\"PrinterName\":\"LabelPrinter\",\"ServerPrinterName\":\"LabelPrinter\"}", "Print job error message")]
+        [InlineData("{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}", "Pdfprint failure message")]
+        public void PrintToAServerPrinterOrPdfIsRefusedByTheSchedulersEditionCheck(string printer, string message)
         {
             HttpClient client = _site.NewClient();
             client.GetAsync("/Account/Login").Wait();
-            HttpResponseMessage response = client.PostAsync("/PrintPortal/Print/PrintCallback/Documents/Product.btw", new FormUrlEncodedContent(new Dictionary<string, string>
+            client.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
             {
-                { "DoPrint", "true" }, { "HasSetStartingPosition", "true" }, { "SelectedPrinterInfo", "{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}" }
-            })).Result;
-            // The scheduler call fails (nothing listens); the System Database stays usable and the job, with no server printer here, goes to the error page.
-            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-            Assert.Contains("/PrintPortal/Error", response.Headers.Location.ToString());
+                { "AdminSettings.AuthenticationType", "NoAuthentication" }, { "AdminSettings.AllowPDFPrinting", "true" },
+                { "CompatiblePrinterModelsJSON", "[]" }, { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"Location\":\"documents\"}]" }
+            })).Wait();
+            string html = _site.Post(client, "PrintCallback", printer);
+            Assert.Contains("<div class=\"failure\"", html);
+            Assert.Contains(message, html);
+            Assert.Contains("requires the Automation or Enterprise Automation edition", _site.Log);
+            Assert.False(Directory.Exists(_site.Spool));
+        }
+
+        [Fact]
+        public void PreviewImageIsTheDocumentIconWhenTheSchedulerRefusesTheExport()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string html = _site.Post(client, "PreviewImageCallback", "{\"Source\":\"server\",\"PrinterName\":\"LabelPrinter\",\"ServerPrinterName\":\"LabelPrinter\"}");
+            string src = Regex.Match(html, "<img id=\"preview\" src=\"([^\"?]+)").Groups[1].Value;
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_site.Root, "Content", "Images", "btw.png")), client.GetByteArrayAsync(src).Result);
+            Assert.Contains("Exception occurred exporting preview image: Exception occurred: This operation requires", _site.Log);
+        }
+
+        [Fact]
+        public void UploadedImageIsCroppedToTheFaceFound()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            var face = new MemoryStream();
+            using (var image = new Bitmap(240, 300))
+            using (Graphics graphics = Graphics.FromImage(image))
+            {
+                graphics.Clear(Color.FromArgb(40, 40, 40));
+                graphics.FillEllipse(new SolidBrush(Color.FromArgb(200, 200, 200)), 40, 40, 160, 210);
+                graphics.FillRectangle(Brushes.DimGray, 65, 105, 45, 10);
+                graphics.FillRectangle(Brushes.DimGray, 130, 105, 45, 10);
+                graphics.FillEllipse(Brushes.Black, 72, 122, 32, 18);
+                graphics.FillEllipse(Brushes.Black, 136, 122, 32, 18);
+                graphics.FillEllipse(Brushes.DarkGray, 108, 160, 24, 30);
+                graphics.FillEllipse(Brushes.DimGray, 90, 205, 60, 16);
+                image.Save(face, ImageFormat.Png);
+            }
+            string id = System.Guid.NewGuid().ToString();
+            var form = new MultipartFormDataContent();
+            form.Add(new StringContent("{\"ID\":\"" + id + "\",\"EnableFaceDetection\":true,\"TempFilesPath\":\"" + _site.Root + "/Content/Cache/DataEntry\"}"), "ImageCapture_" + id + "_modelState");
+            form.Add(new ByteArrayContent(face.ToArray()), "ImageCapture_" + id, "face.png");
+            string json = client.PostAsync("/PrintPortal/Print/DataEntryImageCaptureUploadCallback/" + id, form).Result.Content.ReadAsStringAsync().Result;
+
+            Assert.Contains("CroppedImagePath\\\":\\\"~/Content/Cache/DataEntry/imagecapture-cropped-" + id + ".png", json);
+            using (var cropped = new Bitmap(Path.Combine(_site.Root, "Content", "Cache", "DataEntry", "imagecapture-cropped-" + id + ".png")))
+                Assert.InRange(cropped.Width, 150, 220);
         }
 
         [Fact]
@@ -130,6 +181,59 @@ namespace Web.Tests
                 { "__RequestVerificationToken", token }, { "UserName", "nobody" }, { "Password", "wrong" }
             })).Result.Content.ReadAsStringAsync().Result;
             Assert.Contains("Bad user name or password", refused);
+        }
+    }
+}
+
+namespace Web.Tests
+{
+    /// <summary>The portal's print, preview and PDF jobs on a print scheduler entered just past its edition check.</summary>
+    public class PastTheCheckTests : IClassFixture<PastTheCheckSite>
+    {
+        private const string LabelPrinter = "{\"Source\":\"server\",\"PrinterName\":\"LabelPrinter\",\"ServerPrinterName\":\"LabelPrinter\"}";
+        private readonly PortalSite _site;
+
+        public PastTheCheckTests(PastTheCheckSite site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void PrintToAServerPrinterWritesTheJobForIt()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            Assert.Contains("<div class=\"success\"", _site.Post(client, "PrintCallback", LabelPrinter));
+            string job = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter"))));
+            Assert.Contains("Printer=LabelPrinter", job);
+            Assert.Contains("Product.btw", job);
+        }
+
+        [Fact]
+        public void PreviewImageIsTheDocumentsExport()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string src = Regex.Match(_site.Post(client, "PreviewImageCallback", LabelPrinter), "<img id=\"preview\" src=\"([^\"?]+)").Groups[1].Value;
+            using (var image = new Bitmap(new MemoryStream(client.GetByteArrayAsync(src).Result)))
+                Assert.Equal(new Size(250, 500), image.Size);
+        }
+
+        [Fact]
+        public void PdfPrintLinksTheMergedDocument()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            client.PostAsync("/Admin", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "AdminSettings.AuthenticationType", "NoAuthentication" }, { "AdminSettings.AllowPDFPrinting", "true" },
+                { "CompatiblePrinterModelsJSON", "[]" }, { "RepositoriesJSON", "[{\"Name\":\"Documents\",\"Location\":\"documents\"}]" }
+            })).Wait();
+            string html = _site.Post(client, "PrintCallback", "{\"Source\":\"pdf\",\"PrinterName\":\"pdf\"}");
+            string href = Regex.Match(html, "<a id=\"pdf\" href=\"([^\"]+)\"").Groups[1].Value;
+            Assert.EndsWith("/Product.pdf", href);
+            using (PdfDocument pdf = PdfReader.Open(new MemoryStream(client.GetByteArrayAsync(href).Result), PdfDocumentOpenMode.Import))
+                Assert.Equal(1, pdf.PageCount);
         }
     }
 }
