@@ -98,7 +98,8 @@ namespace Seagull.Services.PrintScheduler
         public Exception Exception { get; set; }
 
         /// <summary>
-        /// Takes the status and messages of the service's task, and the error of its response as an ActionException.
+        /// Takes the status and messages of the service's task, and the error of its response as an ActionException
+        /// and as a message in the "PrintAction" category, the one the integration actions raise as their error.
         /// </summary>
         internal void Fill(PrintSchedulerResponse response, PrintSchedulerTask task)
         {
@@ -119,6 +120,7 @@ namespace Seagull.Services.PrintScheduler
                 Exception = new ActionException(response.ExceptionMessage, response.PrintEngineExceptionErrorCode.HasValue
                     ? (ActionException.PrintEngineExceptionErrorCode)response.PrintEngineExceptionErrorCode.Value
                     : ActionException.PrintEngineExceptionErrorCode.Unknown);
+                Messages.Add(new ActionMessage { Category = "PrintAction", Severity = ActionMessage.MessageSeverity.Error, Text = response.ExceptionMessage });
             }
         }
 

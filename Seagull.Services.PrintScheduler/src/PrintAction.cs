@@ -179,7 +179,7 @@ namespace Seagull.Services.PrintScheduler
             var result = CreateResult();
             result.Status = ActionStatus.Error;
             result.Exception = ex;
-            result.Messages.Add(new ActionMessage { Category = "PrintScheduler", Severity = ActionMessage.MessageSeverity.Error, Text = ex.Message });
+            result.Messages.Add(new ActionMessage { Category = "PrintAction", Severity = ActionMessage.MessageSeverity.Error, Text = ex.Message });
             return result;
         }
     }

@@ -10,11 +10,11 @@ namespace Integrations.Tests
     public class PrintTests
     {
         // The print actions reach the print scheduler on loopback; unlicensed, its edition check refuses the job,
-        // and the action keeps the job's status.
+        // and the action fails with the scheduler's refusal.
         [Theory]
         [InlineData(@"<BarTenderBatchAction Name=""Batch"" PrintServer=""localhost:{0}/Tests""><BatchXml><Value>&lt;XMLScript Version=""2.0"" /&gt;</Value></BatchXml></BarTenderBatchAction>")]
         [InlineData(@"<BarTenderCommandLineAction Name=""Cmd"" PrintServer=""localhost:{0}/Tests""><CommandLine><Value>/AF=""box.btw"" /P</Value></CommandLine></BarTenderCommandLineAction>")]
-        public void PrintActionsReachTheSchedulerAndKeepTheRefusedJobsStatus(string action)
+        public void PrintActionsReachTheSchedulerAndFailWithItsRefusal(string action)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -22,16 +22,14 @@ namespace Integrations.Tests
             probe.Stop();
             var host = new PrintSchedulerWCFService("Tests", new Dictionary<string, string> { { "PrintSchedulerPort", port.ToString() } });
             host.Start();
-            string status = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ie-" + System.Guid.NewGuid().ToString("N") + ".txt");
-            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions><ActionGroup Name=""Test""><Actions>{string.Format(action, port)}<SaveFileAction Name=""Save""><Source><Value>%PrintJobStatus%</Value></Source><File Path=""{System.IO.Path.GetDirectoryName(status)}\{System.IO.Path.GetFileName(status)}""><FileSystem.System /></File></SaveFileAction></Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions><ActionGroup Name=""Test""><Actions>{string.Format(action, port)}</Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
             var group = (ActionGroup)file.Actions[0];
 
             group.RunSynchronously(false);
             host.Stop();
 
-            Assert.True(group.Status == IntegrationActionStatus.RanToCompletion, group.TplTask.Exception?.Flatten().InnerException?.ToString());
-            Assert.Equal("Failure", System.IO.File.ReadAllText(status));
-            System.IO.File.Delete(status);
+            Assert.Equal(IntegrationActionStatus.Faulted, group[0].Status);
+            Assert.Contains("requires the Automation or Enterprise Automation edition", group[0].LastErrorMessage);
         }
     }
 }
