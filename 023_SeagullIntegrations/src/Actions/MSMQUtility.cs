@@ -135,8 +135,8 @@ namespace Seagull.Integrations.Actions
 
         internal static MessageQueue OpenMessageQueue(string path)
         {
-            bool isTransactionalOwner = false;
-            return new MessageQueue(path, false, isTransactionalOwner);
+            // Not shared-deny-receive, no connection cache: the two-argument form, which Mono's System.Messaging also has.
+            return new MessageQueue(path, false);
         }
         internal static bool IsWritable(string path)
         {
