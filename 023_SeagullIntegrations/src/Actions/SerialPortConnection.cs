@@ -15,6 +15,7 @@ namespace Seagull.Integrations.Actions
         protected ActionContext _actionContext;
         protected StreamDataEvent _streamDataEvent;
         private bool _listening;
+        private Timer _poll;
 
         /// <summary>Makes and opens the connection of a serial-port integration or action.</summary>
         public static SerialPortConnection CreateSerialPortConnection(IntegrationAction action, ActionContext actionContext)
@@ -79,6 +80,9 @@ namespace Seagull.Integrations.Actions
             if (_listening || _connectedSerialPort == null)
                 return;
             _connectedSerialPort.DataReceived += OnDataReceived;
+            // Mono's SerialPort never raises DataReceived: there the port is polled instead.
+            if (Type.GetType("Mono.Runtime") != null)
+                _poll = new Timer(OnPoll, null, 50, Timeout.Infinite);
             _listening = true;
         }
 
@@ -88,6 +92,19 @@ namespace Seagull.Integrations.Actions
                 return;
             _connectedSerialPort.DataReceived -= OnDataReceived;
             _listening = false;
+            if (_poll != null)
+                _poll.Dispose();
+        }
+
+        private void OnPoll(object state)
+        {
+            try
+            {
+                ReceiveData();
+                if (_listening)
+                    _poll.Change(50, Timeout.Infinite);
+            }
+            catch (Exception) { } // the port or the poll was closed meanwhile
         }
 
         private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
