@@ -67,7 +67,7 @@ namespace Integrations.Tests
             File.Move(Path.Combine(_dir, "a.tmp"), Path.Combine(_dir, "in", "a.txt"));
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(_dir, "out.txt")) && !File.Exists(Path.Combine(_dir, "in", "a.txt"))), integration.Actions.LastErrorMessage);
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(_dir, "out.txt")) && new FileInfo(Path.Combine(_dir, "out.txt")).Length > 0 && !File.Exists(Path.Combine(_dir, "in", "a.txt"))), integration.Actions.LastErrorMessage);
                 Assert.Equal("hello there", File.ReadAllText(Path.Combine(_dir, "out.txt")));
                 if (leftAs != null)
                     Assert.True(WaitFor(() => File.Exists(Path.Combine(_dir, leftAs.StartsWith("moved") ? "" : "in", leftAs))), "not " + leftAs);
