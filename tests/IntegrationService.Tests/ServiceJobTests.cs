@@ -173,12 +173,14 @@ namespace IntegrationService.Tests
             Thread.Sleep(2000);
 
             var file = RunningService.NewFile("Watched " + Guid.NewGuid().ToString("N"));
+            ((ScheduledEventIntegration)file.Actions.Actions[0]).StartTime = DateTime.Now.AddSeconds(3);
             _service.Deploy(file);
+            _service.Management().StartIntegration(file.GUID, file.Actions.Actions[0].GUID);
             AutomationMessage message;
             do
             {
                 Assert.True(received.TryTake(out message, 30000));
-            } while (!message.Message.Contains(file.Name));
+            } while (message.Message != "Hello from " + file.Name);
 
             var logged = new List<AutomationMessage>();
             new LogMessages { Server = "127.0.0.1", Port = _service.Port + 1 }.Retrieve(logged.Add, e => { throw e; }, null);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using Seagull.Integrations;
 using Seagull.Integrations.Converter;
+using Seagull.Integrations.Integrations;
 using Xunit;
 
 namespace Integrations.Tests
@@ -59,6 +60,16 @@ namespace Integrations.Tests
 
             Assert.Equal(WaitStatus.Completed, trigger.Wait(10000));
             Assert.Equal("due", File.ReadAllText(Path.Combine(_dir, "due.txt")));
+        }
+
+        [Fact]
+        public void WeeklyScheduleOfIntervalZeroIsNeverDueBeforeTheLastRun()
+        {
+            // Sunday 13 Dec 2026 ran; the next Sunday is in another week of the month.
+            var schedule = new ScheduledEventIntegration { ScheduleMethod = ScheduleMethod.Weekly, DaysOfWeek = DaysOfTheWeek.Sunday, WeeksInterval = 0, StartTime = new DateTime(2026, 12, 13, 9, 0, 0) };
+            var lastRun = new DateTime(2026, 12, 13, 9, 0, 1);
+
+            Assert.Equal(new DateTime(2026, 12, 20, 9, 0, 0), ScheduledEventIntegration.GetNextSchedule(schedule, lastRun, false));
         }
 
         [Fact]

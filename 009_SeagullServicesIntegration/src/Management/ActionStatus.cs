@@ -13,5 +13,15 @@ namespace Seagull.Services.Integration.Management
 		RanToCompletion,
 		Canceled,
 		Faulted,
+		// The names the management UI (001) reads; the service's statuses stay 0 to 7 above.
+		Run = Running,
+		Completed = RanToCompletion,
+		Aborted = Canceled,
+		Waiting = WaitingToRun,
+		WaitAllWaiting = WaitingForChildrenToComplete,
+		Starting = Faulted + 1,
+		Stopping,
+		Stopped,
+		Updated,
     }
 }

@@ -12,5 +12,7 @@ namespace Seagull.Services.Integration.Management
         Overwrite,
         // No method yet: the deployment has not answered.
         Invalid = -1,
+        None = Invalid,
+        NeverExecuted = Invalid,
     }
 }

@@ -336,11 +336,11 @@ public class ScheduledEventIntegration : Integration
                     {
                         // The first scheduling, or a run in the same week as the last run, takes
                         // the nearest matching day. Any other run skips weeksInterval - 1 whole
-                        // weeks. With an interval of 1 it adds nothing.
+                        // weeks. With an interval of 1 (or 0, read as 1) it adds nothing.
                         if (beginSchedule || SameWeek(lastRun, tempDT.Value))
                             return tempDT.Value;
                         else
-                            return tempDT.Value.AddDays(7 * (weeksInterval - 1));
+                            return tempDT.Value.AddDays(7 * (Math.Max(weeksInterval, 1) - 1));
                     }
                 }
             }
