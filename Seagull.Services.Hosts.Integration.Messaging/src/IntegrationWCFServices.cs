@@ -22,9 +22,10 @@ namespace Seagull.Services.Hosts.Integration.Messaging
     /// for the main instance also logging P+1 (/Integration/Logging), messaging P+2
     /// (/Integration/Messaging), the messaging queue P+4 (/Integration/MessagingQueue, where the
     /// server routes the integrations' messages) and the logging queue P+5 (/Integration/LoggingQueue).
-    /// A "-Test" instance serves only management and automation, at P+6 and P+7.
+    /// A "-Test" instance serves only management and automation, at P+6 and P+7, from an application
+    /// domain of its own (its log target and instance name are its own, so its messages aren't the main instance's).
     /// </summary>
-    public class IntegrationWCFServices : IWcfService
+    public class IntegrationWCFServices : MarshalByRefObject, IWcfService
     {
         public const int LoggingPortOffset = 1, MessagingPortOffset = 2, AutomationPortOffset = 3,
             MessagingQueuePortOffset = 4, LoggingQueuePortOffset = 5, TestInstancePortOffset = 6;
@@ -33,6 +34,8 @@ namespace Seagull.Services.Hosts.Integration.Messaging
         private readonly string _instanceName;
         private readonly Dictionary<string, string> _configParameters;
         private readonly List<ServiceHost> _hosts = new List<ServiceHost>();
+        private AppDomain _domain;
+        private IntegrationWCFServices _inDomain;
 
         public IntegrationWCFServices(string instanceName, Dictionary<string, string> configParameters)
         {
@@ -47,6 +50,13 @@ namespace Seagull.Services.Hosts.Integration.Messaging
             string server = AppConfigExtensions.Get<string>("ServiceSettings.DefaultServerName", "localhost");
             bool testInstance = _instanceName.EndsWith("-Test", StringComparison.OrdinalIgnoreCase);
             string address = "net.tcp://" + server + ":{0}/Integration/{1}";
+            if (testInstance && AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                _domain = AppDomain.CreateDomain(_instanceName, null, AppDomain.CurrentDomain.SetupInformation);
+                _inDomain = (IntegrationWCFServices)_domain.CreateInstanceAndUnwrap(GetType().Assembly.FullName, GetType().FullName, false, 0, null, new object[] { _instanceName, _configParameters }, null, null);
+                _inDomain.Start();
+                return;
+            }
 
             // The management service's storage folder is named after the instance it is created for.
             WcfDomainCache.SetValue("InstanceName", _instanceName);
@@ -77,6 +87,12 @@ namespace Seagull.Services.Hosts.Integration.Messaging
 
         public void Stop()
         {
+            if (_inDomain != null)
+            {
+                _inDomain.Stop();
+                AppDomain.Unload(_domain);
+                _inDomain = null;
+            }
             foreach (ServiceHost host in _hosts)
             {
                 try
@@ -95,6 +111,11 @@ namespace Seagull.Services.Hosts.Integration.Messaging
                 }
             }
             _hosts.Clear();
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
 
         private void Open(object service, Type contract, string address)

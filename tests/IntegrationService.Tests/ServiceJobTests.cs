@@ -181,6 +181,7 @@ namespace IntegrationService.Tests
             {
                 Assert.True(received.TryTake(out message, 30000));
             } while (message.Message != "Hello from " + file.Name);
+            Assert.Equal("Service", message.ServiceInstanceName);
 
             var logged = new List<AutomationMessage>();
             new LogMessages { Server = "127.0.0.1", Port = _service.Port + 1 }.Retrieve(logged.Add, e => { throw e; }, null);
