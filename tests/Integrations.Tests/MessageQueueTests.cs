@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Messaging;
 using Seagull.Integrations;
 using Xunit;
@@ -8,10 +9,24 @@ namespace Integrations.Tests
     public class MessageQueueTests
     {
         // Under Mono, System.Messaging hands on to its RabbitMQ provider: the queue lives in the rabbitmq-server on this
-        // machine (started by .ci/run). The action runs behind the edition check, as in EditionGatedTests; the queue
+        // machine, which the test starts and stops (the broker running keeps Mono's provider connection open, and 059's
+        // /purgemessagequeues would then not exit). The action runs behind the edition check, as in EditionGatedTests; the queue
         // trigger checks the edition on each receive, so the test receives the message as the trigger does.
         [Fact]
         public void SendMessageQueueActionSendsTheBodyToTheQueue()
+        {
+            Run("service", "rabbitmq-server start");
+            try { SendAndReceive(); } finally { Run("service", "rabbitmq-server stop"); }
+        }
+
+        static void Run(string program, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false }))
+                process.WaitForExit();
+            if (arguments.EndsWith("start")) Run("rabbitmqctl", "await_startup");
+        }
+
+        static void SendAndReceive()
         {
             Environment.SetEnvironmentVariable("MONO_MESSAGING_PROVIDER", "Mono.Messaging.RabbitMQ.RabbitMQMessagingProvider,Mono.Messaging.RabbitMQ");
             string queue = @".\private$\ie-" + Guid.NewGuid().ToString("N");
