@@ -843,7 +843,7 @@ namespace Seagull.Services.Integration.Server
             to.Status = (Seagull.Services.Integration.Contracts.Management.IntegrationActionStatus)from.Status;
             // PerformanceCounterPathNames must already be a non-null list on a new contract,
             // because this appends to it.
-            to.PerformanceCounterPathNames.AddRange(from.PerformanceCounters.ToList());
+            to.PerformanceCounterPathNames.AddRange(from.PerformanceCounters.ToList(true));
             to.TypeName = from.TypeName;
             to.IsActionGroup = from.IsActionGroup;
             // Only an Integration can be disabled here, through its startup type. Every other
@@ -862,7 +862,7 @@ namespace Seagull.Services.Integration.Server
             to.GUID = from.GUID;
             to.Description = from.Description;
             to.ErrorCountSinceStart = from.ErrorCountSinceStart;
-            to.PerformanceCounterPathNames.AddRange(from.PerformanceCounters.ToList());
+            to.PerformanceCounterPathNames.AddRange(from.PerformanceCounters.ToList(true));
             to.TypeName = from.TypeName;
             to.IsActionGroup = from.IsActionGroup;
             // For plain actions the run type decides the enabled flag: ActionRunType.Never

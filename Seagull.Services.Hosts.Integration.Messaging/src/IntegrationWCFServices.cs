@@ -25,7 +25,7 @@ namespace Seagull.Services.Hosts.Integration.Messaging
     /// A "-Test" instance serves only management and automation, at P+6 and P+7, from an application
     /// domain of its own (its log target and instance name are its own, so its messages aren't the main instance's).
     /// </summary>
-    public class IntegrationWCFServices : MarshalByRefObject, IWcfService
+    public partial class IntegrationWCFServices : MarshalByRefObject, IWcfService
     {
         public const int LoggingPortOffset = 1, MessagingPortOffset = 2, AutomationPortOffset = 3,
             MessagingQueuePortOffset = 4, LoggingQueuePortOffset = 5, TestInstancePortOffset = 6;
@@ -83,6 +83,7 @@ namespace Seagull.Services.Hosts.Integration.Messaging
             int automationPort = testInstance ? managementPort + 1 : port + AutomationPortOffset;
             Open(new IntegrationService(), typeof(IIntegrationService), string.Format(address, managementPort, _instanceName + "/Management"));
             Open(new IntegrationAutomationService(), typeof(IIntegrationAutomationService), string.Format(address, automationPort, "Automation/" + _instanceName));
+            OpenPerformanceService(address, port, testInstance);
         }
 
         public void Stop()

@@ -16,7 +16,7 @@ namespace Seagull.Services.Hosts.PrintScheduler
     /// name (else the app setting ServiceSettings.DefaultPort). Start opens the endpoint and starts the print engines;
     /// Stop stops both.
     /// </summary>
-    public class PrintSchedulerWCFService : IWcfService
+    public partial class PrintSchedulerWCFService : IWcfService
     {
         /// <summary>How long Stop waits for the engines' running tasks, in milliseconds.</summary>
         private const int EngineStopTimeout = 10000;
@@ -53,11 +53,13 @@ namespace Seagull.Services.Hosts.PrintScheduler
             _host.AddServiceEndpoint(typeof(IPrintSchedulerService), new NetTcpBinding(), address);
             _host.Open();
             _log.Info("The print scheduler listens at {0}.", address);
+            OpenPerformanceService(server, int.Parse(port));
             _service.Start();
         }
 
         public void Stop()
         {
+            ClosePerformanceService();
             if (_service != null)
             {
                 _service.Stop(EngineStopTimeout, true);
