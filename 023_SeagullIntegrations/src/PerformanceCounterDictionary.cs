@@ -167,7 +167,7 @@ namespace Seagull.Integrations
         public void CopyFrom(PerformanceCounterDictionary source)
         {
             // This dictionary's own entries are dropped without removing their data sets from the
-            // manager, and each source counter gets a new data set through Add by its full name.
+            // manager, and each source counter is shared through Add by its full name.
             _counters.Clear();
 
             foreach (KeyValuePair<String, CounterDataSet> counterPair in source._counters)

@@ -9,9 +9,13 @@ namespace Seagull.Performance.CounterDataSets
     {
         private static readonly ConcurrentDictionary<string, CounterDataSet> _dataSets = new ConcurrentDictionary<string, CounterDataSet>();
 
+        /// <summary>
+        /// A name already registered keeps its data set, so the copies of an action that the engine
+        /// runs add their records to the set the service reads.
+        /// </summary>
         public static CounterDataSet CreateNewCounterDataSet(string name)
         {
-            return _dataSets[name] = new CounterDataSet(name);
+            return _dataSets.GetOrAdd(name, n => new CounterDataSet(n));
         }
 
         public static CounterDataSet GetCounterDataSet(string name)
