@@ -40,9 +40,9 @@ namespace IntegrationService.Tests
         public void PrintSchedulerIsHostedBeside()
         {
             int port = ServiceProcess.FreePortRange();
-            using (var program = ServiceProcess.StartConsole(port, "/PrintScheduler /ConfigParameter=PrintSchedulerPort=" + (port + 8)))
+            using (var program = ServiceProcess.StartConsole(port, "/PrintScheduler /ConfigParameter=PrintSchedulerPort=" + (port + 10)))
             {
-                using (var client = PrintSchedulerServiceClient.CreateClient("127.0.0.1", port + 8, "Service", TokenImpersonationLevel.Identification))
+                using (var client = PrintSchedulerServiceClient.CreateClient("127.0.0.1", port + 10, "Service", TokenImpersonationLevel.Identification))
                 {
                     Assert.Equal(1, client.GetPrintServiceInfo().PrintEngineCount);
                 }

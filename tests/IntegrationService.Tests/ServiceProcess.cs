@@ -69,7 +69,7 @@ namespace IntegrationService.Tests
             Process.Dispose();
         }
 
-        /// <summary>A loopback port P with P to P+7 free (the integration services' ports).</summary>
+        /// <summary>A loopback port P with P to P+11 free (the integration services' ports, the print scheduler's P+10 and P+11).</summary>
         public static int FreePortRange()
         {
             var random = new Random();
@@ -77,7 +77,7 @@ namespace IntegrationService.Tests
             {
                 int port = random.Next(20000, 40000);
                 bool free = true;
-                for (int i = 0; i < 8 && free; i++)
+                for (int i = 0; i < 12 && free; i++)
                 {
                     try
                     {
