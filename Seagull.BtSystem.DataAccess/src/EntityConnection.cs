@@ -126,6 +126,8 @@ namespace Seagull.BtSystem.DataAccess
             get { return DbProviderProperties.Instance.ConnectionString; }
         }
 
+        public static DbProviderFactory DbFactory { get { return SqlClientFactory.Instance; } }
+
         public static IDbUpdateScripts UpdateScripts { get { return s_updateScripts; } }
 
         public static SqlClient.SqlAssistant SqlAssistant { get { return s_sqlAssistant; } }
