@@ -24,8 +24,9 @@ namespace Seagull.Services.Hosts.Integration.Messaging
     /// server routes the integrations' messages) and the logging queue P+5 (/Integration/LoggingQueue).
     /// A "-Test" instance serves only management and automation, at P+6 and P+7, from an application
     /// domain of its own (its log target and instance name are its own, so its messages aren't the main instance's).
+    /// The main instance also serves the storage site at P+8 (StorageSiteWCFService.cs).
     /// </summary>
-    public class IntegrationWCFServices : MarshalByRefObject, IWcfService
+    public partial class IntegrationWCFServices : MarshalByRefObject, IWcfService
     {
         public const int LoggingPortOffset = 1, MessagingPortOffset = 2, AutomationPortOffset = 3,
             MessagingQueuePortOffset = 4, LoggingQueuePortOffset = 5, TestInstancePortOffset = 6;
@@ -76,6 +77,7 @@ namespace Seagull.Services.Hosts.Integration.Messaging
                 Open(messagingService, typeof(IMessagingService), string.Format(address, port + MessagingPortOffset, "Messaging"));
                 Open(messagingQueueService, typeof(IMessagingQueueService), string.Format(address, port + MessagingQueuePortOffset, "MessagingQueue"));
                 Open(new LoggingQueueService(loggingService), typeof(ILoggingQueueService), string.Format(address, port + LoggingQueuePortOffset, "LoggingQueue"));
+                StartStorageSite(server, port);
             }
 
             // Opened after the queues, so that the messages of loading the stored files reach them.
@@ -111,6 +113,7 @@ namespace Seagull.Services.Hosts.Integration.Messaging
                 }
             }
             _hosts.Clear();
+            StopStorageSite();
         }
 
         public override object InitializeLifetimeService()
