@@ -504,7 +504,7 @@ namespace Seagull.Services.StorageSite.Server
 				// If checking if the account is authenticated...
 				if (request.IsAuthenticated.HasValue)
 				{
-					if (!object.ReferenceEquals(request.AccountTypes, null) && request.AccountTypes.Contains(AccountType.Cloud))
+					if (!object.ReferenceEquals(request.AccountTypes, null) && !request.AccountTypes.Contains(AccountType.Cloud))
 					{
 						return (new CloudAccountCollectionResponse()
 						{

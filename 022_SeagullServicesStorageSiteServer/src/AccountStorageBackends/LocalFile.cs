@@ -54,7 +54,7 @@ namespace Seagull.Services.StorageSite.Server.AccountStorageBackends
             var storageAccounts = new ConcurrentDictionary<string, StorageAccount>();
             // The derived account types are listed so the serializer can write and read each
             // subclass inside a List of the base type.
-            var ser = new XmlSerializer(typeof(List<StorageAccount>), new[] { typeof(CloudStorageAccount), typeof(FtpStorageAccount), typeof(SFtpStorageAccount) });
+            var ser = new XmlSerializer(typeof(List<StorageAccount>), new[] { typeof(CloudStorageAccount), typeof(FtpStorageAccount), typeof(SFtpStorageAccount), typeof(WebDavStorageAccount) });
             if (File.Exists(_storageFilePath))
             {
                 List<StorageAccount> accounts;
@@ -75,7 +75,7 @@ namespace Seagull.Services.StorageSite.Server.AccountStorageBackends
 
         public void Save(ConcurrentDictionary<string, StorageAccount> accounts)
         {
-            var ser = new XmlSerializer(typeof(List<StorageAccount>), new[] { typeof(CloudStorageAccount), typeof(FtpStorageAccount), typeof(SFtpStorageAccount) });
+            var ser = new XmlSerializer(typeof(List<StorageAccount>), new[] { typeof(CloudStorageAccount), typeof(FtpStorageAccount), typeof(SFtpStorageAccount), typeof(WebDavStorageAccount) });
             string dir = Path.GetDirectoryName(_storageFilePath);
             if (!Directory.Exists(dir))
             {
