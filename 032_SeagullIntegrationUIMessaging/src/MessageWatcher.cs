@@ -158,7 +158,7 @@ namespace Seagull.IntegrationUI.Messaging
             integrationMessage.MessageTimestamp = serviceMessage.MessageTimestamp;
             integrationMessage.MessageTimestampTicks = serviceMessage.MessageTimestampTicks;
             integrationMessage.User = serviceMessage.User;
-            integrationMessage.SeverityLevel = serviceMessage.SeverityLevel;
+            integrationMessage.SeverityLevel = (IntegrationMessageSeverityLevel)serviceMessage.SeverityLevel;
             integrationMessage.ActionName = serviceMessage.ActionName;
             integrationMessage.IntegrationName = serviceMessage.IntegrationName;
             integrationMessage.Message = serviceMessage.Message;

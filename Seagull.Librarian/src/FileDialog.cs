@@ -25,6 +25,7 @@ namespace Seagull.Librarian
         public string InitialDirectory { get; set; }
         public string DefaultExt { get; set; }
         public bool CheckFileExists { get; set; }
+        public bool CheckPathExists { get; set; }
 
         /// <summary>Whether library (lib://) paths may be chosen; the standard dialogs browse the file system.</summary>
         public bool ShowVault { get; set; }
@@ -62,6 +63,7 @@ namespace Seagull.Librarian
                 dialog.FilterIndex = FilterIndex;
                 dialog.InitialDirectory = InitialDirectory;
                 dialog.DefaultExt = DefaultExt;
+                dialog.CheckPathExists = CheckPathExists;
                 DialogResult result = dialog.ShowDialog();
                 if (result == DialogResult.OK)
                 {

@@ -22,7 +22,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
         #region Fields
 
         private IntegrationMessage _message;
-        private IntegrationActionState _actionState;
+        private Models.IntegrationActionState _actionState;
         private bool _wrapMessageText = true;
         private List<VariableItem> _variablesList = new List<VariableItem>();
 
@@ -50,7 +50,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
                     // If FromXML throws, _actionState stays null and PlaybackIntegration does
                     // nothing. If the exception comes from the loop instead, the parsed state is
                     // kept and any variables added before the failure stay in the list.
-                    _actionState = IntegrationActionState.FromXML(_message.IntegrationActionState);
+                    _actionState = Models.IntegrationActionState.FromXML(_message.IntegrationActionState);
 
                     _actionState.ForEachVariableItem((variableName, variableValue) =>
                     {
