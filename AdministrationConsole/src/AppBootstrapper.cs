@@ -52,6 +52,9 @@ namespace Seagull.Administration.Console
             _kernel.Bind<INotification>().To<MessageBoxNotification>().InSingletonScope();
             _kernel.Bind<IFileNameService>().To<FileNameService>().InSingletonScope();
             _kernel.Bind<Log>().ToSelf().InSingletonScope();
+            // Caliburn's IoC (the modules' IoC.Get) resolves from this kernel, as a Caliburn bootstrapper wires it.
+            IoC.GetInstance = (service, key) => _kernel.Get(service);
+            IoC.GetAllInstances = service => _kernel.GetAll(service);
             _kernel.Load(new[] { new NinjectBindings() });
         }
 
