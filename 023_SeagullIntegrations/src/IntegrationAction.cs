@@ -817,6 +817,9 @@ namespace Seagull.Integrations
                     IntegrationActionPropertiesXml = ToXML(),
                     State = (VariableDictionary)actionContext.Variables
                 };
+                // The message's log fields (file, integration and action GUIDs) tell a playback where the state belongs.
+                foreach (var field in fields)
+                    state.Fields.Add(field.Key, field.Value);
                 fields["IntegrationActionState"] = state.ToXml();
             }
             _log.Write(ToLogLevel(level), fields, text);

@@ -209,7 +209,7 @@ namespace Seagull.IntegrationUI.Messaging.Models
                 if (!String.IsNullOrWhiteSpace(file))
                 {
                     System.IO.File.WriteAllText(file, xml, System.Text.Encoding.UTF8);
-                    var owner = new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
+                    var owner = OwnerHandle();
                     var ack = false;
                     support.Submit(path, file, owner, Librarian.SubmitType.Save, ref ack);
                     if (!ack) support.Release(file);
@@ -219,6 +219,12 @@ namespace Seagull.IntegrationUI.Messaging.Models
             {
                 System.IO.File.WriteAllText(path, xml, System.Text.Encoding.UTF8);
             }
+        }
+
+        // Kept out of WriteAsXml, so a local export compiles where no WPF runtime is present (Mono).
+        private static IntPtr OwnerHandle()
+        {
+            return new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle;
         }
 
         private string ToXml()
