@@ -21,8 +21,10 @@ namespace Seagull.Integrations {
             MaxFailedTriggerCount = -1;
         }
 
+        // Loading sets a new group in place of the constructor's, so each group set here is
+        // linked back and given the integration's log fields.
         [XmlElement("ActionGroup")]
-        public ActionGroup Actions { get; set; }
+        public ActionGroup Actions { get { return _actions; } set { _actions = value; InitializeObjectFields_Integration(); } }
         [DefaultValue(-1)]
         [XmlAttribute()]
         public int MaxTriggerCount { get; set; }
@@ -36,6 +38,7 @@ namespace Seagull.Integrations {
         public ContentData ContentData { get; set; }
 
         // attributes
+        private ActionGroup _actions;
         private int _successTriggerCount = 0;
         private int _failedTriggerCount = 0;
         protected Guid _eventGUID = Guid.Empty;

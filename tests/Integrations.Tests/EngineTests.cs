@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using Seagull.Framework.Logging;
+using Seagull.Framework.Logging.Targets;
 using Seagull.Integrations;
 using Seagull.Integrations.Converter;
 using Seagull.Integrations.Integrations;
@@ -46,6 +49,37 @@ namespace Integrations.Tests
             Assert.Equal(WaitStatus.Completed, trigger.Wait(10000));
             Assert.Equal("xxx", File.ReadAllText(Path.Combine(_dir, "ticks.txt")));
             Assert.Equal(3, trigger.SuccessTriggerCount);
+        }
+
+        [Fact]
+        public void MessagesOfALoadedIntegrationsActionsCarryItsGuidAndName()
+        {
+            // Read the way 015 reads its log target: each layout's rendered value keyed by the layout in quotes.
+            var messages = new List<Dictionary<string, string>>();
+            var target = new LoggerMethodLogTarget { LowestLogLevel = Seagull.Framework.Logging.LogLevel.Info };
+            target.LogEventLayouts.AddRange(new[] { "${event-context:item=ActionName}", "${event-context:item=IntegrationGUID}", "${event-context:item=IntegrationName}" });
+            target.LogEvent += (s, e) => { lock (messages) messages.Add(e.Fields); };
+            var configuration = new LoggerConfiguration();
+            configuration.Targets.Add(target);
+            configuration.Initialize();
+            var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
+                <TimeTriggerIntegration Name=""Tick"" IntervalMilliseconds=""100"" IntervalCount=""1""><ActionGroup><Actions>
+                {Save("x", "tick.txt")}</Actions></ActionGroup></TimeTriggerIntegration></Actions></ActionGroup></IntegrationFile>");
+            var trigger = (Integration)file.Actions[0];
+            try
+            {
+                trigger.Run(new ActionContext(), true);
+                Assert.Equal(WaitStatus.Completed, trigger.Wait(10000));
+            }
+            finally
+            {
+                NLog.LogManager.Configuration = null;
+            }
+
+            var saved = messages.Find(m => m["'${event-context:item=ActionName}'"] == "Save");
+            Assert.NotNull(saved);
+            Assert.Equal(trigger.GUID.ToString(), saved["'${event-context:item=IntegrationGUID}'"]);
+            Assert.Equal("Tick", saved["'${event-context:item=IntegrationName}'"]);
         }
 
         [Fact]
