@@ -90,7 +90,9 @@ namespace Seagull.Services.Deployment.Contracts
         [EnumMember]
         Failed,
         [EnumMember]
-        Success
+        Success,
+        // The deployment service's name for a history entry that succeeded (not a member of the contract).
+        Deployed = Success
     }
 
     [DataContract]
