@@ -452,7 +452,7 @@ namespace Seagull.Services.Deployment
             to.Port = from.Port;
             to.TargetServer = from.TargetServer;
             to.ServiceInstanceName = from.ServiceInstanceName;
-            to.Status = from.Status;
+            to.Status = (IntegrationDeploymentStatus)from.Status;
             to.DeploymentTimestamp = from.DeploymentTimestamp;
             // This throws if the contract arrives with null Messages.
             to.Messages = new List<string>(from.Messages);
@@ -495,7 +495,7 @@ namespace Seagull.Services.Deployment
             to.Port = from.Port;
             to.TargetServers = new List<string>(from.TargetServers);
             to.ServiceInstanceName = from.ServiceInstanceName;
-            to.Status = from.Status;
+            to.Status = (IntegrationDeploymentStatus)from.Status;
             to.DeploymentTimestamp = from.DeploymentTimestamp;
             to.Messages = new List<String>(from.Messages);
             to.DeploymentPlanName = from.DeploymentPlanName;
@@ -515,14 +515,14 @@ namespace Seagull.Services.Deployment
         /// </summary>
         private void CopyDeploymentScheduleToDeploymentScheduleContract(DeploymentSchedule from, DeploymentScheduleContract to)
         {
-            to.DeploymentScheduleMethod = from.DeploymentScheduleMethod;
+            to.DeploymentScheduleMethod = (Contracts.DeploymentScheduleMethod)from.DeploymentScheduleMethod;
 
             to.Schedule.StartTime = from.Schedule.StartTime;
-            to.Schedule.DaysOfWeek = from.Schedule.DaysOfWeek;
-            to.Schedule.MonthsOfYear = from.Schedule.MonthsOfYear;
+            to.Schedule.DaysOfWeek = (Contracts.DaysOfTheWeek)from.Schedule.DaysOfWeek;
+            to.Schedule.MonthsOfYear = (Contracts.Months)from.Schedule.MonthsOfYear;
             from.Schedule.DaysOfMonth.CopyTo(to.Schedule.DaysOfMonth, 0);
             to.Schedule.WeeksInterval = from.Schedule.WeeksInterval;
-            to.Schedule.WeeksOfMonth = from.Schedule.WeeksOfMonth;
+            to.Schedule.WeeksOfMonth = (Contracts.WeeksOfTheMonth)from.Schedule.WeeksOfMonth;
             to.Schedule.RunOnLastDayOfMonth = from.Schedule.RunOnLastDayOfMonth;
         }
         #endregion
@@ -534,14 +534,14 @@ namespace Seagull.Services.Deployment
         /// </summary>
         private void CopyDeploymentScheduleContractToDeploymentSchedule(DeploymentScheduleContract from, DeploymentSchedule to)
         {
-            to.DeploymentScheduleMethod = from.DeploymentScheduleMethod;
+            to.DeploymentScheduleMethod = (DeploymentScheduleMethod)from.DeploymentScheduleMethod;
 
             to.Schedule.StartTime = from.Schedule.StartTime;
-            to.Schedule.DaysOfWeek = from.Schedule.DaysOfWeek;
-            to.Schedule.MonthsOfYear = from.Schedule.MonthsOfYear;
+            to.Schedule.DaysOfWeek = (DaysOfTheWeek)from.Schedule.DaysOfWeek;
+            to.Schedule.MonthsOfYear = (Months)from.Schedule.MonthsOfYear;
             from.Schedule.DaysOfMonth.CopyTo(to.Schedule.DaysOfMonth, 0);
             to.Schedule.WeeksInterval = from.Schedule.WeeksInterval;
-            to.Schedule.WeeksOfMonth = from.Schedule.WeeksOfMonth;
+            to.Schedule.WeeksOfMonth = (WeeksOfTheMonth)from.Schedule.WeeksOfMonth;
             to.Schedule.RunOnLastDayOfMonth = from.Schedule.RunOnLastDayOfMonth;
         }
         #endregion
