@@ -34,6 +34,11 @@
         ///     Actions run at the same time.
         /// </summary>
         Parallel = 1,
+
+        /// <summary>
+        ///     The deployment service's name for Parallel.
+        /// </summary>
+        RunAsync = Parallel,
     }
 
     /// <summary>

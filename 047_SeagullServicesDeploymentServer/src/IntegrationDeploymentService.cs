@@ -16,6 +16,8 @@ using Seagull.Services.Deployment.Server.Data;
 using Seagull.Services.Deployment.Server.Properties;
 using Seagull.Services.Integration.Management;
 using IntegrationFile = Seagull.Integrations.IntegrationFile;
+using IntegrationDeploymentStatus = Seagull.Services.Deployment.Contracts.IntegrationDeploymentStatus;
+using DeploymentScheduleMethod = Seagull.Services.Deployment.Contracts.DeploymentScheduleMethod;
 
 namespace Seagull.Services.Deployment.Server
 {
@@ -189,7 +191,7 @@ namespace Seagull.Services.Deployment.Server
                         // Cancel removes the pending timer first, so the schedule does not also
                         // fire at its original time after this immediate run.
                         deploymentScheduleIntegration.Cancel();
-                        deploymentScheduleIntegration.DeploymentScheduleMethod = DeploymentScheduleMethod.Immediately;
+                        deploymentScheduleIntegration.DeploymentScheduleMethod = Seagull.Integrations.DeploymentScheduleMethod.Immediately;
                         foreach (IntegrationAction action in deploymentScheduleIntegration.Actions)
                         {
                             if (action is DeploymentAction)
@@ -288,12 +290,12 @@ namespace Seagull.Services.Deployment.Server
 
                             deploymentScheduleIntegration.Name = request.Name;
                             deploymentScheduleIntegration.Description = request.Description;
-                            deploymentScheduleIntegration.DeploymentScheduleMethod = request.DeploymentScheduleContract.DeploymentScheduleMethod;
+                            deploymentScheduleIntegration.DeploymentScheduleMethod = (Seagull.Integrations.DeploymentScheduleMethod)request.DeploymentScheduleContract.DeploymentScheduleMethod;
 
-                            deploymentScheduleIntegration.DaysOfWeek = request.DeploymentScheduleContract.Schedule.DaysOfWeek;
-                            deploymentScheduleIntegration.MonthsOfYear = request.DeploymentScheduleContract.Schedule.MonthsOfYear;
+                            deploymentScheduleIntegration.DaysOfWeek = (Seagull.Integrations.Integrations.DaysOfTheWeek)request.DeploymentScheduleContract.Schedule.DaysOfWeek;
+                            deploymentScheduleIntegration.MonthsOfYear = (Seagull.Integrations.Integrations.Months)request.DeploymentScheduleContract.Schedule.MonthsOfYear;
                             deploymentScheduleIntegration.StartTime = request.DeploymentScheduleContract.Schedule.StartTime;
-                            deploymentScheduleIntegration.WeeksOfMonth = request.DeploymentScheduleContract.Schedule.WeeksOfMonth;
+                            deploymentScheduleIntegration.WeeksOfMonth = (Seagull.Integrations.Integrations.WeeksOfTheMonth)request.DeploymentScheduleContract.Schedule.WeeksOfMonth;
                             deploymentScheduleIntegration.DaysOfMonth = request.DeploymentScheduleContract.Schedule.DaysOfMonth;
 
                             // The schedule now points at the new file's GUID, so a later run-end
@@ -597,7 +599,7 @@ namespace Seagull.Services.Deployment.Server
                     // Deployments are processed in order and the method returns on the first
                     // conflict. Deployments before it have already been stored and are not rolled
                     // back.
-                    if (deployment.Overwrite==false && deployment.DeploymentSchedule.DeploymentScheduleMethod == DeploymentScheduleMethod.Immediately)
+                    if (deployment.Overwrite==false && deployment.DeploymentSchedule.DeploymentScheduleMethod == Seagull.Integrations.DeploymentScheduleMethod.Immediately)
                     {
                         targetServersWithAlreadyDeployedIntegrationFile = CheckIfIntegrationFileExistsOnTargetServers(deployment.TargetServers, deployment.ContentXML, deployment.ServicePort);
                         if (targetServersWithAlreadyDeployedIntegrationFile != null &&
@@ -808,7 +810,7 @@ namespace Seagull.Services.Deployment.Server
                         TargetServer = deployment.TargetServer,
                         Port = deployment.Port,
                         ServiceInstanceName = deployment.ServiceInstanceName,
-                        Status = (IntegrationDeploymentStatus)deployment.Status,
+                        Status = (Seagull.Integrations.IntegrationDeploymentStatus)deployment.Status,
                         DeploymentTimestamp = deployment.DeploymentTimestamp,
                         DeploymentRetrySettings = new DeploymentRetrySettings(deployment.RetryDeployment, deployment.RetryWhenServiceStarts, deployment.DeploymentRetries, deployment.TimeBetweenRetries),
                         Overwrite = deployment.Overwrite
@@ -909,7 +911,7 @@ namespace Seagull.Services.Deployment.Server
                         TargetServer = deploymentAction.Server,
                         Port = deploymentAction.Port,
                         ServiceInstanceName = deploymentAction.ServiceInstanceName,
-                        Status = IntegrationDeploymentStatus.Failed,
+                        Status = Seagull.Integrations.IntegrationDeploymentStatus.Failed,
                         DeploymentTimestamp = deploymentTimeStamp,
                         DeploymentRetrySettings = new DeploymentRetrySettings(deploymentAction.RetryDeployment,
                                                     deploymentAction.RetryWhenServiceStarts,
@@ -946,7 +948,7 @@ namespace Seagull.Services.Deployment.Server
                         _deploymentDb.Deployments.AddDeployment(integrationDeployment.GUID, integrationDeployment.Name,
                                                 integrationDeployment.Description, integrationDeployment.SourcePath, integrationDeployment.TargetServer, integrationDeployment.ServiceInstanceName,
                                                 integrationDeployment.Port, integrationDeployment.IsTest,
-                                                integrationDeployment.Status, integrationDeployment.DeploymentTimestamp,
+                                                (IntegrationDeploymentStatus)integrationDeployment.Status, integrationDeployment.DeploymentTimestamp,
                                                 integrationDeployment.Messages,
                                                 integrationDeployment.DeploymentRetrySettings.RetryDeployment,
                                                 integrationDeployment.DeploymentRetrySettings.RetryWhenServiceStarts,
@@ -989,7 +991,7 @@ namespace Seagull.Services.Deployment.Server
                             TargetServer = deploymentAction.Server,
                             Port = deploymentAction.Port,
                             ServiceInstanceName = deploymentAction.ServiceInstanceName,
-                            Status = IntegrationDeploymentStatus.Deployed,
+                            Status = (Seagull.Integrations.IntegrationDeploymentStatus)IntegrationDeploymentStatus.Deployed,
                             DeploymentTimestamp = deploymentTimeStamp,
                             DeploymentRetrySettings = new DeploymentRetrySettings(deploymentAction.RetryDeployment,
                                                         deploymentAction.RetryWhenServiceStarts,
@@ -1004,7 +1006,7 @@ namespace Seagull.Services.Deployment.Server
                             _deploymentDb.Deployments.AddDeployment(integrationDeployment.GUID, integrationDeployment.Name,
                                                 integrationDeployment.Description, integrationDeployment.SourcePath, integrationDeployment.TargetServer, integrationDeployment.ServiceInstanceName,
                                                 integrationDeployment.Port, integrationDeployment.IsTest,
-                                                integrationDeployment.Status, integrationDeployment.DeploymentTimestamp,
+                                                (IntegrationDeploymentStatus)integrationDeployment.Status, integrationDeployment.DeploymentTimestamp,
                                                 integrationDeployment.Messages,
                                                 integrationDeployment.DeploymentRetrySettings.RetryDeployment,
                                                 integrationDeployment.DeploymentRetrySettings.RetryWhenServiceStarts,
@@ -1064,7 +1066,7 @@ namespace Seagull.Services.Deployment.Server
             to.TargetServer = from.TargetServer;
             to.Port = from.Port;
             to.ServiceInstanceName = from.ServiceInstanceName;
-            to.Status = from.Status;
+            to.Status = (IntegrationDeploymentStatus)from.Status;
             to.DeploymentTimestamp = from.DeploymentTimestamp;
             // Message lists are copied so the contract sent to clients does not share the live
             // list that event handlers append to.
@@ -1094,7 +1096,7 @@ namespace Seagull.Services.Deployment.Server
             to.TargetServers =  new List<string>(from.TargetServers);
             to.Port = from.Port;
             to.ServiceInstanceName = from.ServiceInstanceName;
-            to.Status = from.Status;
+            to.Status = (IntegrationDeploymentStatus)from.Status;
             to.DeploymentTimestamp = from.DeploymentTimestamp;
             to.Messages = new List<string>(from.Messages);
             to.DeploymentPlanName = from.DeploymentPlanName;
@@ -1106,30 +1108,30 @@ namespace Seagull.Services.Deployment.Server
 
         private void CopyDeploymentScheduleContractToDeploymentSchedule(DeploymentScheduleContract from, DeploymentSchedule to)
         {
-            to.DeploymentScheduleMethod = from.DeploymentScheduleMethod;
+            to.DeploymentScheduleMethod = (Seagull.Integrations.DeploymentScheduleMethod)from.DeploymentScheduleMethod;
             to.Schedule.StartTime = from.Schedule.StartTime;
-            to.Schedule.DaysOfWeek = from.Schedule.DaysOfWeek;
-            to.Schedule.MonthsOfYear = from.Schedule.MonthsOfYear;
+            to.Schedule.DaysOfWeek = (Seagull.Integrations.Integrations.DaysOfTheWeek)from.Schedule.DaysOfWeek;
+            to.Schedule.MonthsOfYear = (Seagull.Integrations.Integrations.Months)from.Schedule.MonthsOfYear;
             // DaysOfMonth is copied element by element into the target's existing array, not by
             // reassigning the reference. The target array must be at least as long as the source
             // array, or CopyTo throws.
             from.Schedule.DaysOfMonth.CopyTo(to.Schedule.DaysOfMonth, 0);
             to.Schedule.WeeksInterval = from.Schedule.WeeksInterval;
-            to.Schedule.WeeksOfMonth = from.Schedule.WeeksOfMonth;
+            to.Schedule.WeeksOfMonth = (Seagull.Integrations.Integrations.WeeksOfTheMonth)from.Schedule.WeeksOfMonth;
             to.Schedule.RunOnLastDayOfMonth = from.Schedule.RunOnLastDayOfMonth;
         }
 
         private void CopyDeploymentScheduleToToDeploymentScheduleContract(DeploymentSchedule from, DeploymentScheduleContract to)
         {
-            to.DeploymentScheduleMethod = from.DeploymentScheduleMethod;
+            to.DeploymentScheduleMethod = (DeploymentScheduleMethod)from.DeploymentScheduleMethod;
             to.Schedule.StartTime = from.Schedule.StartTime;
-            to.Schedule.DaysOfWeek = from.Schedule.DaysOfWeek;
-            to.Schedule.MonthsOfYear = from.Schedule.MonthsOfYear;
+            to.Schedule.DaysOfWeek = (Contracts.DaysOfTheWeek)from.Schedule.DaysOfWeek;
+            to.Schedule.MonthsOfYear = (Contracts.Months)from.Schedule.MonthsOfYear;
             // The same element-wise copy applies here: the contract keeps its own array, and its
             // length must cover the source.
             from.Schedule.DaysOfMonth.CopyTo(to.Schedule.DaysOfMonth,0);
             to.Schedule.WeeksInterval = from.Schedule.WeeksInterval;
-            to.Schedule.WeeksOfMonth = from.Schedule.WeeksOfMonth;
+            to.Schedule.WeeksOfMonth = (Contracts.WeeksOfTheMonth)from.Schedule.WeeksOfMonth;
             to.Schedule.RunOnLastDayOfMonth = from.Schedule.RunOnLastDayOfMonth;
         }
 
@@ -1332,7 +1334,7 @@ namespace Seagull.Services.Deployment.Server
                                 ScheduledIntegrationDeployment scheduledIntegrationDeployment = null;
                                 if (_scheduledIntegrationDeployments.TryGetValue(deploymentScheduleIntegration.ScheduledDeploymentGUID, out scheduledIntegrationDeployment))
                                 {
-                                    scheduledIntegrationDeployment.Status = IntegrationDeploymentStatus.Failed;
+                                    scheduledIntegrationDeployment.Status = Seagull.Integrations.IntegrationDeploymentStatus.Failed;
                                     scheduledIntegrationDeployment.Messages.Add(string.Format(IntegrationDeploymentResources.Msg_DeploymentScheduleIntegration_StartFailed, ex.FlattenMessage()));
                                     _deploymentDb.ScheduledDeployments.UpdateDeploymentStatus(scheduledIntegrationDeployment.GUID, IntegrationDeploymentStatus.Failed, scheduledIntegrationDeployment.Messages);
                                 }

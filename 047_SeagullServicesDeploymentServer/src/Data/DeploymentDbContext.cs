@@ -4,6 +4,7 @@ using System;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Validation;
+using System.Data.SQLite;
 using System.Text;
 
 #endregion
@@ -18,19 +19,17 @@ namespace Seagull.Services.Deployment.Server.Data
 		private static readonly DeploymentDbConfigurationSingleton _dbConfiguration = DeploymentDbConfigurationSingleton.Instance;
 
 		public DeploymentDbContext()
+			: this(_dbConfiguration.ConnectionString)
 		{
-			// Database.DefaultConnectionFactory is static, so each new context replaces the
-			// factory for every context in the process; the last constructor to run decides where
-			// all contexts connect.
-			Database.DefaultConnectionFactory = new System.Data.Entity.Infrastructure.SqlCeConnectionFactory("System.Data.SqlServerCe.4.0","", _dbConfiguration.ConnectionString ); 
 		}
 
+		/// <summary>
+		/// A SQLite file (SQL Server Compact can't be had here); the provider is the one the host's
+		/// Entity Framework configuration registers.
+		/// </summary>
 		public DeploymentDbContext(String connectionString)
+			: base(new SQLiteConnection(connectionString), true)
 		{
-			// Same static reassignment as the default constructor, but with the given connection
-			// string, which then also applies to contexts created afterwards with the default
-			// constructor.
-			Database.DefaultConnectionFactory = new SqlCeConnectionFactory("System.Data.SqlServerCe.4.0", "", connectionString);
 		}
 
 		/// <summary>

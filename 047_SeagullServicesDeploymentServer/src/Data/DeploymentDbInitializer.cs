@@ -4,14 +4,25 @@ using System.Data.Entity;
 namespace Seagull.Services.Deployment.Server.Data
 {
     /// <summary>
-    /// Drops and recreates the whole database when the entity model no longer matches the stored
-    /// one, so every recorded deployment is lost on a model change.
+    /// Creates the two deployment tables where the database file lacks them (the SQLite provider
+    /// creates no schema); recorded deployments are kept.
     /// </summary>
-    public class DeploymentDbInitializer  : DropCreateDatabaseIfModelChanges<DeploymentDbContext>
+    public class DeploymentDbInitializer : IDatabaseInitializer<DeploymentDbContext>
     {
-        protected override void Seed(DeploymentDbContext context)
+        private const string Columns = "Name nvarchar, Description nvarchar, SourcePath nvarchar, {0} nvarchar, ServiceInstanceName nvarchar, " +
+            "Port int NOT NULL, IsTest bit NOT NULL, Status int NOT NULL, DeploymentTimestamp datetime NOT NULL, Message nvarchar, " +
+            "RetryDeployment bit NOT NULL, RetryWhenServiceStarts bit NOT NULL, DeploymentRetries int NOT NULL, TimeBetweenRetries int NOT NULL, " +
+            "DeploymentPlanName nvarchar, Overwrite bit NOT NULL)";
+
+        public void InitializeDatabase(DeploymentDbContext context)
         {
-            base.Seed(context);
+            context.Database.ExecuteSqlCommand("CREATE TABLE IF NOT EXISTS Deployments (GUID uniqueidentifier PRIMARY KEY, " + string.Format(Columns, "TargetServer"));
+            context.Database.ExecuteSqlCommand("CREATE TABLE IF NOT EXISTS Scheduled_Deployments (GUID uniqueidentifier PRIMARY KEY, DeploymentFileGUID uniqueidentifier NOT NULL, " + string.Format(Columns, "TargetServers"));
+            Seed(context);
+        }
+
+        protected virtual void Seed(DeploymentDbContext context)
+        {
             context.SaveChanges();
         }
         /// <summary>
@@ -39,7 +50,7 @@ namespace Seagull.Services.Deployment.Server.Data
         private const string _seagullFolder = "Seagull";
         private const string _servicesFolder = "Services";
         private const string _dataFolder = "Data";
-        private static string _dbFile = "IntegrationDeploymentDb.sdf";
+        private static string _dbFile = "IntegrationDeploymentDb.db";
 
         private DeploymentDbConfigurationSingleton()
         { }
@@ -75,9 +86,8 @@ namespace Seagull.Services.Deployment.Server.Data
         {
             get
             {
-                // Max Database Size is given in megabytes for SQL Server Compact; 4091 keeps the
-                // file just under its 4 GB ceiling.
-                return "Data Source=" + DatabaseFilePath + ";Max Database Size=4091";
+                // A SQLite file; GUIDs are kept as text.
+                return "Data Source=" + DatabaseFilePath + ";Enlist=False;BinaryGUID=False";
             }
         }
 
