@@ -56,6 +56,9 @@ namespace Seagull.Integrations.Integrations
                 _deploymentScheduleMethod = value;
                 switch (value)
                 {
+                    case DeploymentScheduleMethod.Immediately:
+                        ScheduleMethod = ScheduleMethod.Immediately;
+                        break;
                     case DeploymentScheduleMethod.OnSpecifiedDate:
                         ScheduleMethod = ScheduleMethod.OneTime;
                         break;
