@@ -31,8 +31,8 @@ namespace Seagull.Services.Deployment.Server
     {
         private DeploymentDb _deploymentDb = new DeploymentDb();
         private LocalIntegrationFileStorage _storage;
-        private Dictionary<Guid, DeploymentScheduleIntegration> _deploymentScheduleIntegrations = new Dictionary<Guid, DeploymentScheduleIntegration>();
-        private Dictionary<Guid, ScheduledIntegrationDeployment> _scheduledIntegrationDeployments = new Dictionary<Guid, ScheduledIntegrationDeployment>();
+        private IDictionary<Guid, DeploymentScheduleIntegration> _deploymentScheduleIntegrations = new System.Collections.Concurrent.ConcurrentDictionary<Guid, DeploymentScheduleIntegration>();
+        private IDictionary<Guid, ScheduledIntegrationDeployment> _scheduledIntegrationDeployments = new System.Collections.Concurrent.ConcurrentDictionary<Guid, ScheduledIntegrationDeployment>();
         private List<IntegrationDeployment> _integrationDeployments = new List<IntegrationDeployment>();
         private List<Guid> _deploymentFileGUIDs = new List<Guid>();
         private object _syncObject = new object();
@@ -379,6 +379,8 @@ namespace Seagull.Services.Deployment.Server
                     _scheduledIntegrationDeployments.Remove(integrationDeployment.GUID);
                 }
 
+                // The record goes first: cancelling ends the run, whose handler removes the same record.
+                _deploymentDb.ScheduledDeployments.RemoveDeployment(integrationDeployment.GUID);
                 DeploymentScheduleIntegration deploymentScheduleIntegration = null;
                 if (_deploymentScheduleIntegrations.TryGetValue(deploymentGUID, out deploymentScheduleIntegration))
                 {
@@ -390,7 +392,6 @@ namespace Seagull.Services.Deployment.Server
                     _deploymentScheduleIntegrations.Remove(deploymentGUID);
                 }
 
-                _deploymentDb.ScheduledDeployments.RemoveDeployment(integrationDeployment.GUID);
                 return true;
             }
             catch (Exception ex)
@@ -428,8 +429,7 @@ namespace Seagull.Services.Deployment.Server
             try
             {
                 List<ScheduleIntegrationDeploymentContract> deploymentCollection = new List<ScheduleIntegrationDeploymentContract>();
-                // This enumeration is not locked, although run-end handlers remove entries from
-                // the same dictionary.
+                // Run-end handlers remove entries meanwhile: the concurrent dictionary enumerates safely.
                 foreach (var keyValue in _scheduledIntegrationDeployments)
                 {
                     CopyScheduledDeploymentAndAddToCollection(keyValue.Value, deploymentCollection);
