@@ -12,12 +12,12 @@ namespace Seagull.Services.Hosts.Integration.Messaging
 {
     /// <summary>
     /// Hosts the deployment service of the default instance beside its integration services, on net.tcp at
-    /// /Deployment of the server ServiceSettings.DefaultServerName, on port P+8 from the config parameter
+    /// /Deployment of the server ServiceSettings.DefaultServerName, on port P+13 from the config parameter
     /// IntegrationPort P (the next port after the integration services': Mono can't share one port between hosts).
     /// </summary>
     public class IntegrationDeploymentWCFServices : IWcfService
     {
-        public const int DeploymentPortOffset = 8;
+        public const int DeploymentPortOffset = 13;
 
         private static readonly Log _log = new Log();
         private readonly string _instanceName;

@@ -14,7 +14,7 @@ using Model = BarTender.Services.Integrations;
 
 namespace Deployment.Tests
 {
-    /// <summary>One Integration.Service.exe /service /console on port 5300: the deployment service listens at 5308, the target integration service at 5300.</summary>
+    /// <summary>One Integration.Service.exe /service /console on port 5300: the deployment service listens at 5313, the target integration service at 5300.</summary>
     public sealed class RunningService : IDisposable
     {
         public const int Port = 5300;
@@ -28,7 +28,7 @@ namespace Deployment.Tests
 
         public IntegrationDeploymentService Deployments()
         {
-            return new IntegrationDeploymentService("127.0.0.1", Port + 8, "Service");
+            return new IntegrationDeploymentService("127.0.0.1", Port + 13, "Service");
         }
 
         public Seagull.Services.Integration.Management.IntegrationService Target()
