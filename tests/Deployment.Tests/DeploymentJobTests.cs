@@ -100,7 +100,7 @@ namespace Deployment.Tests
         }
 
         [Fact]
-        public void AnImmediateDeploymentIsExportedWithTheHistory()
+        public void AnImmediateDeploymentIsExportedWithTheHistoryAndNotRepeatedWithoutOverwrite()
         {
             string name = "Immediate " + Guid.NewGuid().ToString("N");
             Guid guid = Guid.NewGuid();
@@ -115,6 +115,10 @@ namespace Deployment.Tests
             File.WriteAllText(file, Serializer.ToString(deployments.GetDeploymentCollection()));
             var exported = Serializer.FromString<List<IntegrationDeployment>>(File.ReadAllText(file));
             Assert.Equal(IntegrationDeploymentStatus.Success, exported.Single(d => d.Name == name).Status);
+
+            // Again without overwrite: the service names the server that holds the file and deploys nothing.
+            deployments.AddDeployment(RunningService.NewSettings(name, guid), out method, out messages, out holding);
+            Assert.Equal(new[] { "127.0.0.1" }, holding);
             _service.Target().RemoveIntegrationFile(guid);
             File.Delete(file);
         }
