@@ -77,7 +77,7 @@ namespace IntegrationService.Tests
             {
                 int port = random.Next(20000, 40000);
                 bool free = true;
-                for (int i = 0; i < 13 && free; i++)
+                for (int i = 0; i < 14 && free; i++)
                 {
                     try
                     {
