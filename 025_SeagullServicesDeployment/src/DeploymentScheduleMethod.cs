@@ -10,6 +10,12 @@ namespace Seagull.Services.Deployment
         OnSpecifiedDayOfWeek,
         OnSpecifiedDayOfMonth,
         OnSpecifiedWeekDayOfMonth,
-        WhenPublishedInLibrarian
+        WhenPublishedInLibrarian,
+        // Names 001's screens use for the same methods.
+        Manual = Immediately,
+        Once = OnSpecifiedDate, OnceOnly = OnSpecifiedDate, OneTime = OnSpecifiedDate,
+        Daily = OnSpecifiedDayOfWeek, Weekly = OnSpecifiedDayOfWeek,
+        Monthly = OnSpecifiedDayOfMonth,
+        MonthlyDay = OnSpecifiedWeekDayOfMonth, MonthlyDayOfWeek = OnSpecifiedWeekDayOfMonth
     }
 }

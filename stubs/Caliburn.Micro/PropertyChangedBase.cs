@@ -77,6 +77,12 @@ namespace Caliburn.Micro
             });
         }
 
+        public void NotifyOfPropertyChange(string propertyName)
+        {
+            if (IsNotifying)
+                Execute.OnUIThread(() => OnPropertyChanged(new PropertyChangedEventArgs(propertyName)));
+        }
+
         public void Refresh()
         {
             Execute.OnUIThread(() =>

@@ -256,7 +256,7 @@ namespace Seagull.IntegrationUI.Management.Behaviors
 					// server's shares instead of folders.
 					if (uri.IsUnc && uri.AbsolutePath == "/")
 					{
-						fileNames = NetworkShareUtility.EnumerateShareNames(directoryPath).OrderBy(str => str);
+						fileNames = NetworkShareUtility.EnumerateShareNames(directoryPath, NetworkShareUtility.ShareType.Disk).OrderBy(str => str);
 					}
 					else
 					{

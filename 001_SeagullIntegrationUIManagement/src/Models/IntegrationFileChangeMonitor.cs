@@ -53,7 +53,10 @@ namespace Seagull.IntegrationUI.Management.Models
         public enum MonitorMethod
         {
             Intersection,
-            Union
+            Union,
+            // The dashboard's names: the console watches every file of the service, the builder its own.
+            FromService = Union,
+            FromFile = Intersection
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Seagull.Services.Deployment;
 
 namespace Seagull.IntegrationUI.Management.Utilities
 {

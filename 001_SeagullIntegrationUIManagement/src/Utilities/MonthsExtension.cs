@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Seagull.Services.Deployment;
 
 namespace Seagull.IntegrationUI.Management.Utilities
 {

@@ -139,7 +139,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                         // at least one entry or this index throws.
                         DeploymentScheduleOptionsViewModel.DayOfMonth = (MonthDays)IntegrationDeploymentPlan.DeploymentSchedule.Schedule.DaysOfMonth[0];
                         DeploymentScheduleOptionsViewModel.DaysOfWeek =
-                                IntegrationDeploymentPlan.DeploymentSchedule.Schedule.DaysOfWeek;
+                                (DevExpress.XtraScheduler.WeekDays)IntegrationDeploymentPlan.DeploymentSchedule.Schedule.DaysOfWeek;
                         DeploymentScheduleOptionsViewModel.MonthsOfYear =
                                 IntegrationDeploymentPlan.DeploymentSchedule.Schedule.MonthsOfYear;
                         DeploymentScheduleOptionsViewModel.WeeksOfMonth =
@@ -318,7 +318,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                         {
                             case DeploymentScheduleMethod.Daily:
                             {
-                                DeploymentSchedule.Schedule.DaysOfWeek = DeploymentScheduleOptionsViewModel.DaysOfWeek;
+                                DeploymentSchedule.Schedule.DaysOfWeek = (DaysOfTheWeek)DeploymentScheduleOptionsViewModel.DaysOfWeek;
                                 break;
                             }
                             case DeploymentScheduleMethod.Monthly:
@@ -329,7 +329,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                             case DeploymentScheduleMethod.MonthlyDay:
                             {
                                 DeploymentSchedule.Schedule.WeeksOfMonth = DeploymentScheduleOptionsViewModel.WeeksOfMonth;
-                                DeploymentSchedule.Schedule.DaysOfWeek = DeploymentScheduleOptionsViewModel.DaysOfWeek;
+                                DeploymentSchedule.Schedule.DaysOfWeek = (DaysOfTheWeek)DeploymentScheduleOptionsViewModel.DaysOfWeek;
                                 break;
                             }
                         }
@@ -460,7 +460,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             {
                 // Opens the picker in the folder of the current source so reselecting a nearby
                 // file is quicker.
-                IntegrationFileDialog.InitialDirectory = Repository.Path.GetDirectory(SourcePath);
+                IntegrationFileDialog.InitialDirectory = Seagull.Repository.Path.GetDirectory(SourcePath);
             }
 
             IntegrationFileDialog.Open((selectedFile) =>

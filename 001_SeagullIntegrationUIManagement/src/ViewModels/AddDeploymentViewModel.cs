@@ -133,7 +133,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     // Only the first saved day of month is shown, and the array must hold at least
                     // one entry or this throws.
                     this.DeploymentScheduleOptionsViewModel.DayOfMonth = (MonthDays)deploymentSchedule.Schedule.DaysOfMonth[0];
-                    this.DeploymentScheduleOptionsViewModel.DaysOfWeek = deploymentSchedule.Schedule.DaysOfWeek;
+                    this.DeploymentScheduleOptionsViewModel.DaysOfWeek = (DevExpress.XtraScheduler.WeekDays)deploymentSchedule.Schedule.DaysOfWeek;
                     this.DeploymentScheduleOptionsViewModel.MonthsOfYear = deploymentSchedule.Schedule.MonthsOfYear;
                     this.DeploymentScheduleOptionsViewModel.WeeksOfMonth = deploymentSchedule.Schedule.WeeksOfMonth;
                     this.DeploymentScheduleOptionsViewModel.RunOnLastDayOfMonth = deploymentSchedule.Schedule.RunOnLastDayOfMonth;
@@ -204,7 +204,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
 		}
         public DeploymentSchedule DeploymentSchedule { get; set; }
 
-        public IntegrationFile ServiceIntegrationFile { get; set; }
+        public Seagull.Services.Integration.Management.IntegrationFile ServiceIntegrationFile { get; set; }
 
         #region Retry properties
 
@@ -284,13 +284,13 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     // other methods keep their earlier values.
                     switch (this.DeploymentSchedule.DeploymentScheduleMethod)
                     {
-                        case DeploymentScheduleMethod.Weekly: this.DeploymentSchedule.Schedule.DaysOfWeek = this.DeploymentScheduleOptionsViewModel.DaysOfWeek;
+                        case DeploymentScheduleMethod.Weekly: this.DeploymentSchedule.Schedule.DaysOfWeek = (DaysOfTheWeek)this.DeploymentScheduleOptionsViewModel.DaysOfWeek;
                             break;
                         case DeploymentScheduleMethod.Monthly: this.DeploymentSchedule.Schedule.DaysOfMonth = this.DeploymentScheduleOptionsViewModel.DaysOfMonth;
                             break;
                         case DeploymentScheduleMethod.MonthlyDayOfWeek:
                             this.DeploymentSchedule.Schedule.WeeksOfMonth = this.DeploymentScheduleOptionsViewModel.WeeksOfMonth;
-                            this.DeploymentSchedule.Schedule.DaysOfWeek = this.DeploymentScheduleOptionsViewModel.DaysOfWeek;
+                            this.DeploymentSchedule.Schedule.DaysOfWeek = (DaysOfTheWeek)this.DeploymentScheduleOptionsViewModel.DaysOfWeek;
                             break;
                     }
                 }

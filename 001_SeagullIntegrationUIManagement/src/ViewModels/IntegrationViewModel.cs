@@ -41,7 +41,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         private bool _eventsCountPrevSet;
         private AppSource _appSource;
         private bool _showErrorMessagesDialog;
-        private Integration _integration;
+        private Models.Integration _integration;
         private static Log _log = new Log();
         #endregion
 
@@ -52,7 +52,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// <param name="appSource"></param>
         /// <param name="integration"></param>
         [Inject]
-        public IntegrationViewModel(AppSource appSource, Integration integration)
+        public IntegrationViewModel(AppSource appSource, Models.Integration integration)
         {
             // AppSource decides whether Start and Stop check the administer permission: only
             // AdminConsole callers are checked.
@@ -60,7 +60,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             _eventAggregator = IoC.Get<IEventAggregator>();
             // A null integration is replaced with an empty one so the proxied getters below never
             // dereference null.
-            Integration = integration == null ? new Integration() : integration;
+            Integration = integration == null ? new Models.Integration() : integration;
             // Each view model gets its own data set under a fresh GUID name, so two views of the
             // same integration keep separate charts.
             _eventsCounterDataSet = CounterDataSetManager.CreateNewCounterDataSet(Guid.NewGuid().ToString());
@@ -123,7 +123,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// <summary>
         /// Gets or sets the integration.
         /// </summary>
-        public Integration Integration
+        public Models.Integration Integration
         {
             get { return _integration; }
 

@@ -27,6 +27,7 @@ using Seagull.IntegrationUI.Messaging.ViewModels;
 using Seagull.Services.Deployment;
 using Seagull.Wpf;
 using Seagull.Wpf.Controls;
+using Seagull.Wpf.Mvvm;
 using Seagull.Wpf.Mvvm.Services;
 using Seagull.Wpf.ValueConverters;
 using System.IO;
@@ -109,13 +110,13 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             // The collections start empty, so the first monitor pass always finds a difference
             // when the service has data and fills them. Empty service lists give matching
             // checksums, so nothing changes.
-            IntegrationDeploymentCollection = new ObservableCollection<IntegrationDeployment>();
-            ScheduledIntegrationDeploymentCollection = new ObservableCollection<ScheduledIntegrationDeployment>();
+            IntegrationDeploymentCollection = new ObservableCollection<Models.IntegrationDeployment>();
+            ScheduledIntegrationDeploymentCollection = new ObservableCollection<Models.ScheduledIntegrationDeployment>();
             DeploymentsRowDoubleClickCommand = new DelegateCommand<object>(ExecuteDeploymentsRowDoubleClickCommand);
             CopyMessageToClipboardCommand = new DelegateCommand<object>(ExecuteCopyMessageToClipboardCommand);
             ExportDeploymentsCommand = new DelegateCommand<string>(ExecuteExportDeploymentsCommand);
 
-            DeploymentPlanCollection = new ObservableCollection<DeploymentPlan>();
+            DeploymentPlanCollection = new ObservableCollection<Models.DeploymentPlan>();
             ShowModalNotification = false;            
         }
 
@@ -150,9 +151,9 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             }
         }
 
-        public ObservableCollection<IntegrationDeployment> IntegrationDeploymentCollection { get; set; }
+        public ObservableCollection<Models.IntegrationDeployment> IntegrationDeploymentCollection { get; set; }
 
-        public ObservableCollection<ScheduledIntegrationDeployment> ScheduledIntegrationDeploymentCollection { get; set; }
+        public ObservableCollection<Models.ScheduledIntegrationDeployment> ScheduledIntegrationDeploymentCollection { get; set; }
 
         /// <summary>
         /// Height is 30 per row plus 25, capped at 500. For example, 4 rows give 145, 15 rows give
@@ -205,7 +206,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             set { _deployMethod = value; }
         }
          
-        public ObservableCollection<DeploymentPlan> DeploymentPlanCollection { get; set; }
+        public ObservableCollection<Models.DeploymentPlan> DeploymentPlanCollection { get; set; }
 
        
 
@@ -286,7 +287,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         private bool IsInstanceAlive(string instanceName)
         {
-            IntegrationDeploymentServiceClient proxy = new IntegrationDeploymentServiceClient();
+            Models.IntegrationDeploymentServiceClient proxy = new Models.IntegrationDeploymentServiceClient();
             return proxy.IsAlive();
         }
 
@@ -304,10 +305,10 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// dash-separated hex, such as "9A-0B-..." with 16 byte pairs. Reordering items changes the
         /// hash, and an empty list hashes the empty string. A null list throws.
         /// </summary>
-        private string CalculateClientDeploymentCollectionChecksum(List<ScheduledIntegrationDeployment> clientDeploymentCollection)
+        private string CalculateClientDeploymentCollectionChecksum(List<Models.ScheduledIntegrationDeployment> clientDeploymentCollection)
         {
             StringBuilder sb = new StringBuilder();
-            foreach (Deployment deployment in clientDeploymentCollection)
+            foreach (Models.Deployment deployment in clientDeploymentCollection)
             {
                 sb.Append(deployment.Checksum);
             }
@@ -356,7 +357,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                         {
                             // A new proxy is made on every tick, so one failed channel does not
                             // break the later polls.
-                            var proxy = new IntegrationDeploymentServiceClient();
+                            var proxy = new Models.IntegrationDeploymentServiceClient();
 
                             var clientIntegrationDeploymentCollection = proxy.LoadIntegrationDeploymentCollection();
                             if (clientIntegrationDeploymentCollection != null)
@@ -368,7 +369,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                                     // raised, so bindings pick up the new instance. The height
                                     // property is notified too because it depends on the row
                                     // count.
-                                    this.IntegrationDeploymentCollection = new ObservableCollection<IntegrationDeployment>(clientIntegrationDeploymentCollection);
+                                    this.IntegrationDeploymentCollection = new ObservableCollection<Models.IntegrationDeployment>(clientIntegrationDeploymentCollection);
                                     this.NotifyOfPropertyChange(() => this.IntegrationDeploymentCollection);
                                     this.NotifyOfPropertyChange(() => this.IntegrationDeploymentCollectionGridMaxHeight);
                                 }
@@ -383,7 +384,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                                 // Scheduled deployments are compared by the combined checksum, so
                                 // any change to an item, or a change in their order, triggers a
                                 // replacement.
-                                this.ScheduledIntegrationDeploymentCollection = new ObservableCollection<ScheduledIntegrationDeployment>(clientDeploymentCollection);
+                                this.ScheduledIntegrationDeploymentCollection = new ObservableCollection<Models.ScheduledIntegrationDeployment>(clientDeploymentCollection);
                                 this.NotifyOfPropertyChange(() => this.ScheduledIntegrationDeploymentCollection);
                                 this.NotifyOfPropertyChange(() => this.ScheduledIntegrationDeploymentCollectionGridMaxHeight);
                             }
@@ -396,7 +397,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                                 // Compare client deployment plan collection item check sum against service deployment plan collection check sum
                                 if (CalculateClientDeploymentPlanCollectionChecksum(clientDeploymentPlanCollection) != CalculateClientDeploymentPlanCollectionChecksum(this.DeploymentPlanCollection.ToList()))
                                 {
-                                    this.DeploymentPlanCollection = new ObservableCollection<DeploymentPlan>(clientDeploymentPlanCollection);
+                                    this.DeploymentPlanCollection = new ObservableCollection<Models.DeploymentPlan>(clientDeploymentPlanCollection);
                                     this.NotifyOfPropertyChange(() => this.DeploymentPlanCollection);
                                 }
                             }
@@ -450,10 +451,10 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// Same rule as the scheduled-deployment checksum: item checksums joined in order, then MD5
         /// as dash-separated hex. Reordered plans therefore count as a change.
         /// </summary>
-        private string CalculateClientDeploymentPlanCollectionChecksum(List<DeploymentPlan> clientDeploymentPlanCollection)
+        private string CalculateClientDeploymentPlanCollectionChecksum(List<Models.DeploymentPlan> clientDeploymentPlanCollection)
         {
             StringBuilder sb = new StringBuilder();
-            foreach (DeploymentPlan deploymentPlan in clientDeploymentPlanCollection)
+            foreach (Models.DeploymentPlan deploymentPlan in clientDeploymentPlanCollection)
             {
                 sb.Append(deploymentPlan.Checksum);
             }
@@ -529,7 +530,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         private void RemoveScheduledDeploymentButtonClicked(object obj)
         {
-            ScheduledIntegrationDeployment scheduledIntegrationDeployment = obj as ScheduledIntegrationDeployment;
+            Models.ScheduledIntegrationDeployment scheduledIntegrationDeployment = obj as Models.ScheduledIntegrationDeployment;
             if (scheduledIntegrationDeployment == null)
             {
                 return;
@@ -542,7 +543,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                 return;
             }
 
-            var proxy = new IntegrationDeploymentServiceClient();
+            var proxy = new Models.IntegrationDeploymentServiceClient();
             proxy.RemoveScheduledDeployment(scheduledIntegrationDeployment.GUID);
         }
 
@@ -578,7 +579,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         {
             INotification notification = IoC.Get<INotification>();
 
-            ScheduledIntegrationDeployment scheduledIntegrationDeployment = obj as ScheduledIntegrationDeployment;
+            Models.ScheduledIntegrationDeployment scheduledIntegrationDeployment = obj as Models.ScheduledIntegrationDeployment;
             if (scheduledIntegrationDeployment == null)
             {
                 return;
@@ -623,7 +624,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     // be readable at this point.
                     Utility.GetIntegrationFileXMLContent(integrationDeploymentSettings.SourcePath, integrationDeploymentSettings);
 
-                    var proxy = new IntegrationDeploymentServiceClient();
+                    var proxy = new Models.IntegrationDeploymentServiceClient();
                     List<string> integrationsNotOverwritten;
                     proxy.UpdateScheduledDeployment(scheduledIntegrationDeployment.GUID, integrationDeploymentSettings, out _deployMethod, out _messages, out integrationsNotOverwritten);
                     // The first call may report integrations it did not overwrite. The user is
@@ -672,7 +673,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         private void DeployScheduledDeploymentNowButtonClicked(object obj)
         {
-            ScheduledIntegrationDeployment scheduledIntegrationDeployment = obj as ScheduledIntegrationDeployment;
+            Models.ScheduledIntegrationDeployment scheduledIntegrationDeployment = obj as Models.ScheduledIntegrationDeployment;
             if (scheduledIntegrationDeployment == null)
             {
                 return;
@@ -687,7 +688,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     return;
                 }
 
-                var proxy = new IntegrationDeploymentServiceClient();
+                var proxy = new Models.IntegrationDeploymentServiceClient();
                 List<string> integrationsNotOverwritten;
                 bool overwrite = false;
                 proxy.DeployScheduledDeploymentNow(scheduledIntegrationDeployment.GUID, overwrite, out integrationsNotOverwritten);
@@ -760,7 +761,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         public void ExecuteCopyMessageToClipboardCommand(object obj)
         {
-            IntegrationDeployment al = obj as IntegrationDeployment;
+            Models.IntegrationDeployment al = obj as Models.IntegrationDeployment;
             if (al == null)
             {
                 return;
@@ -882,7 +883,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                         return false;
                     }
 
-                    IntegrationDeploymentServiceClient proxy = new IntegrationDeploymentServiceClient();
+                    Models.IntegrationDeploymentServiceClient proxy = new Models.IntegrationDeploymentServiceClient();
                     List<string> integrationsNotOverwritten;
                     proxy.AddDeployment(integrationDeploymentSettings, out _deployMethod, out _messages, out integrationsNotOverwritten);
                     if (integrationsNotOverwritten != null && integrationsNotOverwritten.Count > 0)
@@ -970,7 +971,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         public void ShowErrorMessagesDialog(object obj)
         {
-            Deployment deployment = obj as Deployment;
+            Models.Deployment deployment = obj as Models.Deployment;
             if (deployment == null)
             {
                 return;
@@ -997,14 +998,14 @@ namespace Seagull.IntegrationUI.Management.ViewModels
 
             // A history item has one target server. A scheduled item's server list is joined into
             // one string by ListToStringConverter.
-            if (deployment is IntegrationDeployment)
+            if (deployment is Models.IntegrationDeployment)
             {
-                IntegrationDeployment integrationDeployment = deployment as IntegrationDeployment;
+                Models.IntegrationDeployment integrationDeployment = deployment as Models.IntegrationDeployment;
                 integrationMessage.MachineName = integrationDeployment.TargetServer;
             }
             else
             {
-                ScheduledIntegrationDeployment scheduledIntegrationDeployment = deployment as ScheduledIntegrationDeployment;
+                Models.ScheduledIntegrationDeployment scheduledIntegrationDeployment = deployment as Models.ScheduledIntegrationDeployment;
                 integrationMessage.MachineName = new ListToStringConverter().Convert(scheduledIntegrationDeployment.TargetServers, typeof(List<string>), null, null).ToString();
             }            
 
@@ -1027,7 +1028,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         public void AddToDeploymentPlan(object obj)
         {
-            Deployment deployment = obj as Deployment;
+            Models.Deployment deployment = obj as Models.Deployment;
             if (deployment == null)
             {
                 return;
@@ -1056,20 +1057,20 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     return;
                 }
 
-                if (deployment is IntegrationDeployment)
+                if (deployment is Models.IntegrationDeployment)
                 {
-                    IntegrationDeployment integrationDeployment = deployment as IntegrationDeployment;
+                    Models.IntegrationDeployment integrationDeployment = deployment as Models.IntegrationDeployment;
                     integrationDeploymentSettings.TargetServers.Add(integrationDeployment.TargetServer);
                 }
                 else
                 {
-                    ScheduledIntegrationDeployment scheduledIntegrationDeployment = deployment as ScheduledIntegrationDeployment;
+                    Models.ScheduledIntegrationDeployment scheduledIntegrationDeployment = deployment as Models.ScheduledIntegrationDeployment;
                     integrationDeploymentSettings.TargetServers.AddRange(scheduledIntegrationDeployment.TargetServers);
                 }
 
-                IntegrationDeploymentServiceClient proxy = new IntegrationDeploymentServiceClient();
+                Models.IntegrationDeploymentServiceClient proxy = new Models.IntegrationDeploymentServiceClient();
 
-                DeploymentPlan deploymentPlan = new DeploymentPlan();
+                Models.DeploymentPlan deploymentPlan = new Models.DeploymentPlan();
 
                 string deploymentNameBestTofit = string.Format(Seagull.IntegrationUI.Management.Properties.Resources.Deployment_AddToDeploymentPlan_PlanName, deployment.Name);
                 // The service turns the suggested name into one that does not clash with existing
@@ -1097,7 +1098,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         public void RemoveDeploymentPlan(object obj)
         {
-            DeploymentPlan deploymentPlanCollection = obj as DeploymentPlan;
+            Models.DeploymentPlan deploymentPlanCollection = obj as Models.DeploymentPlan;
             if (deploymentPlanCollection == null)
             {
                 return;
@@ -1112,7 +1113,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     return;
                 }
 
-                IntegrationDeploymentServiceClient proxy = new IntegrationDeploymentServiceClient();
+                Models.IntegrationDeploymentServiceClient proxy = new Models.IntegrationDeploymentServiceClient();
 
                 proxy.RemoveDeploymentPlan(deploymentPlanCollection.GUID);
             }
@@ -1130,7 +1131,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         public void SubmitDeploymentPlan(object obj)
         {
-            DeploymentPlan deploymentPlanCollection = obj as DeploymentPlan;
+            Models.DeploymentPlan deploymentPlanCollection = obj as Models.DeploymentPlan;
             if (deploymentPlanCollection == null)
             {
                 return;
@@ -1149,7 +1150,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                 bool overwrite = false;
                 string msg = string.Empty;
 
-                IntegrationDeploymentServiceClient proxy = new IntegrationDeploymentServiceClient();
+                Models.IntegrationDeploymentServiceClient proxy = new Models.IntegrationDeploymentServiceClient();
                 bool result = proxy.SubmitDeploymentPlan(deploymentPlanCollection.GUID, overwrite, out integrationsNotOverwritten);
                 if (integrationsNotOverwritten != null && integrationsNotOverwritten.Count > 0)
                 {
@@ -1189,7 +1190,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         /// </summary>
         public void EditDeploymentPlan(object obj)
         {
-            DeploymentPlan deploymentPlanCollection = obj as DeploymentPlan;
+            Models.DeploymentPlan deploymentPlanCollection = obj as Models.DeploymentPlan;
             if (deploymentPlanCollection == null)
             {
                 return;
@@ -1202,7 +1203,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
 
         public void CreateNewDeploymentPlan(object obj)
         {
-            DeploymentPlan deploymentPlanCollection = obj as DeploymentPlan;
+            Models.DeploymentPlan deploymentPlanCollection = obj as Models.DeploymentPlan;
             if (deploymentPlanCollection == null)
             {
                 return;
@@ -1213,8 +1214,8 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                 BusyCursor.Wait();
 
                 // Deep-cloned so that edits in the dialog never touch the plan shown in the list.
-                DeploymentPlan editedDeploymentPlanCollection = Seagull.Framework.Utility.ClassUtility.DeepClone(deploymentPlanCollection);
-                IntegrationDeploymentServiceClient proxy = new IntegrationDeploymentServiceClient();
+                Models.DeploymentPlan editedDeploymentPlanCollection = Seagull.Framework.Utility.ClassUtility.DeepClone(deploymentPlanCollection);
+                Models.IntegrationDeploymentServiceClient proxy = new Models.IntegrationDeploymentServiceClient();
                 string deploymentNameBestTofit = String.Format(Seagull.IntegrationUI.Management.Properties.Resources.Deployment_DuplicatePlanName, deploymentPlanCollection.Name);
                 editedDeploymentPlanCollection.Name = proxy.GetUniqueDeploymentPlanName(deploymentNameBestTofit);
                 // The new GUID makes the service treat the copy as a separate plan, and the name
@@ -1243,7 +1244,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
 
                     int positionID = 1;
 
-                    foreach (DeploymentPlan plan in DeploymentPlanCollection)
+                    foreach (Models.DeploymentPlan plan in DeploymentPlanCollection)
                     {
                         plan.PositionID = positionID++;
                     }
@@ -1252,7 +1253,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     // reorder failure.
                     Dictionary<Guid, int> deploymentPositions = this.DeploymentPlanCollection.Select(plan => new { plan.GUID, plan.PositionID }).ToDictionary(t => t.GUID, t => t.PositionID);
 
-                    var proxy = new IntegrationDeploymentServiceClient();
+                    var proxy = new Models.IntegrationDeploymentServiceClient();
                     proxy.ChangeDeploymentPlansOrder(deploymentPositions.ToList());
                 }
             }
@@ -1281,7 +1282,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     return;
                 }
 
-                var proxy = new IntegrationDeploymentServiceClient();
+                var proxy = new Models.IntegrationDeploymentServiceClient();
                 proxy.ClearDeploymentHistory();
             }
             catch (Exception ex)

@@ -37,6 +37,22 @@ namespace DevExpress.Xpf.Editors
 
     public delegate void EditValueChangingEventHandler(object sender, EditValueChangingEventArgs e);
 
+    /// <summary>The value an editor validates; the handler sets IsValid and ErrorContent.</summary>
+    public class ValidationEventArgs : RoutedEventArgs
+    {
+        public ValidationEventArgs(object value)
+        {
+            Value = value;
+            IsValid = true;
+        }
+
+        public object Value { get; private set; }
+
+        public bool IsValid { get; set; }
+
+        public object ErrorContent { get; set; }
+    }
+
     public class CustomDisplayTextEventArgs : RoutedEventArgs
     {
         public CustomDisplayTextEventArgs(object editValue, string displayText)
@@ -116,16 +132,39 @@ namespace DevExpress.Xpf.Editors
                 EditValue = newValue;
         }
 
+        /// <summary>Raised when input is committed; a handler that sets IsValid to false marks the editor in error.</summary>
+        public event EventHandler<ValidationEventArgs> Validate;
+
+        public bool HasValidationError { get; private set; }
+
+        public void ClearError()
+        {
+            HasValidationError = false;
+        }
+
+        private void Commit()
+        {
+            var value = ParseText(Text);
+            var handler = Validate;
+            if (handler != null)
+            {
+                var args = new ValidationEventArgs(value);
+                handler(this, args);
+                HasValidationError = !args.IsValid;
+            }
+            ChangeEditValue(value);
+        }
+
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnLostKeyboardFocus(e);
-            ChangeEditValue(ParseText(Text));
+            Commit();
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
-                ChangeEditValue(ParseText(Text));
+                Commit();
             base.OnKeyDown(e);
         }
     }

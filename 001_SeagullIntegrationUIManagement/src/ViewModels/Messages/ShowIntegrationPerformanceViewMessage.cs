@@ -11,12 +11,12 @@ namespace Seagull.IntegrationUI.Management.ViewModels.Messages
         /// <summary>
         /// The integration that you wish to view
         /// </summary>
-        public Integration Integration { get; set; }
+        public Models.Integration Integration { get; set; }
         
         /// <summary>
         /// Constructor
         /// </summary>
-        public ShowIntegrationPerformanceViewMessage(Integration integration)
+        public ShowIntegrationPerformanceViewMessage(Models.Integration integration)
         {
             // Stored as given. A null integration is not rejected here, so it reaches handlers as
             // null.
