@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using Caliburn.Micro;
+using Ninject;
+using Seagull.Administration.Interfaces;
+using Seagull.IntegrationUI.Management.Models;
+using Seagull.IntegrationUI.Management.ViewModels;
+using Seagull.Security;
+
+namespace Seagull.Administration.Module.IntegrationService.ViewModels
+{
+    /// <summary>
+    /// The console page of the integration service: 001's dashboard, connected to the integration service the
+    /// console manages (this machine's, as the app settings ServiceSettings.DefaultServerName, DefaultPort and
+    /// DefaultInstanceName name it).
+    /// </summary>
+    public class MainViewModel : AdministrationModuleScreen<MainViewModel>
+    {
+        [Inject]
+        public MainViewModel(MainIntegrationDashboardViewModel dashboard)
+        {
+            Dashboard = dashboard;
+            Dashboard.ConductWith(this);
+
+            DisplayName = IntegrationUI.Management.Properties.Resources.Integrations;
+            Category = AdministrationModuleCategories.IntegrationServiceCategory;
+            PageId = "IntegrationService";
+            SortKey = "000 IntegrationService";
+            IsRoot = true;
+            Editions = Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.FundamentalPrintFunctions);
+        }
+
+        public MainIntegrationDashboardViewModel Dashboard { get; private set; }
+
+        protected override void OnInitModule()
+        {
+            Dashboard.InitializeForAdminConsole(new List<IntegrationServiceConnectionInfo> { new IntegrationServiceConnectionInfo() });
+        }
+    }
+}
