@@ -24,7 +24,7 @@ namespace Seagull.Services.Hosts.Integration.Messaging
     /// server routes the integrations' messages) and the logging queue P+5 (/Integration/LoggingQueue).
     /// A "-Test" instance serves only management and automation, at P+6 and P+7, from an application
     /// domain of its own (its log target and instance name are its own, so its messages aren't the main instance's).
-    /// The main instance also serves the storage site at P+8 (StorageSiteWCFService.cs).
+    /// The main instance also serves the storage site at P+12 (StorageSiteWCFService.cs).
     /// </summary>
     public partial class IntegrationWCFServices : MarshalByRefObject, IWcfService
     {

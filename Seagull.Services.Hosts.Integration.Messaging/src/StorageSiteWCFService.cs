@@ -5,11 +5,11 @@ namespace Seagull.Services.Hosts.Integration.Messaging
 {
     /// <summary>
     /// The storage-account vault (the storage site service, with its file back end) that the main
-    /// instance serves at port P+8: net.tcp://server:P+8/StorageSite.
+    /// instance serves at port P+12: net.tcp://server:P+12/StorageSite (P+8 and P+9 are the performance services).
     /// </summary>
     public partial class IntegrationWCFServices
     {
-        public const int StorageSitePortOffset = 8;
+        public const int StorageSitePortOffset = 12;
 
         private CloudAccountStorageService _storageSite;
 
