@@ -218,8 +218,18 @@ namespace Seagull.IntegrationUI.Management.Models
             }
         }
 
+        /// <summary>
+        /// Deploys the selected integration file again from its source path, replacing the loaded copy.
+        /// </summary>
         public void Reload()
         {
+            var integrationFile = ActiveItem;
+            if (integrationFile == null || ServiceClient == null)
+                return;
+
+            List<string> messages;
+            ActiveItem = ServiceClient.LoadIntegrationFile(integrationFile.SourcePath, this, true, out messages);
+            UpdateHistoryFilterList();
         }
 
         /// <summary>
