@@ -13,7 +13,7 @@ using Xunit;
 
 namespace IntegrationUI.Tests
 {
-    /// <summary>007's storage-account editor in the console's Cloud Storage page, saving through 062's vault (served by 059 at P+8).</summary>
+    /// <summary>007's storage-account editor in the console's Cloud Storage page, saving through 062's vault (served by 059 at P+12).</summary>
     [Collection("Service")]
     public class CloudStorageTests
     {
