@@ -14,7 +14,7 @@ using Model = BarTender.Services.Integrations;
 
 namespace Deployment.Tests
 {
-    /// <summary>One Integration.Service.exe /service /console on port 5300: the deployment service listens at 5308, the target integration service at 5300.</summary>
+    /// <summary>One Integration.Service.exe /service /console on port 5300: the deployment service listens at 5313, the target integration service at 5300.</summary>
     public sealed class RunningService : IDisposable
     {
         public const int Port = 5300;

@@ -16,8 +16,8 @@ namespace StorageSite.Tests
 {
     public class StorageSiteServiceTests
     {
-        // 059 on the integration port 5500 serves the storage site at 5508 (App.config's client endpoint).
-        private const int IntegrationPort = 5500, StorageSitePort = 5508;
+        // 059 on the integration port 5500 serves the storage site at 5512 (App.config's client endpoint).
+        private const int IntegrationPort = 5500, StorageSitePort = 5512;
 
         [Fact]
         public void VaultServedByIntegrationServiceAddsListsReadsAuthorisesAndRemovesAnAccount()
