@@ -33,8 +33,14 @@ namespace IntegrationManagement.Tests
         }
     }
 
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<RunningService>
+    {
+    }
+
     /// <summary>The dashboard's models as its pages drive them, against the running service.</summary>
-    public class DashboardModelTests : IClassFixture<RunningService>
+    [Collection("Service")]
+    public class DashboardModelTests
     {
         private readonly Client.IntegrationService _management = new Client.IntegrationService("127.0.0.1", RunningService.Port, "Service");
 
@@ -56,7 +62,7 @@ namespace IntegrationManagement.Tests
         /// <summary>A server connected as the servers page connects it, showing only the given file.</summary>
         private static IntegrationServer Connect(Guid fileGuid)
         {
-            var info = new IntegrationServiceConnectionInfo();
+            var info = new IntegrationServiceConnectionInfo { ServicePort = RunningService.Port };
             info.IntegrationFileFilterList.Add(fileGuid);
             return new IntegrationServerCollection(null).Connect(info);
         }
@@ -75,7 +81,7 @@ namespace IntegrationManagement.Tests
             _management.DeployIntegrationFileFromContent(new Client.DeploySettings { XMLContent = File.ReadAllText(path), SourcePath = path }, out _);
 
             var servers = new IntegrationServerCollection(null);
-            var server = servers.Connect(new IntegrationServiceConnectionInfo { IntegrationFileFilterList = { file.GUID } });
+            var server = servers.Connect(new IntegrationServiceConnectionInfo { ServicePort = RunningService.Port, IntegrationFileFilterList = { file.GUID } });
             Assert.Same(server, servers.ActiveItem);
             Assert.True(server.IsAlive());
             Assert.Equal("127.0.0.1", server.ServiceConnectionInfo.Address);
