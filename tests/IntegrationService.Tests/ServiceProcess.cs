@@ -45,6 +45,8 @@ namespace IntegrationService.Tests
                 output += line + "\n";
             }
             service.StartOutput = output + line;
+            // The rest is read too: a full pipe would stop the service's log writes, and with them its calls.
+            System.Threading.Tasks.Task.Run(() => service.Process.StandardOutput.ReadToEnd());
             return service;
         }
 

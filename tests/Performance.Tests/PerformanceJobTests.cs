@@ -36,6 +36,7 @@ namespace Performance.Tests
                 {
                     string line;
                     while ((line = service.StandardOutput.ReadLine()) != null && line != "All services are running.") { }
+                    System.Threading.Tasks.Task.Run(() => service.StandardOutput.ReadToEnd()); // a full pipe would stop its log writes
 
                     var schedule = new ScheduledEventIntegration { Name = "Schedule", GUID = Guid.NewGuid(), StartupType = IntegrationStartupType.Manual, ScheduleMethod = ScheduleMethod.Immediately };
                     schedule.Actions.Actions.Add(new MessageAction { Name = "Message", GUID = Guid.NewGuid(), Message = new DataTarget { Value = "Counted" } });

@@ -60,6 +60,7 @@ namespace Web.Tests
                 _scheduler = Process.Start(new ProcessStartInfo("mono", Path.Combine(repo, "out", "PrintScheduler.Service.exe") + " /console /InstanceName=Service /ConfigParameter=PrintSchedulerPort=" + schedulerPort)
                     { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
                 while (_scheduler.StandardOutput.ReadLine() != "All services are running.") { }
+                System.Threading.Tasks.Task.Run(() => _scheduler.StandardOutput.ReadToEnd()); // a full pipe would stop its log writes
             }
 
             // A CUPS daemon of its own on a socket in the work folder, with one raw queue, LabelPrinter, printing to /dev/null.
