@@ -55,7 +55,7 @@ namespace Seagull.Services.Deployment.Server
             // This uses DeploymentPlan's own ordering, which the rest of the plan code treats as
             // PositionID order. AdjustPositionIDForPlans assumes list index + 1 equals position.
             _deploymentPlans.Sort();
-            // Files written later by CreateDeploymentFile or UpdateScheduledDeployment carry a
+            // Files written later by CreateDeploymentFile carry a
             // GUID not yet in _deploymentFileGUIDs. They are picked up through this watcher's
             // change events.
             StartDeploymentFilesWatcher();
@@ -284,6 +284,7 @@ namespace Seagull.Services.Deployment.Server
                             // is built. The schedule object is reused, so its entry in
                             // _deploymentScheduleIntegrations and its ScheduledDeploymentGUID stay
                             // valid.
+                            deploymentScheduleIntegration.OnRunEndedEvent -= DeploymentScheduleIntegration_OnRunEndedEvent; // the cancelled run's end must not remove the schedule
                             deploymentScheduleIntegration.Cancel();  // cancel to remove the timer
                             _storage.RemoveIntegrationFile(deploymentScheduleIntegration.DeploymentFileGUID); // remove the previous integration file
                             _deploymentFileGUIDs.Remove(deploymentScheduleIntegration.DeploymentFileGUID); // remove the previous integration file GUID from our local cache
@@ -349,12 +350,18 @@ namespace Seagull.Services.Deployment.Server
                                     ScheduledDeploymentGUID = deploymentScheduleIntegration.ScheduledDeploymentGUID,  // to identify to which scheduled deployment this deploy action belongs to
                                     Overwrite=request.Overwrite
                                 };
+                                deploymentSettings.OnRunEndedEvent += DeploymentAction_OnRunEndedEvent;
+                                deploymentSettings.OnDeploymentFailedEvent += DeploymentAction_OnDeploymentFailedEvent;
+                                deploymentSettings.OnDeploymentStatusChangedEvent += DeploymentAction_OnDeploymentStatusChangedEvent;
                                 deploymentScheduleIntegration.Actions.Add(deploymentSettings);
                             }
                             integrationFileToAdd.Actions.Add(deploymentScheduleIntegration);
                             // The replacement file is saved only when a live schedule exists for
                             // this GUID. Otherwise only the in-memory record fields above change.
+                            // Its GUID is cached first, so the watcher does not take it in as another deployment.
+                            _deploymentFileGUIDs.Add(integrationFileToAdd.GUID);
                             _storage.AddIntegrationFile(integrationFileToAdd);
+                            deploymentScheduleIntegration.Run(true); // the live schedule waits for its new time
                         }
                     }
                 }

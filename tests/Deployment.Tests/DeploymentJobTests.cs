@@ -99,6 +99,30 @@ namespace Deployment.Tests
             _service.Target().RemoveIntegrationFile(guid);
         }
 
+        /// <summary>An edit, as the deployment screen sends it: the same deployment (its GUID) keeps its date.</summary>
+        [Fact]
+        public void AnEditedScheduledDeploymentKeepsItsGuidAndDate()
+        {
+            string name = "Edited " + Guid.NewGuid().ToString("N");
+            var settings = RunningService.NewSettings(name, Guid.NewGuid());
+            settings.DeploymentSchedule.DeploymentScheduleMethod = DeploymentScheduleMethod.OnSpecifiedDate;
+            settings.DeploymentSchedule.Schedule.StartTime = DateTime.Now.AddDays(2);
+            DeployMethod method;
+            List<string> messages, holding;
+            var deployments = _service.Deployments();
+            deployments.AddDeployment(settings, out method, out messages, out holding);
+            var scheduled = RunningService.WaitFor(() => deployments.GetScheduledDeploymentCollection().FirstOrDefault(d => d.Name == name));
+
+            settings.Description = "Edited";
+            Assert.True(deployments.UpdateScheduledDeployment(scheduled.GUID, settings, out method, out messages, out holding));
+            Thread.Sleep(3000); // the scheduled-deployments folder's watcher reports the stored file meanwhile
+            var edited = Assert.Single(deployments.GetScheduledDeploymentCollection(), d => d.Name == name);
+            Assert.Equal(scheduled.GUID, edited.GUID);
+            Assert.Equal("Edited", edited.Description);
+            Assert.Equal(settings.DeploymentSchedule.Schedule.StartTime.Date, edited.DeploymentTimestamp.Date);
+            Assert.True(deployments.RemoveScheduledDeployment(edited.GUID));
+        }
+
         [Fact]
         public void AnImmediateDeploymentIsExportedWithTheHistoryAndNotRepeatedWithoutOverwrite()
         {
