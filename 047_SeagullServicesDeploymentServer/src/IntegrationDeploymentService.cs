@@ -286,6 +286,7 @@ namespace Seagull.Services.Deployment.Server
                             // valid.
                             deploymentScheduleIntegration.OnRunEndedEvent -= DeploymentScheduleIntegration_OnRunEndedEvent; // the cancelled run's end must not remove the schedule
                             deploymentScheduleIntegration.Cancel();  // cancel to remove the timer
+                            try { deploymentScheduleIntegration.TplTask?.Wait(); } catch (AggregateException) { } // its run ends before the handler is added again
                             _storage.RemoveIntegrationFile(deploymentScheduleIntegration.DeploymentFileGUID); // remove the previous integration file
                             _deploymentFileGUIDs.Remove(deploymentScheduleIntegration.DeploymentFileGUID); // remove the previous integration file GUID from our local cache
 
