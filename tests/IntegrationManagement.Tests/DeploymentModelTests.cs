@@ -83,14 +83,12 @@ namespace IntegrationManagement.Tests
             List<string> notOverwritten;
             Assert.True(_deployments.AddDeployment(settings, out _, out _, out notOverwritten));
 
-            var scheduled = WaitForScheduled(settings.Name).First();
+            var scheduled = Assert.Single(WaitForScheduled(settings.Name));
             Assert.Equal(new[] { "127.0.0.1" }, scheduled.TargetServers);
             Assert.Equal(DeploymentScheduleMethod.OnSpecifiedDate, scheduled.DeploymentSchedule.DeploymentScheduleMethod);
             Assert.Equal(settings.DeploymentSchedule.Schedule.StartTime.ToString(), scheduled.DeploymentSchedule.Schedule.StartTime.ToString());
 
-            // 047's watcher may have taken the deployment in twice: each copy is removed.
-            for (var copies = WaitForScheduled(settings.Name); copies.Count > 0; copies = WaitForScheduled(settings.Name, gone: true))
-                copies.ForEach(d => _deployments.RemoveScheduledDeployment(d.GUID));
+            Assert.True(_deployments.RemoveScheduledDeployment(scheduled.GUID));
             Assert.Empty(WaitForScheduled(settings.Name, gone: true));
         }
 
