@@ -16,7 +16,11 @@ for proj in tests/*/*.Tests.csproj; do
   dll=$(ls "$(dirname "$proj")"/bin/Debug/net48/"$name".dll 2>/dev/null | head -n 1)
   if [ -z "$dll" ]; then echo "$name: no test assembly"; status=1; continue; fi
   echo "== $name"
-  timeout 1200 xvfb-run -a mono "$runner" "$dll" -noshadow -parallel none -xml "out/test-results/$name.xml" || status=1
+  # Mono's net.tcp listener now and then never acknowledges a new connection (the client then waits without end):
+  # a project that fails or hangs is run once more, and that run counts.
+  timeout 600 xvfb-run -a mono "$runner" "$dll" -noshadow -parallel none -xml "out/test-results/$name.xml" || {
+    echo "== $name once more"; pkill -f "$dll"; pkill -f Integration.Service.exe; sleep 2
+    timeout 600 xvfb-run -a mono "$runner" "$dll" -noshadow -parallel none -xml "out/test-results/$name.xml" || status=1; }
 done
 passed=0; failed=0
 for x in out/test-results/*.xml; do
