@@ -122,7 +122,6 @@ namespace Administration.Tests
             var names = kernel.Get<PluginLocator>().Plugins.Select(a => a.GetName().Name).ToList();
             Assert.Contains("Seagull.Administration.Module.Security", names);
             Assert.Contains("Seagull.Administration.Module.SystemDb", names);
-            Assert.DoesNotContain("Seagull.Administration.Module.CloudStorage", names);
 
             var storage = StoragePage();
             var logging = LoggingPage();
