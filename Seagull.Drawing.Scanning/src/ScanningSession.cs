@@ -1,3 +1,5 @@
+// Stand-in for the scanner and camera devices (TWAIN, WIA, web cameras), a device host not rebuilt here: the machine
+// reports no devices, and acquiring from one gives a cancelled result holding InvalidDeviceException.
 using System;
 using System.Collections.Generic;
 using System.IO;
