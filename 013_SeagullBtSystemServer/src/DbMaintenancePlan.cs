@@ -1101,15 +1101,11 @@ namespace Seagull.BtSystem.Server
                 return;
             }
 
-            // Values from the task replace what was loaded, so the next run time is checked again
-            // below.
+            // Values from the task replace what was loaded, so the name and the next run time are
+            // computed again from them.
             m_planInfo.LoadFromTask(task);
-
-            // Verify next run time is initialized, otherwise calculate time
-            if (DbMaintenanceInfo.IsUninitialized(m_planInfo.NextRunTime))
-            {
-                CalculateNextRunTime();
-            }
+            m_planInfo.Name = Utils.NameFromPlanType(PlanType);
+            CalculateNextRunTime();
 
             m_categories.Toggle(10, true);
 

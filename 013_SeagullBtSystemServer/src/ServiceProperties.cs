@@ -331,7 +331,7 @@ namespace Seagull.BtSystem.Server
                         DataServiceMaintenanceTasksTask task = maintenance.Tasks[0];
                         MessagesType messages = task.Messages;
                         Seagull.BtSystem.Diagnostics.TraceOptions options = DataServiceTrace.GetOptions("BarTender System Maintenance");
-                        if (options != null)
+                        if (options != null && messages != null)
                         {
                             if (messages.DbMessage != null && messages.DbMessage.LevelSpecified)
                             {

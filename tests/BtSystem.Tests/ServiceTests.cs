@@ -86,6 +86,27 @@ namespace BtSystem.Tests
         }
 
         [Fact]
+        public void MaintenanceTaskWithoutMessagesIsSavedToConfigXml()
+        {
+            DataServiceMaintenance before = ServiceProperties.Instance.DataServiceOptions.Maintenance;
+            var task = new DataServiceMaintenanceTasksTask { Type = DataServiceMaintenanceTasksTaskActionType.Delete, OlderThan = 45 };
+            var settings = new XmlDataService { Maintenance = new DataServiceMaintenance { Enable = true, Tasks = new[] { task } } };
+            try
+            {
+                var helper = new ServiceClientHelper();
+                Assert.Equal(SetPropertiesResult.Success, helper.DataServiceConnection.SetServiceProperties(XmlDataService.Serialize(settings), null, -1));
+
+                XmlDataService saved = XmlDataService.Deserialize(File.ReadAllText(_service.ConfigFile));
+                Assert.Equal(45, saved.Maintenance.Tasks[0].OlderThan);
+                Assert.Null(saved.Maintenance.Tasks[0].Messages);
+            }
+            finally
+            {
+                ServiceProperties.Instance.DataServiceOptions.Maintenance = before;
+            }
+        }
+
+        [Fact]
         public void JobQueueSpillsToItsDiskCacheWhileTheDatabaseIsDownAndKeepsTheEntry()
         {
             string cache;
@@ -149,15 +170,22 @@ namespace BtSystem.Tests
     public class MaintenanceScheduleTests
     {
         [Fact]
-        public void WeeklyPlanRunsNextOnItsWeekdayAtItsTime()
+        public void WeeklyTaskRunsNextOnItsWeekdayAtItsTimeAndIsNamedByItsType()
         {
-            var plan = new DbMaintenancePlan();
-            plan.Recurrence = EMaintenancePeriods.EMaintenancePeriodWeeks;
-            plan.WeekDay = DayOfWeek.Wednesday;
-            plan.ScheduledTime = new DateTime(2000, 1, 1, 2, 30, 0);
+            var task = new DataServiceMaintenanceTasksTask
+            {
+                Type = DataServiceMaintenanceTasksTaskActionType.Delete,
+                Schedule = new DataServiceMaintenanceTasksTaskSchedule
+                {
+                    Frequency = DataServiceMaintenanceTasksTaskFrequencyType.Weekly, FrequencySpecified = true,
+                    DayOfWeek = DayOfWeek.Wednesday, DayOfWeekSpecified = true,
+                    Time = new DateTime(2000, 1, 1, 2, 30, 0), TimeSpecified = true
+                }
+            };
 
-            plan.CalculateNextRunTime();
+            var plan = new DbMaintenancePlan(task, 1, true);
 
+            Assert.Equal(Utils.NameFromPlanType(EMaintenanceTypes.EMaintenanceTypePurge), plan.Name);
             DateTime next = plan.NextRunTime.ToLocalTime();
             Assert.Equal(DayOfWeek.Wednesday, next.DayOfWeek);
             Assert.Equal(new TimeSpan(2, 30, 0), next.TimeOfDay);
