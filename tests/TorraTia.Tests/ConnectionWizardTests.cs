@@ -4,11 +4,16 @@ using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Caliburn.Micro;
 using Seagull.Data.Core;
+using Seagull.Wpf.Mvvm.Services;
 using TorraTia;
 using TorraTia.DataAccess;
 using TorraTia.Interfaces;
 using TorraTia.Model;
+using TorraTia.Properties;
+using TorraTia.ViewModels;
+using TorraTia.Wizard.Model;
 using Xunit;
 
 namespace TorraTia.Tests
@@ -29,6 +34,7 @@ namespace TorraTia.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("ODBCINI", null);
             Directory.Delete(_dir, true);
         }
 
@@ -80,6 +86,67 @@ namespace TorraTia.Tests
             IDatabaseConnectionDescriptor broken = _factory.CreateConnectionDescriptor(ConnectionType.ODBC, "Driver=No Such Driver");
             Assert.False(_engine.TestConnection(broken, out error, false));
             Assert.NotNull(error);
+        }
+
+        // a page of the wizard, shown (activated) as the wizard shows it; the notices it gives the user are kept (the
+        // wizard's container also injects its message box, a WPF type that Mono can't load)
+        private T Page<T>(List<string> notices) where T : IActivate
+        {
+            IoC.GetInstance = (service, key) => new Notices(notices);
+            var page = (T)Activator.CreateInstance(typeof(T), new DatabaseWizardOptions(), _engine, new EventAggregator());
+            page.Activate();
+            return page;
+        }
+
+        private class Notices : INotification
+        {
+            private readonly List<string> _notices;
+            public Notices(List<string> notices) { _notices = notices; }
+            public NotificationResult Notify(string message) { return Notify(message, null); }
+            public NotificationResult Notify(string message, string caption) { return Notify(message, caption, NotificationResultOption.Ok); }
+            public NotificationResult Notify(string message, string caption, NotificationResultOption option) { return Notify(message, caption, option, NotificationImage.None); }
+            public NotificationResult Notify(string message, string caption, NotificationResultOption option, NotificationImage image) { return Notify(message, caption, option, image, NotificationResult.Ok); }
+            public NotificationResult Notify(string message, string caption, NotificationResultOption option, NotificationImage image, NotificationResult defaultResult) { _notices.Add(caption + ": " + message); return defaultResult; }
+        }
+
+        [Fact]
+        public void OdbcPageListsTheDataSourcesAndConnectsByTheOneChosen()
+        {
+            // a data source of the user, where the driver manager reads them
+            string ini = Path.Combine(_dir, "odbc.ini");
+            File.WriteAllText(ini, "[Shop]\nDriver=SQLite3\nDatabase=" + Path.Combine(_dir, "shop.db") + "\n");
+            Environment.SetEnvironmentVariable("ODBCINI", ini);
+            var page = Page<ODBCSelectionPageViewModel>(null);
+            Assert.False(page.CanMoveNext);
+
+            var shop = page.DataSourceList.Single(source => source.DisplayName == "Shop");
+            Assert.Equal(Resources.ODBC_Type_User, shop.Description);
+            page.SelectedDataSource = shop;
+            Assert.True(page.DataSource);
+            Assert.True(page.CanMoveNext);
+            Exception error;
+            Assert.True(_engine.TestConnection(page.Connection, out error, false), error == null ? null : error.Message);
+
+            // the file data source chosen instead, before its file is
+            page.FileDataSource = true;
+            Assert.False(page.DataSource);
+            Assert.False(page.CanMoveNext);
+        }
+
+        [Fact]
+        public void ServerPageTestsItsConnectionAndSaysWhyItFailed()
+        {
+            var notices = new List<string>();
+            var page = Page<SqlServerConnectionPageViewModel>(notices);
+            page.Connection.ConnectionTimeout = 2;
+            page.ConnectionPanel.ServerNameControl = "127.0.0.1,1";
+            page.ConnectionPanel.DatabaseName = "Shop";
+            Assert.Equal("Shop", page.Connection.DatabaseName);
+            Assert.True(page.CanMoveNext);
+
+            page.ConnectionPanel.TestConnection();
+            Assert.StartsWith(Resources.ConnectionFailed + ": ", notices.Single());
+            Assert.Null(page.ConnectionPanel.DatabaseNames);
         }
 
         [Fact]

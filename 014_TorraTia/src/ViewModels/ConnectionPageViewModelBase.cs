@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
@@ -7,6 +10,7 @@ using Seagull.WizardFramework;
 using TorraTia.Interfaces;
 using TorraTia.Model;
 using TorraTia.Properties;
+using Seagull.Wpf.Mvvm;
 
 namespace TorraTia.ViewModels
 {
@@ -141,6 +145,10 @@ namespace TorraTia.ViewModels
 		}
 
 		private string _folder;
+		private string _fileName;
+		private bool _fileDataSource;
+		private List<OptionViewModel<string>> _dataSourceList;
+		private OptionViewModel<string> _selectedDataSource;
 
 		public string ConnectionString
 		{
@@ -154,15 +162,62 @@ namespace TorraTia.ViewModels
 		}
 
 		/// <summary>
-		/// The file data source's path (the view's file name box).
+		/// The data sources (DSN) of the user and of the system, by name and type.
+		/// </summary>
+		public List<OptionViewModel<string>> DataSourceList
+		{
+			get { return _dataSourceList ?? (_dataSourceList = ReadDataSources()); }
+		}
+
+		/// <summary>
+		/// Choosing a data source connects by it.
+		/// </summary>
+		public OptionViewModel<string> SelectedDataSource
+		{
+			get { return _selectedDataSource; }
+			set
+			{
+				_selectedDataSource = value;
+				NotifyOfPropertyChange("SelectedDataSource");
+				DataSource = true;
+			}
+		}
+
+		/// <summary>
+		/// Whether the connection is by the data source chosen in the list (else by the file data source).
+		/// </summary>
+		public bool DataSource
+		{
+			get { return !_fileDataSource; }
+			set { FileDataSource = !value; }
+		}
+
+		public bool FileDataSource
+		{
+			get { return _fileDataSource; }
+			set
+			{
+				_fileDataSource = value;
+				NotifyOfPropertyChange("DataSource");
+				NotifyOfPropertyChange("FileDataSource");
+				if (value)
+					ConnectionString = _fileName == null ? null : "FILEDSN=" + _fileName;
+				else
+					ConnectionString = _selectedDataSource == null ? null : "DSN=" + _selectedDataSource.Value;
+			}
+		}
+
+		/// <summary>
+		/// The file data source's path (the view's file name box); giving one connects by it.
 		/// </summary>
 		public string FileNameControl
 		{
-			get { return ((System.Data.Odbc.OdbcConnectionStringBuilder)((ConnectionDescriptorBase)Connection).Builder).ContainsKey("FILEDSN") ? (string)((ConnectionDescriptorBase)Connection).Builder["FILEDSN"] : null; }
+			get { return _fileName; }
 			set
 			{
-				ConnectionString = "FILEDSN=" + value;
+				_fileName = value;
 				NotifyOfPropertyChange("FileNameControl");
+				FileDataSource = true;
 			}
 		}
 
@@ -174,6 +229,68 @@ namespace TorraTia.ViewModels
 				FileNameControl = fileName;
 			}
 		}
+
+		/// <summary>
+		/// A connection by a file data source shows its file.
+		/// </summary>
+		protected override void OnActivate()
+		{
+			DbConnectionStringBuilder builder = Connection.Builder;
+			_fileDataSource = builder.ContainsKey("FILEDSN");
+			_fileName = _fileDataSource ? (string)builder["FILEDSN"] : _fileName;
+			base.OnActivate();
+		}
+
+		/// <summary>
+		/// The driver manager's data sources, of the user first, then of the system (none where it can't be loaded).
+		/// </summary>
+		private static List<OptionViewModel<string>> ReadDataSources()
+		{
+			var sources = new List<OptionViewModel<string>>();
+			IntPtr environment;
+			try
+			{
+				if (SQLAllocHandle(SQL_HANDLE_ENV, IntPtr.Zero, out environment) != 0)
+					return sources;
+			}
+			catch (Exception)
+			{
+				return sources;
+			}
+			SQLSetEnvAttr(environment, SQL_ATTR_ODBC_VERSION, (IntPtr)SQL_OV_ODBC3, 0);
+			foreach (ushort first in new[] { SQL_FETCH_FIRST_USER, SQL_FETCH_FIRST_SYSTEM })
+			{
+				var name = new StringBuilder(256);
+				var description = new StringBuilder(256);
+				short length;
+				// until it answers neither SQL_SUCCESS (0) nor SQL_SUCCESS_WITH_INFO (1)
+				for (ushort direction = first; (ushort)SQLDataSources(environment, direction, name, 256, out length, description, 256, out length) <= 1; direction = SQL_FETCH_NEXT)
+				{
+					sources.Add(new OptionViewModel<string>(name.ToString(), name.ToString(), true, first == SQL_FETCH_FIRST_USER ? Resources.ODBC_Type_User : Resources.ODBC_Type_System));
+				}
+			}
+			SQLFreeHandle(SQL_HANDLE_ENV, environment);
+			return sources;
+		}
+
+		private const short SQL_HANDLE_ENV = 1;
+		private const int SQL_ATTR_ODBC_VERSION = 200;
+		private const int SQL_OV_ODBC3 = 3;
+		private const ushort SQL_FETCH_NEXT = 1;
+		private const ushort SQL_FETCH_FIRST_USER = 31;
+		private const ushort SQL_FETCH_FIRST_SYSTEM = 32;
+
+		[DllImport("odbc32.dll")]
+		private static extern short SQLAllocHandle(short handleType, IntPtr inputHandle, out IntPtr outputHandle);
+
+		[DllImport("odbc32.dll")]
+		private static extern short SQLSetEnvAttr(IntPtr environment, int attribute, IntPtr value, int length);
+
+		[DllImport("odbc32.dll")]
+		private static extern short SQLDataSources(IntPtr environment, ushort direction, StringBuilder name, short nameSize, out short nameLength, StringBuilder description, short descriptionSize, out short descriptionLength);
+
+		[DllImport("odbc32.dll")]
+		private static extern short SQLFreeHandle(short handleType, IntPtr handle);
 
 		protected override bool IsPageComplete()
 		{

@@ -87,21 +87,51 @@ namespace TorraTia.ViewModels
 	}
 
 	/// <summary>
-	/// The SAP IDoc file page (offered only where SAP support is licensed).
+	/// The SAP IDoc file page (offered only where SAP support is licensed): the IDoc type, of those the host
+	/// defines, and the IDoc file read by the type's parser.
 	/// </summary>
-	internal class SAPIDocConnectionPageViewModel : ConnectionPageViewModelBase<SAPIDocConnectionPageViewModel>
+	internal class SAPIDocConnectionPageViewModel : FileConnectionPageViewModelBase<SAPIDocConnectionPageViewModel>
 	{
+		private SAPIDocTypeDefinition _selectedIDocType;
+
 		public SAPIDocConnectionPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
-			: base(options, engine, eventPublisher)
+			: base(options, engine, eventPublisher, Resources.SAPIDocOptionsPage_Title, Resources.OpenIDocFile_Title, Resources.OpenIDocFileFilter)
 		{
-			DisplayName = Resources.SAPIDocOptionsPage_Title;
 		}
 
 		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.SAPIDocRecordSet; } }
 
+		public List<SAPIDocTypeDefinition> IDocTypes
+		{
+			get { return ConnectionOptions.SAPIDocTypeDefinitions; }
+		}
+
+		/// <summary>
+		/// Choosing a type gives the connection its parser, and the type's IDoc file where none is given yet.
+		/// </summary>
+		public SAPIDocTypeDefinition SelectedIDocType
+		{
+			get { return _selectedIDocType; }
+			set
+			{
+				_selectedIDocType = value;
+				NotifyOfPropertyChange("SelectedIDocType");
+				if (value == null)
+				{
+					return;
+				}
+				var connection = (SAPIDocFileConnectionDescriptor)Connection;
+				connection.IDocDefinitionName = value.Name;
+				connection.IDocType = value.IDocType;
+				connection.ReleaseVersion = value.ReleaseVersion;
+				connection.ParserFilePathName = value.ParserFile;
+				FileNameControl = string.IsNullOrEmpty(FileNameControl) ? value.IDocFile : FileNameControl;
+			}
+		}
+
 		protected override bool IsPageComplete()
 		{
-			return !string.IsNullOrWhiteSpace(Connection.ConnectionString);
+			return base.IsPageComplete() && !string.IsNullOrWhiteSpace(((ISAPIDocFileConnectionDescriptor)Connection).ParserFilePathName);
 		}
 	}
 
@@ -121,7 +151,7 @@ namespace TorraTia.ViewModels
 
 		protected override void OnActivate()
 		{
-			ConnectionPanel = new DbConnectionPanelViewModel(Connection);
+			ConnectionPanel = new DbConnectionPanelViewModel(Connection, SchemaEngine, IoC.Get<Seagull.Wpf.Mvvm.Services.INotification>());
 			ConnectionPanel.PropertyChanged += (sender, e) => CanMoveNext = IsPageComplete();
 			NotifyOfPropertyChange("ConnectionPanel");
 			base.OnActivate();
@@ -218,6 +248,14 @@ namespace TorraTia.ViewModels
 				return;
 			}
 			_setUp = true;
+			SetupConnection();
+		}
+
+		/// <summary>
+		/// The page's Setup Connection button: the dialog again.
+		/// </summary>
+		public void SetupConnection()
+		{
 			try
 			{
 				string connectionString = TorraTia.DataAccess.DbSchemaProviderOleDb.GetConnectionStringFromMSDataLinkPropertiesDialog(System.IntPtr.Zero, Connection.ConnectionString);

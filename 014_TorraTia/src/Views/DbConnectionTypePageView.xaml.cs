@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using TorraTia.ViewModels;
 
 namespace TorraTia.Views
 {
@@ -24,6 +25,16 @@ namespace TorraTia.Views
             // Moves keyboard focus to the connection type list as soon as the page is shown, so
             // arrow keys work without a click.
             ConnectionTypeList.Focus();
+        }
+
+        /// <summary>
+        /// A double-click on the list acts on the type chosen, as Next does.
+        /// </summary>
+        private void OnConnectionTypeDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var model = DataContext as DbConnectionTypePageViewModel;
+            if (model != null)
+                model.OnOptionDoubleClick(model.SelectedConnectionType);
         }
     }
 }
