@@ -6,16 +6,19 @@ using System.Windows.Threading;
 using PrintStation.Commands;
 using PrintStation.Controls.BreadCrumbControl;
 using PrintStation.Controls.FolderNavigator;
+using PrintStation.Controls.HistoryNavigator;
 using PrintStation.Controls.LabelBrowser;
 using PrintStation.DocumentLibrary;
 using PrintStation.DocumentLibrary.FileTypes;
 using PrintStation.Support;
+using Seagull.Repository;
 
 namespace PrintStation
 {
     /// <summary>
     /// The program's start: opens the document library at the folder named on the command line (else the current
-    /// folder), shows its folders and command files, and runs a double-clicked command file through the print wizard.
+    /// folder), shows its folders and command files (a folder chosen opens; the navigator goes back, forward and
+    /// home), and runs a double-clicked command file through the print wizard.
     /// </summary>
     public static class Program
     {
@@ -38,10 +41,32 @@ namespace PrintStation
             Width = 640;
             Height = 420;
 
-            var library = new FilteredSiteData(appData.Site.Data, new CommandFileFilter());
-            var breadCrumb = new BreadCrumbControl { Text = library.Path ?? appData.Site.Data.Path, Margin = new Thickness(4) };
-            var folderNavigator = new FolderNavigator { ItemsSource = library.Folders, Width = 160 };
-            var labelBrowser = new LabelBrowser { ItemsSource = library.Files };
+            var home = new LocationData(appData.Site, appData.Site.Data.Path, appData.Site.Data.RootFolder);
+            var history = new HistoryNavigator { HomeHistoryItemTemplate = home };
+            var breadCrumb = new BreadCrumbControl { Margin = new Thickness(4) };
+            var folderNavigator = new FolderNavigator { Width = 160 };
+            var labelBrowser = new LabelBrowser();
+            // a location shows its folders, its command files and its path
+            Action<LocationData> show = location =>
+            {
+                var library = location.Open(new CommandFileFilter());
+                folderNavigator.ItemsSource = library.Folders;
+                labelBrowser.ItemsSource = library.Files;
+                breadCrumb.Text = location.Path;
+            };
+            history.AddHistoryItem(home);
+            show(home);
+            folderNavigator.SelectionChanged += (sender, e) =>
+            {
+                var folder = folderNavigator.SelectedItem as RepositoryFolder;
+                if (folder != null)
+                {
+                    var location = new LocationData(appData.Site, folder.FullName, folder);
+                    history.AddHistoryItem(location);
+                    show(location);
+                }
+            };
+            history.Navigating += (sender, e) => show((LocationData)e.CurrentNavigationItem);
             var command = new CommandRunCommandFile_PrintWizard(CommandRunCommandFile_PrintWizard.WizardMode.Full, appData, this, labelBrowser, folderNavigator, breadCrumb);
             labelBrowser.MouseDoubleClick += (sender, e) =>
             {
@@ -51,10 +76,13 @@ namespace PrintStation
                 }
             };
 
+            var top = new DockPanel();
+            top.Children.Add(history);
+            top.Children.Add(breadCrumb);
             var panel = new DockPanel();
-            DockPanel.SetDock(breadCrumb, Dock.Top);
+            DockPanel.SetDock(top, Dock.Top);
             DockPanel.SetDock(folderNavigator, Dock.Left);
-            panel.Children.Add(breadCrumb);
+            panel.Children.Add(top);
             panel.Children.Add(folderNavigator);
             panel.Children.Add(labelBrowser);
             Content = panel;

@@ -159,6 +159,8 @@ namespace PrintStation.Commands
                 // ShowDialog blocks until the wizard window closes, so Execute returns only after
                 // printing has finished or been cancelled.
                 _printWizardWindow.ShowDialog();
+                // Closed by its title bar, the wizard raised none of its events: the panels come back all the same.
+                WizardCanceled();
             }
 
             // True is also returned when the item is not a RepositoryFile and nothing was shown;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using PrintStation.Controls.HistoryNavigator;
 using PrintStation.DocumentLibrary;
 using Seagull.BarTender.PrintServer;
 using Seagull.Repository;
@@ -79,9 +80,9 @@ namespace PrintStation.Support
     }
 
     /// <summary>
-    /// A folder of a site, by its path.
+    /// A folder of a site, by its path: a place the history navigator goes back and forward to.
     /// </summary>
-    public class LocationData
+    public class LocationData : IHistoryItem
     {
         public LocationData(Site site, string path, RepositoryFolder folder)
         {
@@ -95,6 +96,36 @@ namespace PrintStation.Support
         public string Path { get; private set; }
 
         public RepositoryFolder Folder { get; private set; }
+
+        /// <summary>
+        /// The location's folders and files that pass filter: the site's own (kept up to date) at its root, else
+        /// those the folder holds now.
+        /// </summary>
+        public FilteredSiteData Open(IRepositoryFilter filter)
+        {
+            return new FilteredSiteData(Path == Site.Data.Path ? Site.Data : new SiteData(Site, Path), filter);
+        }
+
+        public bool AreEqual(IHistoryItem toCompare)
+        {
+            var location = toCompare as LocationData;
+            return location != null && location.Path == Path;
+        }
+
+        public bool AllowToNavigateToHere(IHistoryItem originHistoryItem)
+        {
+            return true;
+        }
+
+        public bool AllowNavigationFromHere(IHistoryItem destinationHistoryItem)
+        {
+            return true;
+        }
+
+        public bool Validate()
+        {
+            return true;
+        }
     }
 
     /// <summary>
