@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Seagull.Data.Core;
+using Seagull.Wpf.Mvvm;
 using TorraTia.ViewModels;
 
 namespace TorraTia.Views
@@ -25,6 +27,18 @@ namespace TorraTia.Views
             // Moves keyboard focus to the connection type list as soon as the page is shown, so
             // arrow keys work without a click.
             ConnectionTypeList.Focus();
+        }
+
+        /// <summary>
+        /// The option chosen is selected in the model before the one left is unselected, so that the model, which
+        /// keeps its choice, moves to the new one.
+        /// </summary>
+        private void OnConnectionTypeSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            foreach (OptionViewModel<ConnectionType> option in e.AddedItems)
+                option.IsSelected = true;
+            foreach (OptionViewModel<ConnectionType> option in e.RemovedItems)
+                option.IsSelected = false;
         }
 
         /// <summary>
