@@ -126,6 +126,14 @@ namespace Seagull.Security
                         isLicensed = true;
 
                     break;
+
+                case SecurityFeature.FundamentalPrintFunctions:
+                    // Printing is licensed in every edition and anytime isTrial == true; never with no licence or an expired trial.
+                    if (edition == BtEdition.UltraLite || edition == BtEdition.Basic || edition == BtEdition.Professional ||
+                        edition == BtEdition.AutomationEdition || edition == BtEdition.EnterpriseAutomationEdition || isTrial == true)
+                        isLicensed = true;
+
+                    break;
             }
             return isLicensed;
         }

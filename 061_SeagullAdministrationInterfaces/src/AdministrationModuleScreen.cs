@@ -274,8 +274,7 @@ namespace Seagull.Administration.Interfaces
 
     /// <summary>
     /// Needs Context to be set. Licensed only when every bit of the allowed edition is in Editions;
-    /// a trial maps to Trial alone, and an unmapped edition gives None, which always counts as
-    /// licensed.
+    /// a trial maps to Trial alone, and an unmapped edition to NoBarTender, which no page allows.
     /// </summary>
     protected virtual void UpdateLicenseStatus()
     {

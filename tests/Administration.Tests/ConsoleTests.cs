@@ -130,20 +130,21 @@ namespace Administration.Tests
             var modules = new List<IAdministrationModule> { storage, logging, signatures };
             var status = kernel.Get<ModuleLicenseStatus>();
             status.Load(modules);
-            // This machine has no licence (edition None), which the console's edition mapping does not restrict.
-            Assert.Equal(UnlicensedFeaturesFound.None, status.UnlicensedFeaturesFound);
-            Assert.Equal(3, status.LicensedModules.Count);
-
-            // The Security features are not in the Professional edition.
-            var professional = new AdministrationModuleContext(context.Args, context.ApplicationName, BtEdition.Professional, false, true);
-            storage.Context = professional;
-            status.Load(modules);
-            Assert.Equal(UnlicensedFeaturesFound.Some, status.UnlicensedFeaturesFound);
-            logging.Context = professional;
-            signatures.Context = professional;
-            status.Load(modules);
+            // This machine has no licence (edition None): no page is licensed.
             Assert.Equal(UnlicensedFeaturesFound.All, status.UnlicensedFeaturesFound);
             Assert.Empty(status.LicensedModules);
+
+            // For an edition the test passes in: the Security features are in Enterprise Automation, not in Professional.
+            var enterprise = new AdministrationModuleContext(context.Args, context.ApplicationName, BtEdition.Enterprise, false, true);
+            storage.Context = enterprise;
+            logging.Context = enterprise;
+            signatures.Context = enterprise;
+            status.Load(modules);
+            Assert.Equal(UnlicensedFeaturesFound.None, status.UnlicensedFeaturesFound);
+            Assert.Equal(3, status.LicensedModules.Count);
+            storage.Context = new AdministrationModuleContext(context.Args, context.ApplicationName, BtEdition.Professional, false, true);
+            status.Load(modules);
+            Assert.Equal(UnlicensedFeaturesFound.Some, status.UnlicensedFeaturesFound);
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace Security.Tests
             Assert.False(Licensing.IsFeatureLicensed(Licensing.SecurityFeature.ConfigAndEnforcement));
             Assert.False(Licensing.IsFeatureLicensed(Licensing.SecurityFeature.Encryption));
             Assert.False(Licensing.IsFeatureLicensed(Licensing.SecurityFeature.Logging));
+            Assert.False(Licensing.IsFeatureLicensed(Licensing.SecurityFeature.FundamentalPrintFunctions));
         }
 
         [Fact]
@@ -41,6 +42,9 @@ namespace Security.Tests
                          Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.Encryption));
             Assert.Equal(Licensing.BarTenderEditions.EnterpriseAutomationEdition | Licensing.BarTenderEditions.Trial,
                          Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.DigitalSignatures));
+            // Printing: every edition and a valid trial, not an expired trial.
+            Assert.Equal(Licensing.BarTenderEditions.Any & ~Licensing.BarTenderEditions.ExpiredTrial,
+                         Licensing.SupportedEditionsForFeature(Licensing.SecurityFeature.FundamentalPrintFunctions));
         }
     }
 }

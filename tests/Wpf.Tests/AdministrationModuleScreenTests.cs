@@ -149,9 +149,9 @@ namespace Wpf.Tests
             var page = new NamePage { Context = Context(BtEdition.Professional, true) };
             Assert.False(page.IsLicensed);
 
-            // An edition the console does not map allows every page.
-            page.Context = Context(BtEdition.UltraLite, false);
-            Assert.True(page.IsLicensed);
+            // No licence, as on this machine: the console maps it to no edition, which allows no page.
+            page.Context = Context(BtEdition.None, false);
+            Assert.False(page.IsLicensed);
         }
 
         [Fact]

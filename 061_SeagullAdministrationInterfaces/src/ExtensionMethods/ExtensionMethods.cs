@@ -9,12 +9,12 @@ namespace Seagull.Administration.Interfaces.ExtensionMethods
     #region Methods
 
     /// <summary>
-    /// Trial takes precedence over the edition. Any BtEdition not listed below returns None, which
-    /// UpdateLicenseStatus treats as licensed on every page.
+    /// Trial takes precedence over the edition. Any BtEdition not listed below (no licence, an
+    /// expired trial) returns NoBarTender, which no page allows.
     /// </summary>
     public static BarTenderEditions ToAllowedBarTenderEdition( this BtEdition edition, bool isTrial = false )
     {
-      BarTenderEditions editionFlag = BarTenderEditions.None;
+      BarTenderEditions editionFlag = BarTenderEditions.NoBarTender;
 
       if ( isTrial )
       {
