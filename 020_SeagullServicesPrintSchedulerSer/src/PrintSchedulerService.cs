@@ -1410,7 +1410,7 @@ namespace Seagull.Services.PrintScheduler.Server
                     {
                         return true;
                     }
-                    if (BarTenderLicensingRegistryInfo.ValidTrial)
+                    if (BarTenderLicensingRegistryInfo.IsValidTrial())
                     {
                         return true;
                     }

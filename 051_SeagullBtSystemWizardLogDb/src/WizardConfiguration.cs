@@ -799,7 +799,8 @@ namespace Seagull.BtSystem.Wizard.LogDb
 
         internal bool IsAutomationEditionOrBetterOrNonExpiredTrial()
         {
-            return true;
+            BarTenderLicensingRegistryInfo.Refresh();
+            return ( ( BarTenderLicensingRegistryInfo.IsAutomationEdition() || BarTenderLicensingRegistryInfo.IsEnterpriseAutomationEdition() || BarTenderLicensingRegistryInfo.IsValidTrial() ) && !BarTenderLicensingRegistryInfo.IsExpiredTrial() );
         }
 
         internal bool IsValidDatabaseName( string sName )

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using Seagull.BtSystem.DatabaseWizard;
 using Seagull.BtSystem.Wizard.LogDb;
 using Xunit;
 
@@ -7,10 +8,12 @@ namespace BtSystem.Tests
 {
     public class LogDbWizardTests
     {
+        private static readonly string Exe = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Seagull.BtSystem.Wizard.LogDb.exe");
+        private static readonly string Log = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LogDbWizard.log");
+
         private static int RunWizard(string arguments)
         {
-            string exe = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Seagull.BtSystem.Wizard.LogDb.exe");
-            using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false }))
+            using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments) { UseShellExecute = false }))
             {
                 process.WaitForExit();
                 return process.ExitCode;
@@ -18,13 +21,34 @@ namespace BtSystem.Tests
         }
 
         [Fact]
-        public void SilentRunWithoutAReachableServerEndsAbortedAndLogsTheConnectionError()
+        public void UnlicensedRunEndsAtTheLicenceCheck()
         {
-            string log = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LogDbWizard.log");
-            System.IO.File.Delete(log);
+            System.IO.File.Delete(Log);
 
+            // Aborted before the silent setup, which would log its connection error.
             Assert.Equal(0, RunWizard("/Silent /EnableMaintenance=True"));
-            Assert.Contains("Error:", System.IO.File.ReadAllText(log));
+            Assert.False(System.IO.File.Exists(Log));
+        }
+
+        [Fact]
+        public void SetupWithoutAReachableServerFailsAndLogsTheConnectionError()
+        {
+            System.IO.File.Delete(Log);
+            // Begins just behind the licence check: the silent run's setup, in a domain entered through the wizard (whose
+            // configuration reads the entry assembly's folder) by a silent start, which ends at the check.
+            var domain = System.AppDomain.CreateDomain("Wizard", null, System.AppDomain.CurrentDomain.SetupInformation);
+            domain.ExecuteAssembly(Exe, new[] { "/Silent" });
+            domain.DoCallBack(SilentSetup);
+            System.AppDomain.Unload(domain);
+
+            Assert.Contains("Error:", System.IO.File.ReadAllText(Log));
+        }
+
+        private static void SilentSetup()
+        {
+            var wizard = new LogDBWizardProgram();
+            Assert.True(wizard.EvaluateBaseParameters(new[] { "/Silent", "/EnableMaintenance=True" }));
+            Assert.False(wizard.Setup());
         }
 
         [Fact]

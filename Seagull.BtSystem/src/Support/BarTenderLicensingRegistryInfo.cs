@@ -21,6 +21,11 @@ namespace Seagull.BtSystem.Support
             get { return false; }
         }
 
+        public static bool IsValidTrial()
+        {
+            return ValidTrial;
+        }
+
         public static bool IsExpiredTrial()
         {
             return false;
