@@ -13,6 +13,7 @@ using Seagull.Administration.Console;
 using Seagull.Administration.Interfaces;
 using Seagull.Administration.Module.Security.ViewModels;
 using Seagull.Administration.Module.WindowsServices.Models;
+using Seagull.Administration.ViewModels;
 using Seagull.BtSystem.Support;
 using Seagull.IO;
 using Seagull.Security;
@@ -145,6 +146,25 @@ namespace Administration.Tests
             storage.Context = new AdministrationModuleContext(context.Args, context.ApplicationName, BtEdition.Professional, false, true);
             status.Load(modules);
             Assert.Equal(UnlicensedFeaturesFound.Some, status.UnlicensedFeaturesFound);
+        }
+
+        [Fact]
+        public void TheStartPageIsSelectedByItsPathAndReplacesTheActivePage()
+        {
+            // The console lists the pages that pass its licence check (none on this machine). Its initialisation names WPF's
+            // Application, which Mono cannot load, so two pages are added to its list here as it adds them.
+            var console = Start().Get<AdministrationViewModel>();
+            var storage = StoragePage();
+            var logging = LoggingPage();
+            console.Items.Add(storage);
+            console.Items.Add(logging);
+
+            console.SelectItem("security / LOGGING");
+            Assert.Same(logging, console.ActiveItem);
+            console.SelectItem("Security");
+            Assert.Same(storage, console.ActiveItem);
+            console.SelectItem("Security/Unknown");
+            Assert.Same(storage, console.ActiveItem);
         }
 
         [Fact]

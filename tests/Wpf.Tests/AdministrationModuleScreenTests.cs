@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using Caliburn.Micro;
 using Ninject;
 using Seagull.Administration.Interfaces;
 using Seagull.BtSystem.Support;
@@ -32,9 +31,6 @@ namespace Wpf.Tests
             ChangeTrackingSuspended = false;
         }
 
-        public int Activations;
-        public int Deactivations;
-
         public string Name
         {
             get { return _name; }
@@ -50,22 +46,6 @@ namespace Wpf.Tests
         {
             return string.IsNullOrEmpty(Name) ? new ValidationResult("A name is required.") : ValidationResult.Success;
         }
-
-        protected override void OnActivate()
-        {
-            Activations++;
-            base.OnActivate();
-        }
-
-        protected override void OnDeactivate(bool close)
-        {
-            Deactivations++;
-            base.OnDeactivate(close);
-        }
-    }
-
-    public class Console : Conductor<IAdministrationModule>.Collection.OneActive
-    {
     }
 
     public class AdministrationModuleScreenTests
@@ -107,32 +87,6 @@ namespace Wpf.Tests
             Assert.False(page.Equals(new NamePage("A_Security", "1", "Other")));
             Assert.False(page.Equals(new NamePage("B_System Database", "1", "Names")));
             Assert.False(page.Equals((object)"Names"));
-        }
-
-        [Fact]
-        public void TheConsoleActivatesOnePageAtATime()
-        {
-            var console = new Console();
-            var first = new NamePage("A_Security", "1", "First");
-            var second = new NamePage("A_Security", "2", "Second");
-            console.Items.Add(first);
-            console.Items.Add(second);
-            ((IActivate)console).Activate();
-
-            console.ActivateItem(first);
-            Assert.True(first.IsActive);
-            Assert.Same(first, console.ActiveItem);
-            Assert.Same(console, first.Parent);
-
-            console.ActivateItem(second);
-            Assert.False(first.IsActive);
-            Assert.True(second.IsActive);
-            Assert.Equal(1, first.Deactivations);
-            Assert.Equal(2, console.Items.Count);
-
-            ((IDeactivate)console).Deactivate(true);
-            Assert.False(second.IsActive);
-            Assert.Empty(console.Items);
         }
 
         [Fact]
