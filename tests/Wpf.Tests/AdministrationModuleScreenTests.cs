@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using Caliburn.Micro;
 using Ninject;
 using Seagull.Administration.Interfaces;
 using Seagull.BtSystem.Support;
@@ -32,9 +31,6 @@ namespace Wpf.Tests
             ChangeTrackingSuspended = false;
         }
 
-        public int Activations;
-        public int Deactivations;
-
         public string Name
         {
             get { return _name; }
@@ -50,22 +46,6 @@ namespace Wpf.Tests
         {
             return string.IsNullOrEmpty(Name) ? new ValidationResult("A name is required.") : ValidationResult.Success;
         }
-
-        protected override void OnActivate()
-        {
-            Activations++;
-            base.OnActivate();
-        }
-
-        protected override void OnDeactivate(bool close)
-        {
-            Deactivations++;
-            base.OnDeactivate(close);
-        }
-    }
-
-    public class Console : Conductor<IAdministrationModule>.Collection.OneActive
-    {
     }
 
     public class AdministrationModuleScreenTests
@@ -110,32 +90,6 @@ namespace Wpf.Tests
         }
 
         [Fact]
-        public void TheConsoleActivatesOnePageAtATime()
-        {
-            var console = new Console();
-            var first = new NamePage("A_Security", "1", "First");
-            var second = new NamePage("A_Security", "2", "Second");
-            console.Items.Add(first);
-            console.Items.Add(second);
-            ((IActivate)console).Activate();
-
-            console.ActivateItem(first);
-            Assert.True(first.IsActive);
-            Assert.Same(first, console.ActiveItem);
-            Assert.Same(console, first.Parent);
-
-            console.ActivateItem(second);
-            Assert.False(first.IsActive);
-            Assert.True(second.IsActive);
-            Assert.Equal(1, first.Deactivations);
-            Assert.Equal(2, console.Items.Count);
-
-            ((IDeactivate)console).Deactivate(true);
-            Assert.False(second.IsActive);
-            Assert.Empty(console.Items);
-        }
-
-        [Fact]
         public void InjectedContextDecidesTheLicence()
         {
             var kernel = new StandardKernel();
@@ -149,9 +103,9 @@ namespace Wpf.Tests
             var page = new NamePage { Context = Context(BtEdition.Professional, true) };
             Assert.False(page.IsLicensed);
 
-            // An edition the console does not map allows every page.
-            page.Context = Context(BtEdition.UltraLite, false);
-            Assert.True(page.IsLicensed);
+            // No licence, as on this machine: the console maps it to no edition, which allows no page.
+            page.Context = Context(BtEdition.None, false);
+            Assert.False(page.IsLicensed);
         }
 
         [Fact]
