@@ -117,9 +117,11 @@ namespace Administration.Tests
             var info = new DatabaseSizeInfo { MessagesUsedBytes = 10, MessagesReservedBytes = 16, TemplateDataReservedBytes = 8, DocumentReservedBytes = 0,
                 PrintJobUsedBytes = 5, PrintJobReservedBytes = 8, DatabaseSizeBytes = 4096, TransLogSizeBytes = 1024 };
             var page = new SystemDbSizeViewModel(new Sizes { DatabaseSizeInfo = info }, null);
+            // The dialog's tree takes its rows when it is bound, before the sizes are read; reading them hands it the filled list.
+            var categories = page.Categories.ToList();
+            page.PropertyChanged += (s, e) => categories = e.PropertyName == "Categories" ? page.Categories.ToList() : categories;
             page.RefreshData();
 
-            var categories = page.Categories.ToList();
             Assert.Equal("SystemDbTables SystemDbFiles", string.Join(" ", categories.Select(c => c.Category)));
             var printJobs = categories[0].Items.Single(i => i.Category == SystemDbSizeItems.PrintJobTotal);
             Assert.Equal(8, printJobs.Reserved);

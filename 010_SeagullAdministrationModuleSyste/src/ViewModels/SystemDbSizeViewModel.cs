@@ -44,13 +44,15 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
 		public void RefreshData()
 		{
 			this.InitSizeData(_model.DatabaseSizeInfo);
+			// The dialog's tree is bound before activation fills the sizes, so it is handed the filled list.
+			NotifyOfPropertyChange(() => Categories);
 		}
 
 		public IEnumerable<SystemDbSizeCategory> Categories
 		{
 			get
 			{
-				return _categories;
+				return _categories.ToList();
 			}
 		}
 
