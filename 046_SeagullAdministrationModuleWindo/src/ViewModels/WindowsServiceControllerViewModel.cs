@@ -227,6 +227,7 @@ namespace Seagull.Administration.Module.WindowsServices.ViewModels
             NotifyOfPropertyChange(() => ServiceStatus);
             NotifyOfPropertyChange(() => CanStartService);
             NotifyOfPropertyChange(() => CanStopService);
+            NotifyOfPropertyChange(() => CanRestartService);
             NotifyOfPropertyChange(() => ServiceMessage);
             NotifyOfPropertyChange(() => ServiceMessageVisibility);
             NotifyOfPropertyChange(() => ProgressVisibility);
