@@ -246,12 +246,12 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
                     if (index == 0)
                     {
                         // proceed to next item
-                        var nextItem = Items[index++];
+                        ActivateItem(Items[index + 1]);
                     }
                     else
                     {
                         // fall back to previous
-                        var backItem = Items[index--];
+                        ActivateItem(Items[index - 1]);
                     }
                 }
                 else
