@@ -1,5 +1,6 @@
-// Stand-in for Caliburn.Micro's window manager: finds a view model's view by name (…ViewModels.XViewModel -> …Views.XView),
-// binds it to the model (DataContext plus x:Name conventions), and shows it as a dialog, window or popup.
+// Stand-in for Caliburn.Micro's window manager: finds a view model's view by name (…ViewModels.XViewModel -> …Views.XView,
+// in a context …Views.X.{Context}View), binds it to the model (DataContext plus x:Name conventions, lists and selections
+// included), and shows it as a dialog, window or popup.
 namespace Caliburn.Micro
 {
     using System;
@@ -107,7 +108,11 @@ namespace Caliburn.Micro
 
     public static class ViewLocator
     {
-        /// <summary>The view of a model: a type in the model's assembly named by replacing "ViewModel" with "View" (or dropping "Model"); else its base class's.</summary>
+        /// <summary>
+        /// The view of a model: a type in the model's assembly named by replacing "ViewModel" with "View" (or dropping "Model");
+        /// in a context, ...Views.X.{Context}View or ...Views.X.{Context} for ...ViewModels.XViewModel; else its base class's.
+        /// Views without a parameterless constructor come from IoC.
+        /// </summary>
         public static UIElement LocateForModel(object model, object context)
         {
             var viewAware = model as IViewAware;
@@ -123,21 +128,30 @@ namespace Caliburn.Micro
                 if (type.IsGenericType)
                     name = name.Substring(0, name.IndexOf('`'));
                 var candidates = new List<string> { name.Replace("ViewModel", "View") };
-                if (name.EndsWith("Model"))
-                    candidates.Add(name.Substring(0, name.Length - "Model".Length));
                 if (context != null)
-                    candidates.Insert(0, candidates[0].Substring(0, candidates[0].LastIndexOf('.') + 1) + context);
+                {
+                    var root = candidates[0].EndsWith("View") ? candidates[0].Substring(0, candidates[0].Length - "View".Length) : candidates[0];
+                    candidates = new List<string> { root + "." + context + "View", root + "." + context };
+                }
+                else if (name.EndsWith("Model"))
+                    candidates.Add(name.Substring(0, name.Length - "Model".Length));
                 var assembly = type.Assembly;
                 viewType = candidates.Select(n => assembly.GetType(n)).FirstOrDefault(t => t != null && typeof(UIElement).IsAssignableFrom(t));
             }
             if (viewType == null)
                 return new TextBlock { Text = "Cannot find view for " + modelType.FullName + "." };
+            if (viewType.GetConstructor(Type.EmptyTypes) == null)
+                return (UIElement)IoC.GetInstance(viewType, null);
             return (UIElement)Activator.CreateInstance(viewType);
         }
     }
 
     public static class ViewModelBinder
     {
+        // The model whose conventions a view already carries, so a view shown again is not bound twice.
+        private static readonly DependencyProperty BoundModelProperty = DependencyProperty.RegisterAttached(
+            "BoundModel", typeof(object), typeof(ViewModelBinder), new PropertyMetadata(null));
+
         /// <summary>
         /// Sets the view's DataContext and applies the x:Name conventions: an element named like a property binds its main
         /// property to it; a button named like a method calls it (enabled by a Can{Method} property when there is one).
@@ -151,14 +165,17 @@ namespace Caliburn.Micro
             var viewAware = viewModel as IViewAware;
             if (viewAware != null)
                 viewAware.AttachView(element, context);
+            if (element.GetValue(BoundModelProperty) == viewModel)
+                return;
+            element.SetValue(BoundModelProperty, viewModel);
             var type = viewModel.GetType();
-            foreach (var named in NamedElements(element))
+            foreach (var named in NamedElements(element).ToList())
             {
                 var property = type.GetProperty(named.Name);
                 if (property != null && named is ContentControl && !(named is ButtonBase) && IsModel(property.PropertyType))
                 {
-                    // A content control named like a property that holds a view model shows that model's view.
-                    named.SetBinding(ContentControl.ContentProperty, new Binding(named.Name) { Mode = BindingMode.OneWay, Converter = new ModelToViewConverter() });
+                    // A content control named like a property that holds a view model shows that model's view (in its View.Context).
+                    named.SetBinding(View.ModelProperty, new Binding(named.Name) { Mode = BindingMode.OneWay });
                     continue;
                 }
                 if (property != null)
@@ -166,6 +183,9 @@ namespace Caliburn.Micro
                     var target = DefaultProperty(named);
                     if (target != null && BindingOperations.GetBinding(named, target) == null)
                         named.SetBinding(target, new Binding(named.Name) { Mode = property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay });
+                    var itemsControl = named as ItemsControl;
+                    if (itemsControl != null && target == ItemsControl.ItemsSourceProperty)
+                        ApplyItemConventions(itemsControl, type, property);
                     continue;
                 }
                 var method = type.GetMethod(named.Name, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
@@ -184,21 +204,30 @@ namespace Caliburn.Micro
             return !type.IsValueType && type != typeof(string) && !typeof(UIElement).IsAssignableFrom(type);
         }
 
-        private class ModelToViewConverter : IValueConverter
+        /// <summary>
+        /// A list of models with no item template shows each item through its own view; a selector's selection binds to the
+        /// model's Active{Item}, Selected{Item} or Current{Item} property (the list's name made singular), if it has one.
+        /// </summary>
+        private static void ApplyItemConventions(ItemsControl itemsControl, Type modelType, PropertyInfo property)
         {
-            public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            var itemType = property.PropertyType.IsGenericType ? property.PropertyType.GetGenericArguments()[0] : null;
+            if (itemsControl.ItemTemplate == null && itemsControl.ItemTemplateSelector == null && string.IsNullOrEmpty(itemsControl.DisplayMemberPath)
+                && property.PropertyType != typeof(string) && (itemType == null || !(itemType.IsValueType || itemType == typeof(string))))
             {
-                if (value == null || value is string || value is UIElement)
-                    return value;
-                var view = ViewLocator.LocateForModel(value, null);
-                Bind(value, view, null);
-                return view;
+                var item = new FrameworkElementFactory(typeof(ContentControl));
+                item.SetBinding(View.ModelProperty, new Binding());
+                item.SetValue(Control.IsTabStopProperty, false);
+                item.SetValue(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
+                itemsControl.ItemTemplate = new DataTemplate { VisualTree = item };
             }
-
-            public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-            {
-                throw new NotSupportedException();
-            }
+            var selector = itemsControl as Selector;
+            if (selector == null || BindingOperations.GetBinding(selector, Selector.SelectedItemProperty) != null)
+                return;
+            var name = property.Name;
+            var singular = name.EndsWith("ies") ? name.Substring(0, name.Length - 3) + "y" : name.TrimEnd('s');
+            var selected = new[] { "Active", "Selected", "Current" }.Select(prefix => modelType.GetProperty(prefix + singular)).FirstOrDefault(p => p != null);
+            if (selected != null)
+                selector.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = selected.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay });
         }
 
         private static DependencyProperty DefaultProperty(FrameworkElement element)
