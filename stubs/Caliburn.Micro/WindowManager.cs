@@ -117,7 +117,8 @@ namespace Caliburn.Micro
         {
             var viewAware = model as IViewAware;
             var existing = viewAware == null ? null : viewAware.GetView(context) as UIElement;
-            if (existing != null && !(existing is Window && ((Window)existing).IsLoaded))
+            // A window is made anew each time it is shown (a closed one cannot be shown again).
+            if (existing != null && !(existing is Window))
                 return existing;
             var modelType = model.GetType();
             Type viewType = null;
@@ -180,7 +181,9 @@ namespace Caliburn.Micro
                 }
                 if (property != null)
                 {
-                    var target = DefaultProperty(named);
+                    // A list shows a collection only (an editable combo box named like a text is bound in XAML).
+                    var target = named is ItemsControl && (property.PropertyType == typeof(string) || !typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType))
+                        ? null : DefaultProperty(named);
                     if (target != null && BindingOperations.GetBinding(named, target) == null)
                         named.SetBinding(target, new Binding(named.Name) { Mode = property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay });
                     var itemsControl = named as ItemsControl;
@@ -212,7 +215,7 @@ namespace Caliburn.Micro
         {
             var itemType = property.PropertyType.IsGenericType ? property.PropertyType.GetGenericArguments()[0] : null;
             if (itemsControl.ItemTemplate == null && itemsControl.ItemTemplateSelector == null && string.IsNullOrEmpty(itemsControl.DisplayMemberPath)
-                && property.PropertyType != typeof(string) && (itemType == null || !(itemType.IsValueType || itemType == typeof(string))))
+                && (itemType == null || !(itemType.IsValueType || itemType == typeof(string))))
             {
                 var item = new FrameworkElementFactory(typeof(ContentControl));
                 item.SetBinding(View.ModelProperty, new Binding());
