@@ -168,5 +168,10 @@ namespace Seagull.IntegrationUI.Management.Views
                 }
             }
         }
+
+        private void AddTargetServerButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((AddDeploymentPlanViewModel)this.DataContext).AddTargetServer();
+        }
     }
 }

@@ -107,5 +107,10 @@ namespace Seagull.IntegrationUI.Management.Views
             // check.
             DialogResult = true;
         }
+
+        private void AddTargetServerButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((AddDeploymentViewModel)DataContext).AddTargetServer();
+        }
     }
 }

@@ -11,14 +11,15 @@ namespace Seagull.Administration.Module.IntegrationService.ViewModels
     /// <summary>
     /// The console page of the integration service: 001's dashboard, connected to the integration service the
     /// console manages (this machine's, as the app settings ServiceSettings.DefaultServerName, DefaultPort and
-    /// DefaultInstanceName name it).
+    /// DefaultInstanceName name it). The deployment screen takes the dashboard's "new deployment" requests.
     /// </summary>
     public class MainViewModel : AdministrationModuleScreen<MainViewModel>
     {
         [Inject]
-        public MainViewModel(MainIntegrationDashboardViewModel dashboard)
+        public MainViewModel(MainIntegrationDashboardViewModel dashboard, MainDeploymentViewModel deployment)
         {
             Dashboard = dashboard;
+            Deployment = deployment;
             Dashboard.ConductWith(this);
 
             DisplayName = IntegrationUI.Management.Properties.Resources.Integrations;
@@ -30,6 +31,8 @@ namespace Seagull.Administration.Module.IntegrationService.ViewModels
         }
 
         public MainIntegrationDashboardViewModel Dashboard { get; private set; }
+
+        public MainDeploymentViewModel Deployment { get; private set; }
 
         protected override void OnInitModule()
         {
