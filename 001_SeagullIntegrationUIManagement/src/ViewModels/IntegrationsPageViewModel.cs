@@ -1,10 +1,12 @@
 using Caliburn.Micro;
 using Seagull.IntegrationUI.Management.Models;
+using Seagull.IntegrationUI.Messaging;
+using Seagull.IntegrationUI.Messaging.ViewModels;
 
 namespace Seagull.IntegrationUI.Management.ViewModels
 {
     /// <summary>
-    /// The page of one integration: its server's files, and the selected integration with its actions.
+    /// The page of one integration: its server's files, and the selected integration with its actions and its messages.
     /// </summary>
     public class IntegrationsPageViewModel : PageViewModel, Interfaces.IPage<PageIdentifiers>
     {
@@ -44,6 +46,11 @@ namespace Seagull.IntegrationUI.Management.ViewModels
         public IntegrationViewModel IntegrationViewModel { get; private set; }
 
         /// <summary>
+        /// The messages of the shown integration, from the dashboard's message watcher.
+        /// </summary>
+        public MessagesViewModel MessagesViewModel { get; private set; }
+
+        /// <summary>
         /// Shows the integration of the file on the server.
         /// </summary>
         public void SelectIntegrationFile(IntegrationFile integrationFile, Models.Integration integration, IntegrationServer server)
@@ -63,6 +70,17 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             IntegrationViewModel.CreateTimer();
             ContentViewModel = IntegrationViewModel;
             NotifyOfPropertyChange(() => IntegrationViewModel);
+
+            if (MessagesViewModel == null)
+            {
+                MessagesViewModel = new MessagesViewModel(IoC.Get<MessageWatcher>());
+                MessagesViewModel.ConductWith(this);
+            }
+            MessagesViewModel.HistoryFilterItems = IoC.Get<MainIntegrationDashboardViewModel>().HistoryFilterItems;
+            MessagesViewModel.IntegrationFileFilterKey = integrationFile.GUID;
+            MessagesViewModel.IntegrationFilterKey = integration.GUID;
+            MessagesViewModel.ServiceInstanceNameFilterKey = server.ServiceConnectionInfo.ServiceInstanceName;
+            NotifyOfPropertyChange(() => MessagesViewModel);
             NotifyOfPropertyChange(() => ActiveIntegration);
         }
 

@@ -55,5 +55,13 @@ namespace Seagull.IntegrationUI.Messaging.Views.Messages
                 }
             }
         }
+
+        /// <summary>
+        /// The search box's text (bound to SearchText) filters the messages once the box raises its search.
+        /// </summary>
+        private void OnSearchTextBox_Search(object sender, RoutedEventArgs e)
+        {
+            ((ViewModels.MessagesViewModel)DataContext).SearchMessages();
+        }
     }
 }

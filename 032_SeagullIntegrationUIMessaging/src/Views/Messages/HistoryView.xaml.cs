@@ -224,5 +224,28 @@ namespace Seagull.IntegrationUI.Messaging.Views.Messages
         {
             e.Handled = true;
         }
+
+        /// <summary>
+        /// The item picked in the tree scopes the messages; the model's own selection (which selects the item) is left as it is.
+        /// </summary>
+        private void OnHistoryFilterTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            var viewModel = (ViewModels.HistoryMessagesViewModel)this.DataContext;
+            var item = e.NewValue as Models.HistoryFilterItem;
+            if (item != null && item != viewModel.SelectedHistoryFilterItem)
+            {
+                viewModel.SelectedHistoryFilterItem = item;
+            }
+        }
+
+        private void OnSearchTextBox_Search(object sender, RoutedEventArgs e)
+        {
+            ((ViewModels.MessagesViewModel)this.DataContext).SearchMessages();
+        }
+
+        private void OnRefreshButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((ViewModels.HistoryMessagesViewModel)this.DataContext).RefreshMessages();
+        }
   }
 }
