@@ -1,13 +1,12 @@
 // Stand-in for Caliburn.Micro's conductors: Conductor<T> (one item) and Conductor<T>.Collection.OneActive (a list, one active).
 namespace Caliburn.Micro
 {
-    using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    public interface IConductor
+    /// <summary>What a conducted screen's TryClose asks of its conductor.</summary>
+    internal interface IConductor
     {
-        void ActivateItem(object item);
         void CloseItem(object item);
     }
 
@@ -15,12 +14,7 @@ namespace Caliburn.Micro
     {
         public abstract void ActivateItem(T item);
 
-        public abstract void CloseItem(T item);
-
-        void IConductor.ActivateItem(object item)
-        {
-            ActivateItem((T)item);
-        }
+        internal abstract void CloseItem(T item);
 
         void IConductor.CloseItem(object item)
         {
@@ -32,9 +26,9 @@ namespace Caliburn.Micro
         {
         }
 
-        protected virtual T EnsureItem(T newItem)
+        private protected virtual T EnsureItem(T newItem)
         {
-            var child = newItem as IChild;
+            var child = newItem as Screen;
             if (child != null && child.Parent != this)
                 child.Parent = this;
             return newItem;
@@ -52,7 +46,7 @@ namespace Caliburn.Micro
         }
 
         /// <summary>Deactivates the current item (closing it when asked) and activates the new one if this conductor is active.</summary>
-        protected virtual void ChangeActiveItem(T newItem, bool closePrevious)
+        private protected void ChangeActiveItem(T newItem, bool closePrevious)
         {
             ScreenExtensions.TryDeactivate(activeItem, closePrevious);
             newItem = EnsureItem(newItem);
@@ -61,6 +55,17 @@ namespace Caliburn.Micro
             activeItem = newItem;
             NotifyOfPropertyChange("ActiveItem");
             OnActivationProcessed(activeItem, true);
+        }
+
+        /// <summary>An item that is already active is only activated again (when this conductor is active).</summary>
+        private protected bool IsActiveItem(T item)
+        {
+            if (item == null || !item.Equals(ActiveItem))
+                return false;
+            if (IsActive)
+                ScreenExtensions.TryActivate(item);
+            OnActivationProcessed(item, true);
+            return true;
         }
 
         protected override void OnActivate()
@@ -78,40 +83,14 @@ namespace Caliburn.Micro
     {
         public override void ActivateItem(T item)
         {
+            if (!IsActiveItem(item))
+                ChangeActiveItem(item, true);
+        }
+
+        internal override void CloseItem(T item)
+        {
             if (item != null && item.Equals(ActiveItem))
-            {
-                if (IsActive)
-                    ScreenExtensions.TryActivate(item);
-                OnActivationProcessed(item, true);
-                return;
-            }
-            CloseStrategy(ActiveItem, canClose =>
-            {
-                if (canClose)
-                    ChangeActiveItem(item, true);
-                else
-                    OnActivationProcessed(item, false);
-            });
-        }
-
-        public override void CloseItem(T item)
-        {
-            if (item == null || !item.Equals(ActiveItem))
-                return;
-            CloseStrategy(item, canClose =>
-            {
-                if (canClose)
-                    ChangeActiveItem(default(T), true);
-            });
-        }
-
-        internal static void CloseStrategy(T item, Action<bool> callback)
-        {
-            var guard = item as IGuardClose;
-            if (guard != null)
-                guard.CanClose(callback);
-            else
-                callback(true);
+                ChangeActiveItem(default(T), true);
         }
 
         public class Collection
@@ -126,50 +105,34 @@ namespace Caliburn.Micro
                     items.CollectionChanged += (s, e) =>
                     {
                         if (e.NewItems != null)
-                            foreach (var item in e.NewItems.OfType<IChild>())
+                            foreach (var item in e.NewItems.OfType<Screen>())
                                 item.Parent = this;
                     };
                 }
 
-                public IObservableCollection<T> Items
+                public BindableCollection<T> Items
                 {
                     get { return items; }
                 }
 
                 public override void ActivateItem(T item)
                 {
-                    if (item != null && item.Equals(ActiveItem))
-                    {
-                        if (IsActive)
-                            ScreenExtensions.TryActivate(item);
-                        OnActivationProcessed(item, true);
-                        return;
-                    }
-                    ChangeActiveItem(item, false);
+                    if (!IsActiveItem(item))
+                        ChangeActiveItem(item, false);
                 }
 
-                public override void CloseItem(T item)
+                internal override void CloseItem(T item)
                 {
                     if (item == null)
                         return;
-                    CloseStrategy(item, canClose =>
-                    {
-                        if (!canClose)
-                            return;
-                        if (item.Equals(ActiveItem))
-                        {
-                            var index = items.IndexOf(item);
-                            ChangeActiveItem(DetermineNextItemToActivate(items, index), true);
-                        }
-                        else
-                        {
-                            ScreenExtensions.TryDeactivate(item, true);
-                        }
-                        items.Remove(item);
-                    });
+                    if (item.Equals(ActiveItem))
+                        ChangeActiveItem(DetermineNextItemToActivate(items, items.IndexOf(item)), true);
+                    else
+                        ScreenExtensions.TryDeactivate(item, true);
+                    items.Remove(item);
                 }
 
-                protected virtual T DetermineNextItemToActivate(IList<T> list, int lastIndex)
+                private static T DetermineNextItemToActivate(IList<T> list, int lastIndex)
                 {
                     var toRemoveAt = lastIndex - 1;
                     if (toRemoveAt == -1 && list.Count > 1)
@@ -179,7 +142,7 @@ namespace Caliburn.Micro
                     return default(T);
                 }
 
-                protected override T EnsureItem(T newItem)
+                private protected override T EnsureItem(T newItem)
                 {
                     if (newItem == null)
                         return null;

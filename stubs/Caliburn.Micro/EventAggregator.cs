@@ -6,11 +6,7 @@ namespace Caliburn.Micro
     using System.Linq;
     using System.Reflection;
 
-    public interface IHandle
-    {
-    }
-
-    public interface IHandle<TMessage> : IHandle
+    public interface IHandle<TMessage>
     {
         void Handle(TMessage message);
     }
@@ -20,22 +16,11 @@ namespace Caliburn.Micro
         void Subscribe(object subscriber);
         void Unsubscribe(object subscriber);
         void Publish(object message);
-        void Publish(object message, Action<Action> marshal);
     }
 
     public class EventAggregator : IEventAggregator
     {
-        /// <summary>How Publish(message) delivers: on the UI thread by default.</summary>
-        public static Action<Action> DefaultPublicationThreadMarshaller = action => Execute.OnUIThread(action);
-
         private readonly List<WeakReference> handlers = new List<WeakReference>();
-
-        public Action<Action> PublicationThreadMarshaller { get; set; }
-
-        public EventAggregator()
-        {
-            PublicationThreadMarshaller = DefaultPublicationThreadMarshaller;
-        }
 
         public virtual void Subscribe(object subscriber)
         {
@@ -53,12 +38,8 @@ namespace Caliburn.Micro
                 handlers.RemoveAll(h => ReferenceEquals(h.Target, subscriber));
         }
 
+        /// <summary>Delivers the message on the UI thread.</summary>
         public virtual void Publish(object message)
-        {
-            Publish(message, PublicationThreadMarshaller);
-        }
-
-        public virtual void Publish(object message, Action<Action> marshal)
         {
             object[] subscribers;
             lock (handlers)
@@ -67,7 +48,7 @@ namespace Caliburn.Micro
                 subscribers = handlers.Select(h => h.Target).Where(t => t != null).ToArray();
             }
             var messageType = message.GetType();
-            marshal(() =>
+            Execute.OnUIThread(() =>
             {
                 foreach (var subscriber in subscribers)
                 {

@@ -13,7 +13,7 @@ namespace Caliburn.Micro
         private static Dispatcher dispatcher;
 
         /// <summary>Makes the calling thread's dispatcher the UI thread.</summary>
-        public static void InitializeWithDispatcher()
+        internal static void InitializeWithDispatcher()
         {
             dispatcher = Dispatcher.CurrentDispatcher;
         }
@@ -25,14 +25,6 @@ namespace Caliburn.Micro
                 action();
             else
                 InvokeOnDispatcher(action);
-        }
-
-        public static void BeginOnUIThread(this Action action)
-        {
-            if (dispatcher == null)
-                action();
-            else
-                BeginInvokeOnDispatcher(action);
         }
 
         public static Task OnUIThreadAsync(this Action action)
@@ -51,12 +43,6 @@ namespace Caliburn.Micro
                 action();
             else
                 dispatcher.Invoke(action);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void BeginInvokeOnDispatcher(Action action)
-        {
-            dispatcher.BeginInvoke(action);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -6,7 +6,6 @@ namespace Caliburn.Micro
     public class ActionExecutionContext
     {
         public object Target { get; set; }
-        public object View { get; set; }
     }
 
     public class ResultCompletionEventArgs : EventArgs

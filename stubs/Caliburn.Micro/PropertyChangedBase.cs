@@ -42,21 +42,9 @@ namespace Caliburn.Micro
         }
     }
 
-    public interface IObservableCollection<T> : IList<T>, INotifyPropertyChanged, INotifyCollectionChanged
-    {
-        bool IsNotifying { get; set; }
-        void AddRange(IEnumerable<T> items);
-        void Refresh();
-    }
-
-    public class BindableCollection<T> : ObservableCollection<T>, IObservableCollection<T>
+    public class BindableCollection<T> : ObservableCollection<T>
     {
         public BindableCollection()
-        {
-            IsNotifying = true;
-        }
-
-        public BindableCollection(IEnumerable<T> collection) : base(collection)
         {
             IsNotifying = true;
         }

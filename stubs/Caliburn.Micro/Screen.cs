@@ -3,59 +3,26 @@ namespace Caliburn.Micro
 {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
-
-    public interface IHaveDisplayName
-    {
-        string DisplayName { get; set; }
-    }
-
-    public class ActivationEventArgs : EventArgs
-    {
-        public bool WasInitialized { get; set; }
-    }
-
-    public class DeactivationEventArgs : EventArgs
-    {
-        public bool WasClosed { get; set; }
-    }
 
     public interface IActivate
     {
         bool IsActive { get; }
         void Activate();
-        event EventHandler<ActivationEventArgs> Activated;
     }
 
     public interface IDeactivate
     {
         void Deactivate(bool close);
-        event EventHandler<DeactivationEventArgs> Deactivated;
-    }
-
-    public interface IClose
-    {
-        void TryClose();
-    }
-
-    public interface IGuardClose : IClose
-    {
-        void CanClose(Action<bool> callback);
-    }
-
-    public interface IChild
-    {
-        object Parent { get; set; }
     }
 
     public interface IViewAware
     {
-        void AttachView(object view, object context = null);
         object GetView(object context = null);
     }
 
-    public interface IScreen : IHaveDisplayName, IActivate, IDeactivate, IGuardClose, System.ComponentModel.INotifyPropertyChanged
+    public interface IScreen : IActivate, IDeactivate, System.ComponentModel.INotifyPropertyChanged
     {
+        string DisplayName { get; set; }
     }
 
     /// <summary>Keeps the views attached to a view model; the window manager attaches them.</summary>
@@ -64,7 +31,7 @@ namespace Caliburn.Micro
         private readonly Dictionary<object, object> views = new Dictionary<object, object>();
         private static readonly object DefaultContext = new object();
 
-        public void AttachView(object view, object context = null)
+        internal void AttachView(object view, object context = null)
         {
             views[context ?? DefaultContext] = view;
             OnViewAttached(view, context);
@@ -82,7 +49,7 @@ namespace Caliburn.Micro
         }
     }
 
-    public class Screen : ViewAware, IScreen, IChild
+    public class Screen : ViewAware, IScreen
     {
         private bool isActive;
         private bool isInitialized;
@@ -112,14 +79,8 @@ namespace Caliburn.Micro
             private set { isActive = value; NotifyOfPropertyChange("IsActive"); }
         }
 
-        public bool IsInitialized
-        {
-            get { return isInitialized; }
-            private set { isInitialized = value; NotifyOfPropertyChange("IsInitialized"); }
-        }
-
-        public event EventHandler<ActivationEventArgs> Activated = delegate { };
-        public event EventHandler<DeactivationEventArgs> Deactivated = delegate { };
+        internal event Action Activated = delegate { };
+        internal event Action<bool> Deactivated = delegate { };
 
         /// <summary>Set by the window manager: closes the screen's window with a dialog result.</summary>
         internal Action<bool?> CloseView { get; set; }
@@ -128,24 +89,23 @@ namespace Caliburn.Micro
         {
             if (IsActive)
                 return;
-            var initialized = false;
-            if (!IsInitialized)
+            if (!isInitialized)
             {
-                IsInitialized = initialized = true;
+                isInitialized = true;
                 OnInitialize();
             }
             IsActive = true;
             OnActivate();
-            Activated(this, new ActivationEventArgs { WasInitialized = initialized });
+            Activated();
         }
 
         public void Deactivate(bool close)
         {
-            if (IsActive || (IsInitialized && close))
+            if (IsActive || (isInitialized && close))
             {
                 IsActive = false;
                 OnDeactivate(close);
-                Deactivated(this, new DeactivationEventArgs { WasClosed = close });
+                Deactivated(close);
             }
         }
 
@@ -159,11 +119,6 @@ namespace Caliburn.Micro
 
         protected virtual void OnDeactivate(bool close)
         {
-        }
-
-        public virtual void CanClose(Action<bool> callback)
-        {
-            callback(true);
         }
 
         public void TryClose()
@@ -186,14 +141,14 @@ namespace Caliburn.Micro
 
     public static class ScreenExtensions
     {
-        public static void TryActivate(object potentialActivatable)
+        internal static void TryActivate(object potentialActivatable)
         {
             var activator = potentialActivatable as IActivate;
             if (activator != null)
                 activator.Activate();
         }
 
-        public static void TryDeactivate(object potentialDeactivatable, bool close)
+        internal static void TryDeactivate(object potentialDeactivatable, bool close)
         {
             var deactivator = potentialDeactivatable as IDeactivate;
             if (deactivator != null)
@@ -201,12 +156,10 @@ namespace Caliburn.Micro
         }
 
         /// <summary>Activates, deactivates and closes the child whenever the parent does.</summary>
-        public static void ConductWith<TChild, TParent>(this TChild child, TParent parent)
-            where TChild : IActivate, IDeactivate
-            where TParent : IActivate, IDeactivate
+        public static void ConductWith(this IScreen child, Screen parent)
         {
-            parent.Activated += (s, e) => child.Activate();
-            parent.Deactivated += (s, e) => child.Deactivate(e.WasClosed);
+            parent.Activated += child.Activate;
+            parent.Deactivated += child.Deactivate;
         }
     }
 }

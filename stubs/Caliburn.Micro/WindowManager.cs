@@ -42,13 +42,13 @@ namespace Caliburn.Micro
             popup.Closed += (s, e) => ScreenExtensions.TryDeactivate(rootModel, true);
         }
 
-        protected virtual Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        private Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
         {
             Execute.InitializeWithDispatcher();
             var view = ViewLocator.LocateForModel(rootModel, context);
             var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
             ViewModelBinder.Bind(rootModel, window, context);
-            if (rootModel is IHaveDisplayName && BindingOperations.GetBinding(window, Window.TitleProperty) == null)
+            if (rootModel is IScreen && BindingOperations.GetBinding(window, Window.TitleProperty) == null)
                 window.SetBinding(Window.TitleProperty, "DisplayName");
             var owner = Application.Current == null ? null : Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
             if (owner != null && owner != window)
@@ -67,20 +67,8 @@ namespace Caliburn.Micro
                     else
                         window.Close();
                 };
-            var closing = false;
-            window.Closing += (s, e) =>
-            {
-                var guard = rootModel as IGuardClose;
-                if (guard == null || closing)
-                    return;
-                var answered = false;
-                guard.CanClose(canClose => { answered = true; e.Cancel = !canClose; });
-                if (!answered)
-                    e.Cancel = true;
-            };
             window.Closed += (s, e) =>
             {
-                closing = true;
                 if (screen != null)
                     screen.CloseView = null;
                 ScreenExtensions.TryDeactivate(rootModel, true);
@@ -106,7 +94,7 @@ namespace Caliburn.Micro
         }
     }
 
-    public static class ViewLocator
+    internal static class ViewLocator
     {
         /// <summary>
         /// The view of a model: a type in the model's assembly named by replacing "ViewModel" with "View" (or dropping "Model");
@@ -147,7 +135,7 @@ namespace Caliburn.Micro
         }
     }
 
-    public static class ViewModelBinder
+    internal static class ViewModelBinder
     {
         // The model whose conventions a view already carries, so a view shown again is not bound twice.
         private static readonly DependencyProperty BoundModelProperty = DependencyProperty.RegisterAttached(
@@ -163,7 +151,7 @@ namespace Caliburn.Micro
             if (element == null)
                 return;
             element.DataContext = viewModel;
-            var viewAware = viewModel as IViewAware;
+            var viewAware = viewModel as ViewAware;
             if (viewAware != null)
                 viewAware.AttachView(element, context);
             if (element.GetValue(BoundModelProperty) == viewModel)
