@@ -113,6 +113,19 @@ namespace Repository.Tests
         }
 
         [Fact]
+        public void FileTargetCopiesAndMovesToAFileUri()
+        {
+            var source = new FileTarget { Path = At("a.txt") };
+            source.Write("data", Encoding.ASCII);
+
+            FileTarget.Copy(source, new FileTarget { Path = "file://" + At("b.txt") }, false, null);
+            Assert.Equal("data", File.ReadAllText(At("b.txt")));
+            FileTarget.Move(source, new FileTarget { Path = "file://" + At("c.txt") }, false, null);
+            Assert.Equal("data", File.ReadAllText(At("c.txt")));
+            Assert.False(File.Exists(At("a.txt")));
+        }
+
+        [Fact]
         public void WatcherReportsACreatedFile()
         {
             using (var created = new ManualResetEventSlim())

@@ -468,6 +468,8 @@ namespace Seagull.Repository.Repositories.FileSystem
 
         public override RepositoryFile CopyTo(string destination, bool overwrite, CancellationToken? cancelToken)
         {
+            // A file: destination is turned into its local path, as RepositoryFile.FromPath does.
+            if (Seagull.Repository.Path.HasFilePrefix(destination)) destination = new Uri(destination).LocalPath;
             if (IsLinkedFile(destination))
             {
                 throw new RepositoryException(Resources.Msg_Librarian_CannotCopyToLinkedFile, destination);
@@ -499,6 +501,8 @@ namespace Seagull.Repository.Repositories.FileSystem
 
         public override void MoveTo(string destination, bool overwrite, CancellationToken? cancelToken)
         {
+            // A file: destination is turned into its local path, as RepositoryFile.FromPath does.
+            if (Seagull.Repository.Path.HasFilePrefix(destination)) destination = new Uri(destination).LocalPath;
             if (IsLinkedFile(destination))
             {
                 throw new RepositoryException(Resources.Msg_Librarian_CannotMoveToLinkedFile, destination);
