@@ -67,6 +67,18 @@ namespace Repository.Tests
         }
 
         [Fact]
+        public void FtpAppendedUtf8TextHasNoByteOrderMark()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                var file = RepositoryFile.FromPath("ftp://" + LoopbackPeer.Host + ":2121/pub/order.txt", null);
+                file.AppendText("SKU=K-9;", Encoding.UTF8);
+                file.AppendText("QTY=12", Encoding.UTF8);
+                Assert.Equal("SKU=K-9;QTY=12", File.ReadAllText(peer.At("root/pub/order.txt"), new UTF8Encoding(false)));
+            }
+        }
+
+        [Fact]
         public void FtpWatcherSeesACreatedFile()
         {
             using (LoopbackPeer.Ftp(2121))

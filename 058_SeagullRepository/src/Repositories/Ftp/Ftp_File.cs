@@ -585,10 +585,9 @@ namespace Seagull.Repository.Repositories.Ftp
 
       using (Stream inputStream = FtpUtilities.GetRequestStream(webRequest, cancelToken))
       {
-        using (StreamWriter writer = new StreamWriter(inputStream, encoding))
-        {
-          writer.Write(data);
-        }
+        // The bytes go without a preamble, so an appended text gets no byte-order mark mid-file.
+        byte[] bytes = encoding.GetBytes(data);
+        inputStream.Write(bytes, 0, bytes.Length);
       }
 
       // GetResponse completes the upload after the request stream is closed.
