@@ -456,7 +456,8 @@ namespace Seagull.Repository{
             System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(path, @"^([a-zA-Z]:\\.*)|(\\\\.+)",
             System.Text.RegularExpressions.RegexOptions.CultureInvariant | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-            if (!match.Success) {
+            // A rooted local path of this host (e.g. "/srv/in" where "/" is the separator) is accepted too.
+            if (!match.Success && !(System.IO.Path.DirectorySeparatorChar == '/' && path.StartsWith("/"))) {
                 return false;
             }
             // Even after a regex match, the path must also be rooted by System.IO rules.

@@ -190,6 +190,27 @@ namespace IntegrationService.Tests
         }
 
         [Fact]
+        public void AFileInAPlainScanFolderIsAppendedToAPlainPath()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "IntegrationServiceTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "in"));
+            var trigger = new FileTriggerIntegration { Name = "Drop", GUID = Guid.NewGuid(), DetectionMethod = DetectionMethod.Polling, PollingInterval = 200, Filter = "*.txt", DetectionAction = FileAction.Delete, ScanFolder = new FolderTarget { Path = Path.Combine(folder, "in") } };
+            trigger.Actions.Actions.Add(new SaveFileAction { Name = "Append", GUID = Guid.NewGuid(), SaveMode = FileActionSaveMethod.Append, Source = new DataTarget { Value = "%EventData%;" }, File = new FileTarget { Path = Path.Combine(folder, "received.log") } });
+            var file = new Model.IntegrationFile { Name = "Dropped " + Guid.NewGuid().ToString("N"), GUID = Guid.NewGuid() };
+            file.Actions.Actions.Add(trigger);
+            _service.Deploy(file);
+            _service.Management().StartIntegration(file.GUID, trigger.GUID);
+
+            File.WriteAllText(Path.Combine(folder, "in", "order.txt"), "SKU=K-9");
+            string log = Path.Combine(folder, "received.log");
+            for (int waited = 0; waited < 200 && !(File.Exists(log) && new FileInfo(log).Length > 0); waited++)
+                Thread.Sleep(100);
+            _service.Management().RemoveIntegrationFile(file.GUID);
+            Assert.Equal("SKU=K-9;", File.ReadAllText(log));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void ExecuteActionRunsAnActionOnTheService()
         {
             string folder = Path.Combine(Path.GetTempPath(), "IntegrationServiceTests", Guid.NewGuid().ToString("N"));

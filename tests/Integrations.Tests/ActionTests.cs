@@ -28,11 +28,6 @@ namespace Integrations.Tests
             return Path.Combine(_dir, name);
         }
 
-        private string F(string name)
-        {
-            return _dir + "\\" + name.Replace('/', '\\');
-        }
-
         private static ActionGroup LoadGroup(string attributes, string actions)
         {
             var file = IntegrationFile.FromXML($"<IntegrationFile><ActionGroup><Actions><ActionGroup Name=\"Test\" {attributes}><Actions>{actions}</Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
@@ -41,12 +36,12 @@ namespace Integrations.Tests
 
         private string Save(string value, string name)
         {
-            return $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{F(name)}""><FileSystem.System /></File></SaveFileAction>";
+            return $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{At(name)}""><FileSystem.System /></File></SaveFileAction>";
         }
 
         private string TwoFiles(string action, string from, string to, string more = "")
         {
-            return $@"<{action} Name=""{action}"" {more}><SourceFile Path=""{F(from)}""><FileSystem.System /></SourceFile><DestinationFile Path=""{F(to)}""><FileSystem.System /></DestinationFile></{action}>";
+            return $@"<{action} Name=""{action}"" {more}><SourceFile Path=""{At(from)}""><FileSystem.System /></SourceFile><DestinationFile Path=""{At(to)}""><FileSystem.System /></DestinationFile></{action}>";
         }
 
         [Fact]
@@ -54,13 +49,13 @@ namespace Integrations.Tests
         {
             File.WriteAllText(At("a.txt"), "payload");
             var group = LoadGroup("", $@"
-                <CreateFolderAction Name=""Folder""><Folder Path=""{F("sub")}""><FileSystem.System /></Folder></CreateFolderAction>
+                <CreateFolderAction Name=""Folder""><Folder Path=""{At("sub")}""><FileSystem.System /></Folder></CreateFolderAction>
                 {TwoFiles("CopyFileAction", "a.txt", "sub/b.txt")}
                 {TwoFiles("RenameFileAction", "sub/b.txt", "sub/c.txt")}
                 {TwoFiles("MoveFileAction", "sub/c.txt", "d.txt")}
-                <LoadFileAction Name=""Load""><File Path=""{F("d.txt")}""><FileSystem.System /></File></LoadFileAction>
+                <LoadFileAction Name=""Load""><File Path=""{At("d.txt")}""><FileSystem.System /></File></LoadFileAction>
                 {Save("[%EventData%]", "e.txt")}
-                <DeleteFileAction Name=""Delete""><File Path=""{F("a.txt")}""><FileSystem.System /></File></DeleteFileAction>");
+                <DeleteFileAction Name=""Delete""><File Path=""{At("a.txt")}""><FileSystem.System /></File></DeleteFileAction>");
 
             group.RunSynchronously(false);
 

@@ -33,7 +33,7 @@ namespace Integrations.Tests
 
         private string Save(string value, string name)
         {
-            return $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{_dir}\{name}""><FileSystem.System /></File></SaveFileAction>";
+            return $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{_dir}/{name}""><FileSystem.System /></File></SaveFileAction>";
         }
 
         private static string TextFileSetup(string csv)
@@ -223,7 +223,7 @@ namespace Integrations.Tests
                 <TransformTextToRecordSetAction Name=""Parse"" RecordSetVariableName=""Orders""><ConnectionInfo>{setup}</ConnectionInfo>
                   <Text><DataSystem.File><File Path=""{csv}""><FileSystem.System /></File></DataSystem.File></Text></TransformTextToRecordSetAction>
                 <ForEachDatabaseRecordAction Name=""Each""><Actions>
-                  <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%=%Qty%;</Value></Source><File Path=""{_dir}\each.txt""><FileSystem.System /></File></SaveFileAction>
+                  <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%=%Qty%;</Value></Source><File Path=""{_dir}/each.txt""><FileSystem.System /></File></SaveFileAction>
                 </Actions><RecordSet.DataTarget><Value>%Orders%</Value></RecordSet.DataTarget></ForEachDatabaseRecordAction>");
 
             group.RunSynchronously(false);
@@ -241,7 +241,7 @@ namespace Integrations.Tests
                 <DatabaseIntegration Name=""Db"" PollInterval=""100"" MaxTriggerCount=""1""><ConnectionInfo>{TextFileSetup(csv)}</ConnectionInfo>
                 <DbDetectionMethod.FieldIncreasing FieldName=""Id"" DefaultLastValue=""2"" />
                 <ActionGroup><Actions><ForEachDatabaseRecordAction Name=""Each""><Actions>
-                  <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%;</Value></Source><File Path=""{_dir}\db.txt""><FileSystem.System /></File></SaveFileAction>
+                  <SaveFileAction Name=""Save"" SaveMode=""Append""><Source><Value>%Item%;</Value></Source><File Path=""{_dir}/db.txt""><FileSystem.System /></File></SaveFileAction>
                 </Actions><RecordSet.DataTarget><Value>%EventData%</Value></RecordSet.DataTarget></ForEachDatabaseRecordAction></Actions></ActionGroup></DatabaseIntegration></Actions></ActionGroup></IntegrationFile>");
             var trigger = (Integration)file.Actions[0];
 

@@ -27,7 +27,7 @@ namespace Integrations.Tests
 
         private string Save(string value, string name, string attributes = "")
         {
-            return $@"<SaveFileAction Name=""Save"" {attributes}><Source><Value>{value}</Value></Source><File Path=""{_dir}\{name}""><FileSystem.System /></File></SaveFileAction>";
+            return $@"<SaveFileAction Name=""Save"" {attributes}><Source><Value>{value}</Value></Source><File Path=""{_dir}/{name}""><FileSystem.System /></File></SaveFileAction>";
         }
 
         private static ActionGroup LoadGroup(string actions)
@@ -111,7 +111,7 @@ namespace Integrations.Tests
         {
             Directory.CreateDirectory(Path.Combine(_dir, "in"));
             var group = LoadGroup($@"
-                <WaitForFileAction Name=""Wait"" DetectionMethod=""Polling"" PollingInterval=""100"" Filter=""*.csv""><ScanFolder Path=""file://{_dir}/in"" /></WaitForFileAction>
+                <WaitForFileAction Name=""Wait"" DetectionMethod=""Polling"" PollingInterval=""100"" Filter=""*.csv""><ScanFolder Path=""{_dir}/in"" /></WaitForFileAction>
                 <MessageAction Name=""Say"" Level=""Info"" MessagingEnabled=""true"" MinimumMessageLevel=""Info""><Message><Value>got %FileName%</Value></Message></MessageAction>");
             System.Threading.Tasks.Task.Delay(400).ContinueWith(t => File.WriteAllText(Path.Combine(_dir, "in", "data.csv"), "1,2"));
 

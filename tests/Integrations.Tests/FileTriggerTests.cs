@@ -42,13 +42,13 @@ namespace Integrations.Tests
         {
             return LoadIntegration($@"<FileTriggerIntegration Name=""Drop"" DetectionMethod=""Polling"" PollingInterval=""200"" Filter=""*.txt"" {detection}>
                 <ActionGroup RunMethod=""Sequential""><Actions>{actions}</Actions></ActionGroup>
-                <ScanFolder Path=""file://{_dir}/in"" /></FileTriggerIntegration>");
+                <ScanFolder Path=""{_dir}/in"" /></FileTriggerIntegration>");
         }
 
         private const string TransformAndSave = @"
             <SetVariablesAction Name=""Who""><Variables><Variable Name=""Who"" Type=""System.String, mscorlib"">there</Variable></Variables></SetVariablesAction>
             <StringTransformAction Name=""Replace"" AllowNewTextVariables=""true""><Source><Value>%EventData%</Value></Source><SearchText>world</SearchText><NewText>%Who%</NewText><OutputVariableName>EventData</OutputVariableName></StringTransformAction>
-            <SaveFileAction Name=""Save""><Source><Value>%EventData%</Value></Source><File Path=""file://{0}\out.txt""><FileSystem.System /></File></SaveFileAction>";
+            <SaveFileAction Name=""Save""><Source><Value>%EventData%</Value></Source><File Path=""{0}/out.txt""><FileSystem.System /></File></SaveFileAction>";
 
         [Theory]
         [InlineData("DetectionAction=\"Delete\"", null)]

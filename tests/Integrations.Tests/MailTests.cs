@@ -110,7 +110,7 @@ namespace Integrations.Tests
             var file = IntegrationFile.FromXML($@"<IntegrationFile><ActionGroup><Actions>
                 <EmailTriggerIntegration Name=""Mail"" CheckInterval=""100"" MaxTriggerCount=""1"" EmailDetectionAction=""Delete"">
                 <MailSetup Timeout=""5000""><Pop3Setup MailServer=""127.0.0.1"" IncomingPort=""{port}"" UserName=""u"" EmailAddress=""u@example.com"">{password}</Pop3Setup><SmtpSetup MailServer=""127.0.0.1"" EmailAddressFrom=""u@example.com"" /></MailSetup><ActionGroup><Actions>
-                <SaveFileAction Name=""Save""><Source><Value>%EmailSubject%: %EventData%</Value></Source><File Path=""{dir}\mail.txt""><FileSystem.System /></File></SaveFileAction>
+                <SaveFileAction Name=""Save""><Source><Value>%EmailSubject%: %EventData%</Value></Source><File Path=""{dir}/mail.txt""><FileSystem.System /></File></SaveFileAction>
                 </Actions></ActionGroup></EmailTriggerIntegration></Actions></ActionGroup></IntegrationFile>");
             var trigger = (Integration)file.Actions[0];
 

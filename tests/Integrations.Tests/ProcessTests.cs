@@ -37,7 +37,7 @@ End Sub</Value></Script></ScriptAction>", "vbnc")]
 %WAIT% 10
 %END%
 %SET% Item=nut</Value></Script></IntegrationCommandScriptAction>
-                <SaveFileAction Name=""Save""><Source><Value>%Item%</Value></Source><File Path=""{Path.GetDirectoryName(saved)}\{Path.GetFileName(saved)}""><FileSystem.System /></File></SaveFileAction></Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
+                <SaveFileAction Name=""Save""><Source><Value>%Item%</Value></Source><File Path=""{saved}""><FileSystem.System /></File></SaveFileAction></Actions></ActionGroup></Actions></ActionGroup></IntegrationFile>");
             var group = (ActionGroup)file.Actions[0];
 
             group.RunSynchronously(false);

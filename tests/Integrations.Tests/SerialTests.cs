@@ -55,7 +55,7 @@ namespace Integrations.Tests
 
         private string Port => $@"<Port PortName=""{_dir}/job"" BaudRate=""9600"" />";
 
-        private string Save(string value) => $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{_dir}\saved.txt""><FileSystem.System /></File></SaveFileAction>";
+        private string Save(string value) => $@"<SaveFileAction Name=""Save""><Source><Value>{value}</Value></Source><File Path=""{_dir}/saved.txt""><FileSystem.System /></File></SaveFileAction>";
 
         [Fact]
         public void SerialTriggerWelcomesRunsItsActionsAndAnswers()

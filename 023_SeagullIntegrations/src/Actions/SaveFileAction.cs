@@ -46,9 +46,9 @@ namespace Seagull.Integrations.Actions
                 return file.Path; ;
             }
 
-            // Any backslash counts as a folder, so only a bare file name is redirected to the
-            // Export folder.
-            if (!(file.Path.IndexOf("\\") == -1))
+            // A path with a folder part stays, so only a bare file name is redirected to the
+            // Export folder (the test OnValidate uses).
+            if (!(Path.GetDirectory(file.Path) == string.Empty))
             {
                 return file.Path;
             }
