@@ -213,7 +213,7 @@ namespace Seagull.Services.PrintScheduler.Server.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Stopping {0} BarTender print engine(s) ...
+        ///   Looks up a localized string similar to Stopping the BarTender print engine(s) ...
         /// </summary>
         internal static string Msg_StopEngines {
             get {
