@@ -1,4 +1,4 @@
-﻿using Seagull.Framework.Collections;
+using Seagull.Framework.Collections;
 using Seagull.Framework.Threading;
 using Seagull.Integrations.Integrations;
 using Seagull.Integrations.Properties;
@@ -13,6 +13,7 @@ using System.Threading;
 using Fvio = System.Net.Mime;
 
 namespace Seagull.Integrations.Actions {
+    // Inside the namespace, so that the namespace Seagull.Xml does not hide the alias.
     using Xml = System.Xml.Serialization;
     /// <summary>
     /// Defines an Integration Action used to send an email message.

@@ -2,6 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using DriverInteropLibrary;
 using NLog;
+using StatusFlags = DriverInteropLibrary.PrinterStatusFlags;
+using ExtendedStatusFlags = DriverInteropLibrary.PrinterExtendedStatusFlags;
 
 namespace Seagull.Web.Client
 {
