@@ -1,2 +1,2 @@
 // A namespace Vault.cs imports; nothing in it is called.
-namespace Seagull.Xml { internal static class NamespaceMarker { } }
+namespace Seagull.Xml { }

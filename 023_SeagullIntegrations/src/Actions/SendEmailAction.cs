@@ -11,10 +11,9 @@ using System.Linq;
 using System.Net.Mail;
 using System.Threading;
 using Fvio = System.Net.Mime;
+using Xml = System.Xml.Serialization;
 
 namespace Seagull.Integrations.Actions {
-    // Inside the namespace, so that the namespace Seagull.Xml does not hide the alias.
-    using Xml = System.Xml.Serialization;
     /// <summary>
     /// Defines an Integration Action used to send an email message.
     /// </summary>
