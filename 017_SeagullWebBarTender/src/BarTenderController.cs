@@ -50,7 +50,7 @@ namespace Seagull.Web.BarTender
              {
                  // Setup has not been completed.  Redirect to the front page error
                  return RedirectToAction("FatalError", "Error",
-                     new { errorSource = "PrintPortal" });
+                     new { area = "PrintPortal", errorSource = "PrintPortal" });
              }
 
              return null;
@@ -72,7 +72,7 @@ namespace Seagull.Web.BarTender
             if (!_isLicensed)
             {
                 TempData["ErrorMessage"] = Resources.ErrorBTNotLicensed;
-                return RedirectToAction("FatalError", "Error", new { errorSource = "PrintPortal" });
+                return RedirectToAction("FatalError", "Error", new { area = "PrintPortal", errorSource = "PrintPortal" });
             }
             
             return null;

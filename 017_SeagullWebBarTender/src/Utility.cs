@@ -86,7 +86,7 @@ namespace Seagull.Web.BarTender
         return sanitizedPath.Replace(dirSeparatorChar2, dirSeparatorChar1); // Convert to unix style slashes
       }
 
-      return sanitizedPath.Replace(dirSeparatorChar1, dirSeparatorChar2); // Convert to Windows style slashes
+      return sanitizedPath.Replace(dirSeparatorChar1, System.IO.Path.DirectorySeparatorChar).Replace(dirSeparatorChar2, System.IO.Path.DirectorySeparatorChar); // Convert to this host's slashes
     }
 
     public static string MD5Sum(string inputText)

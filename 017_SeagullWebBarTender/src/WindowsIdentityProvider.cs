@@ -61,7 +61,7 @@ namespace Seagull.Web.BarTender
       if (user == null)
         return null;
 
-      return this.CreateIdentity(user.UserName, StringEncryptor.Decrypt(user.Password, "PASSPHRASE_PLACEHOLDER"));
+      return this.CreateIdentity(user.UserName, StringEncryptor.Decrypt(user.Password, UserProvider.PASSKEY));
     }
 
     /// <summary>

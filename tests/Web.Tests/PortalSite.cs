@@ -43,7 +43,8 @@ namespace Web.Tests
                     command.ExecuteNonQuery();
             }
             Directory.CreateDirectory(Path.Combine(Root, "documents"));
-            foreach (string name in new[] { "Shipping Label.btw", "Pallet Label.btw", "Product.btw" })
+            Directory.CreateDirectory(Path.Combine(Root, "documents", "Shipping"));
+            foreach (string name in new[] { "Shipping Label.btw", "Pallet Label.btw", "Product.btw", "Shipping/Carton.btw" })
                 File.WriteAllText(Path.Combine(Root, "documents", name), "document");
 
             // The print scheduler the portal calls, on a loopback port of its own; its engine writes jobs to Spool.
@@ -82,7 +83,7 @@ namespace Web.Tests
             string conf = Path.Combine(work, "nginx.conf");
             File.WriteAllText(conf, "worker_processes 1; daemon off; pid " + work + "/nginx.pid; error_log " + work + "/nginx-error.log;\n" +
                 "events { worker_connections 64; }\nhttp { access_log off; client_body_temp_path " + work + "/body; fastcgi_temp_path " + work + "/fcgi;\n" +
-                " server { listen 127.0.0.1:" + httpPort + "; location / { include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO \"\";\n" +
+                " server { listen 127.0.0.1:" + httpPort + "; root " + Root + "; location / { include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO \"\";\n" +
                 "  fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; fastcgi_pass 127.0.0.1:" + fastCgiPort + "; } } }\n");
             var fastCgi = new ProcessStartInfo("fastcgi-mono-server4", "/applications=/:" + Root + "/ /socket=tcp:127.0.0.1:" + fastCgiPort) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             fastCgi.EnvironmentVariables["MONO_IOMAP"] = "all";

@@ -9,6 +9,9 @@ using System.Text.RegularExpressions;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Seagull.IO;
+using Seagull.Web.BarTender;
+using Seagull.Web.BarTender.Database;
+using Seagull.Web.BarTender.Properties;
 using Xunit;
 
 namespace Web.Tests
@@ -18,18 +21,52 @@ namespace Web.Tests
     {
         private readonly PortalSite _site;
 
+        private const string NotLicensed = "/PrintPortal/FatalError?errorSource=PrintPortal";
+
         public PortalTests(PortalSite site)
         {
             _site = site;
         }
 
         [Fact]
-        public void LoginWithoutAuthenticationSignsInTheDefaultUser()
+        public void LoginWithoutAuthenticationSignsInTheDefaultUserAndLandsOnTheStartPage()
         {
-            HttpResponseMessage response = _site.NewClient().GetAsync("/Account/Login").Result;
+            HttpClient client = _site.NewClient();
+            HttpResponseMessage response = client.GetAsync("/Account/Login").Result;
             Assert.Equal(HttpStatusCode.Found, response.StatusCode);
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".MONOAUTH="));
             Assert.Equal(1L, _site.QueryDatabase("select count(*) from PrintPortalUsers where UserName = 'DefaultPrintPortalUser'"));
+            Assert.Equal("/Home/Index", response.Headers.Location.ToString());
+            // The start page, also at /, refuses on this unlicensed machine.
+            Assert.Equal(NotLicensed, client.GetAsync("/").Result.Headers.Location.ToString());
+        }
+
+        [Fact]
+        public void StoredPasswordDecryptsWithTheKeyItWasStoredWith()
+        {
+            _site.NewClient().GetAsync("/Account/Login").Wait();
+            var user = new User { UserName = UserProvider.UNAUTHENTICATEDUSER, Password = (string)_site.QueryDatabase("select Password from PrintPortalUsers where UserName = 'DefaultPrintPortalUser'") };
+            // The default user's password decrypts to the default one, for which no Windows logon is asked.
+            Assert.Null(new WindowsIdentityProvider().CreateIdentity(user));
+        }
+
+        [Fact]
+        public void AdminPageRefusalShowsThePortalsNotLicensedPage()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            HttpResponseMessage response = client.GetAsync("/Admin").Result;
+            Assert.Equal(NotLicensed, response.Headers.Location.ToString());
+            Assert.Contains(Resources.ErrorBTNotLicensed, client.GetStringAsync(response.Headers.Location).Result);
+        }
+
+        [Fact]
+        public void LibrarySubfolderIsBrowsed()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string html = client.PostAsync("/PrintPortal/Browse/DataViewScroll/Documents/Shipping", new StringContent("")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("href=\"/PrintPortal/Print/Documents/Shipping/Carton.btw\"", html);
         }
 
         [Fact]

@@ -59,7 +59,7 @@ namespace Seagull.Web.BarTender.Admin
             if (Utility.FindDefaultPrinter() == null || (Utility.GetServerPrintersList(false)).Count == 0)
             {
                 TempData["ErrorMessage"] = Resources.NoServerPrintersUnfilteredErrorMessage;
-                return RedirectToAction("FatalError", "Error", new { errorSource = "PrintPortal" });
+                return RedirectToAction("FatalError", "Error", new { area = "PrintPortal", errorSource = "PrintPortal" });
             }
 
             // Set the current view to the initial setting based upon the incoming parameter

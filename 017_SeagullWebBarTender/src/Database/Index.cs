@@ -109,7 +109,7 @@ namespace Seagull.Web.BarTender.Database
                     callingUser = i.Identity.User.ToString();
                 }
 
-                return SecurityManager.Instance.ImpersonateUserHasEffectivePermission(callingUser, splitUserName, StringEncryptor.Decrypt(Password, string.Empty), splitDomainName, permission); 
+                return SecurityManager.Instance.ImpersonateUserHasEffectivePermission(callingUser, splitUserName, StringEncryptor.Decrypt(Password, UserProvider.PASSKEY), splitDomainName, permission); 
             }
             catch (Exception ex)
             {
