@@ -5,6 +5,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
@@ -128,7 +129,11 @@ namespace Seagull.BarTender.PrintServer.Tasks
         }
     }
 
-    /// <summary>Runs an XML script: each Print command prints its Format, an ExportPrintPreviewToImage exports the preview; the response tells each result.</summary>
+    /// <summary>
+    /// Runs an XML script: each Print command prints its Format with its data-entry values, an ExportPrintPreviewToImage
+    /// exports the preview; the response tells each result. An interactive script's Print of a document with a data-entry
+    /// form and no values for it stops at the form: the response names the form's file, the form and its controls.
+    /// </summary>
     public class XMLScriptTask : Task
     {
         private readonly string _script;
@@ -149,7 +154,7 @@ namespace Seagull.BarTender.PrintServer.Tasks
         protected override void OnRun()
         {
             var script = XDocument.Parse(_script);
-            var response = new XElement("Response");
+            var response = new XElement("Response", script.Root.Attribute("ID"));
             try
             {
                 foreach (var command in script.Descendants("Command"))
@@ -161,6 +166,13 @@ namespace Seagull.BarTender.PrintServer.Tasks
                         var result = new XElement("Print");
                         answer.Add(result);
                         var format = new LabelFormat((string)print.Element("Format"));
+                        var form = (bool?)script.Root.Attribute("Interactive") == true && !print.Elements("DataEntryControl").Any() ? DataEntryForm(format.FileName) : null;
+                        if (form != null)
+                        {
+                            result.Add(new XAttribute("JobLastStatus", "DataEntryRequired"), new XElement("DataEntry", new XElement("Forms", format.FileName),
+                                new XElement("DataEntryForm", form.Attribute("Name"), form.Elements("Controls").Elements().Select(c => new XElement("DataEntryControl", c.Attribute("Name"), new XElement("Value"))))));
+                            continue;
+                        }
                         var setup = print.Element("PrintSetup");
                         if (setup != null)
                         {
@@ -170,6 +182,8 @@ namespace Seagull.BarTender.PrintServer.Tasks
                         }
                         foreach (var subString in print.Descendants("NamedSubString"))
                             format.SubStrings.SetSubString((string)subString.Attribute("Name"), (string)subString.Element("Value") ?? subString.Value);
+                        foreach (var control in print.Elements("DataEntryControl"))
+                            format.Prompts.SetPrompt((string)control.Attribute("Name"), (string)control.Element("Value"));
                         format.PrintSetup.JobName = (string)print.Attribute("JobName") ?? Name;
                         result.Add(new XAttribute("JobName", format.PrintSetup.JobName ?? string.Empty));
                         format.Print(Messages);
@@ -203,6 +217,27 @@ namespace Seagull.BarTender.PrintServer.Tasks
                 foreach (var message in Messages)
                     response.Add(new XElement("Message", new XAttribute("ID", message.ID), new XAttribute("Severity", message.Severity), new XAttribute("Category", message.Category), message.Text));
                 XMLResponse = new XDocument(response).ToString();
+            }
+        }
+
+        /// <summary>The document's first data-entry form: the stand-in's document with forms is a zip archive holding DataEntryForms.xml.</summary>
+        private static XElement DataEntryForm(string document)
+        {
+            try
+            {
+                using (var archive = ZipFile.OpenRead(document))
+                {
+                    var entry = archive.GetEntry("DataEntryForms.xml");
+                    return entry == null ? null : XDocument.Load(entry.Open()).Descendants("DataEntryForm").FirstOrDefault();
+                }
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+            catch (InvalidDataException)
+            {
+                return null;
             }
         }
     }
