@@ -1,11 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Seagull.IO;
@@ -241,9 +244,62 @@ namespace Web.Tests
             HttpClient client = _site.NewClient();
             client.GetAsync("/Account/Login").Wait();
             Assert.Contains("<div class=\"success\"", _site.Post(client, "PrintCallback", LabelPrinter));
-            string job = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter"))));
+            string job = Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter")).Select(File.ReadAllText).Single(j => j.Contains("Product.btw"));
             Assert.Contains("Printer=LabelPrinter", job);
-            Assert.Contains("Product.btw", job);
+        }
+
+        [Fact]
+        public void PrintFormAsksForTheDocumentsDataEntryAndPrintsTheEnteredValuesToTheChosenPrinter()
+        {
+            string csv = Path.Combine(_site.Root, "customers.csv"), source = Guid.NewGuid().ToString();
+            File.WriteAllText(csv, "Name,City\r\nAda,Oslo\r\nBo,Rome\r\n");
+            using (ZipArchive document = ZipFile.Open(Path.Combine(_site.Root, "documents", "Order.btw"), ZipArchiveMode.Create))
+            {
+                using (var writer = new StreamWriter(document.CreateEntry("DataEntryForms.xml").Open()))
+                    writer.Write("<BarTenderDocument><DataEntryForms><DataEntryForm Name='Form 1' ID='" + Guid.NewGuid() + "'><Controls>" +
+                        "<TextControl Name='Text 1' InputControlName='Order'><Text>Order number</Text></TextControl><EditControl Name='Order' DataSourceGUID='" + source +
+                        "' Lines='1' Position.Y='20' /><RecordPickerControl Name='Customer' SelectionMode='Single' Position.Y='40'><DatabaseSetup><DatabaseConnections>" +
+                        "<DatabaseConnection Name='@Db' Type='TextFile'>pathname=" + csv + ";codepage=65001;delimitation=Comma;first record is header=true</DatabaseConnection>" +
+                        "</DatabaseConnections><RecordSets><RecordSet Name='Rs' Connection='@Db' Primary='true'><SelectCommand Custom='false'>SELECT * FROM [customers]</SelectCommand>" +
+                        "</RecordSet></RecordSets></DatabaseSetup></RecordPickerControl></Controls></DataEntryForm></DataEntryForms></BarTenderDocument>");
+                using (var writer = new StreamWriter(document.CreateEntry("DataSources.xml").Open()))
+                    writer.Write("<BarTenderDocument><DataSources><EmbeddedDataSource ID='" + source + "' /></DataSources></BarTenderDocument>");
+            }
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string form = client.PostAsync("/PrintPortal/Print/PrintCallback/Documents/Order.btw", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "SelectedPrinterInfo", LabelPrinter }, { "QueryStringDataEntryDataJSON", "{}" }, { "DoPrint", "true" }
+            })).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<td>Bo</td>", form);
+
+            Dictionary<string, string> fields = Regex.Matches(form, "<input type=\"hidden\" name=\"([^\"]+)\" value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+            // The record picker's refresh queries its rows again from its model state.
+            string rows = client.PostAsync(WebUtility.HtmlDecode(Regex.Match(form, "data-refresh=\"([^\"]+)\"").Groups[1].Value), new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "PRINTPORTAL_RECORD_PICKER_MODELSTATE", fields["PRINTPORTAL_RECORD_PICKER_MODELSTATE"] }, { "PRINTPORTAL_RECORD_PICKER_QUERYPROMPT_VALUES", "{}" }
+            })).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<td>Bo</td>", rows);
+
+            // The form as the page's script sends it: the printer chosen, each control's value under its name.
+            fields["SelectedPrinterInfo"] = WebUtility.HtmlDecode(Regex.Match(form, "<option value=\"([^\"]+)\"[^>]*>LabelPrinter</option>").Groups[1].Value);
+            var values = new JObject();
+            foreach (JToken control in JObject.Parse(WebUtility.HtmlDecode(Regex.Match(form, "data-input-controls=\"([^\"]+)\"").Groups[1].Value)).PropertyValues())
+            {
+                string id = (string)control["QueryStringClientID"];
+                Assert.Contains((string)control["Name"] == "Order" ? "<label for=\"" + id + "\">Order number</label>" : "<table id=\"" + id + "\" data-selection=\"\">", form);
+                values[(string)control["Name"]] = new JObject { { "ControlValue", (string)control["Name"] == "Order" ? "A-1042" : "2" }, { "ControlType", control["Type"] },
+                    { "UpdateDefaultValue", "false" }, { "StoreAutocompleteUserValue", "false" } };
+            }
+            fields["DataEntryData"] = values.ToString();
+            fields["DoPrint"] = "true";
+            string action = WebUtility.HtmlDecode(Regex.Match(form, "<form id=\"printForm\" method=\"post\" action=\"([^\"]+)\"").Groups[1].Value);
+            Assert.Contains("<div class=\"success\"", client.PostAsync(action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
+
+            string job = Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter")).Select(File.ReadAllText).Single(j => j.Contains("Order.btw"));
+            Assert.Contains("Prompt.Order=A-1042", job);
+            Assert.Contains("Prompt.Customer=2", job);
         }
 
         [Fact]

@@ -1096,7 +1096,9 @@ namespace Seagull.Web.BarTender.PrintPortal
                 return IsKnownType(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsKnownType);
             }
 
-            if (type.Assembly == typeof(PrintController).Assembly || type.Assembly == typeof(DataEntryRecordPickerControl).Assembly)
+            // the record picker's own model state also names its column list and its properties' types
+            if (type.Assembly == typeof(PrintController).Assembly || type.Assembly == typeof(DataEntryRecordPickerControl).Assembly ||
+                type == typeof(System.Collections.Specialized.OrderedDictionary) || type == typeof(System.Dynamic.ExpandoObject))
             {
                 return true;
             }
