@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using Seagull.IO;
 using Seagull.Web.BarTender;
 using Seagull.Web.BarTender.Database;
 using Seagull.Web.BarTender.Properties;
@@ -170,20 +169,12 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void HelpArchiveUnpacksAndDocumentPartsAreRead()
+        public void HelpIsUnpackedFromItsArchiveAtStart()
         {
-            string zip = Path.GetFullPath("help-test.zip"), folder = Path.GetFullPath("help-test");
-            File.Delete(zip);
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(archive.CreateEntry("en/PrintPortal.htm").Open()))
-                writer.Write("<html>help</html>");
-            using (var archive = new XArchive(zip))
-            {
-                Assert.True(archive.UnpackArchive(folder));
-                Assert.Equal("<html>help</html>", archive.ExtractText("en/PrintPortal.htm"));
-                Assert.Null(archive.ExtractText("DataEntryForms.xml"));
-            }
-            Assert.True(File.Exists(Path.Combine(folder, "en", "PrintPortal.htm")));
+            string page = _site.NewClient().GetStringAsync("/Content/Help/en/PrintPortal.htm").Result;
+            using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(_site.Root, "Content", "help.zip")))
+            using (var reader = new StreamReader(archive.GetEntry("en/PrintPortal.htm").Open()))
+                Assert.Equal(reader.ReadToEnd(), page);
         }
     }
 
