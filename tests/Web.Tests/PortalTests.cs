@@ -1,14 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using Seagull.IO;
+using Seagull.Web.BarTender;
+using Seagull.Web.BarTender.Database;
+using Seagull.Web.BarTender.Properties;
 using Xunit;
 
 namespace Web.Tests
@@ -18,18 +23,52 @@ namespace Web.Tests
     {
         private readonly PortalSite _site;
 
+        private const string NotLicensed = "/PrintPortal/FatalError?errorSource=PrintPortal";
+
         public PortalTests(PortalSite site)
         {
             _site = site;
         }
 
         [Fact]
-        public void LoginWithoutAuthenticationSignsInTheDefaultUser()
+        public void LoginWithoutAuthenticationSignsInTheDefaultUserAndLandsOnTheStartPage()
         {
-            HttpResponseMessage response = _site.NewClient().GetAsync("/Account/Login").Result;
+            HttpClient client = _site.NewClient();
+            HttpResponseMessage response = client.GetAsync("/Account/Login").Result;
             Assert.Equal(HttpStatusCode.Found, response.StatusCode);
             Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".MONOAUTH="));
             Assert.Equal(1L, _site.QueryDatabase("select count(*) from PrintPortalUsers where UserName = 'DefaultPrintPortalUser'"));
+            Assert.Equal("/Home/Index", response.Headers.Location.ToString());
+            // The start page, also at /, refuses on this unlicensed machine.
+            Assert.Equal(NotLicensed, client.GetAsync("/").Result.Headers.Location.ToString());
+        }
+
+        [Fact]
+        public void StoredPasswordDecryptsWithTheKeyItWasStoredWith()
+        {
+            _site.NewClient().GetAsync("/Account/Login").Wait();
+            var user = new User { UserName = UserProvider.UNAUTHENTICATEDUSER, Password = (string)_site.QueryDatabase("select Password from PrintPortalUsers where UserName = 'DefaultPrintPortalUser'") };
+            // The default user's password decrypts to the default one, for which no Windows logon is asked.
+            Assert.Null(new WindowsIdentityProvider().CreateIdentity(user));
+        }
+
+        [Fact]
+        public void AdminPageRefusalShowsThePortalsNotLicensedPage()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            HttpResponseMessage response = client.GetAsync("/Admin").Result;
+            Assert.Equal(NotLicensed, response.Headers.Location.ToString());
+            Assert.Contains(Resources.ErrorBTNotLicensed, client.GetStringAsync(response.Headers.Location).Result);
+        }
+
+        [Fact]
+        public void LibrarySubfolderIsBrowsed()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string html = client.PostAsync("/PrintPortal/Browse/DataViewScroll/Documents/Shipping", new StringContent("")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("href=\"/PrintPortal/Print/Documents/Shipping/Carton.btw\"", html);
         }
 
         [Fact]
@@ -130,20 +169,12 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void HelpArchiveUnpacksAndDocumentPartsAreRead()
+        public void HelpIsUnpackedFromItsArchiveAtStart()
         {
-            string zip = Path.GetFullPath("help-test.zip"), folder = Path.GetFullPath("help-test");
-            File.Delete(zip);
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(archive.CreateEntry("en/PrintPortal.htm").Open()))
-                writer.Write("<html>help</html>");
-            using (var archive = new XArchive(zip))
-            {
-                Assert.True(archive.UnpackArchive(folder));
-                Assert.Equal("<html>help</html>", archive.ExtractText("en/PrintPortal.htm"));
-                Assert.Null(archive.ExtractText("DataEntryForms.xml"));
-            }
-            Assert.True(File.Exists(Path.Combine(folder, "en", "PrintPortal.htm")));
+            string page = _site.NewClient().GetStringAsync("/Content/Help/en/PrintPortal.htm").Result;
+            using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(_site.Root, "Content", "help.zip")))
+            using (var reader = new StreamReader(archive.GetEntry("en/PrintPortal.htm").Open()))
+                Assert.Equal(reader.ReadToEnd(), page);
         }
     }
 
@@ -204,9 +235,62 @@ namespace Web.Tests
             HttpClient client = _site.NewClient();
             client.GetAsync("/Account/Login").Wait();
             Assert.Contains("<div class=\"success\"", _site.Post(client, "PrintCallback", LabelPrinter));
-            string job = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter"))));
+            string job = Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter")).Select(File.ReadAllText).Single(j => j.Contains("Product.btw"));
             Assert.Contains("Printer=LabelPrinter", job);
-            Assert.Contains("Product.btw", job);
+        }
+
+        [Fact]
+        public void PrintFormAsksForTheDocumentsDataEntryAndPrintsTheEnteredValuesToTheChosenPrinter()
+        {
+            string csv = Path.Combine(_site.Root, "customers.csv"), source = Guid.NewGuid().ToString();
+            File.WriteAllText(csv, "Name,City\r\nAda,Oslo\r\nBo,Rome\r\n");
+            using (ZipArchive document = ZipFile.Open(Path.Combine(_site.Root, "documents", "Order.btw"), ZipArchiveMode.Create))
+            {
+                using (var writer = new StreamWriter(document.CreateEntry("DataEntryForms.xml").Open()))
+                    writer.Write("<BarTenderDocument><DataEntryForms><DataEntryForm Name='Form 1' ID='" + Guid.NewGuid() + "'><Controls>" +
+                        "<TextControl Name='Text 1' InputControlName='Order'><Text>Order number</Text></TextControl><EditControl Name='Order' DataSourceGUID='" + source +
+                        "' Lines='1' Position.Y='20' /><RecordPickerControl Name='Customer' SelectionMode='Single' Position.Y='40'><DatabaseSetup><DatabaseConnections>" +
+                        "<DatabaseConnection Name='@Db' Type='TextFile'>pathname=" + csv + ";codepage=65001;delimitation=Comma;first record is header=true</DatabaseConnection>" +
+                        "</DatabaseConnections><RecordSets><RecordSet Name='Rs' Connection='@Db' Primary='true'><SelectCommand Custom='false'>SELECT * FROM [customers]</SelectCommand>" +
+                        "</RecordSet></RecordSets></DatabaseSetup></RecordPickerControl></Controls></DataEntryForm></DataEntryForms></BarTenderDocument>");
+                using (var writer = new StreamWriter(document.CreateEntry("DataSources.xml").Open()))
+                    writer.Write("<BarTenderDocument><DataSources><EmbeddedDataSource ID='" + source + "' /></DataSources></BarTenderDocument>");
+            }
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string form = client.PostAsync("/PrintPortal/Print/PrintCallback/Documents/Order.btw", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "SelectedPrinterInfo", LabelPrinter }, { "QueryStringDataEntryDataJSON", "{}" }, { "DoPrint", "true" }
+            })).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<td>Bo</td>", form);
+
+            Dictionary<string, string> fields = Regex.Matches(form, "<input type=\"hidden\" name=\"([^\"]+)\" value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+            // The record picker's refresh queries its rows again from its model state.
+            string rows = client.PostAsync(WebUtility.HtmlDecode(Regex.Match(form, "data-refresh=\"([^\"]+)\"").Groups[1].Value), new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "PRINTPORTAL_RECORD_PICKER_MODELSTATE", fields["PRINTPORTAL_RECORD_PICKER_MODELSTATE"] }, { "PRINTPORTAL_RECORD_PICKER_QUERYPROMPT_VALUES", "{}" }
+            })).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<td>Bo</td>", rows);
+
+            // The form as the page's script sends it: the printer chosen, each control's value under its name.
+            fields["SelectedPrinterInfo"] = WebUtility.HtmlDecode(Regex.Match(form, "<option value=\"([^\"]+)\"[^>]*>LabelPrinter</option>").Groups[1].Value);
+            var values = new JObject();
+            foreach (JToken control in JObject.Parse(WebUtility.HtmlDecode(Regex.Match(form, "data-input-controls=\"([^\"]+)\"").Groups[1].Value)).PropertyValues())
+            {
+                string id = (string)control["QueryStringClientID"];
+                Assert.Contains((string)control["Name"] == "Order" ? "<label for=\"" + id + "\">Order number</label>" : "<table id=\"" + id + "\" data-selection=\"\">", form);
+                values[(string)control["Name"]] = new JObject { { "ControlValue", (string)control["Name"] == "Order" ? "A-1042" : "2" }, { "ControlType", control["Type"] },
+                    { "UpdateDefaultValue", "false" }, { "StoreAutocompleteUserValue", "false" } };
+            }
+            fields["DataEntryData"] = values.ToString();
+            fields["DoPrint"] = "true";
+            string action = WebUtility.HtmlDecode(Regex.Match(form, "<form id=\"printForm\" method=\"post\" action=\"([^\"]+)\"").Groups[1].Value);
+            Assert.Contains("<div class=\"success\"", client.PostAsync(action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
+
+            string job = Directory.GetFiles(Path.Combine(_site.Spool, "LabelPrinter")).Select(File.ReadAllText).Single(j => j.Contains("Order.btw"));
+            Assert.Contains("Prompt.Order=A-1042", job);
+            Assert.Contains("Prompt.Customer=2", job);
         }
 
         [Fact]
