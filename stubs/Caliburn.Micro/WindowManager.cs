@@ -173,7 +173,9 @@ namespace Caliburn.Micro
                     var target = named is ItemsControl && (property.PropertyType == typeof(string) || !typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType))
                         ? null : DefaultProperty(named);
                     if (target != null && BindingOperations.GetBinding(named, target) == null)
-                        named.SetBinding(target, new Binding(named.Name) { Mode = property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay });
+                        // Two-way only to a public setter; a text box writes back as it is typed in.
+                        named.SetBinding(target, new Binding(named.Name) { Mode = property.GetSetMethod() != null ? BindingMode.TwoWay : BindingMode.OneWay,
+                            UpdateSourceTrigger = named is TextBox ? UpdateSourceTrigger.PropertyChanged : UpdateSourceTrigger.Default });
                     var itemsControl = named as ItemsControl;
                     if (itemsControl != null && target == ItemsControl.ItemsSourceProperty)
                         ApplyItemConventions(itemsControl, type, property);
@@ -218,7 +220,7 @@ namespace Caliburn.Micro
             var singular = name.EndsWith("ies") ? name.Substring(0, name.Length - 3) + "y" : name.TrimEnd('s');
             var selected = new[] { "Active", "Selected", "Current" }.Select(prefix => modelType.GetProperty(prefix + singular)).FirstOrDefault(p => p != null);
             if (selected != null)
-                selector.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = selected.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay });
+                selector.SetBinding(Selector.SelectedItemProperty, new Binding(selected.Name) { Mode = selected.GetSetMethod() != null ? BindingMode.TwoWay : BindingMode.OneWay });
         }
 
         private static DependencyProperty DefaultProperty(FrameworkElement element)
