@@ -23,5 +23,19 @@ namespace IntegrationManagement.Tests
             // The module brings the dashboard's own bindings: one dashboard for the console's life.
             Assert.Single(kernel.GetBindings(typeof(MainIntegrationDashboardViewModel)));
         }
+
+        [Fact]
+        public void TheDeploymentTabsViewDeployedIntegrationsShowsTheDashboardTab()
+        {
+            var bootstrapper = new AppBootstrapper();
+            bootstrapper.Configure(new string[0]);
+            var page = bootstrapper.Kernel.Get<IntegrationPage>();
+            page.SelectedTabIndex = 1;
+
+            // The button's guard, then what ViewDeployedIntegrations calls (after its wait cursor, which needs WPF).
+            Assert.True(page.Deployment.CanViewDeployedIntegrations);
+            page.Deployment.OnViewDeployedIntegrations();
+            Assert.Equal(0, page.SelectedTabIndex);
+        }
     }
 }

@@ -24,5 +24,26 @@ namespace Seagull.IntegrationUI.Management.Views
             var vm = (MainDeploymentViewModel)DataContext;
             vm?.AddDeploymentPlan();
         }
+
+        // A plan's tile buttons: the plan is the data context of the tile they sit on.
+        private void MenuFlyoutItem_EditPlan_Click(object sender, EventArgs e)
+        {
+            ((MainDeploymentViewModel)DataContext).EditDeploymentPlan(((FrameworkElement)sender).DataContext);
+        }
+
+        private void MenuFlyoutItem_DuplicatePlan_Click(object sender, EventArgs e)
+        {
+            ((MainDeploymentViewModel)DataContext).CreateNewDeploymentPlan(((FrameworkElement)sender).DataContext);
+        }
+
+        private void MenuFlyoutItem_RemovePlan_Click(object sender, EventArgs e)
+        {
+            ((MainDeploymentViewModel)DataContext).RemoveDeploymentPlan(((FrameworkElement)sender).DataContext);
+        }
+
+        private void MenuFlyoutItem_SubmitPlan_Click(object sender, EventArgs e)
+        {
+            ((MainDeploymentViewModel)DataContext).SubmitDeploymentPlan(((FrameworkElement)sender).DataContext);
+        }
     }
 }

@@ -11,7 +11,8 @@ namespace Seagull.Administration.Module.IntegrationService.ViewModels
     /// <summary>
     /// The console page of the integration service: 001's dashboard, connected to the integration service the
     /// console manages (this machine's, as the app settings ServiceSettings.DefaultServerName, DefaultPort and
-    /// DefaultInstanceName name it). The deployment screen takes the dashboard's "new deployment" requests.
+    /// DefaultInstanceName name it), and 001's deployment screen on a second tab, which also takes the dashboard's
+    /// "new deployment" requests.
     /// </summary>
     public class MainViewModel : AdministrationModuleScreen<MainViewModel>
     {
@@ -21,6 +22,9 @@ namespace Seagull.Administration.Module.IntegrationService.ViewModels
             Dashboard = dashboard;
             Deployment = deployment;
             Dashboard.ConductWith(this);
+            Deployment.ConductWith(this);
+            // The deployment screen's "View deployed integrations" shows the dashboard's tab.
+            Deployment.OnViewDeployedIntegrations = () => SelectedTabIndex = 0;
 
             DisplayName = IntegrationUI.Management.Properties.Resources.Integrations;
             Category = AdministrationModuleCategories.IntegrationServiceCategory;
@@ -33,6 +37,19 @@ namespace Seagull.Administration.Module.IntegrationService.ViewModels
         public MainIntegrationDashboardViewModel Dashboard { get; private set; }
 
         public MainDeploymentViewModel Deployment { get; private set; }
+
+        private int _selectedTabIndex;
+
+        /// <summary>The tab shown: the dashboard (0) or the deployment screen (1).</summary>
+        public int SelectedTabIndex
+        {
+            get { return _selectedTabIndex; }
+            set
+            {
+                _selectedTabIndex = value;
+                NotifyOfPropertyChange(() => SelectedTabIndex);
+            }
+        }
 
         protected override void OnInitModule()
         {
