@@ -150,6 +150,70 @@ namespace TorraTia.Tests
         }
 
         [Fact]
+        public void ConnectionPageShowsItIsBusyWhileItsCheckRunsThenWhetherTheConnectionOpened()
+        {
+            string file = Path.Combine(_dir, "parts.csv");
+            File.WriteAllText(file, "Part,Qty\r\nA-1,4\r\n");
+            var page = Page<TextConnectionPageViewModel>(null);
+            page.FileName = file;
+            var text = (ITextFileConnectionDescriptor)page.Connection;
+            text.Delimitation = Seagull.Data.TextFileClient.DelimitationType.Comma;
+            text.FirstRecordIsHeader = true;
+            Assert.Null(page.StatusIndicator);
+
+            IEnumerator<IResult> steps = page.ValidateTransition().GetEnumerator();
+            Assert.True(steps.MoveNext());
+            Assert.True(page.BusyIndicator.ShowBusy);
+            Assert.Equal(Resources.ConnectingText, page.BusyIndicator.Message);
+            while (steps.MoveNext())
+            {
+            }
+            Assert.True(page.IsTransitionValid);
+            Assert.False(page.BusyIndicator.ShowBusy);
+            Assert.Equal(Resources.ConnectionPassed, page.StatusIndicator.StatusMessage);
+            Assert.EndsWith("Check.png", page.StatusIndicator.ImageSource);
+        }
+
+        [Fact]
+        public void TablesArePickedOnTheTablePageAndTheirColumnsReadWhenTheWizardFinishes()
+        {
+            var options = new DatabaseWizardOptions();
+            RecordSetDescriptor recordSet = options.TextFileRecordSet;
+            var text = (ITextFileConnectionDescriptor)recordSet.Connection;
+            text.PathName = Path.Combine(_dir, "parts.csv");
+            File.WriteAllText(text.PathName, "Part,Qty\r\nA-1,4\r\n");
+            text.CodePage = 65001;
+            text.Delimitation = Seagull.Data.TextFileClient.DelimitationType.Comma;
+            text.FirstRecordIsHeader = true;
+            List<TableDescriptor> tables;
+            Exception error;
+            Assert.True(_engine.ListTables(text, out tables, out error));
+            options.SelectedRecordSet = recordSet;
+            options.LoadedTables = tables;
+            var page = new TableSelectionPageViewModel(options, _engine, new EventAggregator());
+            page.Activate();
+            Assert.False(page.CanFinish);
+
+            var tableList = page.TableSelectionComponent;
+            tableList.SelectedAllItem = tableList.AllItems.Single();
+            tableList.Add();
+            Assert.True(page.CanFinish);
+            TableDescriptor parts = recordSet.SelectedTables.Single();
+            Assert.Null(parts.Columns);
+
+            foreach (IResult step in page.ValidateTransition())
+            {
+            }
+            Assert.True(page.IsTransitionValid);
+            Assert.Equal(new[] { "Part", "Qty" }, parts.Columns.Select(column => column.Name));
+
+            tableList.SelectedInUseItem = tableList.InUseItems.Single();
+            tableList.Remove();
+            Assert.False(page.CanFinish);
+            Assert.Empty(recordSet.SelectedTables);
+        }
+
+        [Fact]
         public void SapSupportIsNotOfferedUnlicensed()
         {
             // the host offers SAP IDoc editing; the licence (none on this machine) decides

@@ -7,9 +7,11 @@ using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using Seagull.WizardFramework;
+using TorraTia.Components.ViewModels;
 using TorraTia.Interfaces;
 using TorraTia.Model;
 using TorraTia.Properties;
+using TorraTia.Utility;
 using Seagull.Wpf.Mvvm;
 
 namespace TorraTia.ViewModels
@@ -37,6 +39,17 @@ namespace TorraTia.ViewModels
 		}
 
 		public bool IsTransitionValid { get; private set; }
+
+		/// <summary>
+		/// Whether the connection opened, when the page last tried it (null before).
+		/// </summary>
+		public StatusMessageViewModel StatusIndicator
+		{
+			get { return _statusIndicator; }
+			private set { SetProperty(ref _statusIndicator, value, () => StatusIndicator); }
+		}
+
+		private StatusMessageViewModel _statusIndicator;
 
 		public override IWizardPage NextPage
 		{
@@ -68,16 +81,21 @@ namespace TorraTia.ViewModels
 		public IEnumerable<IResult> ValidateTransition()
 		{
 			IsTransitionValid = false;
+			BusyIndicator.Message = Resources.ConnectingText;
+			BusyIndicator.ShowBusy = true;
 			yield return BusyLoader.Show(Resources.ConnectingText);
 			Exception error = null;
 			Task<bool> test = Task<bool>.Factory.StartNew(() => SchemaEngine.TestConnection(Connection, out error, false));
 			yield return new TaskResult(test);
 			yield return BusyLoader.Hide();
+			BusyIndicator.ShowBusy = false;
 			IsTransitionValid = test.Result;
+			string failure = string.Format(Resources.ConnectionError, error == null ? string.Empty : error.Message);
+			StatusIndicator = IsTransitionValid ? new StatusMessageViewModel(ImageLocator.ImagePath + "Check.png", Resources.ConnectionPassed)
+				: new StatusMessageViewModel(ImageLocator.ImagePath + "Error.png", failure);
 			if (!IsTransitionValid)
 			{
-				WizardMessageBox.Initialize(MessageBoxButton.OK, Resources.RecordSetConnectionError, string.Format(Resources.ConnectionError, error == null ? string.Empty : error.Message));
-				yield return ShowDialog.Of<IWizardMessageBox>();
+				yield return ShowError(Resources.RecordSetConnectionError, failure);
 			}
 		}
 	}
@@ -314,6 +332,19 @@ namespace TorraTia.ViewModels
 		{
 			get { return _driverNotFoundMessage; }
 			set { SetProperty(ref _driverNotFoundMessage, value, () => DriverNotFoundMessage); }
+		}
+
+		/// <summary>
+		/// The warning of the driver's bitness this program runs in (32-bit here, else 64-bit).
+		/// </summary>
+		public string DatabaseDriver32BitWarning
+		{
+			get { return Environment.Is64BitProcess ? null : Resources.DatabaseDriver32BitWarning; }
+		}
+
+		public string DatabaseDriver64BitWarning
+		{
+			get { return Environment.Is64BitProcess ? Resources.DatabaseDriver64BitWarning : null; }
 		}
 	}
 }

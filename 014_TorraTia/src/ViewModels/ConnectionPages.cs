@@ -74,6 +74,17 @@ namespace TorraTia.ViewModels
 		}
 
 		protected override RecordSetDescriptor PageRecordSet { get { return ConnectionOptions.ExcelRecordSet; } }
+
+		/// <summary>
+		/// The connection's other settings (its Extended Properties: header row, mixed types ...), as the connection
+		/// panel edits a server's.
+		/// </summary>
+		public void AdvancedSettings()
+		{
+			new DbConnectionPanelViewModel(Connection, SchemaEngine, null).AdvancedSettings();
+			// its file may have been changed there
+			FileNameControl = FileNameControl;
+		}
 	}
 
 	internal class UDLConnectionPageViewModel : FileConnectionPageViewModelBase<UDLConnectionPageViewModel>

@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using Ninject;
 using Seagull.WizardFramework;
 using Seagull.Wpf.Mvvm;
+using TorraTia.Components.ViewModels;
 using TorraTia.Interfaces;
 
 namespace TorraTia.ViewModels
@@ -22,6 +23,7 @@ namespace TorraTia.ViewModels
 			ConnectionOptions = options;
 			SchemaEngine = engine;
 			WizardEventPublisher = eventPublisher;
+			BusyIndicator = new BusyViewModel();
 		}
 
 		public IDatabaseWizardOptions ConnectionOptions { get; private set; }
@@ -32,6 +34,11 @@ namespace TorraTia.ViewModels
 
 		[Inject]
 		public IWizardMessageBox WizardMessageBox { get; set; }
+
+		/// <summary>
+		/// Shown over the page, with what it is doing, while a step of the page works.
+		/// </summary>
+		public BusyViewModel BusyIndicator { get; private set; }
 
 		/// <summary>
 		/// The wizard that shows this page.
@@ -56,6 +63,15 @@ namespace TorraTia.ViewModels
 		{
 			get { return _canFinish; }
 			set { SetProperty(ref _canFinish, value, () => CanFinish); }
+		}
+
+		/// <summary>
+		/// The step that says, in the wizard's message box, why the page can't be left.
+		/// </summary>
+		protected IResult ShowError(string title, string message)
+		{
+			WizardMessageBox.Initialize(System.Windows.MessageBoxButton.OK, title, message);
+			return ShowDialog.Of<IWizardMessageBox>();
 		}
 
 		/// <summary>

@@ -19,6 +19,7 @@ namespace TorraTia.Components.ViewModels
 			AllItems = new ObservableCollection<IAliasableItem>();
 			InUseItems = new ObservableCollection<IAliasableItem>();
 			SelectedInUse = new ObservableCollection<IAliasableItem>();
+			SelectedInUse.CollectionChanged += (sender, e) => NotifyOfPropertyChange("SelectedInUseItem");
 		}
 
 		protected ISchemaEngine SchemaEngine { get; private set; }
@@ -34,6 +35,54 @@ namespace TorraTia.Components.ViewModels
 		public IAliasableItem SelectedItem
 		{
 			get { return SelectedInUse.FirstOrDefault(); }
+		}
+
+		/// <summary>
+		/// The item chosen in the list of all items.
+		/// </summary>
+		public IAliasableItem SelectedAllItem
+		{
+			get { return _selectedAllItem; }
+			set { SetProperty(ref _selectedAllItem, value, () => SelectedAllItem); }
+		}
+
+		private IAliasableItem _selectedAllItem;
+
+		/// <summary>
+		/// The item chosen in the list of items in use (SelectedInUse holds it).
+		/// </summary>
+		public IAliasableItem SelectedInUseItem
+		{
+			get { return SelectedItem; }
+			set
+			{
+				SelectedInUse.Clear();
+				if (value != null)
+				{
+					SelectedInUse.Add(value);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Puts the item chosen among all items in use, last.
+		/// </summary>
+		public void Add()
+		{
+			if (SelectedAllItem != null && !InUseItems.Contains(SelectedAllItem))
+			{
+				InUseItems.Add(SelectedAllItem);
+			}
+		}
+
+		/// <summary>
+		/// Takes the chosen item out of use.
+		/// </summary>
+		public void Remove()
+		{
+			IAliasableItem item = SelectedItem;
+			SelectedInUse.Remove(item);
+			InUseItems.Remove(item);
 		}
 
 		/// <summary>
