@@ -9,7 +9,7 @@ namespace TorraTia.Behaviors
 {
     class TreeViewSelectionValidationBehavior : BehaviorBase<TreeView>
     {
-        public static readonly DependencyProperty SelectionIsValidProperty = DependencyProperty.Register("SelectionIsValid", typeof(bool), typeof(TreeViewSelectionValidationBehavior), new PropertyMetadata(null));
+        public static readonly DependencyProperty SelectionIsValidProperty = DependencyProperty.Register("SelectionIsValid", typeof(bool), typeof(TreeViewSelectionValidationBehavior), new PropertyMetadata(false));
         public bool SelectionIsValid
         {
             get { return (bool)GetValue(SelectionIsValidProperty); }

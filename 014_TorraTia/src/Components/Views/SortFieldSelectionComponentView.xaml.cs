@@ -43,6 +43,22 @@ namespace TorraTia.Components.Views
         }
 
         /// <summary>
+        /// A field double-clicked among all fields is sorted on, last.
+        /// </summary>
+        private void LeftGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ((TorraTia.Components.ViewModels.CollectionSelectionViewModel)DataContext).Add();
+        }
+
+        /// <summary>
+        /// A sort field double-clicked (elsewhere than on its sort order) is no longer sorted on.
+        /// </summary>
+        private void RightGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ((TorraTia.Components.ViewModels.CollectionSelectionViewModel)DataContext).Remove();
+        }
+
+        /// <summary>
         /// Rights the grid preview mouse double click.
         /// </summary>
         /// <param name="sender">The sender.</param>
