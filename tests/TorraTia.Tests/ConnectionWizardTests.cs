@@ -154,11 +154,12 @@ namespace TorraTia.Tests
         {
             string file = Path.Combine(_dir, "parts.csv");
             File.WriteAllText(file, "Part,Qty\r\nA-1,4\r\n");
-            var page = Page<TextConnectionPageViewModel>(null);
-            page.FileName = file;
+            var page = Page<TextFileFormatPageViewModel>(null);
             var text = (ITextFileConnectionDescriptor)page.Connection;
-            text.Delimitation = Seagull.Data.TextFileClient.DelimitationType.Comma;
-            text.FirstRecordIsHeader = true;
+            text.PathName = file;
+            text.CodePage = 65001;
+            page.SelectedDelimitation = page.Delimitations.Single(option => option.Value == Seagull.Data.TextFileClient.DelimitationType.Comma);
+            page.FirstRecordIsHeader = true;
             Assert.Null(page.StatusIndicator);
 
             IEnumerator<IResult> steps = page.ValidateTransition().GetEnumerator();
@@ -172,6 +173,54 @@ namespace TorraTia.Tests
             Assert.False(page.BusyIndicator.ShowBusy);
             Assert.Equal(Resources.ConnectionPassed, page.StatusIndicator.StatusMessage);
             Assert.EndsWith("Check.png", page.StatusIndicator.ImageSource);
+        }
+
+        // the text file job as the wizard goes: the file, then its format, then (fixed width) its column widths, whose
+        // preview reads the file's rows; the connection opens on the last of these pages
+        [Fact]
+        public void TextFileGoesFromItsFileThroughItsFormatAndColumnWidthsToAnOpenedConnection()
+        {
+            string file = Path.Combine(_dir, "parts.txt");
+            File.WriteAllText(file, "Part Qty\r\nA-1    4\r\nB-22  17\r\n");
+            var options = new DatabaseWizardOptions();
+            IoC.GetInstance = (service, key) => Activator.CreateInstance(service, options, _engine, new EventAggregator());
+            var textPage = IoC.Get<TextConnectionPageViewModel>();
+            textPage.Activate();
+            textPage.FileName = file;
+            Assert.True(textPage.CanMoveNext);
+            Assert.True(Leave(textPage));
+            Assert.Null(textPage.StatusIndicator);
+
+            var formatPage = (TextFileFormatPageViewModel)textPage.NextPage;
+            formatPage.Activate();
+            Assert.False(formatPage.CanMoveNext);
+            formatPage.SelectedDelimitation = formatPage.Delimitations.Single(option => option.Value == Seagull.Data.TextFileClient.DelimitationType.FixedWidth);
+            formatPage.FirstRecordIsHeader = true;
+            Assert.True(formatPage.CanMoveNext);
+            Assert.True(Leave(formatPage));
+
+            var widthsPage = (TextColumnWidthsPageViewModel)formatPage.NextPage;
+            widthsPage.Activate();
+            Assert.False(widthsPage.CanMoveNext);
+            Assert.True(widthsPage.FileColumnPreviewPanel.HasNoPreviewData);
+            widthsPage.ColumnWidthPanel.FieldWidths = "5,3";
+            Assert.True(widthsPage.CanMoveNext);
+            System.Data.DataView rows = widthsPage.FileColumnPreviewPanel.PreviewData;
+            Assert.Equal(new[] { "Part", "Qty" }, rows.Table.Columns.Cast<System.Data.DataColumn>().Select(column => column.ColumnName));
+            Assert.Equal(new[] { "A-1 4", "B-22 17" }, rows.Cast<System.Data.DataRowView>().Select(row => row["Part"] + " " + row["Qty"]));
+
+            Assert.True(Leave(widthsPage));
+            Assert.Equal(Resources.ConnectionPassed, widthsPage.StatusIndicator.StatusMessage);
+            Assert.IsType<SqlTypePageViewModel>(widthsPage.NextPage);
+            Assert.Same(options.TextFileRecordSet, options.SelectedRecordSet);
+        }
+
+        private static bool Leave(Seagull.WizardFramework.IValidateTransition page)
+        {
+            foreach (IResult step in page.ValidateTransition())
+            {
+            }
+            return page.IsTransitionValid;
         }
 
         [Fact]

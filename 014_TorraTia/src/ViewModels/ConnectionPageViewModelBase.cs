@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
+using Seagull.Data.TextFileClient;
 using Seagull.WizardFramework;
 using TorraTia.Components.ViewModels;
 using TorraTia.Interfaces;
@@ -76,11 +78,24 @@ namespace TorraTia.ViewModels
 		protected abstract bool IsPageComplete();
 
 		/// <summary>
+		/// Whether leaving the page opens the connection; a page followed by more of the connection's settings (the
+		/// text file's format and column widths) leaves that to the last of them.
+		/// </summary>
+		protected virtual bool OpensConnection
+		{
+			get { return true; }
+		}
+
+		/// <summary>
 		/// Opens the connection; when it fails, says why.
 		/// </summary>
 		public IEnumerable<IResult> ValidateTransition()
 		{
-			IsTransitionValid = false;
+			IsTransitionValid = !OpensConnection;
+			if (IsTransitionValid)
+			{
+				yield break;
+			}
 			BusyIndicator.Message = Resources.ConnectingText;
 			BusyIndicator.ShowBusy = true;
 			yield return BusyLoader.Show(Resources.ConnectingText);
@@ -101,7 +116,7 @@ namespace TorraTia.ViewModels
 	}
 
 	/// <summary>
-	/// The text file page: the file to read (its delimiters and header as the text file client reads them).
+	/// The text file page: the file to read; its format comes next.
 	/// </summary>
 	internal class TextConnectionPageViewModel : ConnectionPageViewModelBase<TextConnectionPageViewModel>
 	{
@@ -126,7 +141,13 @@ namespace TorraTia.ViewModels
 			{
 				text.CodePage = System.Text.Encoding.Default.CodePage;
 			}
+			SetNextPage<TextFileFormatPageViewModel>(this);
 			base.OnActivate();
+		}
+
+		protected override bool OpensConnection
+		{
+			get { return false; }
 		}
 
 		public string FileName
@@ -143,6 +164,166 @@ namespace TorraTia.ViewModels
 		protected override bool IsPageComplete()
 		{
 			return System.IO.File.Exists(FileName);
+		}
+	}
+
+	/// <summary>
+	/// The text file's format: delimited (by which separator) or of fixed width, and whether its first record names
+	/// the fields. A delimited file's connection opens when the page is left; a fixed-width one goes on to its widths.
+	/// </summary>
+	internal class TextFileFormatPageViewModel : ConnectionPageViewModelBase<TextFileFormatPageViewModel>
+	{
+		public TextFileFormatPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = Resources.TextFileFormatPage_Title;
+			Delimitations = new List<OptionViewModel<DelimitationType>>
+			{
+				new OptionViewModel<DelimitationType>(Resources.SeparatorMixedQuoteComma, DelimitationType.MixedQuoteComma),
+				new OptionViewModel<DelimitationType>(Resources.SeparatorQuoteComma, DelimitationType.QuoteComma),
+				new OptionViewModel<DelimitationType>(Resources.SeparatorComma, DelimitationType.Comma),
+				new OptionViewModel<DelimitationType>(Resources.SeparatorTab, DelimitationType.Tab),
+				new OptionViewModel<DelimitationType>(Resources.SeparatorUserDefined, DelimitationType.UserDefined),
+				new OptionViewModel<DelimitationType>(Resources.SeparatorFixedWidth, DelimitationType.FixedWidth),
+			};
+		}
+
+		protected override RecordSetDescriptor PageRecordSet
+		{
+			get { return ConnectionOptions.TextFileRecordSet; }
+		}
+
+		private ITextFileConnectionDescriptor TextFile
+		{
+			get { return (ITextFileConnectionDescriptor)Connection; }
+		}
+
+		public List<OptionViewModel<DelimitationType>> Delimitations { get; private set; }
+
+		public OptionViewModel<DelimitationType> SelectedDelimitation
+		{
+			get { return Delimitations.FirstOrDefault(option => option.Value == TextFile.Delimitation); }
+			set
+			{
+				if (value != null)
+				{
+					TextFile.Delimitation = value.Value;
+				}
+				NotifyOfPropertyChange("SelectedDelimitation");
+				CanMoveNext = IsPageComplete();
+			}
+		}
+
+		/// <summary>
+		/// The separator of a user defined delimitation.
+		/// </summary>
+		public string SeparatorString
+		{
+			get { return TextFile.SeparatorString; }
+			set
+			{
+				TextFile.SeparatorString = value;
+				NotifyOfPropertyChange("SeparatorString");
+				CanMoveNext = IsPageComplete();
+			}
+		}
+
+		public bool FirstRecordIsHeader
+		{
+			get { return TextFile.FirstRecordIsHeader; }
+			set
+			{
+				TextFile.FirstRecordIsHeader = value;
+				NotifyOfPropertyChange("FirstRecordIsHeader");
+			}
+		}
+
+		/// <summary>
+		/// The connection says whether its first record is the header as the page shows it (no, until checked).
+		/// </summary>
+		protected override void OnActivate()
+		{
+			TextFile.FirstRecordIsHeader = TextFile.FirstRecordIsHeader;
+			base.OnActivate();
+		}
+
+		public override IWizardPage NextPage
+		{
+			get
+			{
+				if (TextFile.Delimitation == DelimitationType.FixedWidth)
+					SetNextPage<TextColumnWidthsPageViewModel>(this);
+				else
+					SetNextPage<SqlTypePageViewModel>(this);
+				return base.NextPage;
+			}
+		}
+
+		protected override bool OpensConnection
+		{
+			get { return TextFile.Delimitation != DelimitationType.FixedWidth; }
+		}
+
+		protected override bool IsPageComplete()
+		{
+			return TextFile.Delimitation != DelimitationType.Unknown && (TextFile.Delimitation != DelimitationType.UserDefined || TextFile.SeparatorString != null);
+		}
+	}
+
+	/// <summary>
+	/// The column widths of a fixed-width text file, with a preview of the fields they cut; its connection opens
+	/// when the page is left.
+	/// </summary>
+	internal class TextColumnWidthsPageViewModel : ConnectionPageViewModelBase<TextColumnWidthsPageViewModel>
+	{
+		private const int PreviewRowCount = 100;
+
+		public TextColumnWidthsPageViewModel(IDatabaseWizardOptions options, ISchemaEngine engine, IEventAggregator eventPublisher)
+			: base(options, engine, eventPublisher)
+		{
+			DisplayName = Resources.TextColumnWidthsPage_Title;
+			FileColumnPreviewPanel = new TextAndColumnPreviewViewModel();
+		}
+
+		protected override RecordSetDescriptor PageRecordSet
+		{
+			get { return ConnectionOptions.TextFileRecordSet; }
+		}
+
+		public ColumnWidthPanelViewModel ColumnWidthPanel { get; private set; }
+
+		public TextAndColumnPreviewViewModel FileColumnPreviewPanel { get; private set; }
+
+		protected override void OnActivate()
+		{
+			ColumnWidthPanel = new ColumnWidthPanelViewModel((ITextFileConnectionDescriptor)Connection);
+			ColumnWidthPanel.PropertyChanged += (sender, e) =>
+			{
+				CanMoveNext = IsPageComplete();
+				LoadPreview();
+			};
+			NotifyOfPropertyChange("ColumnWidthPanel");
+			base.OnActivate();
+			LoadPreview();
+		}
+
+		/// <summary>
+		/// The first rows of the file, cut by the widths given (none, and why, until they are given or when the file
+		/// can't be read).
+		/// </summary>
+		private void LoadPreview()
+		{
+			Exception error = null;
+			System.Data.DataTable rows = IsPageComplete() ? SchemaEngine.GetPreviewData(Connection, null, PreviewRowCount, out error) : null;
+			FileColumnPreviewPanel.PreviewData = rows == null ? null : rows.DefaultView;
+			FileColumnPreviewPanel.HasPreviewData = rows != null;
+			FileColumnPreviewPanel.HasNoPreviewData = rows == null;
+			FileColumnPreviewPanel.ErrorMessage = error == null ? Resources.NoPreviewAvailableText : error.Message;
+		}
+
+		protected override bool IsPageComplete()
+		{
+			return ((ITextFileConnectionDescriptor)Connection).FieldWidth.Count > 0;
 		}
 	}
 
