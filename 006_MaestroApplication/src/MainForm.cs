@@ -304,6 +304,7 @@ namespace Maestro.Application
         {
             NetworkDataSet data = DataManager.Instance.Data;
             bool printersLicensed = Licensing.IsFeatureLicensed(Licensing.MaestroFeature.PrintersPane);
+            string selected = computersTree.SelectedNode == null ? null : computersTree.SelectedNode.Name;
             computersTree.BeginUpdate();
             computersTree.Nodes.Clear();
             foreach (NetworkDataSet.ComputersRow computer in data.Computers.Select("", "ComputerName"))
@@ -317,6 +318,10 @@ namespace Maestro.Application
             }
             computersTree.ExpandAll();
             computersTree.EndUpdate();
+            // The user's selection outlives the rebuild: the node of the same key is selected again.
+            TreeNode[] reselected = selected == null ? new TreeNode[0] : computersTree.Nodes.Find(selected, true);
+            if (reselected.Length > 0)
+                computersTree.SelectedNode = reselected[0];
 
             if (Licensing.IsFeatureLicensed(Licensing.MaestroFeature.Inventory))
             {

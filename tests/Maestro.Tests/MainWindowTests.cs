@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Maestro.Application;
 using Maestro.Application.Computers;
 using Maestro.Application.Events;
-using Maestro.Library.Networking;
 using Maestro.Library.Scripting;
 using Seagull.Security;
 using EventSystem.Utility;
@@ -51,9 +49,30 @@ namespace Maestro.Tests
             }
             Assert.True(MaestroFixture.Pump(() => _fixture.ComputerNode("LOCALHOST") != null, 20));
 
-            List<string> guids = new List<string> { (string)_fixture.ComputerNode("LOCALHOST").Tag };
-            Assert.True(Actions.RemoveComputerAllowed(guids));
-            new PrintManagerProxy("localhost").ForgetPeers(new StringCollection { guids[0] });
+            // The user selects the computer; the tree is rebuilt by the next refresh and keeps the selection.
+            TreeView tree = MaestroFixture.Find<TreeView>(mainForm).Single();
+            TreeNode selected = tree.SelectedNode = _fixture.ComputerNode("LOCALHOST");
+            Assert.True(MaestroFixture.Pump(() => _fixture.ComputerNode("LOCALHOST") != selected, 20), "a refresh");
+            Assert.Same(_fixture.ComputerNode("LOCALHOST"), tree.SelectedNode);
+
+            // Remove Computer from the tree's menu, answered Yes.
+            ToolStripItem remove = tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Remove Computer");
+            tree.ContextMenuStrip.Show(tree, 0, 0);
+            Assert.True(remove.Enabled);
+            tree.ContextMenuStrip.Close();
+            using (Timer answer = new Timer { Interval = 200 })
+            {
+                answer.Tick += (s, e) =>
+                {
+                    foreach (Form box in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                        MaestroFixture.Find<Button>(box).Single(b => b.Text.Replace("&", "") == "Yes").PerformClick();
+                };
+                answer.Start();
+                remove.PerformClick();
+            }
+            Assert.Null(_fixture.ComputerNode("LOCALHOST"));
+            // The service forgot it too: a few refreshes later it is gone still (or again, after a query already under way).
+            MaestroFixture.Pump(() => false, 3);
             Assert.True(MaestroFixture.Pump(() => _fixture.ComputerNode("LOCALHOST") == null, 20));
         }
 
