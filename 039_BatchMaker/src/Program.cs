@@ -5,7 +5,8 @@ namespace BatchMaker
 {
     /// <summary>
     /// The program's start as far as this part holds it: its general preferences. "/Language=culture"
-    /// changes the interface language (kept for the next start); the language in use is printed.
+    /// changes the interface language (kept for the next start); the language in use is printed, or,
+    /// for a language it does not know, the reason, and the exit code is -1.
     /// </summary>
     internal static class Program
     {
@@ -14,8 +15,17 @@ namespace BatchMaker
         {
             foreach (string arg in args)
             {
-                if (arg.StartsWith("/Language=", StringComparison.OrdinalIgnoreCase))
+                if (!arg.StartsWith("/Language=", StringComparison.OrdinalIgnoreCase))
+                    continue;
+                try
+                {
                     GeneralPreferences.CurrentCulture = new CultureInfo(arg.Substring("/Language=".Length));
+                }
+                catch (CultureNotFoundException ex)
+                {
+                    Console.Error.WriteLine(arg + ": " + ex.Message);
+                    return -1;
+                }
             }
             Console.WriteLine(GeneralPreferences.CurrentCulture.Name);
             return 0;

@@ -30,5 +30,26 @@ namespace BtSystem.Tests
                 GeneralPreferences.CurrentCulture = before;
             }
         }
+
+        [Fact]
+        public void StartWithAnUnknownLanguageReportsItAndFails()
+        {
+            CultureInfo before = GeneralPreferences.CurrentCulture;
+            var error = new System.IO.StringWriter();
+            System.IO.TextWriter console = System.Console.Error;
+            System.Console.SetError(error);
+            try
+            {
+                object exitCode = typeof(GeneralPreferences).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "/Language=xx-NOPE-1" } });
+
+                Assert.Equal(-1, exitCode);
+                Assert.StartsWith("/Language=xx-NOPE-1: ", error.ToString());
+                Assert.Equal(before, GeneralPreferences.CurrentCulture);
+            }
+            finally
+            {
+                System.Console.SetError(console);
+            }
+        }
     }
 }
