@@ -74,12 +74,43 @@ namespace IntegrationManagement.Tests
             return found;
         }
 
+        /// <summary>The services the screens take from IoC, as the console's start binds them; what the dialogs tell is kept.</summary>
+        private static RecordingNotification UseServices()
+        {
+            var notification = new RecordingNotification();
+            var kernel = new StandardKernel();
+            kernel.Bind<IEventAggregator>().To<EventAggregator>().InSingletonScope();
+            kernel.Bind<IWindowManager>().To<WindowManager>().InSingletonScope();
+            kernel.Bind<INotification>().ToConstant(notification);
+            IoC.GetInstance = (service, key) => kernel.Get(service);
+            return notification;
+        }
+
         [Fact]
         public void DeploymentsAreScheduledAndRemoved()
         {
             Assert.True(_deployments.IsAlive());
             var settings = NewSettings("Scheduled " + Guid.NewGuid().ToString("N"));
-            Assert.True(Utility.HasPermissionToDeploy(settings.SourcePath));
+            var notification = UseServices();
+            // Security settings left on this machine are set aside and put back; the library watches the file, so it is emptied.
+            string securityFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Seagull Security", "SecuritySettings.xml");
+            byte[] saved = File.Exists(securityFile) ? File.ReadAllBytes(securityFile) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(securityFile));
+            File.WriteAllBytes(securityFile, new byte[0]);
+            try
+            {
+                bool allowed = false;
+                for (int i = 0; i < 50 && !(allowed = Utility.HasPermissionToDeploy(settings.SourcePath)); i++)
+                    System.Threading.Thread.Sleep(200);
+                Assert.True(allowed, string.Join("\n", notification.Messages));
+            }
+            finally
+            {
+                if (saved != null)
+                    File.WriteAllBytes(securityFile, saved);
+                else
+                    File.Delete(securityFile);
+            }
             List<string> notOverwritten;
             Assert.True(_deployments.AddDeployment(settings, out _, out _, out notOverwritten));
 
@@ -95,12 +126,7 @@ namespace IntegrationManagement.Tests
         [Fact]
         public void DeploymentPlansAreAddedEditedAndDuplicated()
         {
-            var notification = new RecordingNotification();
-            var kernel = new StandardKernel();
-            kernel.Bind<IEventAggregator>().To<EventAggregator>().InSingletonScope();
-            kernel.Bind<IWindowManager>().To<WindowManager>().InSingletonScope();
-            kernel.Bind<INotification>().ToConstant(notification);
-            IoC.GetInstance = (service, key) => kernel.Get(service);
+            var notification = UseServices();
             string path = NewSettings("Planned " + Guid.NewGuid().ToString("N")).SourcePath;
             string name = "Plan " + Guid.NewGuid().ToString("N");
             var dialog = new AddDeploymentPlanViewModel { Name = name, DeploymentName = "First", SourcePath = path };

@@ -26,8 +26,23 @@ namespace Maestro.Tests
         [Fact]
         public void StartPermissionPassesWithoutSecuritySettings()
         {
-            SecurityManager.Instance.ConnectTcp();
-            Assert.True(SecurityManager.Instance.HasPermission(SecurityPermission.ApplicationStart));
+            // Settings left on this machine are set aside and put back; the library watches the file, so it is emptied.
+            string file = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Seagull Security", "SecuritySettings.xml");
+            byte[] saved = File.Exists(file) ? File.ReadAllBytes(file) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, new byte[0]);
+            try
+            {
+                SecurityManager.Instance.ConnectTcp();
+                Assert.True(MaestroFixture.Pump(() => SecurityManager.Instance.HasPermission(SecurityPermission.ApplicationStart), 10));
+            }
+            finally
+            {
+                if (saved != null)
+                    File.WriteAllBytes(file, saved);
+                else
+                    File.Delete(file);
+            }
         }
 
         [Fact]
