@@ -10,10 +10,7 @@ namespace Maestro.Clustering
     {
         Unknown,
         Online,
-        Offline,
-        Failed,
-        OnlinePending,
-        OfflinePending
+        OnlinePending
     }
 
     public class Cluster
