@@ -33,8 +33,6 @@ namespace MSNPSharp
 
     public class ExceptionEventArgs : EventArgs
     {
-        public ExceptionEventArgs(Exception exception) { Exception = exception; }
-        public Exception Exception { get; private set; }
     }
 
     public class SignedOffEventArgs : EventArgs
@@ -235,12 +233,10 @@ namespace MSNPSharp.Core
     {
         public NSPayLoadMessage(string command, string[] arguments, string payload)
         {
-            Command = command;
             Arguments = arguments;
             Payload = payload;
         }
 
-        public string Command { get; private set; }
         public string[] Arguments { get; private set; }
         public string Payload { get; private set; }
     }
