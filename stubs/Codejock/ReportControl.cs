@@ -169,12 +169,10 @@ namespace XtremeReportControl
     /// </summary>
     public class ReportRow
     {
-        private readonly AxXtremeReportControl.AxReportControl _control;
         internal readonly ListViewItem ListItem;
 
-        internal ReportRow(AxXtremeReportControl.AxReportControl control, ReportRecord record, ListViewItem listItem)
+        internal ReportRow(ReportRecord record, ListViewItem listItem)
         {
-            _control = control;
             Record = record;
             ListItem = listItem;
         }
@@ -213,8 +211,6 @@ namespace XtremeReportControl
         {
             _rows = rows;
         }
-
-        public int Count { get { return _rows.List.FindAll(r => r.Selected).Count; } }
 
         public void DeleteAll()
         {
@@ -339,7 +335,7 @@ namespace AxXtremeReportControl
         private void AddRow(ReportRecord record, ListViewItem item)
         {
             _list.Items.Add(item);
-            _rows.List.Add(new ReportRow(this, record, item));
+            _rows.List.Add(new ReportRow(record, item));
         }
 
         private bool IsGrouped(ReportColumn column)
