@@ -27,13 +27,9 @@ namespace System.Management.Automation.Runspaces
 {
     public enum PipelineState
     {
-        NotStarted,
-        Running,
-        Stopping,
         Stopped,
         Completed,
-        Failed,
-        Disconnected
+        Failed
     }
 
     public sealed class PipelineStateInfo
@@ -108,13 +104,6 @@ namespace System.Management.Automation.Runspaces
         public abstract void StopAsync();
 
         public abstract void Dispose();
-
-        protected void OnStateChanged(PipelineStateInfo info)
-        {
-            var handler = StateChanged;
-            if (handler != null)
-                handler(this, new PipelineStateEventArgs(info));
-        }
     }
 
     public class CommandCollection : Collection<string>
