@@ -27,7 +27,7 @@ namespace SBX509
 
 namespace SBX509Ext
 {
-	public enum TSBGeneralName { gnUnknown, gnURI, gnDirectoryName }
+	public enum TSBGeneralName { }
 }
 
 namespace SBCRLStorage
@@ -65,8 +65,8 @@ namespace SBCertValidator
 {
 	using SBX509;
 
-	public enum TSBCertificateValidity { cvOk, cvSelfSigned, cvInvalid, cvStorageError, cvChainUnvalidated }
-	public enum TSBHostRole { chrServer, chrClient }
+	public enum TSBCertificateValidity { cvOk, cvInvalid }
+	public enum TSBHostRole { chrServer }
 
 	public delegate void TSBBeforeCRLRetrieverUseEvent ( object Sender, TElX509Certificate Certificate, TElX509Certificate CACertificate, SBX509Ext.TSBGeneralName NameType, string Location, ref SBCRLStorage.TElCustomCRLRetriever Retriever );
 

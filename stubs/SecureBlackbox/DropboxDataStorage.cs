@@ -27,7 +27,6 @@ namespace SBDataStorage
 		public TElCustomDataStorageObject this [ int index ] { get { return _items [ index ]; } }
 		public TElCustomDataStorageObject get_Objects ( int index ) { return _items [ index ]; }
 		public void Add ( TElCustomDataStorageObject item ) { _items.Add ( item ); }
-		public void Clear ( ) { _items.Clear ( ); }
 	}
 }
 

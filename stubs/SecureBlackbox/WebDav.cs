@@ -8,8 +8,8 @@ using System.Xml;
 
 namespace SBWebDAVCommon
 {
-	public enum TSBWebDavLockScope { wldsExclusive, wldsShared }
-	public enum TSBWebDavDepth { wddDepth0, wddDepth1, wddDepthInfinity }
+	public enum TSBWebDavLockScope { wldsExclusive }
+	public enum TSBWebDavDepth { wddDepth1, wddDepthInfinity }
 
 	public class TElWebDAVLock
 	{
