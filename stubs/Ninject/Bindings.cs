@@ -26,10 +26,6 @@ namespace Ninject.Planning.Bindings
     /// <summary>A service type served by a configuration; bindings sharing one configuration share its singleton.</summary>
     public class Binding : IBinding
     {
-        public Binding(Type service) : this(service, new BindingConfiguration())
-        {
-        }
-
         public Binding(Type service, IBindingConfiguration configuration)
         {
             Service = service;
@@ -67,7 +63,6 @@ namespace Ninject.Syntax
     {
         IBindingWhenInNamedWithOrOnSyntax<T> ToSelf();
         IBindingWhenInNamedWithOrOnSyntax<T> To<TImplementation>() where TImplementation : T;
-        IBindingWhenInNamedWithOrOnSyntax<T> To(Type implementation);
         IBindingWhenInNamedWithOrOnSyntax<T> ToConstant(T value);
     }
 
@@ -133,7 +128,6 @@ namespace Ninject.Modules
 
     public interface INinjectModule
     {
-        IKernel Kernel { get; }
         void OnLoad(IKernel kernel);
     }
 
