@@ -6,9 +6,7 @@ namespace Seagull.BarTender.Print
 
     public enum PrintEngineExceptionErrorCode
     {
-        WrongEdition = 0, NotStarted = 1, NotAssosciatedWithPrintEngine = 2, FailedStart = 3, AccessDenied = 4,
-        LicenseCannotBeVerified = 5, Unresponsive = 6, PasswordRequired = 7, IncorrectPasswordSpecified = 8,
-        FileNotFound = 9, DecryptionKeyNotFound = 10, NewerDocumentVersion = 11, Unknown = 999
+        FileNotFound = 9
     }
 
     public enum XMLSourceType { Direct, ScriptFile, String = Direct, Filename = ScriptFile }
@@ -17,19 +15,19 @@ namespace Seagull.BarTender.Print
 
     public enum ImageType { BMP, GIF, JPEG, PNG, TIFF }
 
-    public enum ColorDepth { Mono = 1, Colors16 = 4, Colors256 = 8, Colors24Bit = 24 }
+    public enum ColorDepth { Colors24Bit = 24 }
 
     public enum ImageResolution { Printer, Screen }
 
     public enum OverwriteOptions { DoNotOverwrite = 1, Overwrite = 2 }
 
-    public enum BoxPrintMethod { RasterGraphics = 0, DeviceBoxes = 1, Auto = 2 }
+    public enum BoxPrintMethod { }
 
-    public enum EllipsePrintMethod { RasterGraphics = 0, DeviceEllipses = 1, Auto = 2 }
+    public enum EllipsePrintMethod { }
 
-    public enum LinePrintMethod { RasterGraphics = 0, DeviceLines = 1, Auto = 2 }
+    public enum LinePrintMethod { }
 
-    public enum TextPrintMethod { RasterGraphics = 0, PlainText = 1 }
+    public enum TextPrintMethod { }
 
     public enum Shape { Square = 1, Rectangle = 2, Round = 3, Ellipse = 4 }
 
@@ -43,14 +41,14 @@ namespace Seagull.BarTender.Print
 
     public enum SubstringType { ScreenData = 0, Date = 1, Time = 2, VBScript = 3, Database = 4, DiskWizard = 5, TemplateField = 6, LabelObject = 7 }
 
-    public enum PctExportType { Separate = 0, Combined = 1, Port = 2 }
+    public enum PctExportType { }
 }
 
 namespace Seagull.BarTender.Print.Database
 {
-    public enum InputDataFile { TextFile = 0, ODBC = 1, SAPIdoc = 2, OLEDB = 3 }
+    public enum InputDataFile { }
 
-    public enum DatabaseDelimitation { CommaDelimited = 0, TabDelimited = 1, QuoteAndCommaDelimited = 2, FixedWidth = 3, Custom = 4 }
+    public enum DatabaseDelimitation { }
 }
 
 namespace Seagull.BarTender.Print.Attributes

@@ -20,7 +20,6 @@ namespace Seagull.BarTender.Print
         public LabelFormat(string fileName, string password)
         {
             FileName = fileName;
-            Password = password;
             PrintSetup = new PrintSetup();
             PageSetup = new PageSetup();
             PasswordProtections = new PasswordProtections();
@@ -31,8 +30,6 @@ namespace Seagull.BarTender.Print
 
         [DocumentFormatProperty(PropertyType.Primitive)]
         public string FileName { get; private set; }
-
-        internal string Password { get; private set; }
 
         [DocumentFormatProperty(PropertyType.Class)]
         public PrintSetup PrintSetup { get; private set; }
@@ -66,10 +63,10 @@ namespace Seagull.BarTender.Print
         }
 
         /// <summary>
-        /// Writes the print job into the spool folder under the printer's name and returns its file: the document, the
+        /// Writes the print job into the spool folder under the printer's name: the document, the
         /// print setup and every named value, one per line.
         /// </summary>
-        internal string Print(Messages messages)
+        internal void Print(Messages messages)
         {
             Open();
             var printer = string.IsNullOrEmpty(PrintSetup.PrinterName) ? "Default" : PrintSetup.PrinterName;
@@ -92,7 +89,6 @@ namespace Seagull.BarTender.Print
             var jobFile = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".job");
             File.WriteAllText(jobFile, job.ToString());
             messages.Add(new Message(MessageSeverity.Information, "Print", string.Format("The print job for {0} was sent to the printer {1}.", Path.GetFileName(FileName), printer)));
-            return jobFile;
         }
     }
 

@@ -43,11 +43,9 @@ namespace Seagull.BarTender.PrintServer.Tasks
 {
     public class TaskEventArgs : EventArgs
     {
-        public TaskEventArgs(Tasks.Task task) { Task = task; }
+        public TaskEventArgs(Tasks.Task task) { }
 
         public TaskEventArgs(Tasks.Task task, TaskEngine taskEngine) : this(task) { TaskEngine = taskEngine; }
-
-        public Tasks.Task Task { get; private set; }
 
         /// <summary>The engine that ran the task.</summary>
         public TaskEngine TaskEngine { get; private set; }

@@ -228,12 +228,9 @@ namespace Seagull.BarTender.PrintServer.Tasks
 
         public bool CloseFormatAfterCompletion { get; set; }
 
-        /// <summary>The print job's file once printed.</summary>
-        public string JobFile { get; private set; }
-
         protected override void OnRun()
         {
-            JobFile = LabelFormat.Print(Messages);
+            LabelFormat.Print(Messages);
         }
     }
 
