@@ -4,8 +4,6 @@ namespace DevExpress.Data
     public enum ColumnSortMode
     {
         Default,
-        Value,
-        DisplayText,
         Custom
     }
 }

@@ -141,12 +141,6 @@ namespace DevExpress.Data.Filtering
 
     public class JoinOperand : CriteriaOperator
     {
-        public JoinOperand(CriteriaOperator condition, CriteriaOperator aggregatedExpression)
-        {
-            Condition = condition;
-            AggregatedExpression = aggregatedExpression;
-        }
-
         public CriteriaOperator Condition { get; set; }
 
         public CriteriaOperator AggregatedExpression { get; set; }
@@ -154,13 +148,6 @@ namespace DevExpress.Data.Filtering
 
     public class AggregateOperand : CriteriaOperator
     {
-        public AggregateOperand(OperandProperty collectionProperty, CriteriaOperator aggregatedExpression, CriteriaOperator condition)
-        {
-            CollectionProperty = collectionProperty;
-            AggregatedExpression = aggregatedExpression;
-            Condition = condition;
-        }
-
         public OperandProperty CollectionProperty { get; set; }
 
         public CriteriaOperator Condition { get; set; }

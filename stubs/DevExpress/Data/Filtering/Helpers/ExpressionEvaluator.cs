@@ -28,10 +28,6 @@ namespace DevExpress.Data.Filtering.Helpers
             _caseSensitive = caseSensitive;
         }
 
-        public ExpressionEvaluator(PropertyDescriptorCollection properties, CriteriaOperator criteria) : this(properties, criteria, true)
-        {
-        }
-
         /// <summary>Value of the criteria for the object; null criteria give true (no filter).</summary>
         public object Evaluate(object theObject)
         {
