@@ -8,7 +8,7 @@ using System.Web;
 
 namespace DevExpress.Web
 {
-    public enum GridViewContextMenuType { Rows, Columns, Footer, GroupPanel }
+    public enum GridViewContextMenuType { Columns, Footer }
 
     public enum GridViewContextMenuCommand { SortAscending, SortDescending, ClearSorting, GroupByColumn, UngroupColumn, HideColumn }
 
@@ -22,17 +22,12 @@ namespace DevExpress.Web
         public GridViewContextMenuItem(string text, string name)
         {
             Text = text;
-            Name = name;
         }
 
         public GridViewContextMenuItem(GridViewContextMenuCommand command, string name)
         {
-            Command = command;
-            Name = name;
         }
 
-        public GridViewContextMenuCommand? Command { get; private set; }
-        public string Name { get; set; }
         public string Text { get; set; }
         public bool BeginGroup { get; set; }
         public ItemImage Image { get; } = new ItemImage();
@@ -57,7 +52,7 @@ namespace DevExpress.Web
         public GridViewContextMenuItemCollection Items { get; } = new GridViewContextMenuItemCollection();
     }
 
-    /// <summary>A node of a tree whose children are made on demand; Name is the key the tree asks children for.</summary>
+    /// <summary>A node of a tree whose children are made on demand.</summary>
     public class TreeViewVirtualNode
     {
         public TreeViewVirtualNode(string name, string text)
@@ -67,15 +62,9 @@ namespace DevExpress.Web
 
         public TreeViewVirtualNode(string name, string text, string imageUrl, string navigateUrl)
         {
-            Name = name;
-            Text = text;
             Image.Url = imageUrl;
-            NavigateUrl = navigateUrl;
         }
 
-        public string Name { get; set; }
-        public string Text { get; set; }
-        public string NavigateUrl { get; set; }
         public ItemImage Image { get; } = new ItemImage();
         public bool IsLeaf { get; set; }
         public bool Expanded { get; set; }
@@ -120,7 +109,6 @@ namespace DevExpress.Web
         }
 
         public string FileName { get { return Path.GetFileName(_file.FileName); } }
-        public long ContentLength { get { return _file.ContentLength; } }
 
         public void SaveAs(string fileName, bool allowOverwrite)
         {
