@@ -48,7 +48,7 @@ namespace Web.Tests
 
                 int before = changes;
                 picker.RecordSelection = "2-3";
-                GridView view = picker.GridColumns[0].View;
+                GridView view = picker.GridColumns.First().View;
                 Assert.Equal(new[] { 1, 2 }, view.GetSelectedRows());
                 WaitForChange(() => changes, before);
 
@@ -76,8 +76,8 @@ namespace Web.Tests
                 int before = changes;
                 picker.RecordSelection = "1(2),3";
                 WaitForChange(() => changes, before);
-                GridView view = picker.GridColumns[0].View;
-                Assert.Equal(2, view.GetRowCellValue(0, picker.GridColumns["Quantity"]));
+                GridView view = picker.GridColumns.First().View;
+                Assert.Equal(2, view.GetRowCellValue(0, picker.GridColumns.ColumnByFieldName("Quantity")));
 
                 before = changes;
                 view.SelectRow(4);
@@ -93,12 +93,12 @@ namespace Web.Tests
             using (RecordPicker next = new RecordPicker { ViewSettingId = "web1-picker-test" })
             {
                 first.RecordSet = Customers();
-                first.GridColumns["Rs.web1-picker.City"].SortOrder = DevExpress.Data.ColumnSortOrder.Descending;
+                first.GridColumns.ColumnByFieldName("Rs.web1-picker.City").SortOrder = DevExpress.Data.ColumnSortOrder.Descending;
                 first.SaveView();
 
                 next.RecordSet = Customers();
                 next.LoadView();
-                Assert.Equal("Bo", next.DataSource.Tables[0].Rows[next.GridColumns[0].View.GetDataSourceRowIndex(0)][0]);
+                Assert.Equal("Bo", next.DataSource.Tables[0].Rows[next.GridColumns.First().View.GetDataSourceRowIndex(0)][0]);
             }
         }
     }

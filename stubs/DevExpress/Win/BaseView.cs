@@ -33,13 +33,11 @@ namespace DevExpress.XtraGrid.Views.Base
     {
         public CustomColumnDataEventArgs(GridColumn column, int listSourceRowIndex, object value, bool isGetData)
         {
-            Column = column;
             ListSourceRowIndex = listSourceRowIndex;
             Value = value;
             IsGetData = isGetData;
         }
 
-        public GridColumn Column { get; private set; }
         public int ListSourceRowIndex { get; private set; }
         public object Value { get; set; }
         public bool IsGetData { get; private set; }

@@ -13,8 +13,7 @@ namespace DevExpress.XtraGrid.Columns
     public enum FixedStyle
     {
         None,
-        Left,
-        Right
+        Left
     }
 
     public class OptionsColumn
@@ -149,10 +148,6 @@ namespace DevExpress.XtraGrid.Columns
         }
 
         public int Count => _columns.Count;
-
-        public GridColumn this[int index] => _columns[index];
-
-        public GridColumn this[string fieldName] => ColumnByFieldName(fieldName);
 
         public GridColumn ColumnByFieldName(string fieldName)
         {

@@ -8,12 +8,7 @@ namespace DevExpress.Data
     public enum UnboundColumnType
     {
         Bound,
-        Integer,
-        Decimal,
-        DateTime,
-        String,
-        Boolean,
-        Object
+        Integer
     }
 
     public enum ColumnSortOrder

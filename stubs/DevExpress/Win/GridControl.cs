@@ -15,7 +15,6 @@ namespace DevExpress.XtraGrid
     public class GridControl : UserControl, ISupportInitialize
     {
         public const int InvalidRowHandle = int.MinValue;
-        public const int AutoFilterRowHandle = -2147483646;
 
         private object _dataSource;
         private string _dataMember;

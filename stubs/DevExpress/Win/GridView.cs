@@ -24,16 +24,12 @@ namespace DevExpress.XtraGrid.Views.Grid
     public enum GridMultiSelectMode
     {
         RowSelect,
-        CellSelect,
         CheckBoxRowSelect
     }
 
     public enum DrawFocusRectStyle
     {
-        None,
-        CellFocus,
-        RowFocus,
-        RowFullFocus
+        RowFocus
     }
 
     /// <summary>Options whose change lays the view out again.</summary>

@@ -7,23 +7,18 @@ namespace DevExpress.Utils
 {
     public enum DefaultBoolean
     {
-        True,
         False,
         Default
     }
 
     public enum FormatType
     {
-        None,
-        Numeric,
-        DateTime,
-        Custom
+        Numeric
     }
 
     public enum HorzAlignment
     {
         Default,
-        Near,
         Center,
         Far
     }
@@ -50,7 +45,6 @@ namespace DevExpress.Utils
     public class FormatInfo
     {
         public FormatType FormatType { get; set; }
-        public string FormatString { get; set; }
     }
 
     /// <summary>Mouse arguments a handler marks Handled to stop the grid's own handling of the press.</summary>
