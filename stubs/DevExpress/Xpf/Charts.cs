@@ -45,12 +45,9 @@ namespace DevExpress.Xpf.Charts
     {
         public CustomDrawSeriesPointEventArgs(Series series, SeriesPoint seriesPoint, DrawOptions drawOptions)
         {
-            Series = series;
             SeriesPoint = seriesPoint;
             DrawOptions = drawOptions;
         }
-
-        public Series Series { get; private set; }
 
         public SeriesPoint SeriesPoint { get; private set; }
 
@@ -91,8 +88,6 @@ namespace DevExpress.Xpf.Charts
         public string ArgumentDataMember { get; set; }
 
         public string ValueDataMember { get; set; }
-
-        public string DisplayName { get; set; }
 
         internal ChartControl Chart { get; set; }
 

@@ -16,20 +16,11 @@ namespace DevExpress.Xpf.Docking
         Left,
         Top,
         Right,
-        Bottom,
         Center
     }
 
     public abstract class BaseLayoutItem : ContentControl
     {
-        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(
-            "Caption", typeof(object), typeof(BaseLayoutItem), new PropertyMetadata(null));
-
-        public object Caption
-        {
-            get { return GetValue(CaptionProperty); }
-            set { SetValue(CaptionProperty, value); }
-        }
     }
 
     public class LayoutPanel : BaseLayoutItem
@@ -93,17 +84,8 @@ namespace DevExpress.Xpf.Docking
             set { SetValue(LayoutRootProperty, value); }
         }
 
-        /// <summary>Raised before dock hints show while a panel is dragged; returns the guides the handlers hid.</summary>
+        /// <summary>Raised before dock hints show while a panel is dragged.</summary>
         public event EventHandler<ShowingDockHintsEventArgs> ShowingDockHints;
-
-        protected internal ShowingDockHintsEventArgs RaiseShowingDockHints(BaseLayoutItem draggedItem)
-        {
-            var args = new ShowingDockHintsEventArgs(draggedItem);
-            var handler = ShowingDockHints;
-            if (handler != null)
-                handler(this, args);
-            return args;
-        }
     }
 }
 
@@ -113,21 +95,9 @@ namespace DevExpress.Xpf.Docking.Base
     {
         private readonly HashSet<DockGuide> _hidden = new HashSet<DockGuide>();
 
-        public ShowingDockHintsEventArgs(BaseLayoutItem draggedItem)
-        {
-            DraggedItem = draggedItem;
-        }
-
-        public BaseLayoutItem DraggedItem { get; private set; }
-
         public void Hide(DockGuide guide)
         {
             _hidden.Add(guide);
-        }
-
-        public bool IsHidden(DockGuide guide)
-        {
-            return _hidden.Contains(guide);
         }
     }
 }

@@ -57,11 +57,8 @@ namespace DevExpress.Xpf.Editors
     {
         public CustomDisplayTextEventArgs(object editValue, string displayText)
         {
-            EditValue = editValue;
             DisplayText = displayText;
         }
-
-        public object EditValue { get; private set; }
 
         public string DisplayText { get; set; }
     }
@@ -70,21 +67,14 @@ namespace DevExpress.Xpf.Editors
 
     public enum PopupCloseMode
     {
-        Normal,
-        Cancel
+        Normal
     }
 
     public class ClosePopupEventArgs : RoutedEventArgs
     {
         public ClosePopupEventArgs(PopupCloseMode closeMode, object editValue)
         {
-            CloseMode = closeMode;
-            EditValue = editValue;
         }
-
-        public PopupCloseMode CloseMode { get; private set; }
-
-        public object EditValue { get; set; }
     }
 
     public delegate void ClosePopupEventHandler(object sender, ClosePopupEventArgs e);
@@ -132,9 +122,6 @@ namespace DevExpress.Xpf.Editors
                 EditValue = newValue;
         }
 
-        /// <summary>Raised when input is committed; a handler that sets IsValid to false marks the editor in error.</summary>
-        public event EventHandler<ValidationEventArgs> Validate;
-
         public bool HasValidationError { get; private set; }
 
         public void ClearError()
@@ -144,15 +131,7 @@ namespace DevExpress.Xpf.Editors
 
         private void Commit()
         {
-            var value = ParseText(Text);
-            var handler = Validate;
-            if (handler != null)
-            {
-                var args = new ValidationEventArgs(value);
-                handler(this, args);
-                HasValidationError = !args.IsValid;
-            }
-            ChangeEditValue(value);
+            ChangeEditValue(ParseText(Text));
         }
 
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
@@ -262,12 +241,6 @@ namespace DevExpress.Xpf.Editors
         {
             get { return GetValue(EditValueProperty); }
             set { SetValue(EditValueProperty, value); }
-        }
-
-        public DateTime DateTime
-        {
-            get { return SelectedDate ?? DateTime.MinValue; }
-            set { SelectedDate = value; }
         }
     }
 

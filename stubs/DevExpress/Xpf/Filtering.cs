@@ -173,12 +173,9 @@ namespace DevExpress.Xpf.Editors.Filtering
         public ShowValueEditorEventArgs(ClauseNode currentNode, FrameworkElement editor)
         {
             CurrentNode = currentNode;
-            Editor = editor;
         }
 
         public ClauseNode CurrentNode { get; private set; }
-
-        public FrameworkElement Editor { get; private set; }
     }
 
     public delegate void ShowValueEditorEventHandler(object sender, ShowValueEditorEventArgs e);

@@ -27,9 +27,7 @@ namespace DevExpress.Xpf.Grid
     public enum GridMenuType
     {
         Column,
-        RowCell,
-        GroupPanel,
-        TotalSummary
+        RowCell
     }
 
     public class GridMenuEventArgs : RoutedEventArgs
@@ -100,11 +98,6 @@ namespace DevExpress.Xpf.Grid
         public int ListSourceRowIndex { get; private set; }
 
         public bool IsGetData { get; private set; }
-
-        public bool IsSetData
-        {
-            get { return !IsGetData; }
-        }
 
         public object Value { get; set; }
 
@@ -591,11 +584,6 @@ namespace DevExpress.Xpf.Grid
         }
 
         public DataControlBase Grid { get; internal set; }
-
-        public DataControlBase DataControl
-        {
-            get { return Grid; }
-        }
 
         public int FocusedRowHandle
         {

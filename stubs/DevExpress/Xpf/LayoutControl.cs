@@ -12,9 +12,6 @@ namespace DevExpress.Xpf.LayoutControl
             "Orientation", typeof(Orientation), typeof(LayoutGroup),
             new FrameworkPropertyMetadata(Orientation.Horizontal, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(
-            "Header", typeof(object), typeof(LayoutGroup), new PropertyMetadata(null));
-
         public LayoutGroup()
         {
             Loaded += (sender, e) => OnLoaded();
@@ -24,12 +21,6 @@ namespace DevExpress.Xpf.LayoutControl
         {
             get { return (Orientation)GetValue(OrientationProperty); }
             set { SetValue(OrientationProperty, value); }
-        }
-
-        public object Header
-        {
-            get { return GetValue(HeaderProperty); }
-            set { SetValue(HeaderProperty, value); }
         }
 
         /// <summary>Removes every child.</summary>
@@ -97,16 +88,8 @@ namespace DevExpress.Xpf.LayoutControl
     {
     }
 
-    /// <summary>One labelled row of a layout group.</summary>
+    /// <summary>One row of a layout group.</summary>
     public class LayoutItem : ContentControl
     {
-        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(
-            "Label", typeof(object), typeof(LayoutItem), new PropertyMetadata(null));
-
-        public object Label
-        {
-            get { return GetValue(LabelProperty); }
-            set { SetValue(LabelProperty, value); }
-        }
     }
 }

@@ -49,11 +49,6 @@ namespace DevExpress.Mvvm
             Execute(Convert(parameter));
         }
 
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
-        }
-
         private static T Convert(object parameter)
         {
             if (parameter == null || parameter is T)
