@@ -88,8 +88,16 @@ namespace DevExpress.Xpf.LayoutControl
     {
     }
 
-    /// <summary>One row of a layout group.</summary>
+    /// <summary>One labelled row of a layout group.</summary>
     public class LayoutItem : ContentControl
     {
+        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(
+            "Label", typeof(object), typeof(LayoutItem), new PropertyMetadata(null));
+
+        public object Label
+        {
+            get { return GetValue(LabelProperty); }
+            set { SetValue(LabelProperty, value); }
+        }
     }
 }
