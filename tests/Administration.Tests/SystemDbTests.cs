@@ -117,9 +117,11 @@ namespace Administration.Tests
             var info = new DatabaseSizeInfo { MessagesUsedBytes = 10, MessagesReservedBytes = 16, TemplateDataReservedBytes = 8, DocumentReservedBytes = 0,
                 PrintJobUsedBytes = 5, PrintJobReservedBytes = 8, DatabaseSizeBytes = 4096, TransLogSizeBytes = 1024 };
             var page = new SystemDbSizeViewModel(new Sizes { DatabaseSizeInfo = info }, null);
-            // The dialog's tree takes its rows when it is bound, before the sizes are read; reading them hands it the filled list.
+            // The dialog's tree and chart take their rows when they are bound, before the sizes are read; reading them hands them the filled lists.
             var categories = page.Categories.ToList();
+            var chart = page.ChartData;
             page.PropertyChanged += (s, e) => categories = e.PropertyName == "Categories" ? page.Categories.ToList() : categories;
+            page.PropertyChanged += (s, e) => chart = e.PropertyName == "ChartData" ? page.ChartData : chart;
             page.RefreshData();
 
             Assert.Equal("SystemDbTables SystemDbFiles", string.Join(" ", categories.Select(c => c.Category)));
@@ -127,7 +129,7 @@ namespace Administration.Tests
             Assert.Equal(8, printJobs.Reserved);
             Assert.Equal(3, printJobs.Items.Count);
             Assert.Equal("4096 1024", string.Join(" ", categories[1].Items.Select(i => i.Reserved)));
-            Assert.Equal("ApplicationMessages PrintJobTemplateData", string.Join(" ", page.ChartData.Select(i => i.Category)));
+            Assert.Equal("ApplicationMessages PrintJobTemplateData", string.Join(" ", chart.Select(i => i.Category)));
 
             // The sizes are read from SQL Server; tables are classed by name, and a server that does not answer leaves them unread.
             Assert.Equal(0, SqlClassifier.Classify("MessageLog"));

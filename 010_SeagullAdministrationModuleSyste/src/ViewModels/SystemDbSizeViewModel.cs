@@ -44,8 +44,9 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
 		public void RefreshData()
 		{
 			this.InitSizeData(_model.DatabaseSizeInfo);
-			// The dialog's tree is bound before activation fills the sizes, so it is handed the filled list.
+			// The dialog's tree and chart are bound before activation fills the sizes, so they are handed the filled lists.
 			NotifyOfPropertyChange(() => Categories);
+			NotifyOfPropertyChange(() => ChartData);
 		}
 
 		public IEnumerable<SystemDbSizeCategory> Categories

@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Xpf.Charts (DevExpress WPF charts, not served; a chart renderer is not rebuilt here): a
 // plain chart control that draws its diagram's series as lines through their points, each point's colour open to
-// CustomDrawSeriesPoint.
+// CustomDrawSeriesPoint. A series without a DataSource of its own reads the chart's.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,7 +56,7 @@ namespace DevExpress.Xpf.Charts
 
     public delegate void CustomDrawSeriesPointEventHandler(object sender, CustomDrawSeriesPointEventArgs e);
 
-    /// <summary>A data series: its Points, or points read from DataSource by ArgumentDataMember/ValueDataMember.</summary>
+    /// <summary>A data series: its Points, or points read from DataSource (or the chart's) by ArgumentDataMember/ValueDataMember.</summary>
     public abstract class Series : DependencyObject
     {
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register(
@@ -93,7 +93,7 @@ namespace DevExpress.Xpf.Charts
 
         internal IList<SeriesPoint> GetPoints()
         {
-            var rows = DataSource as IEnumerable;
+            var rows = (DataSource ?? (Chart == null ? null : Chart.DataSource)) as IEnumerable;
             if (rows == null || string.IsNullOrEmpty(ValueDataMember))
                 return Points;
             var points = new List<SeriesPoint>();
@@ -150,12 +150,21 @@ namespace DevExpress.Xpf.Charts
             "Diagram", typeof(Diagram), typeof(ChartControl),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, (d, e) => ((ChartControl)d).Attach()));
 
+        public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register(
+            "DataSource", typeof(object), typeof(ChartControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+
         private static readonly Color[] Palette = { Colors.SteelBlue, Colors.OrangeRed, Colors.SeaGreen, Colors.Goldenrod, Colors.MediumPurple };
 
         public Diagram Diagram
         {
             get { return (Diagram)GetValue(DiagramProperty); }
             set { SetValue(DiagramProperty, value); }
+        }
+
+        public object DataSource
+        {
+            get { return GetValue(DataSourceProperty); }
+            set { SetValue(DataSourceProperty, value); }
         }
 
         /// <summary>Raised for each point before it is drawn; DrawOptions.Color sets its colour.</summary>
