@@ -1,5 +1,6 @@
 // Stand-in for DevExpress.Xpf.LayoutControl (DevExpress WPF layout control, not served): groups that stack their
-// children vertically or horizontally, on a plain WPF Panel, with the overridable measure/arrange/loaded hooks.
+// children vertically or horizontally, on a plain WPF Panel, with the overridable measure/arrange/loaded hooks. An item
+// shows its Label before its content.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -93,6 +94,19 @@ namespace DevExpress.Xpf.LayoutControl
     {
         public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(
             "Label", typeof(object), typeof(LayoutItem), new PropertyMetadata(null));
+
+        public LayoutItem()
+        {
+            var row = new FrameworkElementFactory(typeof(DockPanel));
+            var label = new FrameworkElementFactory(typeof(ContentPresenter));
+            label.SetValue(DockPanel.DockProperty, Dock.Left);
+            label.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            label.SetValue(MarginProperty, new Thickness(0, 0, 6, 0));
+            label.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(LabelProperty));
+            row.AppendChild(label);
+            row.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            Template = new ControlTemplate(typeof(LayoutItem)) { VisualTree = row };
+        }
 
         public object Label
         {
