@@ -1,17 +1,37 @@
 // Stand-in for DevExpress.Xpf.LayoutControl (DevExpress WPF layout control, not served): groups that stack their
-// children vertically or horizontally, on a plain WPF Panel, with the overridable measure/arrange/loaded hooks. An item
-// shows its Label before its content.
+// children vertically or horizontally, on a plain WPF Panel, with the overridable measure/arrange/loaded hooks. A group
+// whose View is Tabs shows its children on the tabs of a WPF TabControl, headed by their Header; an item shows its
+// Label before its content.
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 
 namespace DevExpress.Xpf.LayoutControl
 {
+    public enum LayoutGroupView
+    {
+        Group,
+        Tabs
+    }
+
     public class LayoutGroup : Panel
     {
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(
             "Orientation", typeof(Orientation), typeof(LayoutGroup),
             new FrameworkPropertyMetadata(Orientation.Horizontal, FrameworkPropertyMetadataOptions.AffectsMeasure));
+
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(
+            "Header", typeof(object), typeof(LayoutGroup), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(
+            "View", typeof(LayoutGroupView), typeof(LayoutGroup), new PropertyMetadata(LayoutGroupView.Group));
+
+        public static readonly DependencyProperty SelectedTabIndexProperty = DependencyProperty.Register(
+            "SelectedTabIndex", typeof(int), typeof(LayoutGroup),
+            new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public LayoutGroup()
         {
@@ -22,6 +42,46 @@ namespace DevExpress.Xpf.LayoutControl
         {
             get { return (Orientation)GetValue(OrientationProperty); }
             set { SetValue(OrientationProperty, value); }
+        }
+
+        /// <summary>The tab's header when the group is a tab of a group whose View is Tabs.</summary>
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
+
+        public LayoutGroupView View
+        {
+            get { return (LayoutGroupView)GetValue(ViewProperty); }
+            set { SetValue(ViewProperty, value); }
+        }
+
+        /// <summary>The index of the child shown when View is Tabs.</summary>
+        public int SelectedTabIndex
+        {
+            get { return (int)GetValue(SelectedTabIndexProperty); }
+            set { SetValue(SelectedTabIndexProperty, value); }
+        }
+
+        /// <summary>A tab view moves its children, once they are all read, onto the tabs of a TabControl.</summary>
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            if (View != LayoutGroupView.Tabs)
+                return;
+            var tabs = new TabControl();
+            foreach (var child in Children.OfType<UIElement>().ToList())
+            {
+                Children.Remove(child);
+                var tab = new TabItem { Content = child };
+                tab.SetBinding(HeaderedContentControl.HeaderProperty, new Binding("Header") { Source = child });
+                tabs.Items.Add(tab);
+            }
+            tabs.SetBinding(Selector.SelectedIndexProperty, new Binding("SelectedTabIndex") { Source = this, Mode = BindingMode.TwoWay });
+            Children.Add(tabs);
+            // The tabs take the group's whole width.
+            Orientation = Orientation.Vertical;
         }
 
         /// <summary>Removes every child.</summary>
