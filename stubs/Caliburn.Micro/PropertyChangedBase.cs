@@ -17,6 +17,8 @@ namespace Caliburn.Micro
 
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
 
+        // Not a field of the model: grids that list a model's properties leave it out.
+        [Browsable(false)]
         public bool IsNotifying { get; set; }
 
         /// <summary>Raises a change for every property.</summary>
