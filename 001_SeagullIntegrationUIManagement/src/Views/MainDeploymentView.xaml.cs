@@ -45,5 +45,11 @@ namespace Seagull.IntegrationUI.Management.Views
         {
             ((MainDeploymentViewModel)DataContext).SubmitDeploymentPlan(((FrameworkElement)sender).DataContext);
         }
+
+        // A grid's Add to plan button: the grid's selected row is the button's Tag.
+        private void AddToDeploymentPlan_Click(object sender, EventArgs e)
+        {
+            ((MainDeploymentViewModel)DataContext).AddToDeploymentPlan(((FrameworkElement)sender).Tag);
+        }
     }
 }
