@@ -561,7 +561,7 @@ namespace Seagull.Web.BarTender.PrintPortal
             {
                 exportDocumentAction.DocumentPassword = PrintData.DocumentPassword;
             }
-            exportDocumentAction.PollingSleepTime = new TimeSpan(0, 0, 0, 50);
+            exportDocumentAction.PollingSleepTime = new TimeSpan(0, 0, 0, 0, 50);
             exportDocumentAction.CloseDocumentAfterCompletion = PrintData.CloseDocumentAfterCompletion;
             exportDocumentAction.TreatErrorMessagesAsFailure = false;
 

@@ -48,9 +48,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 			Log.Trace("Creating xml print preview request...");
 			task.XmlString = this.CreateXMLExportPreviewRequestString();
 			Log.Trace("XML Print preview request data: {0}", RemoveDocumentPassword(task.XmlString));
-			// The four-argument TimeSpan is (days, hours, minutes, seconds), so this polls every
-			// 50 seconds, not 50 milliseconds.
-			task.PollingSleepTime = new System.TimeSpan(0, 0, 0, 50);
+			task.PollingSleepTime = new System.TimeSpan(0, 0, 0, 0, 50);
 			task.CloseDocumentsAfterCompletion = this.CloseDocumentAfterCompletion;
 			task.TreatErrorMessagesAsFailure = this.TreatErrorMessagesAsFailures;
 

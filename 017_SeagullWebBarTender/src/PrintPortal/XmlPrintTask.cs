@@ -50,7 +50,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 			Log.Trace("Creating xml print request...");
 			task.XmlString = this.CreateXMLPrintRequestString();
 			Log.Trace("XML Print request data: {0}", RemoveDocumentPassword(task.XmlString));
-			task.PollingSleepTime = new System.TimeSpan(0, 0, 0, 50);
+			task.PollingSleepTime = new System.TimeSpan(0, 0, 0, 0, 50);
 			task.CloseDocumentsAfterCompletion = this.CloseDocumentAfterCompletion;
 			task.TreatErrorMessagesAsFailure = false;
 
