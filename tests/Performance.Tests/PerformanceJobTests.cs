@@ -60,6 +60,7 @@ namespace Performance.Tests
                     Assert.True(runTimes[0].TimeStamp > DateTime.Now.AddMinutes(-1) && runTimes[0].Value >= 0);
                     Assert.Equal(runTimes, performance.GetDataRecordsSinceOccurrence(runTime, 0), (a, b) => a.Occurrence == b.Occurrence);
                     Assert.Throws<NullReferenceException>(() => performance.GetDataSetCounterLastRecord(file.GUID + "/None"));
+                    management.RemoveIntegrationFile(file.GUID); // the store is every service's on this machine
                 }
                 finally
                 {
