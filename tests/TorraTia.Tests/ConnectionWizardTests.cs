@@ -215,6 +215,28 @@ namespace TorraTia.Tests
             Assert.Same(options.TextFileRecordSet, options.SelectedRecordSet);
         }
 
+        // the connection page's replacement run: the file the user picks on the wizard's text file page reaches the
+        // record set the connection page gave the wizard, the one it then merges or publishes (the wizard's
+        // ShowDialog hands its options the run mode and that record set, then shows the page of its type in a window)
+        [Fact]
+        public void ReplacementRunEditsTheRecordSetItWasGiven()
+        {
+            string file = Path.Combine(_dir, "moved.csv");
+            File.WriteAllText(file, "Part,Qty\r\n");
+            var options = new DatabaseWizardOptions { RunMode = WizardRunMode.ReplaceConnection };
+            IoC.GetInstance = (service, key) => Activator.CreateInstance(service, options, _engine, new EventAggregator());
+            RecordSetDescriptor newRecordSet = options.CreateBlankRecordSet(ConnectionType.TextFile);
+            newRecordSet.Connection = options.CreateConnectionDescriptor(ConnectionType.TextFile);
+            options.SelectedRecordSet = newRecordSet;
+
+            var page = (TextConnectionPageViewModel)ConfigurationScreenFactory.GetWizardPage(ConnectionType.TextFile);
+            page.Activate();
+            page.FileName = file;
+            Assert.True(page.CanMoveNext);
+            Assert.Equal(file, ((ITextFileConnectionDescriptor)newRecordSet.Connection).PathName);
+            Assert.Same(newRecordSet, options.SelectedRecordSet);
+        }
+
         private static bool Leave(Seagull.WizardFramework.IValidateTransition page)
         {
             foreach (IResult step in page.ValidateTransition())

@@ -18,7 +18,21 @@ namespace TorraTia.Wizard.Model
 
         public ConnectionType SelectedConnectionType { get; set; }
 
-        public RecordSetDescriptor SelectedRecordSet { get; set; }
+        private RecordSetDescriptor _selectedRecordSet;
+
+        /// <summary>
+        /// In an edit or replacement, the record set chosen is the one the pages of its type edit.
+        /// </summary>
+        public RecordSetDescriptor SelectedRecordSet
+        {
+            get { return _selectedRecordSet; }
+            set
+            {
+                _selectedRecordSet = value;
+                if (value != null && value.Connection != null && PreservePreviousValues())
+                    _recordSets[value.Connection.DbConnectionType] = value;
+            }
+        }
 
         public RecordSetDescriptor AccessRecordSet { get { return RecordSetOf(ConnectionType.Access); } }
 
