@@ -5,7 +5,7 @@ using Seagull.IntegrationUI.Management.ViewModels.Messages;
 namespace Seagull.IntegrationUI.Management.ViewModels
 {
     /// <summary>
-    /// The integrations of one integration file; selecting one opens it on the integrations page.
+    /// The integrations of one integration file; selecting one shows its performance chart on the files page.
     /// </summary>
     public class IntegrationCollectionViewModel : Screen
     {
@@ -30,7 +30,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     return;
 
                 IntegrationCollection.ActiveItem = value;
-                IoC.Get<IEventAggregator>().Publish(new SelectIntegrationMessage(value));
+                IoC.Get<IEventAggregator>().Publish(new ShowIntegrationPerformanceViewMessage(value));
                 NotifyOfPropertyChange(() => SelectedIntegration);
             }
         }
