@@ -3,6 +3,7 @@ namespace Seagull.Services.Deployment
     /// <summary>
     /// Bit flags that can be OR-combined. All is 255 and also sets the unused 128 bit.
     /// </summary>
+    [System.Flags]
     public enum DaysOfTheWeek
     {
         Sunday = 1,

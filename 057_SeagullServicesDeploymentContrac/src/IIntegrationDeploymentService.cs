@@ -541,6 +541,7 @@ namespace Seagull.Services.Deployment.Contracts
     /// Friday = 2 + 32 = 34. New days would need the next unused bit.
     /// </summary>
     [DataContract]
+    [Flags]
     public enum DaysOfTheWeek
     {
         [EnumMember]

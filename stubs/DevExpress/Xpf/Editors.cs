@@ -37,8 +37,8 @@ namespace DevExpress.Xpf.Editors
 
     public delegate void EditValueChangingEventHandler(object sender, EditValueChangingEventArgs e);
 
-    /// <summary>The value an editor validates; the handler sets IsValid and ErrorContent.</summary>
-    public class ValidationEventArgs : RoutedEventArgs
+    /// <summary>The value an editor validates; the handler sets IsValid and ErrorContent (plain event data, so a model's handler runs without WPF).</summary>
+    public class ValidationEventArgs : EventArgs
     {
         public ValidationEventArgs(object value)
         {
@@ -51,6 +51,8 @@ namespace DevExpress.Xpf.Editors
         public bool IsValid { get; set; }
 
         public object ErrorContent { get; set; }
+
+        public bool Handled { get; set; }
     }
 
     public class CustomDisplayTextEventArgs : RoutedEventArgs
@@ -64,6 +66,11 @@ namespace DevExpress.Xpf.Editors
     }
 
     public delegate void CustomDisplayTextEventHandler(object sender, CustomDisplayTextEventArgs e);
+
+    /// <summary>Set as a ComboBoxEdit's StyleSettings: the items are check boxes and EditValue is the List&lt;object&gt; of the checked items' values.</summary>
+    public class CheckedComboBoxStyleSettings
+    {
+    }
 
     public enum PopupCloseMode
     {
@@ -250,7 +257,8 @@ namespace DevExpress.Xpf.Editors
 
     /// <summary>
     /// A combo box with typed-text auto-completion (through its edit strategy), EditValue, popup events and
-    /// custom display text; an IEnumerable EditValue shows its items' texts joined by SeparatorString.
+    /// custom display text; an IEnumerable EditValue shows its items' texts joined by SeparatorString. With
+    /// CheckedComboBoxStyleSettings its items are check boxes, and checking one validates the new list and sets it.
     /// </summary>
     public class ComboBoxEdit : ComboBox
     {
@@ -268,6 +276,7 @@ namespace DevExpress.Xpf.Editors
 
         private EditStrategyBase _editStrategy;
         private bool _updatingSelection;
+        private CheckedComboBoxStyleSettings _styleSettings;
 
         public ComboBoxEdit()
         {
@@ -306,6 +315,20 @@ namespace DevExpress.Xpf.Editors
 
         /// <summary>Whether a custom "select all" item is shown with the items (null: the editor decides).</summary>
         public bool? ShowCustomItems { get; set; }
+
+        /// <summary>CheckedComboBoxStyleSettings makes the items check boxes (the text is then not typed in).</summary>
+        public CheckedComboBoxStyleSettings StyleSettings
+        {
+            get { return _styleSettings; }
+            set
+            {
+                _styleSettings = value;
+                IsReadOnly = value != null;
+            }
+        }
+
+        /// <summary>Raised with the new list when an item is checked or unchecked; a handler that sets IsValid to false shows its ErrorContent.</summary>
+        public event EventHandler<ValidationEventArgs> Validate;
 
         public bool IsEditorActive
         {
@@ -390,8 +413,65 @@ namespace DevExpress.Xpf.Editors
             return Convert.ToString(property2 != null ? property2.GetValue(item) : item, CultureInfo.CurrentCulture);
         }
 
+        /// <summary>The value an item stands for: its SelectedValuePath property, or itself.</summary>
+        private object GetItemValue(object item)
+        {
+            var property = string.IsNullOrEmpty(SelectedValuePath) ? null : TypeDescriptor.GetProperties(item).Find(SelectedValuePath, false);
+            return property == null ? item : property.GetValue(item);
+        }
+
+        private List<object> CheckedValues()
+        {
+            var values = EditValue as IEnumerable;
+            return values == null || values is string ? new List<object>() : values.Cast<object>().ToList();
+        }
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            var container = element as ContentControl;
+            if (StyleSettings == null || container == null)
+                return;
+            var value = GetItemValue(item);
+            var box = new CheckBox { Content = GetItemText(item), Tag = value, IsChecked = CheckedValues().Contains(value) };
+            box.Click += (sender, e) => CheckItem(value, box.IsChecked == true);
+            container.ContentTemplate = null;
+            container.ContentTemplateSelector = null;
+            container.Content = box;
+        }
+
+        /// <summary>The checked values, in the items' order, with the value checked or not: validated, then set as EditValue.</summary>
+        private void CheckItem(object value, bool isChecked)
+        {
+            var checkedValues = CheckedValues();
+            var list = new List<object>();
+            foreach (var item in Items)
+            {
+                var itemValue = GetItemValue(item);
+                if (Equals(itemValue, value) ? isChecked : checkedValues.Contains(itemValue))
+                    list.Add(itemValue);
+            }
+            var args = new ValidationEventArgs(list);
+            var handler = Validate;
+            if (handler != null)
+                handler(this, args);
+            ToolTip = args.IsValid ? null : args.ErrorContent;
+            EditValue = list;
+        }
+
         private void OnEditValueChanged(object value)
         {
+            if (StyleSettings != null)
+            {
+                var checkedValues = CheckedValues();
+                for (int i = 0; i < Items.Count; i++)
+                {
+                    var container = ItemContainerGenerator.ContainerFromIndex(i) as ContentControl;
+                    var box = container == null ? null : container.Content as CheckBox;
+                    if (box != null)
+                        box.IsChecked = checkedValues.Contains(box.Tag);
+                }
+            }
             if (!_updatingSelection && !(value is IEnumerable && !(value is string)))
             {
                 _updatingSelection = true;
@@ -410,7 +490,7 @@ namespace DevExpress.Xpf.Editors
                 if (handler != null)
                     handler(this, e);
             }
-            if (!_updatingSelection && SelectedItem != null)
+            if (!_updatingSelection && SelectedItem != null && StyleSettings == null)
             {
                 _updatingSelection = true;
                 EditValue = SelectedItem;

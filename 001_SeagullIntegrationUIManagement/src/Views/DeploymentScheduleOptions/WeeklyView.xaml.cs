@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
+using DevExpress.Xpf.Editors;
 using Seagull.Framework.Services;
 using Seagull.IntegrationUI.Management.Utilities;
 using Seagull.IntegrationUI.Management.ViewModels;
@@ -19,6 +20,12 @@ namespace Seagull.IntegrationUI.Management.Views.DeploymentScheduleOptions
         public WeeklyView()
         {
             InitializeComponent();
+        }
+
+        // The days picker's list is validated by the schedule options' model (an empty one is refused).
+        private void DaysOfWeek_Validate(object sender, ValidationEventArgs e)
+        {
+            ((DeploymentScheduleOptionsViewModel)DataContext).ValidateMultiSelect(e);
         }
     }
 }
