@@ -75,7 +75,7 @@ namespace IntegrationManagement.Tests
         }
 
         /// <summary>The services the screens take from IoC, as the console's start binds them; what the dialogs tell is kept.</summary>
-        private static RecordingNotification UseServices()
+        internal static RecordingNotification UseServices()
         {
             var notification = new RecordingNotification();
             var kernel = new StandardKernel();

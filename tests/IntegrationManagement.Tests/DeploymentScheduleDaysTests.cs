@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Caliburn.Micro;
 using DevExpress.Xpf.Editors;
 using DevExpress.XtraScheduler;
-using Ninject;
 using Seagull.IntegrationUI.Management.Properties;
 using Seagull.IntegrationUI.Management.Utilities;
 using Seagull.IntegrationUI.Management.ViewModels;
 using Seagull.Services.Deployment;
-using Seagull.Wpf.Mvvm.Services;
 using Xunit;
 using IntegrationDeploymentServiceClient = Seagull.IntegrationUI.Management.Models.IntegrationDeploymentServiceClient;
 
@@ -24,21 +21,10 @@ namespace IntegrationManagement.Tests
         {
         }
 
-        private static RecordingNotification UseServices()
-        {
-            var notification = new RecordingNotification();
-            var kernel = new StandardKernel();
-            kernel.Bind<IEventAggregator>().To<EventAggregator>().InSingletonScope();
-            kernel.Bind<IWindowManager>().To<WindowManager>().InSingletonScope();
-            kernel.Bind<INotification>().ToConstant(notification);
-            IoC.GetInstance = (service, key) => kernel.Get(service);
-            return notification;
-        }
-
         [Fact]
         public void CheckedDaysReachTheSavedPlan()
         {
-            var notification = UseServices();
+            var notification = DeploymentModelTests.UseServices();
             string name = "Days " + Guid.NewGuid().ToString("N");
             string path = Path.Combine(Path.GetTempPath(), name + ".btin");
             File.WriteAllText(path, new BarTender.Services.Integrations.IntegrationFile { Name = name, GUID = Guid.NewGuid() }.ToXML());
@@ -73,7 +59,7 @@ namespace IntegrationManagement.Tests
         [Fact]
         public void NoCheckedDayIsRefused()
         {
-            UseServices();
+            DeploymentModelTests.UseServices();
             var options = new DeploymentScheduleOptionsViewModel();
             var e = new ValidationEventArgs(new List<object>());
             options.ValidateMultiSelect(e);
