@@ -242,6 +242,7 @@ namespace Seagull.IntegrationUI.Management.Behaviors
 			// Captured on the UI thread, since dependency properties cannot be read from the
 			// worker task.
 			bool isFoldersOnly = FoldersOnly;
+			var token = CancelToken;
 			_findFilesTask = Task.Factory.StartNew(() =>
 			{
 				try
@@ -276,6 +277,7 @@ namespace Seagull.IntegrationUI.Management.Behaviors
 					// touched there.
 					Dispatcher.Invoke(new Action(() =>
 					{
+						if (token.IsCancellationRequested) return;
 						AssociatedComboBox.ItemsSource = fileNames;
 						AssociatedComboBox.ShowPopup();
 					}));
