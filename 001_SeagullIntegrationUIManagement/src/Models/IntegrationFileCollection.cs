@@ -210,6 +210,9 @@ namespace Seagull.IntegrationUI.Management.Models
                 }
 
                 Remove(itemToRemove);
+
+                if(_activeItem == itemToRemove)
+                    ActiveItem = null;
             }
             else
             {
