@@ -58,6 +58,8 @@ namespace Seagull.IntegrationUI.Management.Models
                 // based on the machine and user name. Run the discovery
                 // service to see if there is a running service with that
                 // instance name.
+                machineConnectionInfo = new IntegrationServiceConnectionInfo();
+                machineConnectionInfo.Address = Environment.MachineName;
                 machineConnectionInfo.ServiceInstanceName =
                     string.Format(
                         "Desktop-{0}-{1}",
@@ -223,8 +225,8 @@ namespace Seagull.IntegrationUI.Management.Models
             }
 
             // Set the active manager and add to the collection
-            this.ActiveItem = server;
             this.Add(server);
+            this.ActiveItem = server;
 
             // Return the item
             return server;
