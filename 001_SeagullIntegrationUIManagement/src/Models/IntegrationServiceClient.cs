@@ -76,7 +76,7 @@ namespace Seagull.IntegrationUI.Management.Models
 
                 // Only the ".tl" extension, matched case-sensitively, selects the legacy path,
                 // which sends raw bytes and gets its messages from the server. Every other file is
-                // read as text in the system default code page and sent as XML, and messages stays
+                // read as UTF-8 text and sent as XML, and messages stays
                 // empty.
                 if (file.FullName.EndsWith(".tl")) // if legacy
                 {
@@ -87,7 +87,7 @@ namespace Seagull.IntegrationUI.Management.Models
                 {
                     messages = new List<string>();
                
-                    var content = file.ReadAllText(Encoding.Default);
+                    var content = file.ReadAllText(Encoding.UTF8);
                     var settings = new DeploySettings();
                     settings.SourcePath = integrationFilePathName;
                     settings.XMLContent = content;
