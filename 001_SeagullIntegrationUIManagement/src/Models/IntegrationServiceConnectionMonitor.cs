@@ -110,10 +110,10 @@ namespace Seagull.IntegrationUI.Management.Models
                         cancelToken.ThrowIfCancellationRequested();
 
                         //If not cancelled then test to see if the service controller status is enabled.
-                        waits = new WaitHandle[] { cancelToken.WaitHandle, _monitorAllEvent };
+                        WaitHandle[] enabledWaits = new WaitHandle[] { cancelToken.WaitHandle, _monitorAllEvent };
                         // Blocks until Enabled is set to true or the monitor is cancelled, so a
                         // disabled monitor costs no probes.
-                        WaitHandle.WaitAny(waits);
+                        WaitHandle.WaitAny(enabledWaits);
                         cancelToken.ThrowIfCancellationRequested();
 
                         // Cleared only while a probe is in progress, letting others tell a running
