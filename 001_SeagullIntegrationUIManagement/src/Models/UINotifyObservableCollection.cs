@@ -68,9 +68,9 @@ namespace Seagull.IntegrationUI.Management.Models
         /// <param name="e">The e.</param>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            // Notifications are posted instead of raised inline, so listeners run later on the
-            // captured context and may see the collection after further changes.
-            PostCollectionChanged(e);
+            // Notifications are sent to the captured context and the changing thread waits for
+            // listeners, so each event matches the collection state it describes.
+            _context.Send(RaiseCollectionChanged, e);
         }
 
         /// <summary>
