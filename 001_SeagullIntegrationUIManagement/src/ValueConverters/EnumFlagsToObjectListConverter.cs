@@ -74,7 +74,7 @@ namespace Seagull.IntegrationUI.Management.ValueConverters
             }
 
             //enumeratable items from the list.
-            var setCodes = (List<object>)value;
+            var setCodes = ((System.Collections.IEnumerable)value).Cast<object>().ToList();
 
             //if the list has no items
             if (setCodes.Count == 0)
