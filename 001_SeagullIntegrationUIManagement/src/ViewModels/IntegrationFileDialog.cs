@@ -105,6 +105,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     FileDialog.LoadViewSettings(_dialogSettingsName);
                     FileDialog.LoadPathSettings(_dialogSettingsName);
 
+                    FileDialog.CheckFileExists = true;
                     var result = FileDialog.Open();
 
                     // Read before the result check so the error message can still name the file if
@@ -142,6 +143,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     FileDialog.LoadViewSettings(_dialogSettingsName);
                     FileDialog.LoadPathSettings(_dialogSettingsName);
 
+                    FileDialog.CheckFileExists = false;
                     var result = FileDialog.Save();
 
                     // Read before the result check so the error message can name the file even
