@@ -46,7 +46,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
 
         private IEventAggregator                _eventAggregator;
 
-        private static ICommand _removeIntegrationServerCommand;
+        private ICommand _removeIntegrationServerCommand;
 
         private IntegrationServerViewModel _selectedIntegrationServerViewModel;
         private int _selectedIntegrationServerIndex;
@@ -63,9 +63,8 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             InitializeViewModels(integrationServerCollection);
 
 
-            // The static command is replaced by every new instance, so the last one created wins
-            // for all. The getter's null check never fires after construction, so the CanClick
-            // check is not attached.
+            // Each instance builds its own command here. The getter's null check never fires
+            // after construction, so the CanClick check is not attached.
             _removeIntegrationServerCommand = new RelayCommand(_ => RemoveIntegrationServerButtonClick());
         }
 
