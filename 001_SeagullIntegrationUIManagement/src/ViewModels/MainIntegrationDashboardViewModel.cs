@@ -425,8 +425,8 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                 {
                     Monitor.Enter(_serviceConnectedLock, ref lockTaken);
                     // When WindowsServiceCheckEnabled is false this always reports running, so the
-                    // error page is never shown. It is read and written from the monitor error
-                    // callback off the UI thread, which is why access goes through the lock.
+                    // error page is never shown. It may be read and written from more than one
+                    // thread, which is why access goes through the lock.
                     return this.WindowsServiceCheckEnabled == false ? true : _serviceRunning;
                 }
                 finally
@@ -614,13 +614,12 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                                     var integrationCollection = file.IntegrationCollection;
                                     if (integrationCollection != null)
                                     {
-                                        // Nothing here checks integration for null. An integration
-                                        // collection with no active item fails on
-                                        // integration.Name.
+                                        // An integration collection with no active item leaves
+                                        // the integration name empty.
                                         var integration = integrationCollection.ActiveItem;
                                         string address = server.ServiceConnectionInfo.Address;
                                         string fileName = file.Name;
-                                        string integrationName = integration.Name;
+                                        string integrationName = integration != null ? integration.Name : string.Empty;
 
                                         this.DisplayName = string.Format("{0} / {1} / {2}", address, fileName, integrationName);
                                     }
@@ -801,8 +800,11 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                     if (exception is OperationCanceledException == false)
                     {
                         _log.Error("Monitoring integration service has failed. Details: {0}", exception.FlattenMessage());
-                        this.ServiceRunning = false;
-                        this.ActivatePageView();
+                        Execute.OnUIThread(() =>
+                        {
+                            this.ServiceRunning = false;
+                            this.ActivatePageView();
+                        });
                     }
                 });
 
