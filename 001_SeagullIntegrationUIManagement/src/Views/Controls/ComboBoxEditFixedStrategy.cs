@@ -103,8 +103,9 @@ namespace Seagull.IntegrationUI.Management.Views.Controls
                 }
 
                 {
-                    //take substring from text start to (caretPosition - 1)
-                    var text = EditBox.Text.Substring(0, Math.Max(EditBox.SelectionStart - 1, 0));
+                    //take text without the character before caretPosition
+                    var caret = Math.Min(EditBox.SelectionStart, EditBox.Text.Length);
+                    var text = EditBox.Text.Substring(0, Math.Max(caret - 1, 0)) + EditBox.Text.Substring(caret);
                     ProcessBackspaceLocker.DoLockedAction(() =>
                     {
                         //process text change
