@@ -57,10 +57,17 @@ namespace Seagull.Security
             var worker = sender as BackgroundWorker;
             // The test is <=, so the loop runs timeout + 1 times, about one second longer than the
             // timeout.
-            while (seconds <= timeout)
+            try
             {
-                Thread.Sleep(1000);
-                worker.ReportProgress(++seconds);
+                while (seconds <= timeout)
+                {
+                    Thread.Sleep(1000);
+                    worker.ReportProgress(++seconds);
+                }
+            }
+            finally
+            {
+                timeRunning = false;
             }
         }
 
