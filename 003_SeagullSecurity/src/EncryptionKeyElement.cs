@@ -135,7 +135,7 @@ namespace Seagull.Security
         private string GetKeyData(string password)
         {
             byte[] keyBytes = GetKeyBytes(password);
-            return Convert.ToBase64String(keyBytes);
+            return keyBytes == null ? string.Empty : Convert.ToBase64String(keyBytes);
         }
 
         private byte[] GetKeyBytes(string password)
