@@ -71,7 +71,10 @@ namespace Seagull.Security
             int nError = 0;
             IntPtr sidBytesPtr = new System.IntPtr(0);
 
-            ConvertStringSidToSid(sid, out sidBytesPtr);
+            if (!ConvertStringSidToSid(sid, out sidBytesPtr) || sidBytesPtr == IntPtr.Zero)
+            {
+                return user;
+            }
             int size = (int)GetLengthSid(sidBytesPtr);
 
             Byte[] sidBytes = new Byte[size];
