@@ -172,8 +172,9 @@ namespace Seagull.Security
                     if (fromDbCache == null) 
                         return DenyAll();
 
-                    doc = new SecurityXmlDoc();
-                    doc.Load(fromDbCache);
+                    doc = LoadXML(fromDbCache);
+                    if (doc == null)
+                        return DenyAll();
                     // The cache is used only when its own ErrorHandling allows it; Deny turns an
                     // unreadable database into deny-all.
                     if (doc.SecurityStorage.ErrorHandling == SecurityStorageErrorHandling.Deny)
