@@ -34,15 +34,16 @@ namespace Seagull.Security
             {
                 if (_bssConnection == null)
                 {
-                    _bssConnection = new ServerStatelessConnection(new Peer(LocalHost));
+                    ServerStatelessConnection connection = new ServerStatelessConnection(new Peer(LocalHost));
                     if (_connectTcp)
                     {
-                        _bssConnection.Connect();
+                        connection.Connect();
                     }
                     else
                     {
-                        _bssConnection.ConnectLocal();
+                        connection.ConnectLocal();
                     }
+                    _bssConnection = connection;
                 }
 
                 return _bssConnection;
