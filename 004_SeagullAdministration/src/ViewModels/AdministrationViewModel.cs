@@ -261,6 +261,8 @@ namespace Seagull.Administration.ViewModels
                     module.PropertyChanged -= module_PropertyChanged;
                 }
             }
+
+            base.OnDeactivate(close);
         }
 
         private void module_PropertyChanged(object sender, PropertyChangedEventArgs e)
