@@ -48,14 +48,14 @@ namespace Seagull.Forms.Controls
         }
         
         /// <summary>
-        /// Chooses VideoCapture only for a file-browser capture type on a web camera, and
+        /// Chooses VideoCapture only for a non-file-browser capture type on a web camera, and
         /// ImageCapture otherwise. A new control is created only when the required type differs
         /// from the current one, which keeps repeated calls cheap.
         /// </summary>
         private void CreateCaptureControl()
         {
             UserControl captureControl = null;
-            if (_imageCaptureSettings.ImageCaptureType == ImageCaptureType.FileBrowser && _imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.WebCamera)
+            if (_imageCaptureSettings.ImageCaptureType != ImageCaptureType.FileBrowser && _imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.WebCamera)
             {                
                 if (!(_iImageCapture is VideoCapture))
                 {
@@ -112,12 +112,14 @@ namespace Seagull.Forms.Controls
         public void SetImageCaptureType(ImageCaptureType imageCaptureType, string deviceName, string deviceUniqueId)
         {
             ScannerInfo.ScannerInterface initialScannerInterface = _imageCaptureSettings.DeviceInterface;
+            ImageCaptureType initialCaptureType = _imageCaptureSettings.ImageCaptureType;
             _imageCaptureSettings.DeviceName = deviceName;
             _imageCaptureSettings.DeviceUniqueId = deviceUniqueId;
             _imageCaptureSettings.ImageCaptureType = imageCaptureType;
            // The inner control is rebuilt only when the device switches into or out of web camera
-           // mode. Other changes keep the existing control.
-           if(  (_imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.WebCamera) != (initialScannerInterface== ScannerInfo.ScannerInterface.WebCamera))
+           // mode or the capture type changes. Other changes keep the existing control.
+           if(  (_imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.WebCamera) != (initialScannerInterface== ScannerInfo.ScannerInterface.WebCamera)
+               || _imageCaptureSettings.ImageCaptureType != initialCaptureType)
            {
                CreateCaptureControl();    
            }
