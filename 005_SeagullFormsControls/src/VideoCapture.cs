@@ -41,8 +41,8 @@ namespace Seagull.Forms.Controls
         #region IImageCapture Members
 
         /// <summary>
-        /// Builds the capture control at most once. Any exception is only traced, which leaves
-        /// _axVideoCapture null. Callers such as the DesignView setter then dereference it.
+        /// Builds the capture control at most once. Any exception is recorded in _lastException and
+        /// traced, which may leave _axVideoCapture null. Callers such as the DesignView setter check for it.
         /// </summary>
         private void CreateAxVideoCapture()
         {
@@ -63,6 +63,7 @@ namespace Seagull.Forms.Controls
                 }
                 catch (Exception exception)
                 {
+                    _lastException = exception;
                     Trace.WriteLine(exception.Message);
                 }
             }
@@ -165,9 +166,12 @@ namespace Seagull.Forms.Controls
                 {
                     this.mainTableLayoutPanel.SuspendLayout();
                     this.CreateAxVideoCapture();
-                    this.mainTableLayoutPanel.Controls.Remove(_pictureCapture);
-                    this.mainTableLayoutPanel.Controls.Add(_axVideoCapture, 0, 0);
-                    _axVideoCapture.Dock = DockStyle.Fill;
+                    if (_axVideoCapture != null)
+                    {
+                        this.mainTableLayoutPanel.Controls.Remove(_pictureCapture);
+                        this.mainTableLayoutPanel.Controls.Add(_axVideoCapture, 0, 0);
+                        _axVideoCapture.Dock = DockStyle.Fill;
+                    }
                     this.mainTableLayoutPanel.ResumeLayout();
 
                 }
