@@ -216,14 +216,22 @@ namespace Maestro.Application.ActionControl
             lock (_progressSyncObject)
             {
                 _nActionsCompleted++;
-                if (_dialogLaunched && !_dialogClosed)
+                ActionDialog actionDialog = _actionDialog;
+                if (_dialogLaunched && !_dialogClosed && actionDialog != null)
                 {
                     // The dialog was launched, but its handle may not exist yet; updating it
                     // before then would fail.
                     while (!_actionDialogHandleCreated)
                         Thread.Sleep(50);
 
-                    _actionDialog.ExternalUpdateProgress(_nActionsCompleted);
+                    try
+                    {
+                        actionDialog.ExternalUpdateProgress(_nActionsCompleted);
+                    }
+                    catch (System.InvalidOperationException)
+                    {
+                        // ignore, windows form closing race condition
+                    }
 
                     // The last action closes the dialog, but only after it has been visible for at
                     // least one second, so it does not just flash on screen.
@@ -248,7 +256,7 @@ namespace Maestro.Application.ActionControl
                             
                            if (!_dialogClosed)
                             {
-                                _actionDialog.ExternalCloseDialog();
+                                actionDialog.ExternalCloseDialog();
                                 _dialogClosed = true;
                             }
                         }
