@@ -119,6 +119,11 @@ namespace Maestro.Application.ActionControl
             this.actionProgressBar.Value = 0;
         }
 
+        private void cancelButton_Click( object sender, EventArgs e )
+        {
+            this._dialogCancelled = true;
+        }
+
         // This is required to tell the worker thread not
         // to call back on the user interface thread because
         // the dialog is closing.
@@ -162,6 +167,7 @@ namespace Maestro.Application.ActionControl
             this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.cancelButton.Name = "cancelButton";
             this.cancelButton.UseVisualStyleBackColor = true;
+            this.cancelButton.Click += new System.EventHandler( this.cancelButton_Click );
             // 
             // performingActionText
             // 
