@@ -305,7 +305,8 @@ public static class Actions
         if (computerGuids.Count == 1)
         {
             NetworkDataSet.ComputersRow r = dataManager.FindComputer(computerGuids[0]);
-            if (!IsComputerOffline(computerGuids[0]) && 
+            if (r != null &&
+                !IsComputerOffline(computerGuids[0]) && 
                 !PrinterUtility.IsComputerLocal(r.ComputerName) && 
                 File.Exists(_mstscPath))
             {
