@@ -137,7 +137,11 @@ namespace Maestro.Application.Configuration
             // The database is not part of this string; it is passed to the setup object
             // separately. For example, server "db1" and login "admin" give
             // "server=db1;uid=admin;pwd=" followed by the password.
-            string connectionString = string.Format( "server={0};uid={1};pwd={2}", this._server, this._userID, this._password );
+            System.Data.Common.DbConnectionStringBuilder builder = new System.Data.Common.DbConnectionStringBuilder();
+            builder["server"] = this._server;
+            builder["uid"] = this._userID;
+            builder["pwd"] = this._password;
+            string connectionString = builder.ConnectionString;
             SqlDatabaseSetup setup = new SqlDatabaseSetup( connectionString, this._database );
 
             string version;
