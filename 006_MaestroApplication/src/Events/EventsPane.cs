@@ -191,9 +191,9 @@ namespace Maestro.Application.Events
 						XmlNodeList list = xml.GetElementsByTagName("Exception");
 						if (list.Count > 0)
 						{
-							XmlElement context = xml.CreateElement("Event");
 							foreach (XmlNode node in list)
 							{
+								XmlElement context = xml.CreateElement("Event");
 								string computerName = "";
 								string printerName = "";
 								string category = "";
@@ -533,7 +533,7 @@ namespace Maestro.Application.Events
 		void OnPaneActivated()
 		{
 			List<string> selection = CurrentSelection;
-			if ((selection.Count == 1) && (MainForm.Information.SelectedEvent == selection[0]))
+			if ((selection.Count == 1) && (MainForm.Information.SelectedEvent != selection[0]))
 				MainForm.Information.SelectedEvent = selection[0];
 		}
 
