@@ -480,7 +480,7 @@ namespace Maestro.Application.Inventory
 			{
 				// Predefined types are never deleted here. Others must pass ConfirmDelete, which
 				// also refuses types in use. Rows with no type name are deleted without asking.
-				if (InventoryUtility.IsPredefinedItemType(typeName) || !ConfirmDelete(typeName))
+				if (InventoryUtility.IsPredefinedItemType(InventoryUtility.GetUnlocalizedItemType(typeName)) || !ConfirmDelete(typeName))
 				{
 					e.Cancel = true;
 				}
