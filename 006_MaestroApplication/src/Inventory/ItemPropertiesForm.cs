@@ -1063,7 +1063,8 @@ namespace Maestro.Application.Inventory
             }
             else
             {
-                // The quantity comes from the stored inventory row, or 0 when there is none.
+                // The quantity comes from the spin box, or from the stored inventory row (0 when
+                // there is none) if the spin box is empty.
                 int quantity = 0;
                 NetworkDataSet.ItemInventoryRow[] itemInventorySet = InventoryManager.Instance.FindItemInventoryRows(_row.ItemGuid);
                 foreach (NetworkDataSet.ItemInventoryRow inventoryRow in itemInventorySet)
@@ -1074,6 +1075,9 @@ namespace Maestro.Application.Inventory
                         break;
                     }
                 }
+
+                if (!string.IsNullOrEmpty(numericUpDownInventory.Text))
+                    quantity = int.Parse(numericUpDownInventory.Text);
 
                 NetworkDataSet.ItemInventoryRow newitemInventory = inventorySet.NewItemInventoryRow();
 
