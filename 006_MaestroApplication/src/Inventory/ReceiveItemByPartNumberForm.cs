@@ -282,6 +282,8 @@ namespace Maestro.Application.Inventory {
                     if (String.IsNullOrEmpty(this.textBoxPartNumber.Text) && !String.IsNullOrEmpty(_itemDefinitionRow.PartNumber)) {
                         this.textBoxPartNumber.Text = _itemDefinitionRow.PartNumber;
                     }
+                } else {
+                    _itemDefinitionRow = null;
                 }
             }
           
