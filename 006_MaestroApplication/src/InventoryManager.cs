@@ -60,6 +60,31 @@ namespace Maestro.Application
 			return value == null ? null : value.Replace("'", "''");
 		}
 
+		private Dictionary<DataRow, object[]> GetPendingRows()
+		{
+			Dictionary<DataRow, object[]> pending = new Dictionary<DataRow, object[]>();
+			foreach (DataTable table in _dataSet.Tables)
+			{
+				foreach (DataRow row in table.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent | DataViewRowState.Deleted))
+				{
+					pending[row] = row.RowState == DataRowState.Deleted ? null : row.ItemArray;
+				}
+			}
+			return pending;
+		}
+
+		private static bool SameValues(object[] a, object[] b)
+		{
+			if (a.Length != b.Length)
+				return false;
+			for (int i = 0; i < a.Length; i++)
+			{
+				if (!object.Equals(a[i], b[i]))
+					return false;
+			}
+			return true;
+		}
+
 		public void ClearData()
 		{
 			_dataSet.Clear();
@@ -670,6 +695,8 @@ namespace Maestro.Application
 				bool updated = false;
 				lock (inventorySync)
 				{
+					Dictionary<DataRow, object[]> pending = GetPendingRows();
+
 					if (updateSet.ItemDefinition.Rows.Count > 0)
 					{
 						updated = true;
@@ -702,7 +729,11 @@ namespace Maestro.Application
 
 					if (updated)
 					{
-						_dataSet.AcceptChanges();
+						foreach (DataRow row in GetPendingRows().Keys)
+						{
+							if (!pending.ContainsKey(row))
+								row.AcceptChanges();
+						}
 					}
 				}
 			}
@@ -721,9 +752,11 @@ namespace Maestro.Application
 				Hashtable ht = new Hashtable();
 				
 				NetworkDataSet updates = null;
+				Dictionary<DataRow, object[]> sent = null;
 
 				lock (inventorySync)
 				{
+					sent = GetPendingRows();
 					// Only the read of pending changes holds the lock. The network call runs
 					// outside it so the service round trip does not block other callers.
 					updates = _dataSet.GetChanges() as NetworkDataSet;
@@ -734,7 +767,16 @@ namespace Maestro.Application
 					proxy.UpdateNetworkDataSet(updates, NetworkDataType.ItemDefinition, ht);
 					// Pending changes are accepted only after the send returns. If the send
 					// throws, they stay pending and go out on the next call.
-					_dataSet.AcceptChanges();
+					lock (inventorySync)
+					{
+						foreach (KeyValuePair<DataRow, object[]> entry in sent)
+						{
+							DataRow row = entry.Key;
+							if (row.RowState == DataRowState.Deleted ? entry.Value == null
+								: (row.RowState != DataRowState.Detached && entry.Value != null && SameValues(entry.Value, row.ItemArray)))
+								row.AcceptChanges();
+						}
+					}
 				}
 			}
 			catch (Exception ex)
