@@ -113,7 +113,7 @@ namespace Maestro.Application
 							{
 								// Polls once a second until the elevated process reports
 								// Responding. An exception from reading Responding is ignored and
-								// polling goes on.
+								// polling goes on, unless the elevated process has exited.
 								if (elevatedProcess.Responding)
 								{
 									// Since the process is responding we are finished
@@ -125,6 +125,12 @@ namespace Maestro.Application
 							}
 							catch (Exception)
 							{
+								if (elevatedProcess.HasExited)
+								{
+									// The elevated instance ran and has ended, so this one ends too.
+									startApplication = false;
+									break;
+								}
 							}
 							finally
 							{
