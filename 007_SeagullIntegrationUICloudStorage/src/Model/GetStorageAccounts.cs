@@ -80,7 +80,7 @@ namespace Seagull.IntegrationUI.CloudStorage.Model
             {
                 args.Error = e.Error;
             }
-            else
+            else if (!e.Cancelled)
             {
                 args.Accounts = e.Result as List<StorageAccount>;
             }
