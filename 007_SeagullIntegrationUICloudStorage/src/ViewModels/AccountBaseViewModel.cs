@@ -20,8 +20,8 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
         }
 
         /// <summary>
-        /// Empty for a new account, so SaveAccount never tries to remove a previous vault entry for
-        /// it.
+        /// Empty for a new account until its first save, so SaveAccount never tries to remove a
+        /// previous vault entry for it.
         /// </summary>
         private string _oldAccountName = string.Empty;
         private IEventAggregator _eventAggregator = IoC.Get<IEventAggregator>();
@@ -156,6 +156,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
 
 
                     cl.AddAccount(_account);
+                    _oldAccountName = _account.AccountName;
 
                     OnAccountSaved();
                 }
