@@ -198,10 +198,11 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
         /// </summary>
         public void RefreshAccount()
         {
-            // Only the account data is cleared; the authenticator keeps its old token and passes
-            // it on during the sign-in that follows.
+            // The account data and the authenticator are both cleared, so the sign-in that follows
+            // obtains new access.
             _accountData.AccessToken = string.Empty;
             _accountData.DisplayName = string.Empty;
+            _authenticator.AccessToken = string.Empty;
             Authenticate();
         }
 
