@@ -48,13 +48,15 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels.Controls
                 // Setting the selection starts the add; the null written later also passes through
                 // here as value.
                 _selectedLocation = value;
+                if (value == null)
+                    return;
 
                 // DO NOT RESET THE SELECTION SYNCHRONIZLEY: THE COMBOBOX DOESN'T LIKE IT
                 Execute.OnUIThreadAsync(() =>
                 {
                     // Deferred to the UI dispatcher because resetting the selection inside the
                     // combo box's own selection change is not accepted. When the reset itself
-                    // reaches this setter, value is null and value.Account throws.
+                    // reaches this setter, value is null and no action is queued.
                     this._storageViewModel.AddNewStorageAccount(value.Account);
                     // The backing field is cleared without calling the setter, so the reset does
                     // not start a second add; the notification then clears the combo box.
