@@ -111,7 +111,10 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
             {
                 if (!object.ReferenceEquals(Account, value))
                 {
-                    AccountOptionView.Deactivate(false);
+                    if (AccountOptionView != null)
+                    {
+                        AccountOptionView.Deactivate(false);
+                    }
                     Account = value;
                     AccountOptionView.Activate();
                     NotifyOfPropertyChange(() => this.AccountOptionView);
@@ -264,7 +267,10 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
         /// </summary>
         protected override void OnActivate()
         {
-            AccountOptionView.Activate();
+            if (AccountOptionView != null)
+            {
+                AccountOptionView.Activate();
+            }
             NotifyOfPropertyChange(() => this.AccountOptionView);
             NotifyOfPropertyChange(() => this.IsFtpAccount);
             NotifyOfPropertyChange(() => this.IsFtpSslAccount);
