@@ -22,8 +22,8 @@ namespace Seagull.Services.Integration.Client.Logging
         {
         }
 
-        internal LoggingServiceClient(string serverName, int portNumber)
-            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/Logging", serverName, portNumber)), null, TokenImpersonationLevel.Identification)
+        internal LoggingServiceClient(string serverName, int portNumber, Binding binding = null)
+            : base(new EndpointAddress(string.Format("net.tcp://{0}:{1}/Integration/Logging", serverName, portNumber)), binding, TokenImpersonationLevel.Identification)
         {
         }
 
@@ -54,7 +54,7 @@ namespace Seagull.Services.Integration.Client.Logging
 
         public static LoggingServiceClient CreateClient(string serverName)
         {
-            // The binding argument is ignored by the overload below. The endpoint is always built
+            // The binding argument is applied by the overload below. The endpoint is always built
             // as net.tcp.
             return CreateClient(TcpBinding, serverName, _portNumber);
         }
@@ -78,7 +78,7 @@ namespace Seagull.Services.Integration.Client.Logging
                 _port = portNumber;
             }
 
-            return new LoggingServiceClient(_server, _port);
+            return new LoggingServiceClient(_server, _port, binding);
         }
         public static string ServerName
         {
