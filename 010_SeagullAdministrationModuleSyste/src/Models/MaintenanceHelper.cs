@@ -225,8 +225,8 @@ namespace Seagull.Administration.Module.SystemDb.Models
         /// <returns></returns>
         public bool ConnectToClientHelper()
         {
-            // A new helper replaces any old one, even when the connection then fails; the failed
-            // helper stays set, so Initialize will not retry.
+            // A new helper replaces any old one; when the connection then fails the helper is
+            // cleared, so Initialize will retry.
             m_helper = null;
             m_helper = new ServiceClientHelper();
 
@@ -250,6 +250,7 @@ namespace Seagull.Administration.Module.SystemDb.Models
                         SeagullMessage.GetFormat(SeagullMessage.MsgNum.MaintenanceDataService),
                         UiHelper.AppName, BtStrings.IDS_DATASERVICE_NAME, m_helper.Host.GetFullName());
                 }
+                m_helper = null;
                 return false;
             }
 
