@@ -524,7 +524,7 @@ namespace Seagull.Administration.Module.SystemDb.Models
             var sentSettingsXml = PrepareSettings();
 
             // Nothing is pushed to the service if serialisation produced nothing.
-            if (!string.IsNullOrWhiteSpace(sentSettingsXml))
+            if (!string.IsNullOrWhiteSpace(sentSettingsXml) && _clientHelper.DataServiceConnection != null)
             {
                 var result = _clientHelper.DataServiceConnection.SetServiceProperties(sentSettingsXml, null, -1);
                 // The service is told to take the maintenance role and reload its plans only after
