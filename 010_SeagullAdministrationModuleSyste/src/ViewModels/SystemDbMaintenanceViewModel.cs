@@ -625,8 +625,8 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
 		#region Helpers
 
 	    /// <summary>
-	    /// Copies run times and status into local properties. A change to either
-	    /// IsLocalMaintenanceRunning or ErrorMessage only re-evaluates CanRunNow.
+	    /// Copies run times, status and error message into local properties. A change to either
+	    /// IsLocalMaintenanceRunning or ErrorMessage also re-evaluates CanRunNow.
 	    /// </summary>
 	    private void OnStatusModelPropertyChanged(object sender, PropertyChangedEventArgs e)
 	    {
@@ -651,6 +651,7 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
 			    }
 				else if (e.PropertyName == PropertyUtility.GetPropertyName(() => info.ErrorMessage))
 				{
+					ErrorMessage = info.ErrorMessage;
 					NotifyOfPropertyChange(() => CanRunNow);
 				}
 		    }
