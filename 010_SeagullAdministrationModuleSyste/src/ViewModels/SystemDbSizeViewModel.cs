@@ -142,6 +142,7 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
 			// areas take no slice. The query is deferred and runs each time the chart enumerates
 			// it.
 			this.ChartData = items.Where(item => item.Reserved > 0);
+			this.NotifyOfPropertyChange(() => this.ChartData);
 		}
 
 		public IEnumerable<SystemDbSizeItem> ChartData
