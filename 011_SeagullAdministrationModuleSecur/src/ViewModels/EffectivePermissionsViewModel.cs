@@ -56,7 +56,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
             this.DisplayName = Properties.Resources.EffectivePermissionsViewModel_DisplayName;
             _taskLock = new object();
             // The DispatcherTimer ticks on the UI thread, so timer_Tick can set SelectedPrincipal
-            // and read the cache without locking.
+            // directly; its cache read is locked.
             _timer = new DispatcherTimer();
             _timer.IsEnabled = false;
             _timer.Interval = new TimeSpan((long)(_timerTimeOut * TimeSpan.TicksPerSecond));
@@ -236,9 +236,12 @@ namespace Seagull.Administration.Module.Security.ViewModels
                         // lower-cased; of two names differing only in case, the first found is
                         // kept.
                         string key = foundObject.Name.ToLower();
-                        if (!_autoCompleteCache.ContainsKey(key))
+                        lock (_autoCompleteCache)
                         {
-                            _autoCompleteCache.Add(key, foundObject);
+                            if (!_autoCompleteCache.ContainsKey(key))
+                            {
+                                _autoCompleteCache.Add(key, foundObject);
+                            }
                         }
                     }
                     this.AutoCompleteList = custIdList;
@@ -338,9 +341,13 @@ namespace Seagull.Administration.Module.Security.ViewModels
             string key = SearchText.ToLower();
             // Only an exact, case-insensitive full-name match selects a principal; partial text
             // leaves the selection as it is.
-            if (_autoCompleteCache.ContainsKey(key))
+            UserAccount userAccount = null;
+            lock (_autoCompleteCache)
             {
-                var userAccount = _autoCompleteCache[key];
+                _autoCompleteCache.TryGetValue(key, out userAccount);
+            }
+            if (userAccount != null)
+            {
                 var principal = new SecurityPrincipalViewModel(userAccount);
                 this.SelectedPrincipal = principal;
             }
