@@ -452,7 +452,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
 
         public void RemovePrincipal(SecurityPrincipalViewModel principal)
         {
-            if (principal != null)
+            if (principal != null && SecurityPrincipals.Count > 1)
             {
                 NotifyAndRemoveSecurityPrincipal(principal);
             }
