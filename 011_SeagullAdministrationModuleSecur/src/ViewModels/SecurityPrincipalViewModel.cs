@@ -52,6 +52,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
                 NotifyOfPropertyChange( () => Caption );
                 NotifyOfPropertyChange( () => AccountType );
                 NotifyOfPropertyChange( () => SID );
+                UpdateScope();
             }
 
             // The handlers are attached only after the rows exist, so filling the dictionary does
@@ -160,8 +161,8 @@ namespace Seagull.Administration.Module.Security.ViewModels
         }
 
         /// <summary>
-        /// Scope is set only when Domain is assigned through its setter. The constructors leave it
-        /// at the default enum value.
+        /// Scope is set when the principal is initialized and whenever Domain is assigned through
+        /// its setter.
         /// </summary>
         public SecurityPrincipalScope Scope
         {
