@@ -312,6 +312,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
         private void timer_Tick(object sender, EventArgs e)
         {
             // start new search after search text had stabilized (i.e. the time has passed with no changes)
+            _timer.Stop();
             StartSearch(SearchText, SearchScope);
         }
 
