@@ -297,7 +297,7 @@ namespace Seagull.BtSystem.Server
                         filename = PathFromFilename(baseFilename);
                     else
                     {
-                        string sDateStamp = DateTime.Now.ToString("yyMMdd_HH.mm.ss.ffff");
+                        string sDateStamp = DateTime.Now.ToString("yyMMdd_HH.mm.ss.ffff") + "_" + Guid.NewGuid().ToString("N");
                         filename = PathFromFilename(sDateStamp);
                     }
 
