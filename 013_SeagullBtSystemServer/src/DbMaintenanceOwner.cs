@@ -613,9 +613,13 @@ namespace Seagull.BtSystem.Server
             // Someone else is still the owner of the database maintenance lock
             // and transferring ownership takes time or may never happen, so just
             // take ownership.
-            if (_dbInterface.PrimaryHost != _previousHostName)
+            if (_dbInterface.PrimaryHost == _previousHostName)
             {
                 bIsUpdated = _dbInterface.BecomePrimary(true);
+            }
+            else
+            {
+                bIsUpdated = true;
             }
             
             if (bIsUpdated)
@@ -623,7 +627,7 @@ namespace Seagull.BtSystem.Server
                 _previousHostName = _currentHostName;
                 _hostNameChange = false;
             }
-            // If ownership was not forced, or the takeover failed, the change stays flagged and
+            // If the takeover failed, the change stays flagged and
             // the next Refresh tries again.
             return bIsUpdated;
         }
