@@ -134,6 +134,10 @@ namespace Seagull.BtSystem.Server
                     this.Reset();
                     this.HasBadConnection = true;
                 }
+                else
+                {
+                    _numUpdateRetries++;
+                }
             }
             finally
             {
@@ -217,7 +221,7 @@ namespace Seagull.BtSystem.Server
                     }
                 }
 
-                if (!bFailed)
+                if (!bFailed && UpdateNeeded(iSchemaVersion))
                 {
                     // All updates were applied - write the sentinel.
                     // Ignore exceptions - this sentinel will just get written again later.
