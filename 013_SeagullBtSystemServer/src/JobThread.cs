@@ -400,7 +400,7 @@ namespace Seagull.BtSystem.Server
 
                                     if (m_queue.Count == 0)
                                     {
-                                        if (m_hdQueue.Count > 0)
+                                        while (m_queue.Count == 0 && m_hdQueue.Count > 0)
                                         {
                                             m_currentQueueSize = 0;
                                             // load the next file from the HD
