@@ -352,6 +352,10 @@ namespace Seagull.BtSystem.Server
             // get plan details. Only HomeTask is displayed
             lock (_plans)
             {
+                if (_plans.Count == 0)
+                {
+                    return info;
+                }
                 // A copy is loaded from the database outside the lock, so a slow read does not
                 // block other users of _plans.
                 plan = new DbMaintenancePlan(_plans[0]);
