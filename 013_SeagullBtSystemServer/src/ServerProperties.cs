@@ -267,6 +267,7 @@ namespace Seagull.BtSystem.Server
 				string connectionString = String.IsNullOrEmpty(sConnectionString) ? EntityFactory.ConnectionString : sConnectionString;
 				using (EntityConnection conn = EntityFactory.CreateConnection(connectionString, false))
 				{
+					conn.Open();
 					int dbVersion = 0;
 					string sBtSystemBuildNumber = String.Empty;
 					if(DbSchemaVersion.GetVersion(conn.Connection, out dbVersion, out sBtSystemBuildNumber))
