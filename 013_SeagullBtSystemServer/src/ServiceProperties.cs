@@ -281,6 +281,7 @@ namespace Seagull.BtSystem.Server
         /// </remarks>
         public bool Apply(bool suspendService)
         {
+            bool threadsSuspended = false;
             try
             {
                 bool valuesApplied = false;
@@ -288,7 +289,10 @@ namespace Seagull.BtSystem.Server
                 {
                     // if requested to suspend while applying changes: suspend the service
                     if (suspendService)
+                    {
                         DataServiceSingleton.SuspendAllThreads();
+                        threadsSuspended = true;
+                    }
 
                     DataServiceDatabase dataServiceDatabase = DataServiceOptions.Database;
                     if (dataServiceDatabase != null)
@@ -349,6 +353,7 @@ namespace Seagull.BtSystem.Server
                     if (suspendService == true)
                     {
                         // remember to resume all threads after the values have been applied
+                        threadsSuspended = false;
                         DataServiceSingleton.ResumeAllThreads();
                     }
 
@@ -367,6 +372,8 @@ namespace Seagull.BtSystem.Server
             }
             catch (Exception ex)
             {
+                if (threadsSuspended)
+                    DataServiceSingleton.ResumeAllThreads();
                 DataServiceTrace.TraceErrorNoDb(MsgNum.ID_UPDATING_SERVER_CONFIG_ERROR,
                     BtStringResources.BtStrings.IDS_AN_ERROR_OCCURRED_WHILE_CHANGING_SERVER_CONFIGURATION, ex);
                 return false;
