@@ -14,7 +14,7 @@ namespace TorraTia.Behaviors
     internal class DxGridCaseSensitiveFilterBehavior : BehaviorBase<GridControl>
     {  
         public static readonly DependencyProperty IgnoreCaseInQueryProperty =
-            DependencyProperty.Register("IgnoreCaseInQuery", typeof(bool), typeof(DxGridCaseSensitiveFilterBehavior), new PropertyMetadata(null));       
+            DependencyProperty.Register("IgnoreCaseInQuery", typeof(bool), typeof(DxGridCaseSensitiveFilterBehavior), new PropertyMetadata(false));       
 
         public bool IgnoreCaseInQuery
         {
