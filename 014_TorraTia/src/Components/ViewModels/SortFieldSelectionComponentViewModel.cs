@@ -151,12 +151,14 @@ namespace TorraTia.Components.ViewModels
 
 			foreach (var column in columns)
 			{
-				// Sort fields are matched to columns by name, so a sort field whose name matches
-				// no column is not found here.
-				var sfield = sortFields == null ? null : sortFields.FirstOrDefault(item => item.Name == column.Name);
+				// A column is matched to itself among the sort fields, else to a sort field of its name
+				// that is no other column (one read before the columns were), so a sort field whose
+				// name matches no column is not found here.
+				var sfield = sortFields == null ? null : sortFields.FirstOrDefault(item => item == column) ??
+					sortFields.FirstOrDefault(item => item.Name == column.Name && !columns.Any(other => other == item));
 				if (sfield != null)
 				{
-					fields.Add(new SortFieldViewModel(column) { ShowParentName = showParentName });
+					fields.Add(new SortFieldViewModel(sfield) { ShowParentName = showParentName });
 				}
 				else
 				{
@@ -169,8 +171,8 @@ namespace TorraTia.Components.ViewModels
 			{
 				foreach (var column in sortFields)
 				{
-					// Matched by reference against the column objects just wrapped, so a sort
-					// field that is not the same instance as an entry in columns adds null.
+					// Matched by reference against the objects just wrapped, so a sort field
+					// whose name matches no column adds null.
 					sfields.Add(fields.FirstOrDefault(item => (item as SortFieldViewModel).Column == column));
 				}
 			}
