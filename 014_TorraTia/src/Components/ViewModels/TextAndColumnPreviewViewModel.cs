@@ -43,10 +43,10 @@ namespace TorraTia.Components.ViewModels
             get { return _hasPreviewData; }
             set
             {
-                // HasNoPreviewData is only updated when HasPreviewData actually changes, so the
-                // two stay opposite as long as HasNoPreviewData is not set directly.
-                if (SetProperty(ref _hasPreviewData, value, () => HasPreviewData))
-                    HasNoPreviewData = !value;
+                // HasNoPreviewData is updated on every set, so the two stay opposite as long as
+                // HasNoPreviewData is not set directly.
+                SetProperty(ref _hasPreviewData, value, () => HasPreviewData);
+                HasNoPreviewData = !value;
             }
         }
 
