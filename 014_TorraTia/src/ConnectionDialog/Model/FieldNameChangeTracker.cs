@@ -110,11 +110,16 @@ namespace TorraTia.ConnectionDialog.Model
 															   tracker.CountMatchingColumns(descriptor, false);
 														   });
 								});
+			// A field is looked for in its own record set while that is still there (renamed or not);
+			// only a field whose record set was replaced is looked for in any.
 			_recordSets.ForEach((descriptor) =>
 								{
 									_fieldTrackers.ForEach((tracker) =>
 														   {
-															   tracker.FindCurrentColumn(descriptor);
+															   if (descriptor == tracker.OriginalRecordSet || !_recordSets.Contains(tracker.OriginalRecordSet))
+															   {
+																   tracker.FindCurrentColumn(descriptor);
+															   }
 														   });
 								});
 
@@ -370,6 +375,10 @@ namespace TorraTia.ConnectionDialog.Model
 																 Func<ColumnDescriptor, bool> matchColumn)
 			{
 				var columns = new List<ColumnDescriptor>();
+				if (recordSet.SelectedTables == null)
+				{
+					return columns;
+				}
 				foreach (var table in recordSet.SelectedTables)
 				{
 					if (matchTable(recordSet, table))
