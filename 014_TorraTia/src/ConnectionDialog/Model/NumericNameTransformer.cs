@@ -192,9 +192,9 @@ namespace TorraTia.ConnectionDialog.Model
 			{
 				return false;
 			}
-			// The prefix itself is not checked here, only its length: with prefix "F", "X12" still
-			// yields 12. A name shorter than the prefix makes Substring throw.
-			if (!int.TryParse(internalName.Substring(internalPrefix.Length), out number))
+			// The name must start with the prefix: with prefix "F", "X12" is rejected, and a name
+			// shorter than the prefix never reaches Substring.
+			if (!internalName.StartsWith(internalPrefix, System.StringComparison.Ordinal) || !int.TryParse(internalName.Substring(internalPrefix.Length), out number))
 			{
 				return false;
 			}
