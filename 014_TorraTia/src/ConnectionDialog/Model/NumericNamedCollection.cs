@@ -56,7 +56,8 @@ namespace TorraTia.ConnectionDialog.Model
             // use.
             if(item == null || Contains(item) == false)
                 return false;
-            _idManager.Release(item.Id);
+            if(item.IsUsingAssignedName == false)
+                _idManager.Release(item.Id);
             return base.Remove(item);
         }
 
