@@ -54,14 +54,18 @@ namespace TorraTia.ConnectionDialog.Model
       if (Transformer == null)
         return null;
 
-      string name;
+      string name = null;
+      string previous;
 
       // IDs start at 1; released IDs can be handed out again.
-      int id = _idManager.NextAvailable(true);
-
-      // A generated name is added without checking whether a caller already reserved it
-      // explicitly.
-      Transformer.ToUserFriendlyName(id, out name);
+      // A generated name that a caller already reserved explicitly is skipped; its ID stays taken
+      // until that name is released. A format that gives every ID the same name ends the search.
+      do
+      {
+        previous = name;
+        int id = _idManager.NextAvailable(true);
+        Transformer.ToUserFriendlyName(id, out name);
+      } while (name != previous && _uniqueNames.Contains(name));
       _uniqueNames.Add(name);
       return name;
     }
