@@ -360,7 +360,6 @@ namespace TorraTia.ConnectionDialog.ViewModels
         /// </summary>
         public void Ok()
         {
-            IsCanceled = false;
             IRecordSetPageViewModel activeVm = ActiveItem as IRecordSetPageViewModel;
 
             if (activeVm != null)
@@ -415,6 +414,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
                 return;
             }
 
+            IsCanceled = false;
             TryClose(true);
         }
 
@@ -1055,6 +1055,11 @@ namespace TorraTia.ConnectionDialog.ViewModels
             }
 
             RecordSetContainerTreeItemViewModel root = new RecordSetContainerTreeItemViewModel(container, parent);
+
+            if (parent != null)
+            {
+                parent.Children.Add(root);
+            }
 
             foreach (var child in container.Children)
             {
