@@ -81,6 +81,7 @@ namespace TorraTia.ConnectionDialog.ViewModels
 			// Set before subscribing, so the initial NodeType is computed from the record set's
 			// current error.
 			RecordSet = recordSet;
+			UpdateState();
 			CanCollapse = false;
 			IsExpanded = true;
 			if (RecordSet != null)
