@@ -591,7 +591,7 @@ namespace TorraTia.DataAccess
                 Exception tempException;
                 List<TableDescriptor> tempTables;
 
-                if(_parentEngine.ListTables(descriptor.Connection, out tempTables, out tempException))
+                if(_parentEngine != null && _parentEngine.ListTables(descriptor.Connection, out tempTables, out tempException))
                 {
                     if(descriptor.LoadedTables != null)
                     {
