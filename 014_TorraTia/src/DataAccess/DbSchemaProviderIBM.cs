@@ -208,22 +208,25 @@ namespace TorraTia.DataAccess
 
                     if ((this._tableOfColumns.Rows != null) && (this._tableOfColumns.Rows.Count >= 1))
                     {
-                        // The cache is matched on the bare table name only. For "SCHEMA.ORDERS"
-                        // the lookup uses "ORDERS", so tables of that name in other schemas also
-                        // match.
+                        // The cache is matched on the bare table name and, when one is known, the
+                        // schema name. For "SCHEMA.ORDERS" the lookup uses "ORDERS" in "SCHEMA".
                         string tableName = table.Name;
+                        string schemaName = table.TableSchema;
                         if (tableName.Contains(@"."))
                         {
                             string[] tableParts = table.Name.Split('.');
                             tableName = tableParts[tableParts.Length - 1];
+                            schemaName = tableParts[tableParts.Length - 2];
                         }
 
                         int value = 0;
                         object columnValue = null;
                         foreach (DataRow row in this._tableOfColumns.Rows)
                         {
+                            object schemaValue = string.IsNullOrEmpty(schemaName) ? null : row.GetColumnValue(@"TABLE_SCHEMA");
                             columnValue = row.GetColumnValue(this.TableNameColumn);
-                            if ((columnValue != null) && (columnValue.ToString() == tableName))
+                            if ((columnValue != null) && (columnValue.ToString() == tableName)
+                                && ((schemaValue == null) || (schemaValue == DBNull.Value) || (schemaValue.ToString() == schemaName)))
                             {
                                 ColumnDescriptor item = this.ElementFactory.CreateColumnDescriptor();
 
