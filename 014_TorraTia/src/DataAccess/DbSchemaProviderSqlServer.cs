@@ -24,7 +24,7 @@ namespace TorraTia.DataAccess
     private const string TableNameParam                             = "@table_name";
     private const string ForeignKeysStoredProc                      = "[dbo].[sp_fkeys]";
     private const string FKeysTableNameParam                        = "@pktable_name";
-    private const string ForeignKeyNameColumn                       = "PK_NAME";
+    private const string ForeignKeyNameColumn                       = "FK_NAME";
     private const string ForeignKeyPrimaryTableNameColumn           = "PKTABLE_NAME";
     private const string ForeignKeyPrimaryColumnNameColumn          = "PKCOLUMN_NAME";
     private const string ForeignKeyForeignTableNameColumn           = "FKTABLE_NAME";
