@@ -370,11 +370,12 @@ namespace TorraTia.DataAccess
                          List<IForeignKeyDescriptor> foreignKeys = new List<IForeignKeyDescriptor>();
                          foreach (TableDescriptor table in tables)
                          {
+                              foreignKeys.Clear();
                               if (connectionDescriptor.SchemaProvider.ReadForeignKeys(connection, table.Name, foreignKeys, out error))
                               {
                                    // ConvertAll gives the table a new list instance. foreignKeys
-                                   // itself is reused across all tables in the loop and is never
-                                   // cleared between them.
+                                   // itself is reused across all tables in the loop and is
+                                   // cleared before each table is read.
                                    table.ForeignKeys = foreignKeys.ConvertAll<IForeignKeyDescriptor>(item => item);
                               }
                               else if (error != null)
@@ -822,7 +823,7 @@ namespace TorraTia.DataAccess
                                    right => new 
                                    { 
                                         RightTable = right, 
-                                        MatchingNamedKey = right.ForeignKeys.First(key => key.ForeignTable == left.Name && key.ForeignColumn == key.Column), 
+                                        MatchingNamedKey = right.ForeignKeys.FirstOrDefault(key => key.ForeignTable == left.Name && key.ForeignColumn == key.Column), 
                                         MatchingForeignKeys = right.ForeignKeys.Where(key => key.ForeignTable == left.Name) 
                                    });
 
