@@ -83,9 +83,11 @@ namespace TorraTia.Model
 			}
 			catch (Exception ex)
 			{
-				// A bad connection string is logged rather than thrown; the descriptor may then be
-				// left without a builder or schema provider.
+				// A bad connection string is logged rather than thrown; the descriptor then gets an
+				// empty builder and may be left without a schema provider.
 				_log.Assert(ex.FlattenMessage());
+				if (Builder == null)
+					Builder = new OracleConnectionStringBuilder(string.Empty);
 			}
 		}
 
