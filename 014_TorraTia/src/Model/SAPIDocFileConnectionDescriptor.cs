@@ -126,7 +126,7 @@ namespace TorraTia.Model
 
         /// <summary>
         /// Reads the control segment and field list from the file; the result depends on
-        /// RootMasterSegment, so a segment left from an earlier load can still give true.
+        /// RootMasterSegment, which is cleared first along with the field list.
         /// </summary>
         public Boolean LoadSegmentFieldDetails(out Exception error)
         {
@@ -135,6 +135,8 @@ namespace TorraTia.Model
             try
             {
                 IsValid = false;
+                RootMasterSegment = null;
+                if (FieldList != null) FieldList.Clear();
                 var connection = CreateConnection() as SAPIDocFileDbConnection;
                 using (connection)
                 {
