@@ -126,8 +126,9 @@ namespace TorraTia.ViewModels
 				
 				NotifyOfPropertyChange(() => IsSelected);
 				// NoRepeatsText is derived from IsSelected, so it must be re-raised here.
-				// ShowRepeatRulesEditor also depends on IsSelected but is not re-raised.
+				// ShowRepeatRulesEditor also depends on IsSelected, so it is re-raised too.
 				NotifyOfPropertyChange(() => NoRepeatsText);
+				NotifyOfPropertyChange(() => ShowRepeatRulesEditor);
 			}
 		}
 
