@@ -162,7 +162,7 @@ namespace TorraTia.ViewModels
 
             // The two flags are kept opposite on entry; the generated mode is derived from the
             // stored custom flag.
-            this.UseGeneratedSql = !this.UseCustomSql;
+            this.UseGeneratedSql = (this._recordSet == null) || !this.UseCustomSql;
             this.UpdateEnables();
         }
 
@@ -276,7 +276,7 @@ namespace TorraTia.ViewModels
                 this.ConnectionOptions.LoadedTables = tables;
                 // A single table is selected automatically. With several tables, none, or no
                 // record set, the selection is left to the next page.
-                if ((tables == null) || (tables.Count > 1) || (this._recordSet == null))
+                if ((tables == null) || (tables.Count != 1) || (this._recordSet == null))
                 {
                     return true;
                 }
