@@ -426,7 +426,9 @@ namespace TorraTia.Wizard.Components.ViewModels {
 
         private void InitializeFieldFinder() {
             this.ClearFilter();
-            this.FilteredFields.AddRange(this._allFields);
+            if (this.FilteredFields.Count == 0) {
+                this.FilteredFields.AddRange(this._allFields);
+            }
         }
 
         private void UpdateFilteredFields() {   
