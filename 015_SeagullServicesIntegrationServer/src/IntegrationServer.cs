@@ -618,6 +618,11 @@ namespace Seagull.Services.Integration.Server
                 // incoming file declares.
                 deployMethodPerFile = DeployMethod.Replace;
             }
+            else if (deployMethodPerFile == DeployMethod.MergeVariables)
+            {
+                // A new file has no loaded file to merge into, so it is added as Merge.
+                deployMethodPerFile = DeployMethod.Merge;
+            }
 
             switch (deployMethodPerFile)
             {
