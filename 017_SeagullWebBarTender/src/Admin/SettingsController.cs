@@ -183,6 +183,24 @@ namespace Seagull.Web.BarTender.Admin
         private static ConcurrentBag<System.Guid> _workingHTTPAuthenticationClientIDs = new ConcurrentBag<Guid>();
         private static ConcurrentBag<System.Guid> _workingHTTPSAuthenticationClientIDs = new ConcurrentBag<Guid>();
 
+        // Removes the given client ID from the collection, leaving all other IDs in place
+        private static bool TryTakeClientID(ConcurrentBag<System.Guid> clientIDs, System.Guid clientID)
+        {
+            var otherIDs = new List<System.Guid>();
+            System.Guid takenID;
+            bool found = false;
+            while (!found && clientIDs.TryTake(out takenID))
+            {
+                if (takenID == clientID)
+                    found = true;
+                else
+                    otherIDs.Add(takenID);
+            }
+            foreach (var otherID in otherIDs)
+                clientIDs.Add(otherID);
+            return found;
+        }
+
         /// <summary>
         /// This method is the default action for the Authentication Verification window.  Performance note: 
         /// Only the first time the method is called the runtime engine will compile this method 
@@ -260,7 +278,7 @@ namespace Seagull.Web.BarTender.Admin
             if (httpsRequested != null && (bool)httpsRequested)
             {
                 // Determine if the current computer has been HTTPS verified
-                if (_workingHTTPSAuthenticationClientIDs.TryTake(out successfulAuthenticationClientID))
+                if (TryTakeClientID(_workingHTTPSAuthenticationClientIDs, authenticationVerificationClientID))
                 {
                     // The authenticationVerificationClientID was found in the _workingHTTPSAuthenticationClientIDs collection
                     verified = (successfulAuthenticationClientID != System.Guid.Empty);
@@ -274,7 +292,7 @@ namespace Seagull.Web.BarTender.Admin
             else
             {
                 // Determine if the current computer has been HTTP verified
-                if (_workingHTTPAuthenticationClientIDs.TryTake(out successfulAuthenticationClientID))
+                if (TryTakeClientID(_workingHTTPAuthenticationClientIDs, authenticationVerificationClientID))
                 {
                     // The authenticationVerificationClientID was found in the _workingHTTPAuthenticationClientIDs collection
                     verified = (successfulAuthenticationClientID != System.Guid.Empty);
