@@ -41,6 +41,7 @@ namespace Seagull.Web.BarTender
         public bool CanAuthenticateAndHasPermission(out string modelError)
         {
             modelError = string.Empty;
+            Authenticated = false;
 
             // convert the userName of either format "mydomain\myuserName" or
             // "mydomain/myuserName" or simply "myuserName" into a domainName and a
@@ -87,8 +88,8 @@ namespace Seagull.Web.BarTender
                 modelError = Properties.Resources.BadUserNameOrPassword;
             }
 
-            // Authenticated is never reset to false here, so once it is set by an earlier
-            // successful call it stays true, even when a later call fails and modelError is filled
+            // Authenticated is reset to false at the start of each call, so a failed call
+            // returns false even after an earlier success, and modelError is filled
             // in.
             return Authenticated;
         }
