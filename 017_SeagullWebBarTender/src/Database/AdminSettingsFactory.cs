@@ -20,7 +20,7 @@ namespace Seagull.Web.BarTender.Database
 		/// Only set once a non-empty settings XML has been parsed, so missing or empty settings are
 		/// read from the database again on every construction.
 		/// </summary>
-		private static bool _hasRead = false;
+		private static volatile bool _hasRead = false;
 
         private static object _databaseLock = new object();
 
@@ -40,8 +40,7 @@ namespace Seagull.Web.BarTender.Database
                 return;
             }
 
-			_adminSettings = GetAdminSettingsFromDatabase();
-			CurrentSettings = _adminSettings;
+			CurrentSettings = GetAdminSettingsFromDatabase();
 		}
 
 
@@ -88,6 +87,7 @@ namespace Seagull.Web.BarTender.Database
                         {
                             var parsedXml = XElement.Parse(adminSettings.SettingsXML);
                             adminSettings = new AdminSettings(parsedXml);
+                            _adminSettings = adminSettings;
                             _hasRead = true;
                         }
                     }
