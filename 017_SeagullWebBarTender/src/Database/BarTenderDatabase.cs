@@ -171,15 +171,15 @@ namespace Seagull.Web.BarTender.Database
 						// with the SQL credentials that were specified.
 						if (pieces.ToLowerInvariant().StartsWith("integrated security"))
 						{
-							newConnectionString.Append(string.Format("User Id={0};Password={1};", options.SqlUserName, options.SqlPassword));
+							newConnectionString.Append(string.Format("User Id={0};Password={1};", QuoteConnectionStringValue(options.SqlUserName), QuoteConnectionStringValue(options.SqlPassword)));
 						}
 						else if (pieces.ToLowerInvariant().StartsWith("user id"))
 						{
-							newConnectionString.Append(string.Format("User Id={0};", options.SqlUserName));
+							newConnectionString.Append(string.Format("User Id={0};", QuoteConnectionStringValue(options.SqlUserName)));
 						}
 						else if (pieces.ToLowerInvariant().StartsWith("password"))
 						{
-							newConnectionString.Append(string.Format("Password={0};", options.SqlPassword));
+							newConnectionString.Append(string.Format("Password={0};", QuoteConnectionStringValue(options.SqlPassword)));
 						}
 						else
 						{
@@ -197,6 +197,25 @@ namespace Seagull.Web.BarTender.Database
 
 			Log.Error("Unable to transform system database connection string. Unknown authentication type.");
 			return currentConnectionString;
+		}
+
+		/// <summary>
+		/// Wraps a connection string value in double quotes when it holds characters that the
+		/// connection string syntax would otherwise interpret.
+		/// </summary>
+		private static string QuoteConnectionStringValue(string value)
+		{
+			if (string.IsNullOrEmpty(value))
+			{
+				return value;
+			}
+
+			if (value.IndexOfAny(new[] { ';', '=', '\'', '"' }) < 0 && value.Trim() == value)
+			{
+				return value;
+			}
+
+			return "\"" + value.Replace("\"", "\"\"") + "\"";
 		}
 
 
