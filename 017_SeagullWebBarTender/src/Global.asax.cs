@@ -71,9 +71,9 @@ namespace Seagull.Web.BarTender
             }
 
             // Then look for session culture - note that embedded API does not support sessions, so the session will nbe null
-            if (string.IsNullOrEmpty(culture) && Session["culture"] != null)
+            if (string.IsNullOrEmpty(culture) && Context.Session != null && Context.Session["culture"] != null)
             {
-                culture = Session["culture"].ToString();
+                culture = Context.Session["culture"].ToString();
                 if (!string.IsNullOrEmpty(culture))
                 {
                     Log.Trace("Setting culture to {0} from session", culture);
@@ -113,7 +113,10 @@ namespace Seagull.Web.BarTender
             {
                 // The chosen culture is written back to the session every time, so a cookie value
                 // also replaces any earlier session value on later requests.
-                Session["culture"] = culture;
+                if (Context.Session != null)
+                {
+                    Context.Session["culture"] = culture;
+                }
                 LanguageSupport.SetCulture(culture);
             }
         }
