@@ -289,9 +289,9 @@ namespace Seagull.Web.BarTender.PrintPortal
             {
                 //View mode
                 string sViewMode = Request.Cookies[prefix]["mode"];
-                // A cookie without a "mode" value gives null here, and ToLowerInvariant would
-                // throw. The same applies to showDocumentExtensions below.
-                switch (sViewMode.ToLowerInvariant())             // Detail or Icons
+                // A cookie without a "mode" value gives null here, which is treated as empty.
+                // The same applies to showDocumentExtensions below.
+                switch ((sViewMode ?? String.Empty).ToLowerInvariant())             // Detail or Icons
                 {
                     case "details":
                         break; //model.ViewMode is already set to the default
@@ -309,7 +309,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                 string sShowExtension = Request.Cookies[prefix]["showDocumentExtensions"];
                 // Only the literal "false", in any case, hides extensions. Every other value keeps
                 // them shown.
-                if (sShowExtension.ToLowerInvariant() == "false")
+                if ((sShowExtension ?? String.Empty).ToLowerInvariant() == "false")
                 {
                     model.ShowDocumentExtensions = false;
                 }
