@@ -231,8 +231,8 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
                         Properties.AllowedCharactersType = AllowedCharacterTypes.Custom;
                         // CustomCharacters is read before the switch so this case can build its
                         // class from it. Escaping keeps regex metacharacters in the list literal.
-                        Properties.AllowedCharactersRegexMatch = "[" + Regex.Escape(Properties.CustomCharacters) + "]";
-                        Properties.DisallowedCharactersRegexMatch = "[^" + Regex.Escape(Properties.CustomCharacters) + "]";
+                        Properties.AllowedCharactersRegexMatch = "[" + Regex.Escape(Properties.CustomCharacters).Replace("-", @"\-").Replace("]", @"\]") + "]";
+                        Properties.DisallowedCharactersRegexMatch = "[^" + Regex.Escape(Properties.CustomCharacters).Replace("-", @"\-").Replace("]", @"\]") + "]";
                         break;
 
                     default:
@@ -316,8 +316,10 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
                     // so we'll use the Data Source's current value as a base
                     // to calculate this.
 
-                    Properties.MinimumValue = this.Properties.MinimumValue + this.Properties.DataSourceOffsetValue * -1;
-                    Properties.MaximumValue = this.Properties.MaximumValue + this.Properties.DataSourceOffsetValue * -1;
+                    if (this.Properties.MinimumValue != Decimal.MinValue)
+                        Properties.MinimumValue = this.Properties.MinimumValue + this.Properties.DataSourceOffsetValue * -1;
+                    if (this.Properties.MaximumValue != Decimal.MaxValue)
+                        Properties.MaximumValue = this.Properties.MaximumValue + this.Properties.DataSourceOffsetValue * -1;
                 }
             }
             #endregion
