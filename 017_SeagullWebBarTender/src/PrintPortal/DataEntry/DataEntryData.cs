@@ -60,8 +60,8 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
             UserProvider upUserProvider = new UserProvider();
 
             User User = upUserProvider.CurrentUser;
-            // Without a signed-in user, settings go into a throwaway object; saving then
-            // dereferences User, so only anonymous posts without update flags complete cleanly.
+            // Without a signed-in user, settings go into a throwaway object that is never
+            // saved.
             UserSetting Settings = (User != null) ? User.Settings : new UserSetting();
 
             this.DataEntryValues = new Dictionary<string, string>();
@@ -158,7 +158,7 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
                 }
 
                 // Settings are saved once after all controls, not per control.
-                if (save)
+                if (save && User != null)
                 {
                     Boolean success = upUserProvider.SaveCurrentUserSettings(Settings.ExportToXML(), User.UserName);
                     if (!success)
