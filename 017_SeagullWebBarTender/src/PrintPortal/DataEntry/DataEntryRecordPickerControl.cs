@@ -416,8 +416,8 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
 			bool isFooterMenu = args.MenuType == DevExpress.Web.GridViewContextMenuType.Footer;
 
 			// && binds tighter than ||, so footer menus always get the sort items, and column
-			// menus get them only when the column order is not locked.
-			if (!this.Properties.LockColumnOrder && isNormalMenu || isFooterMenu)
+			// menus get them only when the sort-by column is not locked.
+			if (!this.Properties.LockSortByColumn && isNormalMenu || isFooterMenu)
 			{
 				var sortAscending = new DevExpress.Web.GridViewContextMenuItem(DevExpress.Web.GridViewContextMenuCommand.SortAscending, "SortAscending") { Text = Seagull.Web.BarTender.Properties.Resources.SortAscending };
 				args.Items.Add(new DevExpress.Web.GridViewContextMenuItem[] { sortAscending });
