@@ -167,7 +167,8 @@ namespace Seagull.Web.BarTender.PrintPortal
         public void UpdateValue()
         {
             // Every public property that is not marked ScriptIgnore goes into the JSON, including
-            // the Value left by the last call and IsValid, so call this again after any change.
+            // IsValid, with Value cleared first, so call this again after any change.
+            Value = null;
             Value = new JavaScriptSerializer().Serialize(this);
         }
 
