@@ -138,8 +138,9 @@ namespace Seagull.Web.BarTender.PrintPortal
         // id is not found.
         public DocumentLibrary GetLibraryById(Guid id)
         {
-            // These lookups do not take the lock, so they can run while ReadConfig clears and
+            // These lookups take the lock, so they cannot run while ReadConfig clears and
             // refills the list.
+            lock (_readWriteLock)
             foreach (var l in _documentLibraries)
             {
                 if (l.Id == id)
@@ -169,6 +170,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                 return null;
             }
 
+            lock (_readWriteLock)
             foreach (var l in _documentLibraries)
             {
                 // By default the comparison ignores case, so "documents" finds "Documents". When
