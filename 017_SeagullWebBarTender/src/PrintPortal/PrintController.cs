@@ -328,7 +328,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 				{
 					userPrinters.Add(printerInfo);
 					
-					if (IncludeUserPrinters)
+					if (IncludeUserPrinters && authenticationRequired)
 					{
 						// Add the printer name to the user specific printers list
 						if (!currentSettings.UserPrinterConfigurationNames[user.UserId].Contains(printerInfo.DisplayName))
