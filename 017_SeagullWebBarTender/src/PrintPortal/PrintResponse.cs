@@ -159,7 +159,7 @@ namespace Seagull.Web.BarTender.PrintPortal
             // submit the data entry as soon as it is returned (without waiting for it to be rendered), we're fine.  We don't want to be polling for
             // either the preview or data at this point, so it's fine to set it now.  The dataentry method will poll for the druck to be ready.  If
             // the user submits dat entry without it being ready, we'll get a "druck doesn't exist" and tell them that the data was accepted (but not printed).
-            if (!DataEntryRequired && DataEntryResponse != null)
+            if (DataEntryRequired && DataEntryResponse != null)
                 DataEntryResponse.DocumentID = Guid.NewGuid();
 
             // Only client and Zatar prints return a client print code; server and PDF prints leave
