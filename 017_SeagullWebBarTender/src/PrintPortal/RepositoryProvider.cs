@@ -420,6 +420,12 @@ namespace Seagull.Web.BarTender.PrintPortal
                 // with the display name that the lookup found.
                 var nodeRelativePath = isFirstLevel ? string.Empty : nodeName.Remove(0, library.LibraryDisplayName.Length + 1);
                 var folderFullPath = isFirstLevel ? rootFolderPath : Utility.SanitizeRepositoryPathString(RepositoryPath.Combine(rootFolderPath, Utility.SanitizeRepositoryPathString(nodeRelativePath, false)), true);
+                // RepositoryPath.Contains compares segments and does not resolve "..", so those are refused here.
+                if (!isFirstLevel && (!new RepositoryPath(folderFullPath).Contains(new RepositoryPath(rootFolderPath)) || Array.IndexOf(nodeRelativePath.Split('/', '\\'), "..") >= 0))
+                {
+                    Log.Error("Repository {0} from ID {1} does not contain {2}", library.Name, library.Id, folderFullPath);
+                    return nodes;
+                }
                 var folder = RepositoryFolder.FromPath(folderFullPath);
 
                 foreach (RepositoryFolder subFolder in folder.GetFolders())
