@@ -122,7 +122,7 @@ namespace Seagull.Web.BarTender
 
                 if (dictionary != null && dictionary.ContainsKey("JobStatus") && dictionary.ContainsKey("EventTime"))
                 {
-                  var tuple = Tuple.Create((long)dictionary["EventTime"], (string)dictionary["JobStatus"]);
+                  var tuple = Tuple.Create(Convert.ToInt64(dictionary["EventTime"]), (string)dictionary["JobStatus"]);
                   PrintJobStatuses.Add(tuple);                  
                 }
                 else
