@@ -125,7 +125,10 @@ namespace Seagull.Web.BarTender
 
     public static int GetRandom(int min, int max)
     {
-      return _random.Next(min, max);
+      lock (_random)
+      {
+        return _random.Next(min, max);
+      }
     }
 
     /// <summary>
