@@ -126,9 +126,12 @@ namespace Seagull.Administration.Common
         /// </remarks>
         public void Cancel()
         {
-            // Cancel assumes Start has created the token source. Calling it before any Start
-            // throws a NullReferenceException.
-            _tokenSource.Cancel();
+            // The token source exists only after Start has been called. Calling Cancel before any
+            // Start has nothing to cancel.
+            if (_tokenSource != null)
+            {
+                _tokenSource.Cancel();
+            }
 
             lock (_lock)
             {
