@@ -24,16 +24,18 @@ namespace Seagull.Administration.Common
 
         public void ShowWizard()
         {
+            var began = false;
             try
             {
                 // Arguments are built before BeginWizard fires, so a failure reading the main
                 // window handle leaves no begin without an end.
                 var argList = PrepareWizardParams().ToList();
 
+                began = true;
                 OnBeginWizard();
 
-                // A null process means nothing was started; then EndWizard is never raised after
-                // BeginWizard.
+                // A null process means nothing was started; then EndWizard is raised at once to
+                // pair with BeginWizard.
                 _wizardProcess = SeagullAppManager.LaunchDatabaseWizardProcess(argList.ToArray());
                 if (_wizardProcess != null)
                 {
@@ -42,8 +44,17 @@ namespace Seagull.Administration.Common
                     _wizardProcess.EnableRaisingEvents = true;
                     _wizardProcess.Exited += OnWizardProcessExited;
                 }
+                else
+                {
+                    began = false;
+                    OnEndWizard();
+                }
             }
-            catch (SeagullMessageException) { }
+            catch (SeagullMessageException)
+            {
+                if (began)
+                    OnEndWizard();
+            }
         }
 
         IEnumerable<string> PrepareWizardParams()
