@@ -301,6 +301,7 @@ namespace Seagull.Services.PrintScheduler.Server
             }
             serviceTask.PrintStatus = this.GetTaskStatus(id);
             serviceTask.XmlResponse = task.XMLResponse;
+            serviceTask.Response.Clear();
 
             // fill in the messages...
             foreach (Message m in task.Messages)
@@ -338,6 +339,7 @@ namespace Seagull.Services.PrintScheduler.Server
             var task = this._printTaskCollection.GetAutomationTask(id) as Tasks.PrintLabelFormatTask;
             if (task != null)
             {
+                serviceTask.Response.Clear();
                 // communicate an exception if it was created...
                 if (task.Exception != null)
                 {
@@ -583,6 +585,7 @@ namespace Seagull.Services.PrintScheduler.Server
             var task = this._printTaskCollection.GetAutomationTask(id) as Tasks.GetLabelFormatTask;
             if (task != null)
             {
+                serviceTask.Response.Clear();
                 //communicate an exception if it was created...
                 if (task.Exception != null)
                 {
@@ -947,6 +950,7 @@ namespace Seagull.Services.PrintScheduler.Server
             if (task != null)
             {
                 serviceTask.NumberOfPreviews = task.NumberOfPreviews;
+                serviceTask.Response.Clear();
 
                 // communicate an exception if it was created...
                 if (task.Exception != null)
