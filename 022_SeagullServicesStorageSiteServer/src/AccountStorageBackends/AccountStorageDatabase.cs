@@ -113,16 +113,18 @@ namespace Seagull.Services.StorageSite.Server.AccountStorageBackends
         {
             try
             {
-                // The delete and the inserts run as separate commands with no transaction, so a
-                // failure partway leaves the table with only the rows written so far.
+                // The delete and the inserts run in one transaction, so a failure partway leaves
+                // the table as it was before the save.
                 using (var connection = EntityFactory.CreateConnection(false))
                 {
                     connection.Open();
+                    var transaction = connection.Connection.BeginTransaction();
 
                     var adapter = EntityFactory.DbFactory.CreateDataAdapter();
 
                     // delete any existing entries
                     adapter.DeleteCommand = connection.Connection.CreateCommand();
+                    adapter.DeleteCommand.Transaction = transaction;
                     adapter.DeleteCommand.CommandText = @"DELETE FROM CloudAccounts";
                     adapter.DeleteCommand.ExecuteNonQuery();
 
@@ -136,6 +138,7 @@ namespace Seagull.Services.StorageSite.Server.AccountStorageBackends
                             // A fresh command is built per account so parameters from the previous
                             // row are not carried over.
                             adapter.InsertCommand = connection.Connection.CreateCommand();
+                            adapter.InsertCommand.Transaction = transaction;
                             adapter.InsertCommand.CommandText = @"INSERT INTO CloudAccounts (AccountName, AccountXML) VALUES (@AccountName, @AccountXML);";
 
                             var nameParameter = adapter.InsertCommand.CreateParameter();
@@ -153,10 +156,13 @@ namespace Seagull.Services.StorageSite.Server.AccountStorageBackends
                             adapter.InsertCommand.ExecuteNonQuery();
                         }
                     }
+
+                    transaction.Commit();
                 }
             }
             catch (SqlException sqlEx)
             {
+                Errors = new Exception(string.Format(Resources.Error_BtSystemDatabaseErrorWithDetails, @"CloudAccounts", sqlEx.Message));
                 _logger.Error(Resources.Error_BtSystemDatabaseErrorWithDetails, @"CloudAccounts", sqlEx.Message);
             }
         }
