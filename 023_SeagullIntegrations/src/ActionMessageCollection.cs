@@ -162,6 +162,7 @@ namespace Seagull.Integrations
                 // Get the name of the current node.
                 switch (reader.Name)
                 {
+                    case "Message":
                     case "ActionMessage":
                         {
                             // Get the xml of current node
