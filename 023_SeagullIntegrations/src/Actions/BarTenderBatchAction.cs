@@ -429,7 +429,7 @@ namespace Seagull.Integrations.Actions
                 return System.Environment.MachineName;
             }
 
-            return this.PrintServer;
+            return printServer;
         }
         #endregion
     }
