@@ -332,7 +332,7 @@ namespace Seagull.Integrations.Actions
             if (String.IsNullOrEmpty(printServer))
                 return System.Environment.MachineName;
 
-            return PrintServer;
+            return printServer;
         }
 
         static private void AddResultCommandResponse(ActionContext result, string commandResponse, string responseVariableName)
