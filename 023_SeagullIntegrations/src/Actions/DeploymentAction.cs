@@ -228,9 +228,8 @@ namespace Seagull.Integrations.Actions
 			try
 			{
 				var status = string.Format(Properties.Resources.DeploymentAction_AttemptingToDeploy, Path.GetFileName(this.SourcePath), this.Server);
-				// The status and failure events are raised without a null check, so OnRun throws
-				// NullReferenceException if no handler is attached.
-				this.OnDeploymentStatusChangedEvent(this, status);
+				// The status and failure events are raised only when a handler is attached.
+				this.OnDeploymentStatusChangedEvent?.Invoke(this, status);
 				// The integration file takes this action's name before it is serialized into
 				// DeploySettings.
 				this.IntegrationFile.Name = this.Name;
@@ -253,12 +252,12 @@ namespace Seagull.Integrations.Actions
 			{
 				// A FaultException means the service answered with a fault, so the method returns
 				// at once and no retry is made.
-				this.OnDeploymentFailedEvent(this, exception, 0);
+				this.OnDeploymentFailedEvent?.Invoke(this, exception, 0);
 				return base.OnRun(actionContext, actionProperties);
 			}
 			catch (Exception e)
 			{
-				this.OnDeploymentFailedEvent(this, e, 0);
+				this.OnDeploymentFailedEvent?.Invoke(this, e, 0);
 			}
 
 			// Retries happen only when no file came back; a null result with no exception also
