@@ -294,8 +294,10 @@ namespace Seagull.Integrations.Actions
             using (MessageQueue queue = MessageQueue.Create(path, transactional))
                 try
                 {
-                    queue.SetPermissions(@"Everyone", MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
-                    queue.SetPermissions(@"ANONYMOUS LOGON", MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
+                    // Every account may send and read (the admin queue is one per machine, read by each
+                    // sender that checks delivery); only the owner may change or delete the queue.
+                    queue.SetPermissions(@"Everyone", MessageQueueAccessRights.GenericRead | MessageQueueAccessRights.GenericWrite, AccessControlEntryType.Allow);
+                    queue.SetPermissions(@"ANONYMOUS LOGON", MessageQueueAccessRights.WriteMessage, AccessControlEntryType.Allow);
                 }
                 catch
                 { }
@@ -313,8 +315,8 @@ namespace Seagull.Integrations.Actions
             using (MessageQueue queue = OpenMessageQueue(path))
                 try
                 {
-                    queue.SetPermissions(@"Everyone", MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
-                    queue.SetPermissions(@"ANONYMOUS LOGON", MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
+                    queue.SetPermissions(@"Everyone", MessageQueueAccessRights.GenericRead | MessageQueueAccessRights.GenericWrite, AccessControlEntryType.Allow);
+                    queue.SetPermissions(@"ANONYMOUS LOGON", MessageQueueAccessRights.WriteMessage, AccessControlEntryType.Allow);
                 }
                 catch
                 { }
