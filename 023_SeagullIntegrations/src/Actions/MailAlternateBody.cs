@@ -86,10 +86,11 @@ namespace Seagull.Integrations.Actions {
 
         internal AlternateView ToAlternateView() {
             // Source.Value must already hold a string; it is cast, not converted.
-            AlternateView view = AlternateView.CreateAlternateViewFromString((String)this.Source.Value, this.ContentType.ToSystemContentType());
-            // The charset is set after creation, so it overrides the charset chosen by
-            // CreateAlternateViewFromString.
-            view.ContentType.CharSet = this.ContentEncoding.ToSystemTextEncoding().WebName;
+            System.Net.Mime.ContentType contentType = this.ContentType.ToSystemContentType();
+            // The charset is set before creation, so CreateAlternateViewFromString encodes the
+            // text with it.
+            contentType.CharSet = this.ContentEncoding.ToSystemTextEncoding().WebName;
+            AlternateView view = AlternateView.CreateAlternateViewFromString((String)this.Source.Value, contentType);
             view.TransferEncoding = this.TransferEncoding;
             // Empty or whitespace-only means no base URI. Any other value must be an absolute URI,
             // or the Uri constructor throws.
