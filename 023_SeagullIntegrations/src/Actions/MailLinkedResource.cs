@@ -51,6 +51,8 @@ namespace Seagull.Integrations.Actions
         /// </summary>
         internal Uri GetLegalUri(MailAlternateBody parentAlternateBody)
         {
+            if (string.IsNullOrEmpty(ContentLinkUri))
+                return null;
             try
             {
                 return new Uri(ContentLinkUri);
