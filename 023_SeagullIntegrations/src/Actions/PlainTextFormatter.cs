@@ -26,7 +26,8 @@ namespace Seagull.Integrations.Actions
         public object Read(Message message)
         {
             using (StreamReader reader = new StreamReader(
-                message.BodyStream
+                message.BodyStream,
+                _encoding
                 ))
             {
                 return reader.ReadToEnd();
