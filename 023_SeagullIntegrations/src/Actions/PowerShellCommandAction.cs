@@ -284,6 +284,13 @@ namespace Seagull.Integrations.Actions
                             // them releases the wait in OnRun. DisposePowerShell also waits on
                             // this event, for up to 500 ms, after StopAsync.
                             pipelineFinished.Set();
+
+                            // In asynchronous mode nothing waits on the pipeline, so it is
+                            // released here once it ends, off the pipeline thread.
+                            if (properties.Asynchronous)
+                            {
+                                ThreadPool.QueueUserWorkItem(_ => this.DisposePowerShell(runSpace, pipeline, onOutputDataReady, onErrorDataReady, onStateChanged, pipelineFinished));
+                            }
                         }
                     };
 
