@@ -260,11 +260,10 @@ namespace Seagull.Integrations.Actions
                     }
                     else
                     {
-                        // The port is read from this instance rather than socketAction, unlike the
-                        // address above.
-                        string respEndPoint = $"{responseAddress}:{ResponsePort}";
+                        // The port is read from socketAction, like the address above.
+                        string respEndPoint = $"{responseAddress}:{socketAction.ResponsePort}";
 
-                        net_sock::Socket respSocket = fwk_util.SocketUtility.CreateConnectionSocket(responseAddress, ResponsePort,
+                        net_sock::Socket respSocket = fwk_util.SocketUtility.CreateConnectionSocket(responseAddress, socketAction.ResponsePort,
                                 socketAction.Protocol == SocketProtocol.Tcp ? net_sock::ProtocolType.Tcp : net_sock::ProtocolType.Udp,
                                 null, 0, CancelToken);
 
