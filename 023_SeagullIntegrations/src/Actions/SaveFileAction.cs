@@ -322,8 +322,11 @@ namespace Seagull.Integrations.Actions
                             var string_text = system_encoding.GetString(dataBytes);
                             saveFileActionProperty.WriteTextFile(string_text, saveFileActionProperty.TextEncoding, saveFileActionProperty.SaveMode, CancelToken);
                         }
-                        catch
+                        catch (Exception e)
                         {
+                            // A locked-out file goes to the retry loop instead of the fallback.
+                            if (e is System.IO.IOException && ((System.IO.IOException)e).IsFileLockedOut())
+                                throw;
                             // Lets a cancellation end the step here instead of going on to write
                             // the raw bytes.
                             CancelToken.ThrowIfCancellationRequested();
@@ -340,10 +343,10 @@ namespace Seagull.Integrations.Actions
                         throw;
                 }
 
-                // With SerializedSuffix a locked-out write is not retried: the loop exits and the
-                // action reports success with the suffixed path, even though nothing was written.
+                // With SerializedSuffix a locked-out write is not retried: the action fails with
+                // the locked-out error, since nothing was written.
                 if (saveFileActionProperty.SaveMode == FileActionSaveMethod.SerializedSuffix)
-                    break;
+                    throw new Exception(string.Format(Properties.Resources.Msg_SaveFileAction_TimeoutLockedOutFile, saveFileActionProperty.File.Path));
 
                 // The timeout is checked only after a failed attempt, so at least one write is
                 // always tried. The wait is 300 ms per pass; with the default 30000 that allows
