@@ -364,7 +364,9 @@ namespace Seagull.Integrations.Actions {
 
             // The message is built from the substituted properties, while the cancel token comes
             // from this action.
-            SmtpSendEmail (properties.ToMailMessage (actionContext), properties.MailSetup, properties.EnableSSL, CancelToken);
+            using (var message = properties.ToMailMessage (actionContext)) {
+                SmtpSendEmail (message, properties.MailSetup, properties.EnableSSL, CancelToken);
+            }
 
             // The base result is returned only after a successful send. A validation or send
             // failure leaves by exception.
