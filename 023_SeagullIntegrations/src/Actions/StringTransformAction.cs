@@ -237,7 +237,8 @@ namespace Seagull.Integrations.Actions
       // If the SearchText is empty, nothing to search and replace
       if (!string.IsNullOrEmpty(searchText) || (actionCopy.Type != StringTransformType.DeleteEverythingBefore &&
         actionCopy.Type != StringTransformType.DeleteEverythingAfter &&
-        actionCopy.Type != StringTransformType.Delete && !string.IsNullOrEmpty(newText)))
+        actionCopy.Type != StringTransformType.Delete && !string.IsNullOrEmpty(newText) &&
+        actionCopy.SearchSyntax == StringTransformSearchSyntax.RegularExpression))
       {
         switch (actionCopy.SearchSyntax)
         {
@@ -672,10 +673,10 @@ namespace Seagull.Integrations.Actions
 
        // Flushes whatever unmatched text is still held back once the scan stops without a match at
        // the end.
-       if (recordIndex > startIndex)
+       if (source.Length > startIndex)
        {
-        strResult.Append(source, startIndex, recordIndex - startIndex);
-        startIndex = recordIndex;
+        strResult.Append(source, startIndex, source.Length - startIndex);
+        startIndex = source.Length;
        }
 
       return strResult.ToString();
@@ -914,7 +915,7 @@ namespace Seagull.Integrations.Actions
       {
         // Any run of "*" can match the empty rest of the line. For example, "ab*" matches "ab"
         // right before a line end.
-        while (token.SearchText[0] == '*')
+        while (token.SearchText.Length > 0 && token.SearchText[0] == '*')
         {
           token.SearchText.Remove(0, 1);
         }
