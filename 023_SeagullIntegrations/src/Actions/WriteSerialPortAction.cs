@@ -86,9 +86,9 @@ namespace Seagull.Integrations.Actions
 
                 connection = SerialPortConnection.CreateSerialPortConnection(actionParameters, actionContext);
 
-                // The check reads this instance's Encoding, while the message and port come from
-                // actionParameters.
-                if (Encoding == ActionTextEncoding.Binary)
+                // The check reads the Encoding of actionParameters, from which the message and port
+                // also come.
+                if (actionParameters.Encoding == ActionTextEncoding.Binary)
                 {
                     byte[] binaryValue = actionParameters.Message.ToValueBytes(actionContext.Variables, CancelToken);
                     connection.SendBytes(CancelToken, binaryValue);
