@@ -927,9 +927,9 @@ namespace Seagull.Integrations.Actions
                     Resources.Msg_XSLTransformAction_FailedToLoadXSL,
                     DisplayName,
                     ex.Message);
-                // Returning null leads XSLTransform to pass the input through untransformed. OnRun
-                // still logs success.
-                return null;
+                // The error is rethrown so the run fails instead of passing the input through
+                // untransformed.
+                throw;
             }
 
         }
@@ -945,8 +945,8 @@ namespace Seagull.Integrations.Actions
         {
 
             // An empty stylesheet or empty input returns the input unchanged and nothing is
-            // transformed. A null from ReadXSLString therefore leads to the source being passed
-            // through as the result.
+            // transformed. A stylesheet that ReadXSLString fails to load throws before reaching
+            // this point.
             if (string.IsNullOrEmpty(xslString) || string.IsNullOrEmpty(inputXML))
                 return inputXML;
 
