@@ -177,7 +177,7 @@ namespace Seagull.Integrations
             // The first alternative keeps a quoted value with spaces in one token (key="a b"); the
             // second takes everything up to whitespace. Leading slashes are trimmed, so "/C=2" and
             // "C=2" match the same key.
-            List<string> allParameters = Regex.Matches(commandLine, @"[^\s""]+=""[^""]*""|[^\s""]+=*[^\s]*").Cast<Match>().Select(m => m.Value.TrimStart('/')).ToList();
+            List<string> allParameters = Regex.Matches(commandLine, @"[^\s""]+=""[^""]*""|[^\s""]+=*[^\s]*|""[^""=]*""").Cast<Match>().Select(m => m.Value.TrimStart('/')).ToList();
             List<Parameter> parameters = new List<Parameter>();
 
             foreach (string parameter in allParameters)
@@ -378,10 +378,16 @@ namespace Seagull.Integrations
                     // /AF absent: each listed document is printed in order.
                     if (options.Documents.ActiveDocument == null)
                     {
+                        // With /DD the data file is deleted only while the last document is printed.
+                        bool deleteDataFile = options.DatabaseConnection.DeleteASCIIDataFile;
+                        int printed = 0;
                         foreach (string document in options.Documents.Documents)
                         {
+                            printed++;
+                            options.DatabaseConnection.DeleteASCIIDataFile = deleteDataFile && printed == options.Documents.Documents.Count;
                             WriteCommandPrint(writer, options, document);
                         }
+                        options.DatabaseConnection.DeleteASCIIDataFile = deleteDataFile;
                     }
                     else if (options.Documents.ActiveDocument == string.Empty)
                     {
@@ -743,9 +749,9 @@ namespace Seagull.Integrations
                     }
                 }
 
-                // Only LF is removed, so with CRLF line ends a CR stays between records. Blank
+                // CRLF and LF line ends both become CR, so a CR stays between records. Blank
                 // content writes no CDATA and leaves TextData empty.
-                string recordData = srData.ReadToEnd().Replace("\n", "");
+                string recordData = srData.ReadToEnd().Replace("\r\n", "\r").Replace("\n", "\r");
                 if (!string.IsNullOrWhiteSpace(recordData))
                 {
                     writer.WriteCData(recordData);
@@ -795,13 +801,13 @@ namespace Seagull.Integrations
                         startPosition--;
                     }
 
-                    // Only LF is removed, so with CRLF line ends a CR stays between records.
-                    string data = sr.ReadToEnd().Replace("\n", "");
-                    Byte[] binaryData = sr.CurrentEncoding.GetBytes(data);
+                    // CRLF and LF line ends both become CR, so a CR stays between records.
+                    string data = sr.ReadToEnd().Replace("\r\n", "\r").Replace("\n", "\r");
+                    Byte[] binaryData = Encoding.UTF8.GetBytes(data);
                     // Zero bytes are stripped before the text goes into CDATA, because NUL is not
-                    // a legal XML 1.0 character. The bytes are then re-encoded from the encoding
-                    // the reader detected into the writer's encoding.
-                    Byte[] convertedEncoding = Encoding.Convert(sr.CurrentEncoding, writer.Settings.Encoding, RemoveNullBytes(binaryData));
+                    // a legal XML 1.0 character. The text is encoded as UTF-8, where a zero byte
+                    // only stands for NUL, and then re-encoded into the writer's encoding.
+                    Byte[] convertedEncoding = Encoding.Convert(Encoding.UTF8, writer.Settings.Encoding, RemoveNullBytes(binaryData));
                     string resultString = writer.Settings.Encoding.GetString(convertedEncoding);
                     writer.WriteCData(resultString);
                 }
