@@ -344,6 +344,7 @@ public class BarTenderCommandOptions
     {
         get
         {
+            _cmdLineBuilder = null;
             FormatCommandFormat();
             FormatCommandPrinter();
             FormatCommandPrint();
