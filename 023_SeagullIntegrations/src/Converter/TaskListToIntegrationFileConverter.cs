@@ -538,7 +538,7 @@ namespace Seagull.Integrations.Converter
 
 			try
 			{
-				double value = double.Parse(splits[0]);
+				double value = double.Parse(splits[0], System.Globalization.CultureInfo.InvariantCulture);
 				int patch = 0;
 
 				if (value > 0 && splits.Length >= 2 && splits[1].StartsWith("SR"))
