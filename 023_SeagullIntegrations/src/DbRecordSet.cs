@@ -121,16 +121,16 @@ namespace Seagull.Integrations
 
     private static string ProcessCommaAndQuote(string stringIn)
     {
-      // Null, empty and all-whitespace values pass through unquoted, so a null column value adds
+      // Null and empty values pass through unquoted, so a null column value adds
       // nothing to its field.
-      if (string.IsNullOrWhiteSpace(stringIn))
+      if (string.IsNullOrEmpty(stringIn))
       {
         return stringIn;
       }
       // Quotes are doubled before the check, so a value holding a quote or comma is wrapped in
-      // quotes; for example a,"b becomes "a,""b". Line breaks alone do not cause quoting.
+      // quotes; for example a,"b becomes "a,""b". Line breaks also cause quoting.
       string str = stringIn.Replace("\"", "\"\"");
-      var regex = new Regex("[\",]+");
+      var regex = new Regex("[\",\r\n]+");
       if (regex.IsMatch(str))
       {
         str = string.Format("\"{0}\"", str);
