@@ -434,9 +434,9 @@ namespace Seagull.Integrations.Integrations
             DateTime newDateTime;
             if (DateTime.TryParse(Value, out oldDateTime) && DateTime.TryParse(fieldValue, out newDateTime))
             {
-                // Date values are still compared as exact text, so two representations of the same
-                // time do not match.
-                return (fieldValue == Value);
+                // Date values are compared as dates, so two representations of the same
+                // time match.
+                return (oldDateTime == newDateTime);
             }
 
             return (fieldValue == Value);
