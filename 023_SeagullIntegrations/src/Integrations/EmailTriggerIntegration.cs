@@ -779,43 +779,52 @@ namespace Seagull.Integrations.Integrations
                     break;
                 }
 
+                // Each mail works on its own clone of the poll's context, so headers of one mail
+                // do not show up in the variables of the next.
+                ActionContext messageContext = actionContext.Clone();
                 if (_secureProperties.EmailDetectionAction == EmailArrivalAction.ForwardAndDelete)
                 {
-                    ForwardEmail(triggerMsg, EmailAddress.ExtractAddresses(_secureProperties.ForwardTo, null), actionContext);
+                    ForwardEmail(triggerMsg, EmailAddress.ExtractAddresses(_secureProperties.ForwardTo, null), messageContext);
                 }
 
                 ManualResetEvent completedEvent = new ManualResetEvent(false);
                 //Starting the long running CONNECTION with the POP3 server
                 var connectionTask = Task.Factory.StartNew(() => KeepPop3Connection(KeepConnectionInterval, completedEvent), CancelToken);
-                //IF SAVING ATTACHEMNTS
-                if (ContentSource == MailContentSource.Attachments)
+                try
                 {
-                    // Each attachment runs the actions separately, with its own text, variables
-                    // and target file. A message without attachments runs no actions but is still
-                    // deleted.
-                    foreach (MessagePart attachment in triggerMsg.MimeMessage.FindAllAttachments())
+                    //IF SAVING ATTACHEMNTS
+                    if (ContentSource == MailContentSource.Attachments)
                     {
-                        FireActions(actionContext, attachment.GetBodyAsText(), triggerMsg, attachment, GetFilePathAttachment(_secureProperties.AttachmentFolder, attachment));
-
-                        if (!base.KeepRunning)
+                        // Each attachment runs the actions separately, with its own text, variables
+                        // and target file. A message without attachments runs no actions but is still
+                        // deleted.
+                        foreach (MessagePart attachment in triggerMsg.MimeMessage.FindAllAttachments())
                         {
-                            break;
+                            FireActions(messageContext, attachment.GetBodyAsText(), triggerMsg, attachment, GetFilePathAttachment(_secureProperties.AttachmentFolder, attachment));
+
+                            if (!base.KeepRunning)
+                            {
+                                break;
+                            }
                         }
                     }
+                    else
+                    {
+                        string contents = triggerMsg.MimeMessage.GetMainBodyAsText();
+                        FireActions(messageContext, contents, triggerMsg, null, _secureProperties.BodyFile);
+                    }
+                    // The message is queued for deletion before the DELE is sent. If the delete or the
+                    // QUIT then fails, the next poll sees the mail again, and RemoveDeletedMessages
+                    // deletes it rather than firing on it twice.
+                    _toBeDeletedMessages.Add(triggerMsg); //After process completed, add to be deleted, preventing duplication when emails are detected again
                 }
-                else
+                finally
                 {
-                    string contents = triggerMsg.MimeMessage.GetMainBodyAsText();
-                    FireActions(actionContext, contents, triggerMsg, null, _secureProperties.BodyFile);
+                    // Signalling here lets KeepPop3Connection leave its NOOP loop. It has to happen
+                    // before the DELE so the keep-alive task is no longer sending commands on the same
+                    // client.
+                    completedEvent.Set();   //Close the long connection with the server
                 }
-                // The message is queued for deletion before the DELE is sent. If the delete or the
-                // QUIT then fails, the next poll sees the mail again, and RemoveDeletedMessages
-                // deletes it rather than firing on it twice.
-                _toBeDeletedMessages.Add(triggerMsg); //After process completed, add to be deleted, preventing duplication when emails are detected again
-                // Signalling here lets KeepPop3Connection leave its NOOP loop. It has to happen
-                // before the DELE so the keep-alive task is no longer sending commands on the same
-                // client.
-                completedEvent.Set();   //Close the long connection with the server
                 // A fault in the keep-alive task, such as the kick-off error, is raised here and
                 // ends this poll before the delete.
                 WaitTplTask(connectionTask, ConversationTimeout);
