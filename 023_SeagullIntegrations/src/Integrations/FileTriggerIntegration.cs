@@ -477,8 +477,9 @@ namespace Seagull.Integrations.Integrations
             {
                 if (state.MoveToFolder.Path.HasUnresolvedVariables() || state.MoveToFolder.FileSystem.IsUnresolvedFileSystem)
                 {
-                    // This changes properties.MoveToFolder itself, not a copy, because state and
-                    // properties hold the same FolderTarget.
+                    // This changes a copy, so properties.MoveToFolder keeps its variables for
+                    // later runs.
+                    state.MoveToFolder = new FolderTarget { Path = state.MoveToFolder.Path, FileSystem = state.MoveToFolder.FileSystem, CancelToken = state.MoveToFolder.CancelToken };
                     state.MoveToFolder.Path = ((VariableDictionary)actionContext.Variables).SubstituteTwice(state.MoveToFolder.Path);
                     state.MoveToFolder.FileSystem = state.MoveToFolder.FileSystem.Substitute(actionContext.Variables);
                     ValidateMoveToFolder(actionContext, state.MoveToFolder, properties.DisplayName, false);
