@@ -96,6 +96,14 @@ namespace Seagull.Integrations.Integrations
         }
 
         /// <summary>
+        /// Due time for the timer; TimeSpan.MaxValue means never idle, which the timer takes as infinite.
+        /// </summary>
+        private TimeSpan IdleDueTime()
+        {
+            return IdleUntil == TimeSpan.MaxValue ? TimeSpan.FromMilliseconds(Timeout.Infinite) : IdleUntil;
+        }
+
+        /// <summary>
         /// Append the current buffer data into stringbuffer
         /// </summary>
         /// <param name="arrayIn">buffer</param>
@@ -111,9 +119,9 @@ namespace Seagull.Integrations.Integrations
                         // ProcessData reads ConditionMet.
                         DataArrivedEvent.Set();
                         ConditionMet = true;
-                    }, null, IdleUntil, TimeSpan.FromMilliseconds(Timeout.Infinite));
+                    }, null, IdleDueTime(), TimeSpan.FromMilliseconds(Timeout.Infinite));
             else
-                _timer.Change(IdleUntil, TimeSpan.FromMilliseconds(Timeout.Infinite));
+                _timer.Change(IdleDueTime(), TimeSpan.FromMilliseconds(Timeout.Infinite));
 
             // Locked because AppendBuffer and ProcessData may run on different threads and both
             // touch StringBuffer.
