@@ -117,11 +117,14 @@ namespace Seagull.Integrations.Integrations
                         EnableRaisingScanEvent(available);
                     }
 
-                    // If Exists() throws, this line is skipped and the empty catch leaves the
-                    // timer disabled, so availability checks stop from then on.
+                    // If Exists() throws, this line is skipped and the catch turns the timer
+                    // back on, so availability checks go on.
                     _scanFolderAvailabilityCheckTimer.Enabled = true;
                 }
-                catch { }
+                catch
+                {
+                    try { _scanFolderAvailabilityCheckTimer.Enabled = true; } catch { }
+                }
                 finally
                 {
                     System.Threading.Monitor.Exit(_lockObj);
@@ -267,10 +270,13 @@ namespace Seagull.Integrations.Integrations
             String error = String.Format(Properties.Resources.Msg_ScanFolderEventSource_WatcherError, _scanFolder.Path, e.Exception.FlattenMessage());
             _log.Error(error);
 
-            // Scanning is stopped here. The availability timer turns it back on only if it later
-            // sees the folder go missing and come back, because _scanFolderAvailable is not
-            // changed here.
-            EnableRaisingScanEvent(false);
+            // Scanning is stopped here. _scanFolderAvailable is cleared as well, so the
+            // availability timer turns scanning back on at its next check if the folder exists.
+            lock (_lockObj)
+            {
+                EnableRaisingScanEvent(false);
+                _scanFolderAvailable = false;
+            }
 
             // The handler is copied to a local so a listener unsubscribing on another thread
             // cannot make it null between the check and the call.
