@@ -217,7 +217,7 @@ public class ScheduledEventIntegration : Integration
 
     private static bool SameWeek(DateTime value, DateTime check)
     {
-        return (value.Year == check.Year) && (value.Month == check.Month) && (ScheduledEventIntegration.GetWeekOfMonth(value) == ScheduledEventIntegration.GetWeekOfMonth(check));
+        return value.Date.AddDays(-(int) value.DayOfWeek) == check.Date.AddDays(-(int) check.DayOfWeek);
     }
 
     private static DateTime GetNextSchedule_OneTime(DateTime lastRun, DateTime startTime)
@@ -488,6 +488,13 @@ public class ScheduledEventIntegration : Integration
             
             // A time already in the past gives a negative span, so the run starts at once without
             // waiting.
+            if (nextRun.TotalMilliseconds > System.Int32.MaxValue) {
+                // Long waits are split into the largest allowed chunks, then the time left is
+                // computed again.
+                CancelToken.WaitHandle.WaitOne(System.Int32.MaxValue);
+                ThrowIfCanceled();
+                continue;
+            }
             if (nextRun.TotalMilliseconds > 0)
                 CancelToken.WaitHandle.WaitOne(nextRun);
             ThrowIfCanceled();
