@@ -423,50 +423,55 @@ namespace Seagull.Integrations.Integrations
             if (CancelToken.IsCancellationRequested)
                 return;
 
-            if (eventArgs.SocketError == SocketError.Success && eventArgs.LastOperation == SocketAsyncOperation.Accept)
+            try
             {
-                var integrationEvent = Guid.NewGuid();
-                MarkIntegrationEvent(integrationEvent);
-
-                // A incoming connection established just now. Create a TcpConnectionIntegration for it.
-                var globalContext = eventArgs.UserToken as ActionContext;
-                // The count is checked and the new entry added on this completion thread. The next
-                // accept does not start until _acceptNextConnection is set again, so two accepts
-                // never race past the limit here.
-                if (CurrentConnections < MaximumConnections)
+                if (eventArgs.SocketError == SocketError.Success && eventArgs.LastOperation == SocketAsyncOperation.Accept)
                 {
-                    const bool IsTcp = true;
-                    var socketConnection = CreateSocketConnectionIntegration(IsTcp);
+                    var integrationEvent = Guid.NewGuid();
+                    MarkIntegrationEvent(integrationEvent);
 
-                    // Note: Completed event handler is added in caller.
-                    socketConnection.ConnectedSocket = eventArgs.AcceptSocket;
-                    socketConnection.ClientEndPoint = eventArgs.AcceptSocket.RemoteEndPoint;
-                    string clientIPAndPort = GetIPAddressAndPort(socketConnection.ConnectedSocket.RemoteEndPoint);
+                    // A incoming connection established just now. Create a TcpConnectionIntegration for it.
+                    var globalContext = eventArgs.UserToken as ActionContext;
+                    // The count is checked and the new entry added on this completion thread. The next
+                    // accept does not start until _acceptNextConnection is set again, so two accepts
+                    // never race past the limit here.
+                    if (CurrentConnections < MaximumConnections)
+                    {
+                        const bool IsTcp = true;
+                        var socketConnection = CreateSocketConnectionIntegration(IsTcp);
 
-                    socketConnection.Name = string.Format(Resources.Msg_SocketIntegration_ConnectionName, clientIPAndPort);
-                    // The name comes from the client's IP address and port. A second connection
-                    // from the same address and port would overwrite the existing map entry.
-                    _connectionMap[socketConnection.Name] = socketConnection;
+                        // Note: Completed event handler is added in caller.
+                        socketConnection.ConnectedSocket = eventArgs.AcceptSocket;
+                        socketConnection.ClientEndPoint = eventArgs.AcceptSocket.RemoteEndPoint;
+                        string clientIPAndPort = GetIPAddressAndPort(socketConnection.ConnectedSocket.RemoteEndPoint);
 
-                    socketConnection.MarkIntegrationEvent(integrationEvent);
+                        socketConnection.Name = string.Format(Resources.Msg_SocketIntegration_ConnectionName, clientIPAndPort);
+                        // The name comes from the client's IP address and port. A second connection
+                        // from the same address and port would overwrite the existing map entry.
+                        _connectionMap[socketConnection.Name] = socketConnection;
 
-                    // Go ahead to run it.
-                    WriteMessage(globalContext, ActionMessageLevel.Info, Resources.Msg_SocketIntegration_AcceptedConnection,
-                        DisplayName, clientIPAndPort);
-                    // Each connection runs on a clone of the listener's context, so variables set
-                    // by one client do not leak into another.
-                    socketConnection.Run(globalContext.Clone(), false);
+                        socketConnection.MarkIntegrationEvent(integrationEvent);
+
+                        // Go ahead to run it.
+                        WriteMessage(globalContext, ActionMessageLevel.Info, Resources.Msg_SocketIntegration_AcceptedConnection,
+                            DisplayName, clientIPAndPort);
+                        // Each connection runs on a clone of the listener's context, so variables set
+                        // by one client do not leak into another.
+                        socketConnection.Run(globalContext.Clone(), false);
+                    }
+                    else
+                    {
+                        // Dispose the connection because maximum connection exceeded.
+                        WriteMessage(globalContext, ActionMessageLevel.Warning, Resources.Msg_SocketIntegration_ExceedMaxConnections,
+                            GetIPAddressAndPort(eventArgs.AcceptSocket.RemoteEndPoint), MaximumConnections);
+
+                        eventArgs.AcceptSocket.Shutdown(SocketShutdown.Both);
+                        eventArgs.AcceptSocket.Close();
+                    }
                 }
-                else
-                {
-                    // Dispose the connection because maximum connection exceeded.
-                    WriteMessage(globalContext, ActionMessageLevel.Warning, Resources.Msg_SocketIntegration_ExceedMaxConnections,
-                        GetIPAddressAndPort(eventArgs.AcceptSocket.RemoteEndPoint), MaximumConnections);
-
-                    eventArgs.AcceptSocket.Shutdown(SocketShutdown.Both);
-                    eventArgs.AcceptSocket.Close();
-                }
-
+            }
+            finally
+            {
                 // ready for next connection
                 _acceptNextConnection.Set();
             }
