@@ -67,6 +67,11 @@ namespace Seagull.Integrations.Integrations
         #region Public Methods
         public void Dispose()
         {
+            if (_responseSocket != null)
+            {
+                _responseSocket.Close();
+                _responseSocket = null;
+            }
         }
 
         private bool IsConnected()
@@ -141,7 +146,16 @@ namespace Seagull.Integrations.Integrations
                     {
                         _responseSocket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                     }
-                    _responseSocket.Connect(ipAddress, port);
+                    try
+                    {
+                        _responseSocket.Connect(ipAddress, port);
+                    }
+                    catch
+                    {
+                        _responseSocket.Close();
+                        _responseSocket = null;
+                        throw;
+                    }
                     return _responseSocket;
                 }
                 return _responseSocket;
