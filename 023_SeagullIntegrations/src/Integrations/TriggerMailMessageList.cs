@@ -34,8 +34,8 @@ namespace Seagull.Integrations.Integrations
             // and an invalid regex string throws ArgumentException here.
             Regex filter = new Regex(useRegularExpression ? subject : StringUtility.WildcardToRegexPattern(subject), RegexOptions.IgnoreCase);
 
-            // A message whose Subject header is null makes IsMatch throw.
-            var matchMessageList = this.Where(msg => filter.IsMatch(msg.MimeMessage.Headers.Subject));
+            // A message whose Subject header is null is matched as an empty subject.
+            var matchMessageList = this.Where(msg => filter.IsMatch(msg.MimeMessage.Headers.Subject ?? string.Empty));
 
             // A new list is returned, so the original list keeps every message.
             TriggerMailMessageList returnTriggerMailMessages = new TriggerMailMessageList();
