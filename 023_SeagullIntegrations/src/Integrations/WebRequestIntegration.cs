@@ -404,11 +404,8 @@ namespace Seagull.Integrations.Integrations
 					{
 						HttpListenerBasicIdentity basicIdentity = (HttpListenerBasicIdentity)httpListenerContext.User.Identity;
 
-						if (String.Compare(basicIdentity.Name, WindowsIdentity.GetCurrent().Name, true) != 0)
-						{
-							impersonation		= new Impersonation();
-							identityIsValid		= (impersonation.LogonUser(null, basicIdentity.Name, basicIdentity.Password, LogonType.Interactive) == 0);
-						}
+						impersonation		= new Impersonation();
+						identityIsValid		= (impersonation.LogonUser(null, basicIdentity.Name, basicIdentity.Password, LogonType.Interactive) == 0);
 					}
 					else if (state.Properties.Authentication == WebRequestAuthenticationType.Windows)
 					{
@@ -599,8 +596,8 @@ namespace Seagull.Integrations.Integrations
 
 			if (rawUrl.Length > urlPathPrefix.Length)
 			{
-				// Ensure the next character is the query string separator
-				return rawUrl[urlPathPrefix.Length] == '?';
+				// Ensure the next character is the query string separator, optionally preceded by a slash
+				return rawUrl[urlPathPrefix.Length] == '?' || rawUrl.Substring(urlPathPrefix.Length).StartsWith("/?");
 			}
 
 			return rawUrl == urlPathPrefix;
