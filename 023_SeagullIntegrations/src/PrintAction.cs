@@ -547,7 +547,7 @@ namespace Seagull.Integrations
                     const int WAITTIMEOUTFOREVER = -1;
                     var timeoutMilliseconds = WAITTIMEOUTFOREVER;
                     if (WaitForPrintJobToComplete && printActionProperties.PrintJobTimeout > 0) 
-                        timeoutMilliseconds = printActionProperties.PrintJobTimeout;
+                        timeoutMilliseconds = printActionProperties.PrintJobTimeout * 1000;
 
                     // The wait finished without a result. The status is recorded as Timeout before
                     // the exception so the output variable reflects it. The job is cancelled
@@ -761,7 +761,7 @@ namespace Seagull.Integrations
                     if (this.WaitForPrintJobToComplete && this.PrintJobTimeout > 0)
                     {
                         xPrint.SetAttributeValue("WaitForJobToComplete", "true");
-                        xPrint.SetAttributeValue("Timeout", this.PrintJobTimeout);
+                        xPrint.SetAttributeValue("Timeout", this.PrintJobTimeout * 1000);
                     }
 
                     // LINQ to XML would write booleans as "True" or "False". The script is given
