@@ -919,7 +919,7 @@ namespace Seagull.Forms.Controls
 			}
 			else if (!IsMultiSelect)
 			{
-				gridView.FocusedRowHandle = selectedRecordsArray[0].StartIndex;
+				gridView.FocusedRowHandle = gridView.GetRowHandle(selectedRecordsArray[0].StartIndex);
 			}
 			else
 			{
@@ -933,9 +933,10 @@ namespace Seagull.Forms.Controls
 					}
 					else
 					{
-						int rowHandle = gridView.GetRowHandle(item.StartIndex);
-						int rowHandle2 = gridView.GetRowHandle(item.EndIndex);
-						gridView.SelectRange(rowHandle, rowHandle2);
+						for (int j = item.StartIndex; j <= item.EndIndex; j++)
+						{
+							gridView.SelectRow(gridView.GetRowHandle(j));
+						}
 					}
 					if (_selectionColumn == SelectionColumnEnum.Quantity)
 					{
@@ -1018,7 +1019,7 @@ namespace Seagull.Forms.Controls
 
 		private void ValidateQuantityDictionary()
 		{
-			int[] selectedRows = gridView.GetSelectedRows();
+			int[] selectedRows = gridView.GetSelectedRows().Select(h => gridView.GetDataSourceRowIndex(h)).ToArray();
 			List<int> list = new List<int>();
 			foreach (KeyValuePair<int, int> quantity in _quantities)
 			{
@@ -1611,12 +1612,13 @@ namespace Seagull.Forms.Controls
 		}
 
 		/// <summary>
-		/// A pending debounce is dropped because Validating has already applied the text.
+		/// A pending debounce is dropped because the text is applied here before the event is raised.
 		/// </summary>
 		private void textBoxRowsSelected_Leave(object sender, EventArgs e)
 		{
 			selectionTimer.Stop();
 			_lastTextChange = 0L;
+			UpdateGridSelection(showErrors: false);
 			FireSelectionChangedEvent();
 		}
 
