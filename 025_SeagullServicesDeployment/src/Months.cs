@@ -3,6 +3,7 @@ namespace Seagull.Services.Deployment
     /// <summary>
     /// Bit flags, one per month. AllMonths is 4095, the twelve lowest bits set.
     /// </summary>
+    [System.Flags]
     public enum Months
     {
         January = 1,
