@@ -186,7 +186,7 @@ namespace ManagedRegistration
                         session.Features["Italian"].RequestState = InstallState.Local;
                         localeCode = "ITA_";
                         break;
-                    case "jp-jp":
+                    case "ja-jp":
                         session.Features["Japanese"].RequestState = InstallState.Local;
                         localeCode = "JPN_";
                         break;
