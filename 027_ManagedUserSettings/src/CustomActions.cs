@@ -67,9 +67,8 @@ namespace ManagedUserSettings
 
             session.Log("BPP Config path:" + session["BPP_CONFIG_PATH"]);
 
-            // The restore target is this fixed path, not the IISROOTFOLDER-based path used by
-            // SaveBPPConfig.
-            string localConfig = "C:\\Inetpub\\wwwroot\\BarTender\\config.xml";
+            // The restore target is the IISROOTFOLDER-based path used by SaveBPPConfig.
+            string localConfig = Path.Combine(session["IISROOTFOLDER"], @"BarTender\config.xml");
             try
             {
                 if (File.Exists(configPath))
@@ -229,32 +228,36 @@ namespace ManagedUserSettings
             }
             catch (Exception ex) { session.Log("Error reading BTLM.ini: " + ex.Message); }
 
-            if (standbyServer)
+            if (btlmINI == null || !btlmINI.Contains("Address=") || !btlmINI.Contains("Port=") || !btlmINI.Contains("AutoDetect=Yes"))
             {
-                // The standby lines are inserted straight after the exact "Address=" and "Port="
-                // lines. This has to happen before those lines get their values, because
-                // afterwards IndexOf no longer finds them. If "Address=" is missing, IndexOf
-                // returns -1 and the insert lands at index 0.
-                btlmINI.Insert(btlmINI.IndexOf("Address=") + 1, "AlternateAddress=");
-                btlmINI.Insert(btlmINI.IndexOf("Port=") + 1, "AlternatePort=");
+                session.Log("BTLM.ini not read or not in template form; leaving it unchanged.");
             }
-
-            // Every lookup matches a whole line exactly, so it only works while the ini still
-            // holds the empty template lines and "AutoDetect=Yes". A missing line makes IndexOf
-            // return -1 and the indexer throw. A failed read leaves btlmINI null, and that throws
-            // here too.
-            btlmINI[btlmINI.IndexOf("Address=")] = string.Format("Address={0}", primaryIP[0]);
-            btlmINI[btlmINI.IndexOf("Port=")] = string.Format("Port={0}", primaryPort);
-
-            if (standbyServer)
+            else
             {
-                btlmINI[btlmINI.IndexOf("AlternateAddress=")] = string.Format("AlternateAddress={0}", alternateIP[0]);
-                btlmINI[btlmINI.IndexOf("AlternatePort=")] = string.Format("AlternatePort={0}", alternatePort);
+                if (standbyServer)
+                {
+                    // The standby lines are inserted straight after the exact "Address=" and "Port="
+                    // lines. This has to happen before those lines get their values, because
+                    // afterwards IndexOf no longer finds them.
+                    btlmINI.Insert(btlmINI.IndexOf("Address=") + 1, "AlternateAddress=");
+                    btlmINI.Insert(btlmINI.IndexOf("Port=") + 1, "AlternatePort=");
+                }
+
+                // Every lookup matches a whole line exactly, so it only works while the ini still
+                // holds the empty template lines and "AutoDetect=Yes", which is checked above.
+                btlmINI[btlmINI.IndexOf("Address=")] = string.Format("Address={0}", primaryIP[0]);
+                btlmINI[btlmINI.IndexOf("Port=")] = string.Format("Port={0}", primaryPort);
+
+                if (standbyServer)
+                {
+                    btlmINI[btlmINI.IndexOf("AlternateAddress=")] = string.Format("AlternateAddress={0}", alternateIP[0]);
+                    btlmINI[btlmINI.IndexOf("AlternatePort=")] = string.Format("AlternatePort={0}", alternatePort);
+                }
+
+                btlmINI[btlmINI.IndexOf("AutoDetect=Yes")] = "AutoDetect=No";
+
+                File.WriteAllLines(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Seagull\BarTender"), "BTLM.ini"), btlmINI.ToArray(), Encoding.ASCII);
             }
-
-            btlmINI[btlmINI.IndexOf("AutoDetect=Yes")] = "AutoDetect=No";
-
-            File.WriteAllLines(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Seagull\BarTender"), "BTLM.ini"), btlmINI.ToArray(), Encoding.ASCII);
 
             #endregion
 
