@@ -189,12 +189,12 @@ namespace Seagull.Services.Performance
         }
 
         /// <summary>
-        /// Unlike the other queries, the counter name is not checked, and a null record list from
-        /// the service reaches the copy loop.
+        /// Unlike the other queries, the counter name is not checked; a null record list from
+        /// the service gives an empty list, as the callers count it.
         /// </summary>
         public List<PerformanceDataRecord> GetAllDataRecordsForCounter(string counterName)
         {
-            List<PerformanceDataRecord> recordSet = null;
+            List<PerformanceDataRecord> recordSet = new List<PerformanceDataRecord>();
 
             using (var fetcher = GetPerformanceServiceClient())
             {
@@ -211,7 +211,10 @@ namespace Seagull.Services.Performance
                     throw response.Exception;
                 }
 
-                recordSet = CopyDataRecordContractCollectionToPerformanceDataRecordCollection(response.DataRecords);
+                if (response.DataRecords != null)
+                {
+                    recordSet = CopyDataRecordContractCollectionToPerformanceDataRecordCollection(response.DataRecords);
+                }
             }
 
             return recordSet;
