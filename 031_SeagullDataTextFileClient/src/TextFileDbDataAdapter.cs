@@ -57,7 +57,8 @@ namespace Seagull.Data.TextFileClient
             var fileDbConnection = connection as TextFileDbConnection;
             // On a connection string error or a failed open, the table stays null and Fill returns
             // zero rows.
-            if (fileDbConnection.ConnectionStringErrorCode !=
+            if (fileDbConnection == null ||
+                fileDbConnection.ConnectionStringErrorCode !=
                 TextFileDbConnectionStringBuilder.TextFileDbConnectionStringErrorCode.None)
             {
                 ErrorMessage = "Text File Db Connection String Error - Programming Error";
