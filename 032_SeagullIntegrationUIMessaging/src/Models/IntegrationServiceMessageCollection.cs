@@ -92,7 +92,7 @@ namespace Seagull.IntegrationUI.Messaging.Models
         }
 
         /// <summary>
-        /// Counts and the filtered count below read without taking the lock.
+        /// The unfiltered count below reads without taking the lock.
         /// </summary>
         public int Count()
         {
@@ -101,7 +101,10 @@ namespace Seagull.IntegrationUI.Messaging.Models
 
         public int Count(Func<IIntegrationMessage, bool> filterExpression)
         {
-            return _messageDataSet.Where(filterExpression).Count();
+            lock (_messagesLock)
+            {
+                return _messageDataSet.Where(filterExpression).Count();
+            }
         }
 
         /// <summary>
