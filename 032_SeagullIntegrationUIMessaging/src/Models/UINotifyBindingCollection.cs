@@ -82,9 +82,14 @@ namespace Seagull.IntegrationUI.Messaging.Models
 
         protected virtual void PostListChanged(ListChangedEventArgs e)
         {
-            // After Dispose, Context is null. Buffered mode still reaches this call and would then
-            // fail.
-            Context.Post(RaiseListChanged, e);
+            // After Dispose, Context is null, so the event goes through the UI dispatcher instead.
+            var context = Context;
+            if (context == null)
+            {
+                Execute.OnUIThread(() => base.OnListChanged(e));
+                return;
+            }
+            context.Post(RaiseListChanged, e);
         }
 
         protected void RaiseListChanged(object state)
