@@ -35,6 +35,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
                 var path = String.Empty;
                 try
                 {
+                    FileDialog.CheckFileExists = true;
                     var result = FileDialog.Open();
                     // The file name is read before the result check, so an error message can
                     // include it.
@@ -67,8 +68,9 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
                 var fileName = String.Empty;
                 try
                 {
-                    // The shared lazily created dialog also checks that the file exists when
-                    // saving, because CheckFileExists is set for both uses.
+                    // The shared lazily created dialog must not require an existing file when
+                    // saving, so CheckFileExists is turned off for this use.
+                    FileDialog.CheckFileExists = false;
                     var result = FileDialog.Save();
                     fileName = FileDialog.FileName;
                     if (result == DialogResult.OK && selectedFileAction != null)
