@@ -929,7 +929,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
         filterExpression.Add(CreateGridSeverityFilter("Warning"));
       }
 
-      if (ShowMessages)
+      if (ShowMessages && ShowEvents)
       {
         filterExpression.Add(CreateGridSeverityFilter("Information"));
       }
@@ -983,7 +983,12 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
         integrationQueryExpressionGroup.Add(integrationQueryExpressionItemQuery);
         integrationQueryExpressionGroup.Add(actionQueryExpressionItemQuery);
 
-        integrationFilterExpressionGroup.Add(integrationQueryExpressionGroup);
+        var informationExpressionGroup = new Filtering.FilterExpressionGroup() { Conjuction = Filtering.FilterConjuction.And };
+
+        informationExpressionGroup.Add(CreateGridSeverityFilter("Information"));
+        informationExpressionGroup.Add(integrationQueryExpressionGroup);
+
+        filterExpression.Add(informationExpressionGroup);
       }
 
       filterExpressionGroup.Add(levelFilterExpressionGroup);
