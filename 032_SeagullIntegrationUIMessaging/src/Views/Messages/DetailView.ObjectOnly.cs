@@ -35,8 +35,8 @@ namespace Seagull.IntegrationUI.Messaging.Views.Messages
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void OnAutoNavigationButton_Unchecked(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Leaving auto navigation moves focus to row 0.
-            _tasksLogGridTableView.FocusedRowHandle = 0;
+            // Leaving auto navigation clears focus so it can follow the topmost visible row.
+            _tasksLogGridTableView.FocusedRowHandle = int.MinValue;
         }
 
         /// <summary>
