@@ -122,9 +122,14 @@ namespace Seagull.IntegrationUI.Messaging.Views.Messages
                         return position.GetPositionAtOffset(characterCount);
                     }
 
-                    // Only text characters are subtracted. Element boundaries are stepped over
-                    // without using up any of the count.
+                    // Text characters are subtracted here. A paragraph end uses up the line break
+                    // that the range text holds for it; other element boundaries use none of the count.
                     characterCount -= count;
+                }
+                else if (position.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.ElementEnd
+                         && position.Parent is Paragraph)
+                {
+                    characterCount -= System.Environment.NewLine.Length;
                 }
 
                 TextPointer nextContextPosition = position.GetNextContextPosition(LogicalDirection.Forward);
