@@ -61,7 +61,7 @@ namespace Seagull.IntegrationUI.Messaging.Views
                 // A value above MaxValue (365) is replaced with the previous value. Values at or
                 // below it are left as entered.
                 _spinEdit.EditValue = e.OldValue;
-                e.IsCancel = false;
+                e.IsCancel = true;
             }
         }
 
