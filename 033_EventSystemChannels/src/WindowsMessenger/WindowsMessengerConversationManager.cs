@@ -21,6 +21,7 @@ namespace EventSystem.Channels.WindowsMessenger
         /// </summary>
         private static object _contactJoinedSignal = new object();
         private Dictionary<string, Conversation> _conversations;
+        private List<SBMessageHandler> _establishedSwitchboards = new List<SBMessageHandler>();
         private Messenger _messenger;
 
         public WindowsMessengerConversationManager(Messenger messenger)
@@ -46,7 +47,12 @@ namespace EventSystem.Channels.WindowsMessenger
                     returnValue.Switchboard.SessionClosed += Switchboard_SessionClosed;
                     _conversations.Add(key, returnValue);
                     // Wait until the session has been established before starting invite
-                    Monitor.Wait(_dictionaryLock, 5000);
+                    var sessionDeadline = DateTime.UtcNow.AddMilliseconds(5000);
+                    while (!_establishedSwitchboards.Contains(returnValue.Switchboard))
+                    {
+                        var remaining = sessionDeadline - DateTime.UtcNow;
+                        if (remaining <= TimeSpan.Zero || !Monitor.Wait(_dictionaryLock, remaining)) break;
+                    }
                 }
                 // Also re-invites on a reused conversation whose contact has left, for example one
                 // found after a timeout.
@@ -54,7 +60,12 @@ namespace EventSystem.Channels.WindowsMessenger
                 {
                     returnValue.Invite(contact);
                     // Wait until the invited contact has joined the switchboard
-                    Monitor.Wait(_dictionaryLock, 30000);
+                    var joinDeadline = DateTime.UtcNow.AddMilliseconds(30000);
+                    while (returnValue.Switchboard.Contacts.Count < 1)
+                    {
+                        var remaining = joinDeadline - DateTime.UtcNow;
+                        if (remaining <= TimeSpan.Zero || !Monitor.Wait(_dictionaryLock, remaining)) break;
+                    }
                 }
             }
 
@@ -73,7 +84,12 @@ namespace EventSystem.Channels.WindowsMessenger
         {
             lock (_dictionaryLock)
             {
-                Monitor.Pulse(_dictionaryLock);
+                var switchBoardSender = sender as SBMessageHandler;
+                if (switchBoardSender != null && !_establishedSwitchboards.Contains(switchBoardSender))
+                {
+                    _establishedSwitchboards.Add(switchBoardSender);
+                }
+                Monitor.PulseAll(_dictionaryLock);
             }
         }
 
@@ -81,7 +97,7 @@ namespace EventSystem.Channels.WindowsMessenger
         {
             lock (_dictionaryLock)
             {
-                Monitor.Pulse(_dictionaryLock);
+                Monitor.PulseAll(_dictionaryLock);
             }
         }
 
@@ -124,6 +140,8 @@ namespace EventSystem.Channels.WindowsMessenger
         {
             lock (_dictionaryLock)
             {
+                _establishedSwitchboards.Remove(switchBoard);
+
                 // Find the mail address of this conversation
                 string switchBoardMail = null;
 
