@@ -118,17 +118,16 @@ namespace BarTender.Services.Integrations.Actions
 						// calls Read again.
 						String strRecordset = reader.ReadInnerXml();
 						RecordSet = DbRecordSet.FromXML(strRecordset);
-						break;
+						return true;
 					}
 				case (_tagRecordsetSource):
 					// Deserialize into a cached XmlSerializer to avoid multiple assembly creation.
 					var xs = Seagull.Framework.Serialization.Serializer.GetXmlSerializer(typeof(DataTarget), _tagRecordsetSource);
 					RecordSet = xs.Deserialize(reader);
-					break;
+					return true;
 			}
 
-			// Returning false tells the base loop to stop reading after this element, so the
-			// record set must come last, as WriteMore writes it.
+			// Returning false tells the base loop that this element was not handled here.
 			return false;
 		}
 
