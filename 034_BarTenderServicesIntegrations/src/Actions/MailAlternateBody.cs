@@ -85,11 +85,11 @@ namespace BarTender.Services.Integrations.Actions
 		/// </summary>
 		internal System.Net.Mail.AlternateView ToAlternateView()
 		{
-			var alternateView = System.Net.Mail.AlternateView.CreateAlternateViewFromString((string)this.Source.Value, this.ContentType.ToSystemContentType());
-			
-			// The charset name comes from the chosen text encoding, so the header matches the
-			// encoding setting.
-			alternateView.ContentType.CharSet = this.ContentEncoding.ToSystemTextEncoding().WebName;
+			// The charset name comes from the chosen text encoding and is set before creation, so
+			// the text is encoded with it and the header matches the bytes.
+			var contentType = this.ContentType.ToSystemContentType();
+			contentType.CharSet = this.ContentEncoding.ToSystemTextEncoding().WebName;
+			var alternateView = System.Net.Mail.AlternateView.CreateAlternateViewFromString((string)this.Source.Value, contentType);
 			
 			alternateView.TransferEncoding = this.TransferEncoding;
 
