@@ -57,11 +57,13 @@ namespace BarTender.Services.Integrations.Actions
         }
 
         /// <summary>
-        /// Uses ContentLinkUri as is if it is absolute; otherwise it resolves it against the parent
-        /// body's BaseUri.
+        /// Returns null if ContentLinkUri is empty; uses it as is if it is absolute; otherwise it
+        /// resolves it against the parent body's BaseUri.
         /// </summary>
         internal Uri GetLegalUri(MailAlternateBody parentAlternateBody)
         {
+            if (string.IsNullOrEmpty(this.ContentLinkUri))
+                return null;
             try
             {
                 return new Uri(this.ContentLinkUri);
