@@ -61,7 +61,7 @@ namespace BarTender.Services.Integrations
                 var csvRow = new StringBuilder();
                 foreach (DataColumn column in this.Tables[0].Columns)
                 {
-                    if (csvRow.Length != 0)
+                    if (column.Ordinal != 0)
                     {
                         csvRow.Append(",");
                     }
