@@ -198,8 +198,8 @@ namespace Seagull.IntegrationUI.Management.Utilities
                 return;
             }
 
-            // Every other file is read as text with the system default encoding into ContentXML.
-            integrationDeploymentSettings.ContentXML = sourceFile.ReadAllText(Encoding.Default, null, true);
+            // Every other file is read as UTF-8 text into ContentXML.
+            integrationDeploymentSettings.ContentXML = sourceFile.ReadAllText(Encoding.UTF8, null, true);
         }
         #endregion
     }
