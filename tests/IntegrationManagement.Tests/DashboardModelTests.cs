@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using BarTender.Services.Integrations;
 using BarTender.Services.Integrations.Actions;
@@ -97,6 +99,9 @@ namespace IntegrationManagement.Tests
             servers.Remove(desktop.GUID);
             Assert.Equal(new[] { server }, servers.ToArray());
             Assert.Throws<Exception>(() => servers.Remove(Guid.NewGuid()));
+
+            // A server connected later becomes the active one.
+            Assert.Same(servers.Connect(new IntegrationServiceConnectionInfo { ServicePort = RunningService.Port + 40 }), servers.ActiveItem);
             _management.RemoveIntegrationFile(file.GUID);
         }
 
@@ -133,6 +138,13 @@ namespace IntegrationManagement.Tests
             Assert.Equal("Renamed", Assert.Single(files).Name);
             Assert.Equal("Renamed", _management.FindIntegrationFile(file.GUID).Name);
 
+            // A second file is chosen and removed: the choice falls back to the first file, so Reload cannot deploy the removed one.
+            string secondPath;
+            NewFile(out secondPath);
+            files.ActiveItem = files.Load(secondPath, out messages);
+            files.Remove(files.ActiveItem.GUID);
+            Assert.Same(Assert.Single(files), files.ActiveItem);
+
             files.Remove(file.GUID);
             Assert.Empty(files);
             Assert.Null(_management.FindIntegrationFile(file.GUID));
@@ -146,6 +158,27 @@ namespace IntegrationManagement.Tests
             List<string> messages;
             Assert.ThrowsAny<Exception>(() => files.Load(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".btin"), out messages));
             Assert.Empty(files);
+        }
+
+        [Fact]
+        public void TheConnectionMonitorProbesOnceAFrame()
+        {
+            // A port that takes each probe's connection and closes it, counting the probes.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int probes = 0;
+            new Thread(() =>
+            {
+                try { while (true) { listener.AcceptTcpClient().Close(); Interlocked.Increment(ref probes); } }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+
+            var monitor = new IntegrationServiceConnectionMonitor { Enabled = true };
+            monitor.Monitor(new IntegrationServiceConnectionInfo { ServicePort = ((IPEndPoint)listener.LocalEndpoint).Port }, 500, null, null, null);
+            Thread.Sleep(3000);
+            monitor.Cancel();
+            listener.Stop();
+            Assert.InRange(probes, 1, 10);
         }
 
         [Fact]
