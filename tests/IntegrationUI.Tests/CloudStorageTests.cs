@@ -90,6 +90,11 @@ namespace IntegrationUI.Tests
             Assert.Equal(2122, ((FtpStorageAccount)vault.GetAccountInformation(name + "B")).Port);
             Assert.DoesNotContain(vault.GetAllAccounts(), a => a.AccountName == name);
 
+            // A second rename replaces the entry that the first one saved.
+            ftp.AccountName = name + "C";
+            manager.SaveAccounts();
+            Assert.DoesNotContain(vault.GetAllAccounts(), a => a.AccountName == name + "B");
+
             // The page's background load reads it back.
             var loaded = new System.Collections.Concurrent.BlockingCollection<GetStorageAccountsEventArgs>();
             var worker = new GetStorageAccountsBackgroundWorker();
@@ -97,10 +102,10 @@ namespace IntegrationUI.Tests
             worker.Start();
             GetStorageAccountsEventArgs result;
             Assert.True(loaded.TryTake(out result, 30000));
-            Assert.Contains(result.Accounts, a => a.AccountName == name + "B");
+            Assert.Contains(result.Accounts, a => a.AccountName == name + "C");
 
             ftp.DeleteAccount();
-            Assert.DoesNotContain(vault.GetAllAccounts(), a => a.AccountName == name + "B");
+            Assert.DoesNotContain(vault.GetAllAccounts(), a => a.AccountName == name + "C");
         }
     }
 }
