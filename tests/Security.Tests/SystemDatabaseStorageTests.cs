@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
@@ -83,6 +84,32 @@ namespace Security.Tests
                 ChannelServices.UnregisterChannel(channel);
                 SystemDatabase.Refresh();
                 System.IO.File.Delete(SettingsFixture.Folder + "\\databaseSecuritySettingsCache.xml");
+            }
+        }
+
+        [Fact]
+        public void UnreadableDatabaseWithACorruptCacheDeniesAll()
+        {
+            // The service answers but holds no settings, and the cache of its last settings is damaged.
+            var service = new LoopbackSystemData();
+            var channel = new IpcServerChannel("loopback", ServerStatelessConnection.LocalChannelName);
+            ChannelServices.RegisterChannel(channel, false);
+            RemotingServices.Marshal(service, typeof(ISystemData).Name);
+            string cache = SettingsFixture.Folder + "\\databaseSecuritySettingsCache.xml";
+            System.IO.Directory.CreateDirectory(SettingsFixture.Folder);
+            System.IO.File.WriteAllText(cache, "damaged");
+            try
+            {
+                SystemDatabase.Refresh();
+                var doc = SecurityManager.GetSecurityXmlDocument();
+                Assert.Equal(uint.MaxValue, doc.UserRights.Values.Single().Application[SecurityApplication.BarTender].Deny);
+            }
+            finally
+            {
+                RemotingServices.Disconnect(service);
+                ChannelServices.UnregisterChannel(channel);
+                SystemDatabase.Refresh();
+                System.IO.File.Delete(cache);
             }
         }
     }
