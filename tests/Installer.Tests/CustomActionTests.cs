@@ -95,6 +95,16 @@ namespace Installer.Tests
         }
 
         [Fact]
+        public void RestoreBPPConfigPutsThePortalConfigBackUnderTheIisRoot()
+        {
+            Directory.CreateDirectory(Path.Combine(_home, "BarTender"));
+            string saved = Path.Combine(_home, "saved.xml");
+            File.WriteAllText(saved, "<config />");
+            Assert.Contains("Result: 0", Run("RestoreBPPConfig", "BPP_CONFIG_PATH=" + saved, "IISROOTFOLDER=" + _home));
+            Assert.Equal("<config />", File.ReadAllText(Path.Combine(_home, "BarTender", "config.xml")));
+        }
+
+        [Fact]
         public void ActionsReportTheirFailuresAndTheUsersCancel()
         {
             string output = Run("ProccessDetectedLicenseServer", "SLS_PRIMARY=");
