@@ -505,8 +505,11 @@ namespace Seagull.BtSystem.Server
                         m_hdCurrentNumber = System.Convert.ToUInt32(m_hdQueue[m_hdQueue.Count - 1]
                                                                                 .Substring(m_hdFileName.Length + 1, 10)) + 1;
 
-                        Load(m_cacheDirectory + m_hdQueue[0]);
-                        m_hdQueue.RemoveAt(0);
+                        while (m_queue.Count == 0 && m_hdQueue.Count > 0)
+                        {
+                            Load(m_cacheDirectory + m_hdQueue[0]);
+                            m_hdQueue.RemoveAt(0);
+                        }
                     }
                 }
                 catch (Exception ex)
