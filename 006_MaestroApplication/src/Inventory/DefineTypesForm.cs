@@ -631,7 +631,7 @@ namespace Maestro.Application.Inventory
 			foreach (NetworkDataSet.ItemDefinitionRow row in InventoryManager.Instance.GetAllItemDefinitionRows())
 			{
 				// Exact, case-sensitive match against every item definition.
-				if (row.Type.Equals(type))
+				if (row.Type.Equals(InventoryUtility.GetUnlocalizedItemType(type)))
 				{
 					found = true;
 					break;
