@@ -137,6 +137,51 @@ namespace BtSystem.Tests
             }
         }
 
+        [Serializable]
+        private class CountedJob : IUserWorkItem
+        {
+            public static int Done;
+            public bool Complete { get { return true; } }
+            public int DataSize { get { return 1; } }
+            public bool IsInRetryMode { get { return false; } }
+            public TimeSpan RetryTimeout { get { return TimeSpan.Zero; } }
+            public WaitCallback GetCallback() { return item => Interlocked.Increment(ref Done); }
+        }
+
+        [Fact]
+        public void JobQueuePlaysBackEveryDiskCacheFilePastFilesThatHoldNoJob()
+        {
+            string cache;
+            Utils.GetCachePath(out cache);
+            var writer = new JobThread(null, "PlaybackWriter");
+            for (int i = 1; i <= 4; i++)
+            {
+                string file = Path.Combine(cache, "PlaybackTest." + i.ToString("D10") + ".eds");
+                if (i % 2 == 1)
+                    File.WriteAllBytes(file, new byte[0]);
+                else
+                {
+                    writer.QueueUserWorkItem(new CountedJob());
+                    writer.Save(file);
+                }
+            }
+            CountedJob.Done = 0;
+            var jobs = new JobThread(null, "PlaybackTest");
+            jobs.Start();
+            try
+            {
+                for (int i = 0; i < 50 && CountedJob.Done < 2; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(2, CountedJob.Done);
+            }
+            finally
+            {
+                jobs.Stop(TimeSpan.FromSeconds(2));
+                foreach (string file in Directory.GetFiles(cache, "PlaybackTest.*.eds"))
+                    File.Delete(file);
+            }
+        }
+
         [Fact]
         public void PrintRequestIsRefusedByTheEnginesLicenceCheck()
         {
