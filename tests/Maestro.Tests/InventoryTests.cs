@@ -116,6 +116,21 @@ namespace Maestro.Tests
         }
 
         [Fact]
+        public void ChangeNotYetSentSurvivesAnUpdateFromTheServiceAndIsSentLater()
+        {
+            NewItem("Wristband labels");
+            NetworkDataSet.ItemDefinitionRow row = _inventory.NewResourceRow();
+            row.Description = "Shipping labels";
+            row.Type = "Labels";
+            _inventory.AddItemDefinitionRow(row);
+
+            _inventory.UpdateData(ServiceData());
+            _inventory.ApplyInventoryChanges();
+
+            Assert.NotNull(ServiceData().ItemDefinition.FindByItemGuid(row.ItemGuid));
+        }
+
+        [Fact]
         public void ItemsExportedToXmlAreImportedBack()
         {
             string itemGuid = NewItem("Ribbon 110 mm");
