@@ -794,6 +794,7 @@ namespace Seagull.Services.PrintScheduler.Server
 
             if (task != null)
             {
+                serviceTask.Response.Clear();
                 // communicate an exception if it was created...
                 if (task.Exception != null)
                 {
