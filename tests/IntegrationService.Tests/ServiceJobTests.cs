@@ -93,6 +93,16 @@ namespace IntegrationService.Tests
         }
 
         [Fact]
+        public void ANewFileThatAsksForAnUpdateIsDeployed()
+        {
+            var file = RunningService.NewFile("Update " + Guid.NewGuid().ToString("N"));
+            file.DeployMethod = Model.DeployMethod.Update;
+
+            Assert.Equal(file.GUID, _service.Deploy(file).GUID);
+            Assert.True(_service.Management().RemoveIntegrationFile(file.GUID));
+        }
+
+        [Fact]
         public void DeploysALegacyTaskListFile()
         {
             string name = "Legacy " + Guid.NewGuid().ToString("N");

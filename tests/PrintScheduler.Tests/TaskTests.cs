@@ -39,6 +39,7 @@ namespace PrintScheduler.Tests
             Guid id = _service.QueuePrint(new PrintSchedulerPrintTask { Document = _document, JobName = "Labels", DocumentProperties = properties }).ID;
 
             Assert.Equal(PrintSchedulerTaskStatus.Complete, WaitFor(id));
+            _service.GetPrintTask(id); // a second poll must not repeat the engine's messages
             var task = _service.GetPrintTask(id).PrintTask;
             Assert.Equal(MessageSeverity.Information, Assert.Single(task.Response).Severity);
             string job = File.ReadAllText(Directory.GetFiles(Path.Combine(_dir, "spool", "Dock")).Single());
@@ -90,6 +91,7 @@ namespace PrintScheduler.Tests
             Guid id = Export(image, OverwriteOptions.DoNotOverwrite).ID;
 
             Assert.Equal(PrintSchedulerTaskStatus.Failed, WaitFor(id));
+            _service.GetExportedFormatImage(id);
             var response = _service.GetExportedFormatImage(id);
             Assert.Contains("is not overwritten", response.ExceptionMessage);
             Assert.Equal(MessageSeverity.Error, response.ExportFormatToImageTask.Response.Single().Severity);
