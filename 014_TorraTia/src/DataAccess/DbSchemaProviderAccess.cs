@@ -54,9 +54,7 @@ namespace TorraTia.DataAccess
         {
           var foreignKeyDescriptor = ElementFactory.CreateForeignKeyDescriptor();
 
-          // The descriptor Name is taken from the primary key constraint name, not from the
-          // foreign key name.
-          foreignKeyDescriptor.Name = row["PK_NAME"].ToString();
+          foreignKeyDescriptor.Name = row["FK_NAME"].ToString();
           foreignKeyDescriptor.Table = row["PK_TABLE_NAME"].ToString();
           foreignKeyDescriptor.Column = row["PK_COLUMN_NAME"].ToString();
           foreignKeyDescriptor.ForeignTable = row["FK_TABLE_NAME"].ToString();
