@@ -4,10 +4,12 @@ using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using Seagull.Data.Core;
 using Seagull.Wpf.Mvvm.Services;
 using TorraTia;
+using TorraTia.ConnectionDialog.Model;
 using TorraTia.DataAccess;
 using TorraTia.Interfaces;
 using TorraTia.Model;
@@ -282,6 +284,99 @@ namespace TorraTia.Tests
             tableList.Remove();
             Assert.False(page.CanFinish);
             Assert.Empty(recordSet.SelectedTables);
+        }
+
+        // a record set over a text file, its table and columns read as the wizard reads them
+        private RecordSetDescriptor TextRecordSet(string name, string file)
+        {
+            RecordSetDescriptor recordSet = _factory.CreateRecordSetDescriptor(ConnectionType.TextFile);
+            recordSet.Name = name;
+            var text = (ITextFileConnectionDescriptor)recordSet.Connection;
+            text.PathName = file;
+            text.CodePage = 65001;
+            text.Delimitation = Seagull.Data.TextFileClient.DelimitationType.Comma;
+            text.FirstRecordIsHeader = true;
+            List<TableDescriptor> tables;
+            Exception error;
+            Assert.True(_engine.ListTables(text, out tables, out error));
+            Assert.True(_engine.ListColumns(text, tables, out error));
+            tables[0].ParentRecordSet = recordSet;
+            recordSet.SelectedTables.Add(tables[0]);
+            return recordSet;
+        }
+
+        // the setup dialog's record sets (added as its connection page adds them) and the fields a design uses: a
+        // field keeps to its own record set, and follows it when it is renamed
+        [Fact]
+        public void UsedFieldsKeepToTheirOwnRecordSetAndFollowItsRename()
+        {
+            string file = Path.Combine(_dir, "parts.csv");
+            File.WriteAllText(file, "Part,Qty\r\nA-1,4\r\n");
+            var options = new DatabaseConnectionDialogOptions();
+            var root = new RecordSetContainer(_dir, true);
+            options.InitializeRecordSets(root, null);
+            options.AddRecordSet(root, TextRecordSet("First", file));
+            RecordSetDescriptor second = TextRecordSet("Second", file);
+            options.AddRecordSet(root, second);
+            string table = second.SelectedTables[0].Name;
+            var updates = new List<FieldNameChange>();
+
+            options.InitializeRecordSets(root, new List<FieldNameChange> { new FieldNameChange { OldName = new FieldName("Second", table, "Qty", "\"", "\"") } });
+            options.GetFieldNameUpdates(updates);
+            Assert.Empty(updates);
+
+            options.InitializeRecordSets(root, new List<FieldNameChange> { new FieldNameChange { OldName = new FieldName("Second", table, "Qty", "\"", "\"") } });
+            Assert.True(options.RenameRecordSet(second, "Third"));
+            options.GetFieldNameUpdates(updates);
+            Assert.Equal("Third", updates.Single().CurrentName.RecordSetName);
+            Assert.Equal("Qty", updates.Single().CurrentName.ColumnName);
+        }
+
+        // record sets of one file get names of their own; the names this build's resources give every generated
+        // name alike, which must still end
+        [Fact]
+        public void RecordSetsOfTheSameNameGetGeneratedNamesThatSkipTakenOnes()
+        {
+            string file = Path.Combine(_dir, "parts.csv");
+            File.WriteAllText(file, "Part,Qty\r\n");
+            var options = new DatabaseConnectionDialogOptions();
+            var root = new RecordSetContainer(_dir, true);
+            options.InitializeRecordSets(root, null);
+            Assert.True(Task.Run(() =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    options.AddRecordSet(root, TextRecordSet("parts", file));
+                }
+            }).Wait(TimeSpan.FromSeconds(30)));
+
+            var names = new UniqueNameManager(new NumericNameTransformer(string.Empty, "Set {0}"));
+            Assert.Equal("Set 1", names.ReserveName("Set 1"));
+            Assert.Equal("Set 2", names.ReserveNewName());
+        }
+
+        // the sort field list of the setup dialog's sort order page, loaded and saved as the page does (the page
+        // itself is parented by the dialog, a type Mono can't load), on a record set whose columns were read again
+        // (as its refresh reads them) after its sort order was
+        [Fact]
+        public void SortOrderPageKeepsTheSortOrderOfColumnsReadAgain()
+        {
+            string file = Path.Combine(_dir, "parts.csv");
+            File.WriteAllText(file, "Part,Qty\r\nA-1,4\r\n");
+            RecordSetDescriptor recordSet = TextRecordSet("parts", file);
+            ColumnDescriptor qty = recordSet.SelectedTables[0].Columns.Single(column => column.Name == "Qty");
+            qty.SortDescending = true;
+            recordSet.OrderBy = new List<ColumnDescriptor> { qty };
+            Exception error;
+            Assert.True(_engine.ListColumns(recordSet.Connection, recordSet.SelectedTables, out error));
+            Assert.NotSame(qty, recordSet.SelectedTables[0].Columns.Single(column => column.Name == "Qty"));
+
+            var sortFields = new TorraTia.Components.ViewModels.SortFieldSelectionComponentViewModel(_engine, recordSet.Connection);
+            sortFields.InitializeFields(recordSet.SelectedTables[0].Columns, recordSet.OrderBy, false);
+            recordSet.OrderBy = sortFields.SortFields;
+            ColumnDescriptor sort = recordSet.OrderBy.Single();
+            Assert.Equal("Qty", sort.Name);
+            Assert.True(sort.SortDescending);
         }
 
         [Fact]
