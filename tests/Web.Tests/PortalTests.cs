@@ -84,6 +84,29 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void ViewSettingsCookieWithoutAModeStillListsTheFolder()
+        {
+            var cookies = new CookieContainer();
+            var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(_site.BaseUrl) };
+            client.GetAsync("/Account/Login").Wait();
+            cookies.Add(new Uri(_site.BaseUrl), new Cookie("PrintPortal_View_settings", "zoomSliderPosition=40"));
+            string html = client.PostAsync("/PrintPortal/Browse/DataViewScroll/Documents/Shipping", new StringContent("")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("href=\"/PrintPortal/Print/Documents/Shipping/Carton.btw\"", html);
+        }
+
+        [Fact]
+        public void ClientPrintersListWithAUserDefinedPrinterIsSavedWithoutAuthentication()
+        {
+            HttpClient client = _site.NewClient();
+            client.GetAsync("/Account/Login").Wait();
+            string json = client.PostAsync("/PrintPortal/Print/UpdatePrintersList/true", new StringContent("{\"printersList\":[" +
+                "{\"DisplayName\":\"Desk Zebra\",\"PrinterName\":\"Desk Zebra\",\"Source\":\"client\",\"UserDefined\":true}," +
+                "{\"DisplayName\":\"Shared Zebra\",\"PrinterName\":\"Shared Zebra\",\"Source\":\"client\"}]}", System.Text.Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Equal("{\"Success\":true}", json);
+            Assert.Contains("\"PrinterName\":\"Shared Zebra\"", (string)_site.QueryDatabase("select SettingsXML from PrintPortalSettings"));
+        }
+
+        [Fact]
         public void PrintPageIsRefusedWithoutALicence()
         {
             HttpClient client = _site.NewClient();
