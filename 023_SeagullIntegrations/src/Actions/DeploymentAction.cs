@@ -337,7 +337,7 @@ namespace Seagull.Integrations.Actions
 					if (!serviceIsAlive)
 					{
 						var status = string.Format(Properties.Resources.DeploymentAction_WaitingForServiceToStart, this.Server);
-						this.OnDeploymentStatusChangedEvent(this, status);
+						this.OnDeploymentStatusChangedEvent?.Invoke(this, status);
 						// Polls once a second with no upper limit, so this loops for as long as
 						// the service stays down.
 						while (WaitHandle.WaitAny(handle, 1000) != 0)
@@ -368,7 +368,7 @@ namespace Seagull.Integrations.Actions
 						try
 						{
 							var status = string.Format(Properties.Resources.DeploymentAction_RetryingToDeploy, Path.GetFileName(this.SourcePath), this.Server, attempt);
-							this.OnDeploymentStatusChangedEvent(this, status);
+							this.OnDeploymentStatusChangedEvent?.Invoke(this, status);
 							Variables.DeploymentTimeStamp = DateTime.Now;
 							integrationFile = integrationService.DeployIntegrationFileFromContent(ds, out outDeployMethod);
 							Variables.DeployedIntegrationFile = integrationFile;
@@ -381,22 +381,22 @@ namespace Seagull.Integrations.Actions
 						}
 						catch (FaultException exception)
 						{
-							this.OnDeploymentFailedEvent(this, exception, 0);
+							this.OnDeploymentFailedEvent?.Invoke(this, exception, 0);
 							// A fault from the service ends the retries; other exceptions are
 							// reported with the attempt number and the loop goes on.
 							break;
 						}
 						catch (Exception e)
 						{
-							this.OnDeploymentFailedEvent(this, e, attempt);
+							this.OnDeploymentFailedEvent?.Invoke(this, e, attempt);
 						}
 					}
 				}
 			}
 			catch (Exception e)
 			{
-				// The outer handler checks for subscribers, unlike the calls above, so a failure
-				// while setting up the retry is only reported when a handler is attached.
+				// Like the calls above, a failure while setting up the retry is only reported when
+				// a handler is attached.
 				if (integrationFile == null && this.OnDeploymentFailedEvent != null)
 				{
 					this.OnDeploymentFailedEvent(this, e, 0);
