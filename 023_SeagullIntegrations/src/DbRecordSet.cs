@@ -70,7 +70,7 @@ namespace Seagull.Integrations
         StringBuilder sbData = new StringBuilder();        
         foreach (DataColumn column in this.Tables[0].Columns)
         {
-          if (sbData.Length > 0)
+          if (column.Ordinal != 0)
           {
             sbData.Append(",");
           }
