@@ -107,14 +107,14 @@ namespace BarTender.Services.Integrations
 
         /// <summary>
         /// This method doubles any quotes in the given value and wraps
-        /// the value in quotes when it contains a comma or a quote.
+        /// the value in quotes when it contains a comma, a quote or a line break.
         /// </summary>
         /// <param name="stringIn"></param>
         /// <returns></returns>
         private static string ProcessCommaAndQuote(string stringIn)
         {
             // If the string isn't there, return it unchanged.
-            if (string.IsNullOrWhiteSpace(stringIn) == true)
+            if (string.IsNullOrEmpty(stringIn) == true)
             {
                 return stringIn;
             }
@@ -122,9 +122,9 @@ namespace BarTender.Services.Integrations
             // First, double any double quotes.
             var output = stringIn.Replace("\"", "\"\"");
 
-            // If there is a comma or a quote present,
+            // If there is a comma, a quote or a line break present,
             // then wrap the string in quotes.
-            var regex = new Regex("[\",]+");
+            var regex = new Regex("[\",\r\n]+");
             if (regex.IsMatch(output))
             {
                 // For example, a"b becomes "a""b".
