@@ -495,6 +495,7 @@ namespace Seagull.Integrations.Integrations
                 {
                     if (state.FailureMoveToFolder.Path.HasUnresolvedVariables() || state.FailureMoveToFolder.FileSystem.IsUnresolvedFileSystem)
                     {
+                        state.FailureMoveToFolder = new FolderTarget { Path = state.FailureMoveToFolder.Path, FileSystem = state.FailureMoveToFolder.FileSystem, CancelToken = state.FailureMoveToFolder.CancelToken };
                         state.FailureMoveToFolder.Path = ((VariableDictionary)actionContext.Variables).SubstituteTwice(state.FailureMoveToFolder.Path);
                         state.FailureMoveToFolder.FileSystem = state.FailureMoveToFolder.FileSystem.Substitute(actionContext.Variables);
                         ValidateMoveToFolder(actionContext, state.FailureMoveToFolder, properties.DisplayName, true);
