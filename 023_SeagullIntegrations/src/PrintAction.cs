@@ -958,9 +958,9 @@ namespace Seagull.Integrations
                     using (var ms = new System.IO.MemoryStream(dbFile.ReadAllBytes()))
                     using (var sr = new System.IO.StreamReader(ms))
                     {
-                        // Line feeds are stripped from the text. For example "a,b\r\nc,d" becomes
-                        // "a,b\rc,d", leaving only carriage returns as row breaks.
-                        var sData = sr.ReadToEnd().Replace("\n", ""); // take out extra returns that may have been left by notepad file
+                        // CRLF and LF line ends both become CR. For example "a,b\r\nc,d" and "a,b\nc,d"
+                        // become "a,b\rc,d", leaving only carriage returns as row breaks.
+                        var sData = sr.ReadToEnd().Replace("\r\n", "\r").Replace("\n", "\r");
                         cdata = new XCData(sData);
                     }
                 }
