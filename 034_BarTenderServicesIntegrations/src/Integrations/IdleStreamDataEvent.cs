@@ -93,6 +93,14 @@ namespace BarTender.Services.Integrations.Integrations
 			base.Reset();
 		}
 
+		/// <summary>
+		/// Due time for the timer; TimeSpan.MaxValue means never idle, which the timer takes as infinite.
+		/// </summary>
+		private TimeSpan IdleDueTime()
+		{
+			return IdleUntil == TimeSpan.MaxValue ? TimeSpan.FromMilliseconds(Timeout.Infinite) : IdleUntil;
+		}
+
 		internal override void AppendBuffer(char[] arrayIn, int numberOfChars)
 		{
 			if (_timer == null)
@@ -105,13 +113,13 @@ namespace BarTender.Services.Integrations.Integrations
 					DataArrivedEvent.Set();
 					ConditionMet = true;
 				},
-				null, IdleUntil, TimeSpan.FromMilliseconds(Timeout.Infinite));
+				null, IdleDueTime(), TimeSpan.FromMilliseconds(Timeout.Infinite));
 			}
 			else
 			{
 				// A zero or infinite period makes the timer fire once per quiet spell instead of
 				// repeating.
-				_timer.Change(IdleUntil, TimeSpan.FromMilliseconds(Timeout.Infinite));
+				_timer.Change(IdleDueTime(), TimeSpan.FromMilliseconds(Timeout.Infinite));
 			}
 
 			lock (StringBuffer)
