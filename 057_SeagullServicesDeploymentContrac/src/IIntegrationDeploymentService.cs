@@ -634,6 +634,7 @@ namespace Seagull.Services.Deployment.Contracts
     /// | July = 65.
     /// </summary>
     [DataContract]
+    [Flags]
     public enum Months
     {
         [EnumMember]
