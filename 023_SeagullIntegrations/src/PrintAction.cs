@@ -736,7 +736,7 @@ namespace Seagull.Integrations
                     return Environment.MachineName;
                 }
 
-                return PrintServer;
+                return printServer;
             }
 
             private string GenerateBTXMLString()
