@@ -657,8 +657,8 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
                 {
                     var executingAssemblyFullPath = Assembly.GetExecutingAssembly().Location;
                     var process = Elevation.RunElevatedProcess(executingAssemblyFullPath, args);
-                    // Checks once per second and leaves only when the elevated process reports
-                    // Responding. Exceptions from that check are swallowed and the loop goes on.
+                    // Checks once per second and leaves when the elevated process reports
+                    // Responding or has exited. Other exceptions from that check are swallowed.
                     while (true)
                     {
                         try
@@ -671,7 +671,15 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
                                 break;
                             }
                         }
-                        catch { }
+                        catch
+                        {
+                            if (process.HasExited)
+                            {
+                                // The elevated child ran and has ended, so this process skips the install.
+                                requiresElevation = false;
+                                break;
+                            }
+                        }
                         finally
                         {
                             Thread.Sleep(1000);
