@@ -31,7 +31,7 @@ namespace BarTender.Services.Integrations
             : base(endpointConfigurationName)
         {
             // Create a new channel to execute the service operations on.
-            _channel = CreateChannel(endpointConfigurationName);
+            _channel = CreateChannel();
         }
         #endregion Constructors
 
