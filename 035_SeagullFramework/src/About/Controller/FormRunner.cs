@@ -74,7 +74,7 @@ namespace Seagull.Framework.About.Controller
         public void RunForm()
         {
             // Blocks the calling thread in Application.Run until the form closes. Exceptions are
-            // caught and not rethrown, so if creation fails the wait handle is never set.
+            // caught and not rethrown; on failure the wait handle is still set so a waiter is released.
             try
             {
                 // create the associated controller and form data binding.
@@ -100,6 +100,11 @@ namespace Seagull.Framework.About.Controller
             }
             catch (Exception)
             {
+                this._isFormDisposed = true;
+                if (this._waitForFormCreate != null)
+                {
+                    this._waitForFormCreate.Set();
+                }
             }
         }
 
