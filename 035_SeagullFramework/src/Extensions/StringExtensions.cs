@@ -372,7 +372,12 @@ namespace Seagull.Framework.Extensions
                 ms.Position = 0;
 
                 using (GZipStream gz = new GZipStream(ms, CompressionMode.Decompress))
-                    gz.Read(uncompressedBuffer, 0, uncompressedBuffer.Length);
+                {
+                    int total = 0, read;
+                    while (total < uncompressedBuffer.Length &&
+                           (read = gz.Read(uncompressedBuffer, total, uncompressedBuffer.Length - total)) > 0)
+                        total += read;
+                }
 
                 return UTF8Encoding.UTF8.GetString(uncompressedBuffer);
 
