@@ -153,9 +153,9 @@ namespace Seagull.Framework.Logging
             if (logLevel == LogLevel.Trace || forceLoggerCallSite)
             {
                 // Three frames up is the caller of Assert. For Trace the call passes through one
-                // more overload, so the frame found is one level shallower. Adding or removing a
+                // more overload, so one more frame is skipped. Adding or removing a
                 // wrapper shifts which frame is reported.
-                logEvent.Properties["LoggerCallSite"] = GetStackMethodNameAndLine(3);
+                logEvent.Properties["LoggerCallSite"] = GetStackMethodNameAndLine(forceLoggerCallSite ? 3 : 4);
             }
 
             // now pass the message on to NLog
