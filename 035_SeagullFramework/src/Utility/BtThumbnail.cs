@@ -45,7 +45,7 @@ namespace Seagull.Framework.Utility
 
             if (info == 0xFF)
             {
-                short sSize = reader.ReadInt16();
+                ushort sSize = reader.ReadUInt16();
                 if (sSize == Convert.ToUInt16(0xFFFF))
                 {
                     int iSize = reader.ReadInt32();
@@ -124,7 +124,10 @@ namespace Seagull.Framework.Utility
                                 fs.Read(imageBytes, 0, numImageBytes);
                                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(imageBytes))
                                 {
-                                    _documentImage = new Bitmap(ms);
+                                    using (Bitmap streamImage = new Bitmap(ms))
+                                    {
+                                        _documentImage = new Bitmap(streamImage);
+                                    }
                                 }
                             }
                             else
@@ -167,7 +170,10 @@ namespace Seagull.Framework.Utility
                                         writer.Write(headerInfo, 0, infoSize);
                                         memStream.Position = 0;
 
-                                        _documentImage = new Bitmap(memStream);
+                                        using (Bitmap streamImage = new Bitmap(memStream))
+                                        {
+                                            _documentImage = new Bitmap(streamImage);
+                                        }
                                     }
                                 }
                             }
