@@ -42,7 +42,7 @@ namespace Seagull.Framework.Utility
             CheckBuffer(4);
             int value = BitConverter.ToInt32(_randomBytes, _index);
             _index += 4;
-            return Math.Abs(value);
+            return value & int.MaxValue;
         }
 
         public int Next(int maxValue)
