@@ -282,7 +282,7 @@ namespace Seagull.Framework.Utility
             switch (aFrameworkVersion)
             {
                 case FrameworkVersion.Version10:
-                    GetDotNetExactVersion(versionInfo.RegistryKey, versionInfo.VersionKey, out regValue);
+                    GetRegistryValue(RegistryHive.LocalMachine, versionInfo.RegistryKey, versionInfo.VersionKey, RegistryValueKind.String, out regValue);
 
                     if (!String.IsNullOrEmpty(regValue))
                     {
@@ -310,7 +310,7 @@ namespace Seagull.Framework.Utility
 
                 case FrameworkVersion.Version11:
                     int installValue = 0;
-                    if (GetRegistryValue(RegistryHive.LocalMachine, versionInfo.RegistryKey, versionInfo.VersionKey, RegistryValueKind.DWord, out installValue) && installValue == 1)
+                    if (GetRegistryValue(RegistryHive.LocalMachine, versionInfo.RegistryKey, versionInfo.InstallKey, RegistryValueKind.DWord, out installValue) && installValue == 1)
                     {
                         // For 1.1 the version comes from the key name, not from a value: splitting
                         // on "NDP\v" leaves "1.1.4322".
@@ -348,7 +348,7 @@ namespace Seagull.Framework.Utility
                                         Convert.ToInt32(splitResult[0], NumberFormatInfo.InvariantInfo),
                                         Convert.ToInt32(splitResult[1], NumberFormatInfo.InvariantInfo),
                                         Convert.ToInt32(splitResult[2], NumberFormatInfo.InvariantInfo),
-                                        Convert.ToInt32(regValue, NumberFormatInfo.InvariantInfo)); 
+                                        buildVersion.Major); 
                                 }
                             }
                         }
