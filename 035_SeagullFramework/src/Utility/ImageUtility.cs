@@ -43,9 +43,12 @@ namespace Seagull.Framework.Utility
 		public static Icon CreateDimmedIcon(Icon original)
 		{
 			// Dimming only halves alpha; see DimBitmap.
-			var dimmedImage = ImageUtility.DimBitmap(original.ToBitmap());
-			var iconHandle = dimmedImage.GetHicon();
-			return System.Drawing.Icon.FromHandle(iconHandle);
+			using (var sourceImage = original.ToBitmap())
+			using (var dimmedImage = ImageUtility.DimBitmap(sourceImage))
+			{
+				var iconHandle = dimmedImage.GetHicon();
+				return ImageUtility.CloneAndDestroyIcon(iconHandle);
+			}
 		}
 
 		public static Icon OverlayIcons(Icon bottomIcon, Icon topIcon)
@@ -62,8 +65,10 @@ namespace Seagull.Framework.Utility
 				// The bottom icon is drawn first so the top one paints over it.
 				graphics.DrawImage(bottomBitmap, new Point(0, 0));
 				graphics.DrawImage(topBitmap, new Point(0, 0));
+				bottomBitmap.Dispose();
+				topBitmap.Dispose();
 
-				return Icon.FromHandle(target.GetHicon());
+				return ImageUtility.CloneAndDestroyIcon(target.GetHicon());
 			}
 		}
 
@@ -76,10 +81,42 @@ namespace Seagull.Framework.Utility
 						leftIcon.Height))
 			using (var graphics = Graphics.FromImage(target))
 			{
-				graphics.DrawImage(leftIcon.ToBitmap(), new Point(0, 0));
-				graphics.DrawImage(rightIcon.ToBitmap(), new Point(leftIcon.Width, 0));
+				using (var leftBitmap = leftIcon.ToBitmap())
+					graphics.DrawImage(leftBitmap, new Point(0, 0));
+				using (var rightBitmap = rightIcon.ToBitmap())
+					graphics.DrawImage(rightBitmap, new Point(leftIcon.Width, 0));
 
-				return Icon.FromHandle(target.GetHicon());
+				return ImageUtility.CloneAndDestroyIcon(target.GetHicon());
+			}
+		}
+
+		private static Icon CloneAndDestroyIcon(IntPtr iconHandle)
+		{
+			try
+			{
+				using (var tempIcon = System.Drawing.Icon.FromHandle(iconHandle))
+				{
+					return (Icon)tempIcon.Clone();
+				}
+			}
+			finally
+			{
+				ImageUtility.ReleaseHandle(() => UnmanagedMethods.DestroyIcon(iconHandle));
+			}
+		}
+
+		/// <summary>
+		/// Where user32 or gdi32 is absent (Mono off Windows), GDI+ holds no Windows handle to
+		/// release, so the call is skipped.
+		/// </summary>
+		private static void ReleaseHandle(Func<bool> release)
+		{
+			try
+			{
+				release();
+			}
+			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+			{
 			}
 		}
 
@@ -143,7 +180,16 @@ namespace Seagull.Framework.Utility
 				}
 			}
 
-			return Image.FromHbitmap(thumbnail.GetHbitmap());
+			var hBitmap = thumbnail.GetHbitmap();
+			try
+			{
+				return Image.FromHbitmap(hBitmap);
+			}
+			finally
+			{
+				ImageUtility.ReleaseHandle(() => UnmanagedMethods.DeleteObject(hBitmap));
+				thumbnail.Dispose();
+			}
 		}
 
 		public static Image ResizeImage(Image originalImage, 
@@ -304,6 +350,9 @@ namespace Seagull.Framework.Utility
 
 			[DllImport("gdi32.dll")]
 			internal static extern bool DeleteObject(IntPtr hObject);
+
+			[DllImport("user32.dll")]
+			internal static extern bool DestroyIcon(IntPtr hIcon);
 
 			[DllImport("user32.dll")]
 			internal static extern IntPtr GetDC(IntPtr hwnd);
