@@ -88,20 +88,23 @@ namespace Seagull.Framework.Utility
             }
 
             string[] a;
-            if (!table.TryGetValue(x, out a))
-            {
-                // Spaces are removed first, then the capture group keeps digit runs as separate
-                // parts. Example: "file 10b" gives ["file","10","b"] and "file2" gives
-                // ["file","2",""].
-                a = Regex.Split( x.Replace( " ", "" ), "([0-9]+)" );
-                table.Add(x, a);
-            }
-
             string[] b;
-            if (!table.TryGetValue(y, out b))
+            lock (table)
             {
-                b = Regex.Split( y.Replace( " ", "" ), "([0-9]+)" );
-                table.Add(y, b);
+                if (!table.TryGetValue(x, out a))
+                {
+                    // Spaces are removed first, then the capture group keeps digit runs as separate
+                    // parts. Example: "file 10b" gives ["file","10","b"] and "file2" gives
+                    // ["file","2",""].
+                    a = Regex.Split( x.Replace( " ", "" ), "([0-9]+)" );
+                    table.Add(x, a);
+                }
+
+                if (!table.TryGetValue(y, out b))
+                {
+                    b = Regex.Split( y.Replace( " ", "" ), "([0-9]+)" );
+                    table.Add(y, b);
+                }
             }
 
             // The first part that differs decides the order. For "file2" and "file10" that part is
