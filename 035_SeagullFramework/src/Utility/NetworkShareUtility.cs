@@ -229,7 +229,11 @@ namespace Seagull.Framework.Utility
                 if (cleanup)
                 {
                     // Perform cleanup - you should always call EndInvoke.
-                    executedMethod.EndInvoke(result);
+                    try
+                    {
+                        executedMethod.EndInvoke(result);
+                    }
+                    catch { }
                 }
             }
         }
