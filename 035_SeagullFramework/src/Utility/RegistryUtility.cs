@@ -453,11 +453,8 @@ namespace Seagull.Framework.Utility
                         writeStringList.Add(sKey + "|" + iValue.ToString());
                     }
                 }
-                // An empty dictionary writes nothing, so any earlier stored list stays in place.
-                if (0 < writeStringList.Count)
-                {
-                    SaveStringArray(key, name, writeStringList.ToArray());
-                }
+                // An empty dictionary writes an empty list, replacing any earlier stored list.
+                SaveStringArray(key, name, writeStringList.ToArray());
             }
         }
 
