@@ -159,9 +159,9 @@ namespace Seagull.Framework.Utility
                 {
                     bool oldBlocking = socket.Blocking;
 
-                    // Non-blocking mode lets the loop check for cancellation between reads instead
-                    // of sitting inside Receive.
-                    socket.Blocking = false;
+                    // Blocking mode is kept so concurrent sends still block. Polling lets the loop
+                    // check for cancellation between reads instead of sitting inside Receive.
+                    socket.Blocking = true;
 
                     int packetSize = maxTransmissionUnit > 0 ? maxTransmissionUnit : DefaultReceiveBufferSize;
                     // One buffer is reused for every read, so the callback must copy any bytes it
@@ -173,6 +173,8 @@ namespace Seagull.Framework.Utility
                     {
                         try
                         {
+                            if (!socket.Poll(200000, SelectMode.SelectRead))
+                                continue;
                             if (socket.ProtocolType == ProtocolType.Udp)
                             {
                                 EndPoint remoteEndPoint = null;
