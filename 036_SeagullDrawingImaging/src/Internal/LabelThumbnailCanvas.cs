@@ -384,8 +384,11 @@ namespace Seagull.Drawing.Imaging.Internal
             {
                 if (documentImageStream != null)
                 {
-                    Image documentIcon = new Bitmap(documentImageStream);
-                    return documentIcon;
+                    using (Image streamImage = new Bitmap(documentImageStream))
+                    {
+                        Image documentIcon = new Bitmap(streamImage);
+                        return documentIcon;
+                    }
                 }
             }
             return null;
