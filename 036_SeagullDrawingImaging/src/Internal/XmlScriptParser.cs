@@ -96,11 +96,10 @@ namespace Seagull.Drawing.Imaging.Internal
                         fullPathLabelFormatFile = Path.Combine(scriptDir, labelFormatFilename);
                         if (!File.Exists(fullPathLabelFormatFile))
                         {
-                            // The value is read from the per-user hive root, not from the current
-                            // user's key.
-                            string defaultRegistryLocation = GetRegistryValue(Registry.Users, @"Software\Seagull Scientific\BarTender\Administrative", "Default Format Directory");
+                            // The value is read from the current user's key.
+                            string defaultRegistryLocation = GetRegistryValue(Registry.CurrentUser, @"Software\Seagull Scientific\BarTender\Administrative", "Default Format Directory");
                             //fallback to look into the general format directory instead
-                            if (!File.Exists(defaultRegistryLocation))
+                            if (!Directory.Exists(defaultRegistryLocation))
                             {
                                 defaultRegistryLocation = GetRegistryValue(Registry.LocalMachine, @"SOFTWARE\Seagull Scientific\BarTender\General", "Format Install Directory");
                             }
