@@ -126,8 +126,11 @@ namespace Seagull.Drawing.Imaging
                     using (var stream = new MemoryStream(imageBytes))
                     {
                         // GDI+ needs the stream open for as long as an image loaded from it is
-                        // used, so disposing it here is at odds with handing that image back.
-                        thumbnailImage = Image.FromStream(stream);
+                        // used, so a copy that does not depend on the stream is handed back.
+                        using (var loadedImage = Image.FromStream(stream))
+                        {
+                            thumbnailImage = new Bitmap(loadedImage);
+                        }
                     }
                 }
                 catch
