@@ -91,9 +91,9 @@ namespace Seagull.Services.Performance.Server
 
 		private IPerformanceCounterReader GetPerformanceCounterReader(PerformanceServiceCounterDefinition counter)
 		{
-			// Counters are keyed by group and name only: "G" and "N" give "G\N", so two
-			// definitions that differ only in category or instance name share one cached reader.
-			string counterKey = counter.GroupName + "\\" + counter.Name;
+			// Counters are keyed by category, group, name and instance name, so definitions that
+			// differ in any of these get their own cached reader.
+			string counterKey = counter.Category + "\\" + counter.GroupName + "\\" + counter.Name + "\\" + counter.InstanceName;
 
 			IPerformanceCounterReader performanceCounter = null;
 
