@@ -72,6 +72,7 @@ namespace EventSystem.Channels.AOLMessenger
                         availableMessage = false;
                         // Wakes a SetMessage caller waiting for the slot to empty.
                         Monitor.Pulse(this);
+                        return message;
                     }
                 }
 
