@@ -20,11 +20,11 @@ namespace EventSystem.Channels
         private AOLConnection _connection;
         private string _messageBody = string.Empty;        
         /// <summary>
-        /// The lock and the SMS flag are static, so they are shared by every instance; a change of
-        /// SMS in one channel's configuration applies to all of them.
+        /// The lock is static, so it is shared by every instance; the SMS flag belongs to each
+        /// channel, so a change of SMS in one channel's configuration applies to that channel only.
         /// </summary>
         private static object _channelLock = new object();
-        private static bool _sms = false;
+        private bool _sms = false;
 
         #region IEventChannel Members
 
