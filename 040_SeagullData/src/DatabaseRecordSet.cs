@@ -30,8 +30,8 @@ namespace Seagull.Data
                                  bool ignoreQueryPrompts,
                                  List<FieldName> usedFields)
         {
-            _connectionType = databaseConnectionData.Type;
-            Name = recordSetData.Name;
+            _connectionType = databaseConnectionData != null ? databaseConnectionData.Type : default(ConnectionType);
+            Name = recordSetData != null ? recordSetData.Name : null;
             CurrentRecordNumber = -1;
             NumRecords = -1;
             NumColumns = 0;
@@ -212,6 +212,7 @@ namespace Seagull.Data
             }
             catch (Exception e)
             {
+                ErrorCode = DatabaseErrorCode.DataReaderCreationFailed;
                 ErrorMessage = e.Message;
                 return true;
             }
@@ -223,6 +224,7 @@ namespace Seagull.Data
                 selectStatement = CreateSelectStatement(recordSetData.SelectCommand, databaseInterface, out exception);
                 if (exception != null)
                 {
+                    ErrorCode = DatabaseErrorCode.DataReaderCreationFailed;
                     ErrorMessage = exception.FlattenMessage();
                     return true;
                 }
@@ -236,12 +238,14 @@ namespace Seagull.Data
                 }
                 catch (Exception e)
                 {
+                    ErrorCode = DatabaseErrorCode.DataReaderCreationFailed;
                     ErrorMessage = e.FlattenMessage();
                     return true;
                 }
 
                 if (_dbConnection.State == ConnectionState.Closed)
                 {
+                    ErrorCode = DatabaseErrorCode.DataReaderCreationFailed;
                     ErrorMessage = "TODODD: We need a new error message here. This is probably a path issue.";
                     return true;
                 }
@@ -260,6 +264,7 @@ namespace Seagull.Data
                 }
                 catch (Exception e)
                 {
+                    ErrorCode = DatabaseErrorCode.DataReaderCreationFailed;
                     ErrorMessage = e.Message;
                     return true;
                 }
@@ -322,7 +327,7 @@ namespace Seagull.Data
         }
         public void DeleteBlobFiles(int excludeCount)
         {
-            int numToDelete = _blobFilenames.Count - (_blobsPerRecord * excludeCount);
+            int numToDelete = Math.Max(0, _blobFilenames.Count - (_blobsPerRecord * excludeCount));
             int countdown = numToDelete;
 
             foreach (string s in _blobFilenames)
@@ -1088,7 +1093,8 @@ namespace Seagull.Data
 
                             if (!string.IsNullOrEmpty(linkedPath))
                             {
-                                System.IO.File.Copy(linkedPath, _blobFilenamesForCurrentRecord[col]);
+                                using (var linkedStream = System.IO.File.OpenRead(linkedPath))
+                                    linkedStream.CopyTo(fileStreamWrite);
                                 return true;
                             }
 
@@ -1568,7 +1574,10 @@ namespace Seagull.Data
                 offset += 2;
                 if (offset >= bytesRead)
                     return false;
-                linkedPath = Encoding.ASCII.GetString(buffer, offset, 260);
+                var pathEnd = offset;
+                while (pathEnd < bytesRead && pathEnd < offset + 260 && buffer[pathEnd] != 0)
+                    ++pathEnd;
+                linkedPath = Encoding.ASCII.GetString(buffer, offset, pathEnd - offset);
             }
 
             return true;
