@@ -124,9 +124,9 @@ namespace Seagull.Data.Databases
                         {
                             // Use the schema and table of the matching field.
                             List<FieldName> bf = sqlComponents.Fields;
-                            // First throws InvalidOperationException if no field has this name, so
-                            // the null check never sees null.
-                            FieldName field = bf.First(_ => _.Name == queryData.FieldName.Name);
+                            // FirstOrDefault returns null if no field has this name, and the
+                            // table name of the query field is then kept.
+                            FieldName field = bf.FirstOrDefault(_ => _.Name == queryData.FieldName.Name);
                             if (field != null)
                             {
                                 // For joins the FROM entry is an unquoted "schema.table" built
