@@ -347,10 +347,9 @@ namespace Seagull.Data.Databases
                         if (UseFetchFirstToLimitRowsFetched)
                             dbCommand.CommandText += " FETCH FIRST 1 ROWS ONLY";
 
-                        // There is no space before Limit here, so the clause is joined straight
-                        // onto the table name.
+                        // A space separates Limit from the table name.
                         if (UseLimitNToLimitRowsFetched)
-                            dbCommand.CommandText += "Limit 1";
+                            dbCommand.CommandText += " Limit 1";
 
                         try
                             {
@@ -406,10 +405,11 @@ namespace Seagull.Data.Databases
                 }
 
             IFieldTypeProvider fieldTypeProvider = parserComponents.DbConnection as IFieldTypeProvider;
-            // Only asserts; the loop below still dereferences fieldTypeProvider.
+            // Without a provider the string fields cannot be told apart, so no column info is set.
             if (fieldTypeProvider == null)
                 {
                 _log.Assert("no Field Type Provider");
+                return false;
                 }
 
             DataTable dataTable = new DataTable();
@@ -805,7 +805,7 @@ namespace Seagull.Data.Databases
                         sql.Append(" FETCH FIRST 1 ROWS ONLY");
 
                     if (UseLimitNToLimitRowsFetched)
-                        sql.Append("Limit 1");
+                        sql.Append(" Limit 1");
 
                     dbCommand.CommandText = sql.ToString();
                     dbCommand.Connection = dbConnection;
