@@ -133,10 +133,9 @@ namespace Seagull.Data.Databases
                         {
                             // Computed queries missing table names - use the joined table.
                             List<FieldName> bf = sqlComponents.Fields;
-                            // First throws InvalidOperationException if no field has this name, so
-                            // the null check below never sees null. The exception is not caught
-                            // here.
-                            FieldName field = bf.First(_ => _.Name == queryData.FieldName.Name);
+                            // FirstOrDefault returns null if no field has this name, and the table
+                            // name is then left as it is.
+                            FieldName field = bf.FirstOrDefault(_ => _.Name == queryData.FieldName.Name);
                             if (field != null)
                             {
                                 tableName = field.TableQuotedAndEscaped;
