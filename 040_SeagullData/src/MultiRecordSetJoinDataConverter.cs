@@ -61,6 +61,9 @@ namespace Seagull.Data
       // Sort by record set usage. The first join row uses two record sets. All subsequent join rows must join to record sets already used in previous join rows.
       if (!JoinRowInfoSortByUsage(multiDatabaseJoinRowInfoList))
       {
+        errorCode = DatabaseErrorCode.TwinJoinsMustBeOverlapping;
+        additionalErrorText.Clear();
+        additionalErrorText.Add(multiDatabaseJoinRowInfoList[multiDatabaseJoinRowInfoList.Count - 1].OriginalRowNumber.ToString());
         return;
       }
 
@@ -392,7 +395,7 @@ namespace Seagull.Data
           while (newUsageRowIndex < rowCount)
           {
             var foundNextRowInRange = false;
-            for (var k = 0; k != newUsageRowIndex; k++)
+            for (var k = 0; k <= i; k++)
             {
               if (multiDatabaseJoinRowInfoList[newUsageRowIndex].LeftRecordSet == multiDatabaseJoinRowInfoList[k].LeftRecordSet || multiDatabaseJoinRowInfoList[newUsageRowIndex].LeftRecordSet == multiDatabaseJoinRowInfoList[k].RightRecordSet)
               {
@@ -404,7 +407,8 @@ namespace Seagull.Data
                 break;
               }
               // When only the right side matches, the row is flipped so its already-joined record
-              // set is on the left. The DbTypes are not swapped with the field numbers.
+              // set is on the left. The DbTypes are swapped with the field numbers and the operator is
+              // mirrored, e.g. B > A becomes A < B.
               if (multiDatabaseJoinRowInfoList[newUsageRowIndex].RightRecordSet == multiDatabaseJoinRowInfoList[k].LeftRecordSet || multiDatabaseJoinRowInfoList[newUsageRowIndex].RightRecordSet == multiDatabaseJoinRowInfoList[k].RightRecordSet)
               {
                 var multiDatabaseJoinRowInfo = multiDatabaseJoinRowInfoList[newUsageRowIndex];
@@ -414,6 +418,11 @@ namespace Seagull.Data
                 var tempFieldNumber = multiDatabaseJoinRowInfo.LeftFieldNumber;
                 multiDatabaseJoinRowInfo.LeftFieldNumber = multiDatabaseJoinRowInfo.RightFieldNumber;
                 multiDatabaseJoinRowInfo.RightFieldNumber = tempFieldNumber;
+                var tempDbType = multiDatabaseJoinRowInfo.LeftDbType;
+                multiDatabaseJoinRowInfo.LeftDbType = multiDatabaseJoinRowInfo.RightDbType;
+                multiDatabaseJoinRowInfo.RightDbType = tempDbType;
+                if (multiDatabaseJoinRowInfo.Operator == DbOperator.Lesser) multiDatabaseJoinRowInfo.Operator = DbOperator.Greater; else if (multiDatabaseJoinRowInfo.Operator == DbOperator.Greater) multiDatabaseJoinRowInfo.Operator = DbOperator.Lesser;
+                else if (multiDatabaseJoinRowInfo.Operator == DbOperator.LesserOrEqual) multiDatabaseJoinRowInfo.Operator = DbOperator.GreaterOrEqual; else if (multiDatabaseJoinRowInfo.Operator == DbOperator.GreaterOrEqual) multiDatabaseJoinRowInfo.Operator = DbOperator.LesserOrEqual;
                 multiDatabaseJoinRowInfoList.RemoveAt(newUsageRowIndex);
                 multiDatabaseJoinRowInfoList.Insert(i + 1, multiDatabaseJoinRowInfo);
                 foundNextRowInRange = true;
