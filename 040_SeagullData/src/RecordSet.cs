@@ -402,6 +402,7 @@ namespace Seagull.Data
 		    if (recordNumber == 0)
 			{
 				CurrentRecordNumber = -1;
+				ResetJoinRecordSets();
 				if (!Read()) return false;
 			}
 		    else if (CurrentRecordNumber <= recordNumber)
@@ -421,11 +422,13 @@ namespace Seagull.Data
 		    }
 		    else if (CurrentRecordNumber > recordNumber)
 		    {
-		        // Moving backward only lowers the counter. No record set is repositioned.
-		        do
+		        // Moving backward rewinds the join and reads forward again to the requested record.
+		        ResetJoinRecordSets();
+		        CurrentRecordNumber = -1;
+		        while (CurrentRecordNumber < recordNumber)
 		        {
-		            CurrentRecordNumber -= 1;
-		        } while (CurrentRecordNumber > recordNumber);
+		            if (!Read()) return false;
+		        }
 		    }
 
 		    return true;
@@ -476,6 +479,7 @@ namespace Seagull.Data
 		    // Join state: before the first row only the first join's left side has been read.
 		    // Afterwards the search resumes at the last join, so the next match comes from
 		    // advancing the innermost right side first, like nested loops.
+		    if (_multiDatabaseJoinRowInfoList == null) return false;
 		    int databaseNumber = (CurrentRecordNumber == -1 ? 0 : _multiDatabaseJoinRowInfoList.Count - 1);
 		    // The first call positions the outermost left record set. If it is empty there is no
 		    // joined row at all.
@@ -522,6 +526,7 @@ namespace Seagull.Data
                         }
 
                         _multiDatabaseJoinRowInfoList[databaseNumber].RightRecordSet.ResetToBeginning();
+                        _multiDatabaseJoinRowInfoList[databaseNumber].LeftRecordSet.GetString(_multiDatabaseJoinRowInfoList[databaseNumber].LeftFieldNumber, out leftString);
                         continue;
                     }
                 }
@@ -1033,6 +1038,16 @@ namespace Seagull.Data
                 // Unknown operators let every row through the join.
                 default: return true;
             }
+        }
+
+        /// <summary>
+        /// (multi-recordset internal method) Rewinds the outermost join so Read starts again from the first row
+        /// </summary>
+        private void ResetJoinRecordSets()
+        {
+            if (_multiDatabaseJoinRowInfoList == null || _multiDatabaseJoinRowInfoList.Count == 0) return;
+            _multiDatabaseJoinRowInfoList[0].LeftRecordSet.ResetToBeginning();
+            _multiDatabaseJoinRowInfoList[0].RightRecordSet.ResetToBeginning();
         }
 
         /// <summary>
