@@ -74,7 +74,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
                 }
                 
                 // anonymous connection
-                if (recordData.Connection[0] == '@' && databaseSetupData.DatabaseConnections.Find(item => recordData.Name == item.Name) != null)
+                if (!string.IsNullOrEmpty(recordData.Connection) && recordData.Connection[0] == '@' && databaseSetupData.DatabaseConnections.Find(item => recordData.Name == item.Name) != null)
                 {
                     // anonymous connection name should not match a predefined connection name
                     recordSets.RemoveAt(i);
