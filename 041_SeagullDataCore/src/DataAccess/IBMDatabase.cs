@@ -77,7 +77,14 @@ namespace Seagull.Data.Core.DataAccess
          {
             
             // Both sides go through ToString and Convert.ToInt32 so that differing boxed integer
-            // types still compare equal. An empty result makes Rows[0] throw.
+            // types still compare equal. An empty result falls back to a single quote.
+            if (schema.Rows.Count == 0)
+            {
+               _log.Info("Column not found in schema.");
+               startLiteralDelimiter = "'";
+               endLiteralDelimiter = "'";
+               return;
+            }
             var dataType = Convert.ToInt32(schema.Rows[0]["DATA_TYPE"].ToString());
             var dataTypesSchema = ProviderDataTypesSingleton.Instance.GetDataTypesSchema(_connectionType,
                dbConnection, out exception);
