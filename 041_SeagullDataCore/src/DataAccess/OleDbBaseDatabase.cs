@@ -58,6 +58,14 @@ namespace Seagull.Data.Core.DataAccess
 
             dbConnection.Close();
 
+            if (columnsDataTableSchema.Rows.Count == 0)
+            {
+                _log.Info("Column schema returned no rows.");
+                startLiteralDelimiter = null;
+                endLiteralDelimiter = null;
+                return;
+            }
+
             int columnType = Convert.ToInt32(columnsDataTableSchema.Rows[0]["DATA_TYPE"].ToString());
 
             DataTable dataTableDataTypes = ProviderDataTypesSingleton.Instance.GetDataTypesSchema(
