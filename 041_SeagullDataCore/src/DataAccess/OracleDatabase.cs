@@ -46,7 +46,13 @@ namespace Seagull.Data.Core.DataAccess
          var schema = dbConnection.GetSchema("Columns", restrictions);
          dbConnection.Close();
 
-         // Uses the first matching row. If the column is not found, Rows[0] throws.
+         // Uses the first matching row. If the column is not found, the single quote is used.
+         if (schema.Rows.Count == 0)
+         {
+            startLiteralDelimiter = "'";
+            endLiteralDelimiter = "'";
+            return;
+         }
          var typeName = schema.Rows[0]["DATATYPE"] as string;
          var dataTypesSchema = ProviderDataTypesSingleton.Instance.GetDataTypesSchema(_connectionType, dbConnection, out exception);
          if (dataTypesSchema.IsNullOrEmpty())
