@@ -11,7 +11,7 @@ namespace Seagull.Data.Core
                 rightField = null;
                 int index = 0;
 
-                bool stop = false;
+                bool stop = true;
 
                 if (!ParseFieldName(conditionString, ref index, leftDelimiter, rightDelimiter, out leftField, stop))
                     return false;
@@ -225,6 +225,9 @@ namespace Seagull.Data.Core
         /// <returns></returns>
         private static bool ParseToken(string sourceString, ref int index, string token)
         {
+            if (index + token.Length > sourceString.Length)
+                return false;
+
             bool retVal = sourceString.Substring(index, token.Length).StartsWith(token, StringComparison.CurrentCultureIgnoreCase);
 
             if (retVal)
@@ -255,6 +258,9 @@ namespace Seagull.Data.Core
             {
             while (!IsAtEnd(sourceString, index) && Char.IsWhiteSpace(sourceString[index]))
                 index++; // skip leading whitespace
+
+            if (IsAtEnd(sourceString, index))
+                return false; // no operator
 
             dbOperator = DbOperator.Equal;
 
@@ -293,16 +299,14 @@ namespace Seagull.Data.Core
 
             else if (includeLikes)
                 {
-                    if (sourceString.Substring (index, DatabaseSupport.OperatorLike.Length).StartsWith (DatabaseSupport.OperatorLike,StringComparison.CurrentCultureIgnoreCase))
+                    if (ParseToken(sourceString, ref index, DatabaseSupport.OperatorLike))
                     {
                         dbOperator = DbOperator.Like;
-                    index += DatabaseSupport.OperatorLike.Length;
                     }
 
-                else if (sourceString.Substring(index, DatabaseSupport.OperatorNotLike.Length).StartsWith(DatabaseSupport.OperatorNotLike, StringComparison.CurrentCultureIgnoreCase))
+                else if (ParseToken(sourceString, ref index, DatabaseSupport.OperatorNotLike))
                     {
                     dbOperator = DbOperator.NotLike;
-                    index += DatabaseSupport.OperatorNotLike.Length;
                     }
                     else
                     {
