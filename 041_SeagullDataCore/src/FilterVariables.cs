@@ -11,6 +11,9 @@ namespace Seagull.Data.Core
         {
             // A leading '?' is dropped, so "?Name" and "Name" register the same key. An empty
             // search string throws here.
+            if (_escapementCompleted && replace != null)
+                replace = replace.Replace("'", "''");
+
             if (search[0] == '?')
                 base.Add("\u0001" + search.Substring(1), replace);
             else
