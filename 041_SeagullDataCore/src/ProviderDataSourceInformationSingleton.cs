@@ -65,6 +65,7 @@ namespace Seagull.Data.Core
          // OLE DB, ODBC and UDL connections can reach different back ends under one connection
          // type, so they are keyed by connection string. Every other type is keyed by the type
          // alone.
+         lock(_lock)
          switch(connectionType)
          {
          case ConnectionType.OLEDB:
@@ -128,17 +129,18 @@ namespace Seagull.Data.Core
             return null;
          }
 
-         // The cache is filled without a lock, and Add throws on a duplicate key, so two threads
-         // that miss the same key together can collide here.
+         // The cache is filled under the lock, and the indexer overwrites a duplicate key, so two
+         // threads that miss the same key together both store a valid table.
+         lock(_lock)
          switch(connectionType)
          {
          case ConnectionType.OLEDB:
          case ConnectionType.ODBC:
          case ConnectionType.UDL:
-            _dataSourceInformationSchemaDictionary2.Add(dbConnection.ConnectionString, schemaTable);
+            _dataSourceInformationSchemaDictionary2[dbConnection.ConnectionString] = schemaTable;
             break;
          default:
-            _dataSourceInformationSchemaDictionary.Add(connectionType, schemaTable);
+            _dataSourceInformationSchemaDictionary[connectionType] = schemaTable;
             break;
          }
          return schemaTable;
