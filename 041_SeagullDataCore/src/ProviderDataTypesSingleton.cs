@@ -588,8 +588,7 @@ namespace Seagull.Data.Core
         /// Reads the cached DataTypes schema under a read lock. OLEDB, ODBC and UDL tables are
         /// keyed by connection string, so two such connections to different sources keep separate
         /// tables. Every other kind is keyed by its ConnectionType alone. For the string-keyed
-        /// kinds, connectionString must not be null, because Dictionary.TryGetValue throws
-        /// ArgumentNullException on a null key. Returns null when nothing is cached yet.
+        /// kinds, a null connectionString finds nothing. Returns null when nothing is cached yet.
         /// </summary>
         private DataTable FindTypesSchema(ConnectionType connectionType, string connectionString = null)
         {
@@ -604,7 +603,7 @@ namespace Seagull.Data.Core
                     case ConnectionType.OLEDB:
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
-                        if (_dataTypesSchemaDictionary2.TryGetValue(connectionString, out dataTypesSchema))
+                        if (connectionString != null && _dataTypesSchemaDictionary2.TryGetValue(connectionString, out dataTypesSchema))
                         {
                             return dataTypesSchema;
                         }
@@ -628,8 +627,7 @@ namespace Seagull.Data.Core
 
         /// <summary>
         /// Adds a schema table under the write lock, using the same keying rule as FindTypesSchema.
-        /// Dictionary.Add throws ArgumentException if the key is already present, so each key can
-        /// be stored only once.
+        /// If the key is already present, the stored table is replaced.
         /// </summary>
         private void StoreTypesSchema(ConnectionType connectionType, DataTable dataTypesSchema, string connectionString = null)
         {
@@ -641,10 +639,10 @@ namespace Seagull.Data.Core
                     case ConnectionType.OLEDB:
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
-                        _dataTypesSchemaDictionary2.Add(connectionString, dataTypesSchema);
+                        _dataTypesSchemaDictionary2[connectionString] = dataTypesSchema;
                         break;
                     default:
-                        _dataTypesSchemaDictionary.Add(connectionType, dataTypesSchema);
+                        _dataTypesSchemaDictionary[connectionType] = dataTypesSchema;
                         break;
                 }
             }
