@@ -50,6 +50,7 @@ namespace Seagull.Data.Core
             // Reading Instance makes sure the static dictionaries exist before they are used.
             var discarded = Instance;
 
+            lock (_lock)
             switch (connectionType)
             {
                 case ConnectionType.OLEDB:
@@ -77,6 +78,7 @@ namespace Seagull.Data.Core
         {
             var discarded = Instance;
 
+            lock (_lock)
             switch (connectionType)
             {
                 case ConnectionType.OLEDB:
@@ -107,20 +109,22 @@ namespace Seagull.Data.Core
                     endQuote = "\"";
                 }
 
-                // When the first lookup missed but the second hit, the Add calls below throw on
-                // the duplicate key. The catch then falls back to double quotes.
+                // Entries cached meanwhile by another caller are simply overwritten with the same
+                // values below.
                 beginQuote = quoteString.Substring(0, pos);
                 endQuote = quoteString.Substring(pos + 1, quoteString.Length - pos - 1);
 
+                lock (_lock)
+                {
                 switch (connectionType)
                 {
                     case ConnectionType.OLEDB:
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
-                        _beginQuoteDictionary2.Add(connectionString, beginQuote);
+                        _beginQuoteDictionary2[connectionString] = beginQuote;
                         break;
                     default:
-                        _beginQuoteDictionary.Add(connectionType, beginQuote);
+                        _beginQuoteDictionary[connectionType] = beginQuote;
                         break;
                 }
 
@@ -129,11 +133,12 @@ namespace Seagull.Data.Core
                     case ConnectionType.OLEDB:
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
-                        _endQuoteDictionary2.Add(connectionString, endQuote);
+                        _endQuoteDictionary2[connectionString] = endQuote;
                         break;
                     default:
-                        _endQuoteDictionary.Add(connectionType, endQuote);
+                        _endQuoteDictionary[connectionType] = endQuote;
                         break;
+                }
                 }
             }
             catch (Exception ex)
