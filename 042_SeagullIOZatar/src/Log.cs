@@ -59,15 +59,21 @@ namespace Seagull.IO.Zatar
         }
 
         /// <summary>
-        /// The exception text is appended after formatting, so braces inside it reach the format
-        /// call along with the custom arguments.
+        /// The exception text is appended before formatting; when custom arguments are given, and
+        /// so the message is formatted, its braces are escaped so the format call keeps them as
+        /// literal text.
         /// </summary>
         public static void Exception(Exception exception, string customMessage, params object[] customMessageArgs)
         {
             string logMessage = FormatMessageWithCallerInformation(customMessage) + ": Exception occurred";
             if (exception != null)
             {
-                logMessage = logMessage + ": " + exception;
+                string exceptionText = exception.ToString();
+                if (customMessageArgs != null && customMessageArgs.Length > 0)
+                {
+                    exceptionText = exceptionText.Replace("{", "{{").Replace("}", "}}");
+                }
+                logMessage = logMessage + ": " + exceptionText;
             }
             LogMessage(LogLevel.Error, logMessage, customMessageArgs);
         }
