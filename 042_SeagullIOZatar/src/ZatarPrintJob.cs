@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Seagull.IO.Zatar.Parsing;
 
 namespace Seagull.IO.Zatar
@@ -32,7 +33,7 @@ namespace Seagull.IO.Zatar
             DateTime lastUpdatedTime;
             // An unparsable or missing update time falls back to the current UTC time, so the
             // timestamp is never left at zero.
-            if (!DateTime.TryParse(rawPrintResponse.lastUpdatedTime, out lastUpdatedTime))
+            if (!DateTime.TryParse(rawPrintResponse.lastUpdatedTime, CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal, out lastUpdatedTime))
             {
                 lastUpdatedTime = DateTime.UtcNow;
             }
