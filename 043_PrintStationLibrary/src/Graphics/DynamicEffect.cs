@@ -144,7 +144,7 @@ namespace PrintStation.Library.Graphics {
             this.Add(target);
             // Begin is given the target so the unnamed animation resolves its Opacity property on
             // that element without a Storyboard.Target.
-            this.storyboard.Begin(target);
+            this.storyboard.Begin(target, true);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace PrintStation.Library.Graphics {
 
             // stop the storyboard if it is currently applied
             // to the target object
-            this.storyboard.Stop();
+            this.storyboard.Stop(this.target);
             // Stop does not raise Completed; subscribers only hear about animations that run to
             // the end.
             this.Remove();
