@@ -24,7 +24,7 @@ namespace PrintStation.Library.Helpers {
             DirectoryInfo directoryInfo = new DirectoryInfo(directory);
 
             // Get our current user principal
-            WindowsPrincipal principal = Thread.CurrentPrincipal as WindowsPrincipal;
+            WindowsPrincipal principal = Thread.CurrentPrincipal as WindowsPrincipal ?? new WindowsPrincipal(user);
 
             // Check whether we have read permission to access the directory
             return HasReadAccess(user, principal, directoryInfo);
