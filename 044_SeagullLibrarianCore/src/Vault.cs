@@ -412,7 +412,7 @@ namespace Seagull.Librarian.Core
 
         public static void Update(string fileName, Byte[] data) {
             try {
-				if (!_security.HasPermissions(fileName, FileSystemPermission.Read)) {
+				if (!_security.HasPermissions(fileName, FileSystemPermission.Write)) {
 					return;
 				}
                 var sPath = new VString(fileName);
