@@ -30,7 +30,7 @@ namespace Seagull.Administration.Module.WindowsServices.ViewModels
         public MainViewModel()
         {
             // Marks the page as still initializing while the child service view models are built;
-            // it is set again at the end of the constructor and is never cleared here.
+            // it is cleared at the end of the constructor.
             InitializationInProgress = true;
 
             // The first argument is the Windows service name used to find the service, so it must
@@ -76,7 +76,7 @@ namespace Seagull.Administration.Module.WindowsServices.ViewModels
             HelpPath = GetHelpPath();
             // The topic name must exist inside the help file returned by GetHelpPath.
             HelpKeyword = "Services.html";
-            InitializationInProgress = true;
+            InitializationInProgress = false;
         }
         #endregion
 
