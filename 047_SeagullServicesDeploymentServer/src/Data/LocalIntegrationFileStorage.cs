@@ -139,10 +139,9 @@ namespace Seagull.Services.Deployment.Server.Data
 				var files = Directory.GetFiles( _storagePath, "*" + _integrationFileExtension );
 				foreach ( var filepath in files )
 				{
-					// A null result from LoadDocument would throw here, unlike
-					// GetAllIntegrationFiles, which checks for null.
+					// A null result from LoadDocument is skipped, as in GetAllIntegrationFiles.
 					var file = IntegrationFile.LoadDocument( filepath );
-					if ( file.GUID == fileId )
+					if ( file != null && file.GUID == fileId )
 					{
 						_log.Trace( "Removing integration file {0} at '{1}'", file.Name, filepath );
 						File.Delete( filepath );
@@ -248,7 +247,7 @@ namespace Seagull.Services.Deployment.Server.Data
 				foreach (var filepath in files)
 				{
 					var file = DeploymentPlan.LoadDocument(filepath);
-					if (file.GUID == fileId)
+					if (file != null && file.GUID == fileId)
 					{
 						_log.Trace("Removing deployment plan file {0} at '{1}'", file.Name, filepath);
 						File.Delete(filepath);
@@ -333,7 +332,15 @@ namespace Seagull.Services.Deployment.Server.Data
 				}
 
 				//Remove an (outdated) deploybment plan file with the same GUID but different name (if any)
-				if(!File.Exists(fileInfo))
+				if(File.Exists(fileInfo))
+				{
+					var existingPlan = DeploymentPlan.LoadDocument(fileInfo);
+					if (existingPlan != null && existingPlan.GUID != planToUpdate.GUID)
+					{
+						throw new IOException("Deployment Plan Name already exists. Please use different plan name.");
+					}
+				}
+				else
 				{
 					var outdatedDeploymentPlan = GetDeploymentPlanFile(planToUpdate.GUID);
 					if(outdatedDeploymentPlan != null)
