@@ -198,11 +198,11 @@ namespace Seagull.Data.SAPIDocFileClient
         }
 
         /// <summary>
-        /// Returns true while the SAP IDoc file is open.
+        /// Returns false, since the SAP IDoc file holds a single result set.
         /// </summary>
         public override bool NextResult()
         {
-            return _SAPIDocFileDbConnection.State == ConnectionState.Open;
+            return false;
         }
 
         /// <summary>
@@ -389,19 +389,17 @@ namespace Seagull.Data.SAPIDocFileClient
 
         /// <summary>
         ///     The caller had used the Dispose() method inherited from the base class.  We will
-        ///     invoke the base class which will call IDisposable Dispose().
+        ///     close the reader and its connection.
         /// </summary>
         /// <param name="disposing">
-        ///     Call passed to the base class where it will eventually use it to
-        ///     call Dispose(disposing).
+        ///     True when called through Dispose(); false otherwise.
         /// </param>
         protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
-                // Causes IDisposable Dispose method to be run propagating to any other
-                // objects (such as internal files).
-                base.Dispose();
+                // Closes the reader and its connection (and so any internal files).
+                Close();
             }
             else
             {
