@@ -562,6 +562,7 @@ namespace PrintStation.Controls.ListEditor.Windows
 
       // do this here instead of in the adorner, now dont have to create new object class(es)
       _collection.Move(indexOldFieldName, indexNewFieldName);
+      HasChanged = true;
       RefreshDataContext(indexNewFieldName);
     }
 
