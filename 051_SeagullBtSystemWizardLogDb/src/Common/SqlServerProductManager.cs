@@ -271,6 +271,11 @@ namespace Seagull.BtSystem.Wizard.LogDb.Common
                             return CompatibilityResult.OSInsufficient;
                         }
                     }
+
+                    if (reqs.SupportedOses.Contains((OSVersions)os.VersionID))
+                    {
+                        return CompatibilityResult.OSSufficient;
+                    }
                 }
 
                 // An OS with the same Major as the last supported entry does not return here. It
@@ -297,8 +302,9 @@ namespace Seagull.BtSystem.Wizard.LogDb.Common
                     if (operatingSystem.Minor == version2.Minor)
                     {
                         // A higher service pack on the same Minor counts as newer than a known
-                        // release, so it passes. An equal service pack does not.
-                        if (operatingSystem.ServicePack > version2.ServicePack)
+                        // release, so it passes when that release is supported. An equal service
+                        // pack does not.
+                        if (operatingSystem.ServicePack > version2.ServicePack && reqs.SupportedOses.Contains((OSVersions)((ProductVersionInfo)version2).VersionID))
                         {
                             return CompatibilityResult.OSSufficient;
                         }
