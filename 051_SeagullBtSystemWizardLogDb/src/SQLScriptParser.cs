@@ -81,9 +81,10 @@ namespace Seagull.BtSystem.Wizard.LogDb
                 return false;
             }
 
-            // This is assigned on every non-blank line, so the flag reflects the most recent line
-            // rather than the whole block.
-            block.HasSelectDatabase = ContainsUse(sScript);
+            // This is set by any matching line and never cleared here, so the flag covers the
+            // whole block.
+            if ( ContainsUse(sScript) )
+                block.HasSelectDatabase = true;
 
             string sMessage = GetMessageID(sScript);
             // A found ID overwrites MessageID, but a line without one keeps the earlier value.
