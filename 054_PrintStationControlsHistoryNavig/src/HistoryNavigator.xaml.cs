@@ -131,17 +131,18 @@ namespace PrintStation.Controls.HistoryNavigator
         #region Handlers
 
         /// <summary>
-        /// Order: the current item's checks, then dropping entries that fail Validate, then
-        /// Navigating. The stacks and current item change only if none of these refuses.
+        /// Order: the destination's AllowToNavigateToHere, then dropping entries that fail Validate,
+        /// then the current item's AllowNavigationFromHere and Navigating. The stacks and current
+        /// item change only if none of these refuses.
         /// </summary>
         private void Back_Click(object sender, RoutedEventArgs e)
         {
             if (_backHistoryStack.Count == 0)
                 return;
             var origin = CurrentNavigationItem;
-            // Asks the current item, with the stack top as argument. False leaves everything
-            // unchanged.
-            if (!origin.AllowToNavigateToHere(_backHistoryStack.Peek()))
+            // Asks the stack top (home for a null entry), with the current item as origin. False
+            // leaves everything unchanged.
+            if (!(_backHistoryStack.Peek() ?? _homeHistoryItem).AllowToNavigateToHere(origin))
                 return;
 
             IHistoryItem nextItem = _backHistoryStack.Peek();
@@ -192,11 +193,13 @@ namespace PrintStation.Controls.HistoryNavigator
 
         }
         /// <summary>
-        /// Expects a current item, because the home button is only enabled when there is one that
-        /// isn't home. Unlike Back, this discards forward history.
+        /// With no current item there is nothing to leave, and nothing happens. Unlike Back, this
+        /// discards forward history.
         /// </summary>
         private void Home_Click(object sender, RoutedEventArgs e)
         {
+            if (CurrentNavigationItem == null)
+                return;
             if (CurrentNavigationItem.AllowNavigationFromHere(_homeHistoryItem))
             {
                 var eventHandler = Navigating;
@@ -224,7 +227,7 @@ namespace PrintStation.Controls.HistoryNavigator
                 return;
 
             var origin = CurrentNavigationItem;
-            if (!origin.AllowToNavigateToHere(_forwardHistoryStack.Peek()))
+            if (!(_forwardHistoryStack.Peek() ?? _homeHistoryItem).AllowToNavigateToHere(origin))
                 return;
 
             IHistoryItem nextItem = _forwardHistoryStack.Peek();

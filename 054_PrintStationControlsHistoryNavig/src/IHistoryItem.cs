@@ -1,7 +1,8 @@
 namespace PrintStation.Controls.HistoryNavigator
 {
     /// <summary>
-    /// Most calls go to the current item; Validate goes to stacked entries before Back or Forward.
+    /// Most calls go to the current item; AllowToNavigateToHere and Validate go to stacked entries
+    /// before Back or Forward.
     /// </summary>
     public interface IHistoryItem
     {
