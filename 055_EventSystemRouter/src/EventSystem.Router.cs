@@ -452,7 +452,11 @@ namespace EventSystem.Router
                         // While a configuration or connection error is set nothing is sent, and
                         // the queue keeps growing up to the throttle limit until
                         // clearConnectionBlock clears the flags.
-                        if (!(_configError || _connectionError))
+                        if (!_targetOpen && messageCount > 0)
+                        {
+                            OpenTargetChannel();
+                        }
+                        if (!(_configError || _connectionError) && _targetOpen)
                         {
                             DateTime now = DateTime.UtcNow;
 
@@ -1160,23 +1164,23 @@ namespace EventSystem.Router
                             {
                                 foreach (EventTargetController eventHandler in _eventHandlers.Values)
                                 {
-                                    // Determine if the event goes to the channel, or not.
-                                    if (eventHandler.IsEventAllowed(eventData))
+                                    try
                                     {
-                                        try
+                                        // Determine if the event goes to the channel, or not.
+                                        if (eventHandler.IsEventAllowed(eventData))
                                         {
                                             // Pass the event on to the event handler
                                             eventHandler.ProcessEvent(eventData);
                                         }
-                                        catch (Exception e)
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        if (_traceLevelSwitch.TraceError)
                                         {
-                                            if (_traceLevelSwitch.TraceError)
-                                            {
-                                                System.Diagnostics.Trace.TraceError("EventRouter.ProcessEventLoop" +
-                                                                                    "   Handler {0} failed while processing message '{1}'.  Exception message: {2}\n",
-                                                                                    eventHandler.Name, eventData.Message,
-                                                                                    e.Message);
-                                            }
+                                            System.Diagnostics.Trace.TraceError("EventRouter.ProcessEventLoop" +
+                                                                                "   Handler {0} failed while processing message '{1}'.  Exception message: {2}\n",
+                                                                                eventHandler.Name, eventData.Message,
+                                                                                e.Message);
                                         }
                                     }
                                 }
