@@ -24,9 +24,9 @@ namespace Seagull.Repository{
             }
             _originalPath = path;
             _separator = new Char[1];
-            // Library, FTP, SFTP, file and Dropbox paths are split on '/'. Every other path,
-            // including WebDAV, is split on the platform directory separator.
-            if (HasLibPrefix(path) || HasFTPPrefix(path) || HasSFTPPrefix(path) || HasFilePrefix(path) || HasDropboxPrefix(path)){
+            // Library, FTP, SFTP, file, Dropbox and WebDAV paths are split on '/'. Every other path
+            // is split on the platform directory separator.
+            if (HasLibPrefix(path) || HasFTPPrefix(path) || HasSFTPPrefix(path) || HasFilePrefix(path) || HasDropboxPrefix(path) || HasWebDavPrefix(path)){
                 _separator[0]= System.IO.Path.AltDirectorySeparatorChar;
             } else {
                 _separator[0]= System.IO.Path.DirectorySeparatorChar;
@@ -229,6 +229,8 @@ namespace Seagull.Repository{
                     // A drive root like "C:\" has no parent. Other paths lose their trailing
                     // backslashes first, so "C:\a\b\" gives "C:\a".
                     return path.EndsWith(":\\") ? null : Path.GetDirectory(path.TrimEnd(new Char[]{System.IO.Path.DirectorySeparatorChar}));
+                } else if (HasDropboxPrefix(path) || HasWebDavPrefix(path)) {
+                    return Path.GetDirectory(path.TrimEnd(new Char[] { '/' }));
                 } else return path.EndsWith(":\\") ? null : Path.GetDirectory(path.TrimEnd(new Char[]{System.IO.Path.DirectorySeparatorChar}));
             } catch {
                 // Any failure, such as a malformed URI, is reported as "no parent" rather than
@@ -360,7 +362,7 @@ namespace Seagull.Repository{
         /// </summary>
         /// <returns></returns>
         public static String AppendDirectorySeparator(String path) {
-            if (HasFTPPrefix(path) || HasSFTPPrefix(path)) {
+            if (HasFTPPrefix(path) || HasSFTPPrefix(path) || HasDropboxPrefix(path) || HasWebDavPrefix(path)) {
                 return path.TrimEnd(new Char[] { '/' }) + '/';
             } else if (HasLibPrefix(path)) {
                 // The library root already ends in a separator and is returned unchanged.
