@@ -220,7 +220,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                     String strRegex = System.Text.RegularExpressions.Regex.Escape(searchPattern);
                     strRegex = strRegex.Replace(@"\*", ".*");
                     strRegex = strRegex.Replace(@"\?", ".");
-                    pattern = new System.Text.RegularExpressions.Regex(strRegex, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    pattern = new System.Text.RegularExpressions.Regex("^" + strRegex + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     isSearchPattern = true;
                 }
                 RepositoryFileCollection files = new RepositoryFileCollection();
@@ -244,7 +244,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                     var obj = directoryItems[i] as TElDropboxDataStorageObject;
                     if (!ReferenceEquals(obj, null) && !obj.Directory)
                     {
-                        // The same unanchored wildcard-to-regex conversion as in WebDav_Folder,
+                        // The wildcard pattern is converted to an anchored regex,
                         // matched against the item name.
                         if (!isSearchPattern || pattern.IsMatch(obj.Name))
                         {
