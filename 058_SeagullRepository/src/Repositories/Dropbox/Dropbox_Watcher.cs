@@ -77,6 +77,11 @@ namespace Seagull.Repository.Repositories.Dropbox
                         throw new RepositoryException(Resources.MSG_Repository_Watcher_CannotChangePath);
                     }
                 }
+                if (this._client != null && !string.Equals(this._client.AccountName, accountName))
+                {
+                    this._client = null;
+                    this.folderObjects.Clear();
+                }
                 _path = value;
             }
         }
@@ -441,13 +446,19 @@ namespace Seagull.Repository.Repositories.Dropbox
                     {
                         // delete the old structure
                         string fullUri = this.GetFullUriPath(item);
-                        // The old folder must have been polled before. Without
-                        // IncludeSubdirectories it has no saved state and the indexer throws.
-                        var oldStructure = this.folderObjects[fullUri];
-                        this.folderObjects.Remove(fullUri);
+                        // The old folder has saved state only if it was polled before, which
+                        // needs IncludeSubdirectories.
+                        List<TElDropboxDataStorageObject> oldStructure;
+                        if (this.folderObjects.TryGetValue(fullUri, out oldStructure))
+                        {
+                            this.folderObjects.Remove(fullUri);
 
-                        // create a new folder
-                        this.folderObjects.Add(this.GetFullUriPath(match), oldStructure);
+                            // create a new folder
+                            if (!this.folderObjects.ContainsKey(this.GetFullUriPath(match)))
+                            {
+                                this.folderObjects.Add(this.GetFullUriPath(match), oldStructure);
+                            }
+                        }
                         var folder = new Dropbox_Folder(GetFullUriPath(match), this.RepositorySettings);
 
                         OnRenamed(new RepositoryRenameEventArgs(WatcherChangeTypes.Renamed,
