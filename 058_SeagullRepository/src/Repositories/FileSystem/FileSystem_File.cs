@@ -367,8 +367,9 @@ namespace Seagull.Repository.Repositories.FileSystem
 
         public override byte[] ReadAllBytes(CancellationToken? cancelToken)
         {
-            // Size comes from cached FileInfo, so the cast truncates files of 2 GB or more. Empty
+            // Size is read afresh from disk, and the cast truncates files of 2 GB or more. Empty
             // files return null, not an empty array.
+            Init(_realFileName);
             int length = FileInfo != null ? (int)FileInfo.Length : -1;
             if (length <= 0)
             {
@@ -483,6 +484,7 @@ namespace Seagull.Repository.Repositories.FileSystem
             System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
             try
             {
+                destination = System.IO.Path.GetFullPath(destination);
                 // A false result without a Win32 error code is treated as success with no
                 // exception.
                 if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
