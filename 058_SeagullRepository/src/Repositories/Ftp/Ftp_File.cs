@@ -122,7 +122,7 @@ namespace Seagull.Repository.Repositories.Ftp
     }
 
     /// <summary>
-    /// Read is granted when RETR opens a data connection; Write when an empty STOR succeeds.
+    /// Read is granted when RETR opens a data connection; Write when an empty APPE succeeds.
     /// Failures of either probe are swallowed and just leave that flag unset.
     /// </summary>
     public override RepositoryItemPermissions GetPermissions(CancellationToken? cancelToken)
@@ -155,9 +155,9 @@ namespace Seagull.Repository.Repositories.Ftp
       try
       {
         // Write permission check
-        FtpWebRequest webRequest = FtpUtilities.CreateFTPWebRequest(FullName, "STOR", Settings);
-        // Opening and closing the request stream with nothing written uploads an empty file, so a
-        // successful probe overwrites the file's content.
+        FtpWebRequest webRequest = FtpUtilities.CreateFTPWebRequest(FullName, "APPE", Settings);
+        // Opening and closing the request stream with nothing written appends no data, so the
+        // file's content is kept.
         using (FtpUtilities.GetRequestStream(webRequest, cancelToken))
         {
           // do nothing.
@@ -372,8 +372,9 @@ namespace Seagull.Repository.Repositories.Ftp
 
       FtpWebResponse response = FtpUtilities.SendFTPRequest(
         FtpUtilities.CreateFTPWebRequest(FullName, "SIZE", Settings), cancelToken);
-      // Bytes are copied in 2048-byte chunks until the SIZE count is reached.
+      // Bytes are copied in 2048-byte chunks until the SIZE count is reached or the data ends.
       int size = (int)response.ContentLength;
+      response.Close();
 
       //2048 is the buffer, we want, So that we can download in 2Kb's units.
       response = FtpUtilities.SendFTPRequest(
@@ -386,12 +387,17 @@ namespace Seagull.Repository.Repositories.Ftp
           do
           {
             byte[] bytes = reader.ReadBytes(2048);
+            if (bytes.Length == 0)
+            {
+              break;
+            }
             writer.Write(bytes);
             size = size - bytes.Length;
           }
           while (size > 0);
         }
       }
+      response.Close();
 
       return result;
     }
@@ -502,9 +508,10 @@ namespace Seagull.Repository.Repositories.Ftp
       bool noName = Settings == null || Settings.Authorization == null
         || string.IsNullOrWhiteSpace(Settings.Authorization.UserName);
 
-      string uriUser = Settings.Authorization.Password.SecureValue.Length > 0
+      string uriUser = noName ? null
+        : Settings.Authorization.Password.SecureValue.Length > 0
         && !string.IsNullOrEmpty(Settings.Authorization.UserName)
-          ? "{0}:{1}".FormatWith(Settings.Authorization.UserName, Settings.Authorization.Password)
+          ? "{0}:{1}".FormatWith(Settings.Authorization.UserName, Settings.Authorization.Password.Value)
           : Settings.Authorization.UserName;
 
       return string.IsNullOrEmpty(targetUri.UserInfo) || noName || targetUri.UserInfo == uriUser;
@@ -515,24 +522,22 @@ namespace Seagull.Repository.Repositories.Ftp
       try
       {
         FtpUtilities.SendFTPRequest(
-          FtpUtilities.CreateFTPWebRequest(fileName, "DELE", Settings), cancelToken);
+          FtpUtilities.CreateFTPWebRequest(fileName, "DELE", Settings), cancelToken).Close();
       }
       catch (WebException ex)
       {
         if (ex.Response != null && ex.Response is FtpWebResponse)
         {
           FtpWebResponse response = (FtpWebResponse)ex.Response;
-          // Only a 550 refusal is turned into an exception; every other failure of DELE is
-          // swallowed.
+          // A 550 refusal is turned into a RepositoryException; every other failure of DELE is
+          // rethrown.
           if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable
             && response.StatusDescription.Contains("550"))
           {
             throw new RepositoryException("Server does not allow deletion of files.");
           }
         }
-      }
-      catch
-      {
+        throw;
       }
     }
 
@@ -592,6 +597,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
       // GetResponse completes the upload after the request stream is closed.
       FtpWebResponse response = (FtpWebResponse)webRequest.GetResponse();
+      response.Close();
     }
 
     private void WriteDataToFile(byte[] data, FileMode writeMode, CancellationToken? cancelToken)
@@ -612,6 +618,7 @@ namespace Seagull.Repository.Repositories.Ftp
       }
 
       FtpWebResponse response = (FtpWebResponse)webRequest.GetResponse();
+      response.Close();
     }
     #endregion
 
