@@ -117,11 +117,11 @@ namespace Seagull.Repository.Repositories.Ftp
                     _supported = false;
                     return;
                 }
-                // The Windows date form ("03-15-21 10:42AM") fits none of the DateFormats and
-                // falls through to a culture-dependent DateTime.Parse, which throws on failure.
-                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal, out _lastWriteTime))
+                // The Windows date form ("03-15-21 10:42AM") is read month-first with the invariant
+                // culture.
+                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, "MM-dd-yy hh:mmtt", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AllowWhiteSpaces, out _lastWriteTime))
                 {
-                    _lastWriteTime = DateTime.Parse(result.Groups["Timestamp"].Value);
+                    _lastWriteTime = DateTime.Parse(result.Groups["Timestamp"].Value, CultureInfo.InvariantCulture);
                 }
                 // The Size group can hold only spaces; in that case, or if TryParse fails, the
                 // length stays 0.
@@ -150,9 +150,9 @@ namespace Seagull.Repository.Repositories.Ftp
                 {
                     long.TryParse(result.Groups["Size"].Value, out _length);
                 }
-                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal, out _lastWriteTime))
+                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out _lastWriteTime))
                 {
-                    _lastWriteTime = DateTime.Parse(result.Groups["Timestamp"].Value);
+                    _lastWriteTime = DateTime.Parse(result.Groups["Timestamp"].Value, CultureInfo.InvariantCulture);
                 }
                 Name = result.Groups["Name"].Value;
                 _style = Style.Unix;
