@@ -254,7 +254,7 @@ namespace Seagull.Repository.Repositories.Ftp
                     }
 
                     // Replace the old URI by a new normalized URI
-                    _uri = new Uri(FtpUtilities.NormalizePath(destination, Settings.Connection));
+                    _uri = new Uri(FtpUtilities.NormalizePath(dest.ToString(), Settings.Connection));
 
                     // Get the new full path of the source item
                     FullName = _uri.ToString();
@@ -270,9 +270,8 @@ namespace Seagull.Repository.Repositories.Ftp
 
                     if (response.StatusCode == FtpStatusCode.ActionNotTakenFilenameNotAllowed && overwrite == true)
                     {
-                        // This Delete runs on this object while it still points at the source
-                        // folder, because FullName is only updated after a rename succeeds.
-                        Delete(true);
+                        // The existing destination folder is deleted so the rename can be retried.
+                        new Ftp_Folder(dest.ToString(), Settings).Delete(true);
                         overwrite = false;
 
                         continue;
@@ -434,9 +433,9 @@ namespace Seagull.Repository.Repositories.Ftp
             // check.
             bool sourceUserInfoExists = (Settings == null || Settings.Authorization == null || string.IsNullOrWhiteSpace(Settings.Authorization.UserName));
 
-            // Settings.Authorization is dereferenced here without the null checks of the line
-            // above.
-            string userInfo = (Settings.Authorization.Password.SecureValue.Length == 0 || string.IsNullOrEmpty(Settings.Authorization.UserName)) ?
+            // Settings.Authorization is dereferenced here only when the line above found a user
+            // name.
+            string userInfo = sourceUserInfoExists ? null : (Settings.Authorization.Password.SecureValue.Length == 0 || string.IsNullOrEmpty(Settings.Authorization.UserName)) ?
                 Settings.Authorization.UserName : // no password or no user name - use only user name
                 string.Format("{0}:{1}", Settings.Authorization.UserName, Settings.Authorization.Password.Value); // use user name and password
 
