@@ -380,15 +380,16 @@ namespace Seagull.Repository.Repositories.Ftp
         }
       }
 
-      var subFolder = new Ftp_Folder(subFolderInfo.Name, RepositorySettings);
+      var subFolder = new Ftp_Folder(GetFullPath(subFolderInfo.Name), RepositorySettings);
       result = new Ftp_Watcher();
+      result.RepositorySettings = RepositorySettings;
       result.Path = subFolder.FullName;
       result.IncludeSubdirectories = true;
       result.NotifyFilter = NotifyFilter;
       result.Filter = Filter;
-      // Copying EnableRaisingEvents starts the child's own timer as well as the parent-driven
-      // polling below.
-      result.EnableRaisingEvents = EnableRaisingEvents;
+      // The event state is copied without starting the child's own timer; the child is polled
+      // only by the parent below.
+      result._enableRaisingEvents = EnableRaisingEvents;
       ChainEventsTo(result);
 
       return result;
@@ -403,6 +404,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
       var newFileCollection = new Dictionary<string, RepositoryFileInfo>();
       var newDirectoryCollection = new Dictionary<string, RepositoryFolderInfo>();
+      bool listingComplete = false;
 
       try
       {
@@ -450,6 +452,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
           line = reader.ReadLine();
         }  // end of while (!string.IsNullOrEmpty(line))
+        listingComplete = true;
 
         if (EnableRaisingEvents)
         {
@@ -497,10 +500,13 @@ namespace Seagull.Repository.Repositories.Ftp
       }
       finally
       {
-        // The new listings are saved even after a failure, so a partial listing becomes the
-        // baseline for the next comparison.
-        _savedFileCollection = newFileCollection;
-        _savedDirectoryCollection = newDirectoryCollection;
+        // The new listings are saved only once the whole listing was read, so a failed listing
+        // keeps the previous baseline for the next comparison.
+        if (listingComplete)
+        {
+          _savedFileCollection = newFileCollection;
+          _savedDirectoryCollection = newDirectoryCollection;
+        }
       }
     }
 
