@@ -183,14 +183,14 @@ namespace Seagull.Repository.Repositories.WebDav
                     bool isSearchPattern = false;
                     System.Text.RegularExpressions.Regex pattern = null;
                     // Turns a wildcard pattern into a regex: '*' matches any run and '?' one
-                    // character, everything else literally. For example "*.txt" becomes ".*\.txt".
-                    // The regex is not anchored, so it also matches inside a longer name
-                    // ("a.txt.bak" matches).
+                    // character, everything else literally. For example "*.txt" becomes "^.*\.txt$".
+                    // The regex is anchored, so it must match the whole name
+                    // ("a.txt.bak" does not match).
                     if (!string.IsNullOrEmpty(searchPattern))
                     {
                         string strRegex = System.Text.RegularExpressions.Regex.Escape(searchPattern);
                         strRegex = strRegex.Replace("\\*", ".*");
-                        strRegex = strRegex.Replace("\\?", ".");
+                        strRegex = "^" + strRegex.Replace("\\?", ".") + "$";
                         pattern = new System.Text.RegularExpressions.Regex(strRegex,
                                                                            System.Text.RegularExpressions.RegexOptions
                                                                                  .IgnoreCase);
@@ -268,8 +268,8 @@ namespace Seagull.Repository.Repositories.WebDav
 
             // Builds every ancestor one segment at a time, creating only missing ones, because a
             // WebDAV collection cannot be created under a parent that does not exist. For example
-            // "/a/b/" yields "a/", "a/b/" and a final empty segment that gives "a/b//".
-            string[] dirs = strippedRemoteDir.Split(new[] { '/' });
+            // "/a/b/" yields "a/" and "a/b/"; empty segments are skipped.
+            string[] dirs = strippedRemoteDir.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string dir in dirs)
             {
