@@ -197,9 +197,12 @@ namespace Seagull.Repository.Repositories.WebDav
                 }
 
                 // Only change the timer's due time if the watcher is still running
-                if (watcherRunning)
+                lock (_watcherLock)
                 {
-                    _timer.Change(pollingInterval, -1);
+                    if (watcherRunning && _watcherRunning && _timer != null)
+                    {
+                        _timer.Change(pollingInterval, -1);
+                    }
                 }
             }
             catch (Exception ex)
@@ -438,11 +441,16 @@ namespace Seagull.Repository.Repositories.WebDav
                     {
                         // Pull out Folder and add to folderObjects bin
                         oldFolderName = item.FullUrl;
-                        // Assumes the old folder was polled before and has a key. A folder seen
-                        // for the first time in this pass would make the indexer throw.
-                        objs = folderObjects[oldFolderName];
-                        folderObjects.Remove(oldFolderName);
-                        folderObjects.Add(addedItem.FullUrl, objs);
+                        // The old snapshot is moved only if it exists, and a snapshot already
+                        // taken under the new URL in this pass is kept.
+                        if (folderObjects.TryGetValue(oldFolderName, out objs))
+                        {
+                            folderObjects.Remove(oldFolderName);
+                            if (!folderObjects.ContainsKey(addedItem.FullUrl))
+                            {
+                                folderObjects.Add(addedItem.FullUrl, objs);
+                            }
+                        }
 
                         rf = new WebDav_Folder(addedItem.FullUrl, this.RepositorySettings);
                         OnRenamed(new RepositoryRenameEventArgs(WatcherChangeTypes.Renamed, rf.FullName, rf.Name, oldFolderName, Seagull.Repository.Path.GetDirectoryName(item.FullUrl), rf));
