@@ -36,8 +36,8 @@ namespace Seagull.Data.ClientBase
                 }
                 return false;
             }
-            // Stored as a bool, which the "as string" read above turns into null and so false;
-            // reading back after setting gives false.
+            // The base indexer stores the text of the bool ("True" or "False"), so reading back
+            // after setting gives the value that was set.
             set { this[CaseSensitiveKey] = value; }
         }
     }
