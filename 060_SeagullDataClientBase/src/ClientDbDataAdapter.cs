@@ -630,8 +630,13 @@ namespace Seagull.Data.ClientBase
             // requested order.
             for (int i = 0; i < fieldNames.Count && !change; i++)
             {
-                // Throws if the list names more fields than the schema holds, e.g. a requested
-                // field that matched no column.
+                // A list naming more fields than the schema holds, e.g. a requested field that
+                // matched no column, counts as a mismatch.
+                if (i >= _schemaTable.Rows.Count)
+                {
+                    change = true;
+                    break;
+                }
                 string columnName = _schemaTable.Rows[i][0] as string;
                 if (!string.IsNullOrEmpty(columnName) && columnName != fieldNames[i])
                 {
