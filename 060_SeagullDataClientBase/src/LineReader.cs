@@ -18,6 +18,9 @@ namespace Seagull.Data.ClientBase
         private bool _ungetLine;
         private readonly bool _trim;
         private long _lastCapturedPosition;
+        private long _seekBase;
+        private int _linesRead;
+        private int _capturedLines;
         #endregion
 
         #region Public Properties
@@ -80,6 +83,10 @@ namespace Seagull.Data.ClientBase
             ErrorMessage = "";
             ErrorState = false;
             AtEOF = false;
+            var streamReader = reader as StreamReader;
+            _seekBase = streamReader != null && streamReader.BaseStream != null && streamReader.BaseStream.CanSeek
+                ? streamReader.BaseStream.Position
+                : 0;
         }
         #endregion
         #region Methods
@@ -136,6 +143,7 @@ namespace Seagull.Data.ClientBase
                     // line with text or the end.
                     while (BufferedLine.Length == 0 && _reader.Peek() != -1)
                     {
+                        _linesRead++;
                         if (_trim)
                         {
                             BufferedLine = _reader.ReadLine().Trim();
@@ -196,9 +204,10 @@ namespace Seagull.Data.ClientBase
         /// </summary>
         public void CaptureCurrentPosition()
         {
-            // Since Position is the stream position, seeking back to it can land after the lines
-            // still buffered.
-            _lastCapturedPosition = Position;
+            // The position is kept as the last seek point plus the number of lines read since it,
+            // because the raw stream position runs ahead of buffered lines.
+            _lastCapturedPosition = _seekBase;
+            _capturedLines = _linesRead;
         }
 
         /// <summary>
@@ -207,7 +216,31 @@ namespace Seagull.Data.ClientBase
         /// <returns>true for success</returns>
         public bool ReturnToLastCapturedPosition()
         {
-            return Seek(_lastCapturedPosition);
+            var streamReader = _reader as StreamReader;
+            if (streamReader == null || streamReader.BaseStream == null || !streamReader.BaseStream.CanSeek)
+            {
+                return true;
+            }
+            if (!Seek(_lastCapturedPosition))
+            {
+                return false;
+            }
+            try
+            {
+                while (_linesRead < _capturedLines && _reader.ReadLine() != null)
+                {
+                    _linesRead++;
+                }
+            }
+            catch (Exception e)
+            {
+                ErrorMessage = e.Message;
+                ErrorState = true;
+                _reader.Dispose();
+                _reader = null;
+                return false;
+            }
+            return true;
         }
         
         /// <summary>
@@ -241,6 +274,8 @@ namespace Seagull.Data.ClientBase
             try
             {
                 streamReader.BaseStream.Seek(offset, origin);
+                _seekBase = streamReader.BaseStream.Position;
+                _linesRead = 0;
                 // The reader's buffer is discarded so the next read starts at the new stream
                 // position, not from stale text.
                 streamReader.DiscardBufferedData();
