@@ -81,8 +81,8 @@ namespace Seagull.Integrations.Integrations
 				{
 					char currChar = StringBuffer[count]; // Read the character to be checked. Do not remove it from StringBuffer, because we don't know if we will use it in below conditional
 					// Only the next expected character is compared; on a mismatch the match
-					// restarts without rechecking the current character as a new start, so some
-					// overlapping terminators can be missed.
+					// restarts and the current character is rechecked as a new start, though some
+					// overlapping terminators can still be missed.
 					if (cs.Length > 0 && (currChar == cs[_matchedString.Length]))
 					{
 						//Found a matching character
@@ -103,6 +103,7 @@ namespace Seagull.Integrations.Integrations
 					}
 					else // Not a match, dump _matchedString back into StringRead.StringRead
 					{
+						bool hadPartialMatch = _matchedString.Length > 0;
 						// When the terminator is included, the matched characters were already
 						// copied, so copying them again would duplicate them.
 						if (!IncludeInStreamData) // When including the characterSequence, _matchString matches StringRead.StringRead and keeping _matchString makes sense
@@ -110,6 +111,10 @@ namespace Seagull.Integrations.Integrations
 							StringRead.Append(_matchedString);
 						}
 						_matchedString.Clear();
+						if (hadPartialMatch)
+						{
+							continue; // Check the current character again as a possible new start
+						}
 
 						// ..and don't forget the current character
 						StringRead.Append(currChar); // Copy the character to StringRead
