@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -129,6 +131,28 @@ namespace EventSystem.Tests
 
             Assert.True(sent);
             Assert.Equal("alice: Server S1 is down", AccSession.Sent[0]);
+        }
+
+        [Fact]
+        public void AimChannelsOfOneAccountKeepTheirOwnSmsSetting()
+        {
+            EventRouter router = RouterTests.NewRouter();
+            router.AddTarget("im", RouterTests.ChannelXml("EventSystem.Channels.AOLMessenger", "EventSystem.Channels.AOLMessengerChannel",
+                "<AIM User=\"router\" Password=\"" + Protect("secret") + "\"/><Message To=\"carol\" Body=\"{Message}\" SMS=\"false\"/>"), null);
+            router.AddTarget("sms", RouterTests.ChannelXml("EventSystem.Channels.AOLMessenger", "EventSystem.Channels.AOLMessengerChannel",
+                "<AIM User=\"router\" Password=\"" + Protect("secret") + "\"/><Message To=\"5550100\" Body=\"{Message}\" SMS=\"true\"/>"), null);
+            router.Event(100, RouterTests.Context("S7"));
+            WaitUntil(() => { lock (AccSession.Sent) return AccSession.Sent.FindAll(m => m.EndsWith("S7 is down")).Count == 2; }, 30000);
+            router.Shutdown();
+            List<string> sent;
+            // Taken out of the record, so the other AIM test still finds its message first.
+            lock (AccSession.Sent)
+            {
+                sent = AccSession.Sent.FindAll(m => m.EndsWith("S7 is down"));
+                AccSession.Sent.RemoveAll(m => m.EndsWith("S7 is down"));
+            }
+
+            Assert.Equal(new[] { "+5550100: Server S7 is down", "carol: Server S7 is down" }, sent.OrderBy(m => m));
         }
     }
 }

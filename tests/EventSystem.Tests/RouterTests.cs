@@ -186,5 +186,33 @@ namespace EventSystem.Tests
 
             Assert.Equal(new[] { "Server S1 is down", "Server S2 is down" }, received);
         }
+
+        [Fact]
+        public void QueuedEventIsSentAfterTheChannelConfigurationChanges()
+        {
+            EventRouter router = NewRouter();
+            router.AddTarget("reopen", RecorderXml("reopen-1", true), null);
+            router.Event(100, Context("S1"));
+            // The channel asked for 300 ms; S1 stays queued until the new configuration reopens it.
+            Thread.Sleep(1000);
+            router.UpdateTargetChannelConfiguration("reopen", RecorderXml("reopen-2", false));
+            List<string> received = WaitFor("reopen-2", 1, 5000);
+            router.Shutdown();
+
+            Assert.Equal(new[] { "Server S1 is down" }, received);
+        }
+
+        [Fact]
+        public void TargetWithAnInvalidRegexFilterDoesNotStopTheOthers()
+        {
+            EventRouter router = NewRouter();
+            router.AddTarget("bad", RecorderXml("bad-filter", false), "<Filters><Filter Field=\"Message\" Condition=\"Regex\" Value=\"(\"/></Filters>");
+            router.AddTarget("good", RecorderXml("after-bad-filter", false), null);
+            router.Event(100, Context("S1"));
+            List<string> received = WaitFor("after-bad-filter", 1, 5000);
+            router.Shutdown();
+
+            Assert.Equal(new[] { "Server S1 is down" }, received);
+        }
     }
 }
