@@ -92,5 +92,15 @@ namespace Integrations.Tests
             http.Stop();
             Assert.Equal("5", File.ReadAllText(Path.Combine(_dir, "http.txt")));
         }
+
+        [Fact]
+        public void CharacterSequenceFindsATerminatorThatFollowsAPartOfItself()
+        {
+            var trigger = new CharacterSequenceStreamDataEvent("\r\n", false);
+            trigger.AppendBuffer("box\r\r\nnext");
+
+            Assert.True(trigger.ProcessData(true));
+            Assert.Equal("box\r", trigger.StringRead.ToString());
+        }
     }
 }
