@@ -63,7 +63,10 @@ namespace Seagull.Integrations
                                        memoryStream.Position = 0;
                                        using (var gZipStream = new GZipStream(memoryStream, CompressionMode.Decompress))
                                        {
-                                          gZipStream.Read(buffer, 0, buffer.Length);
+                                          int total = 0, read;
+                                          while (total < buffer.Length &&
+                                                 (read = gZipStream.Read(buffer, total, buffer.Length - total)) > 0)
+                                             total += read;
                                        }
 
                                        return Encoding.UTF8.GetString(buffer);
