@@ -90,6 +90,26 @@ namespace Framework.Tests
         }
 
         [Fact]
+        public void SavingAnEmptyDictionaryReplacesTheStoredOne()
+        {
+            const string root = @"Software\FrameworkTests";
+            try
+            {
+                using (RegistryKey key = RegistryUtility.CreateKey(root, "UserRoot:Settings"))
+                {
+                    RegistryUtility.SaveDictionary(key, "Columns", new Dictionary<string, int> { { "Width", 120 } });
+                    RegistryUtility.SaveDictionary(key, "Columns", new Dictionary<string, int>());
+
+                    Assert.Empty(RegistryUtility.GetDictionary(key, "Columns", null));
+                }
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(root, false);
+            }
+        }
+
+        [Fact]
         public void RegistryPathWithoutAKnownRootTagIsRejected()
         {
             Assert.Throws<RegistryUtility.RegistryPathException>(() => RegistryUtility.OpenKeyReadOnly(@"Software\FrameworkTests", "Settings"));
