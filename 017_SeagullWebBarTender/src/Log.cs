@@ -103,14 +103,21 @@ namespace Seagull.Web.BarTender
 			string message = FormatMessageWithCallerInformation(customMessage) + ": Exception occurred";
 			if (exception != null)
 			{
+				string exceptionText;
 				if (ServerSettings.EnableDetailedExceptionLogging)
 				{
-					message += ": " + exception.ToString();
+					exceptionText = exception.ToString();
 				}
 				else
 				{
-					message += ": " + exception.FlattenMessage();
+					exceptionText = exception.FlattenMessage();
 				}
+				// With custom arguments the message is formatted, so braces in the exception text are escaped to stay literal.
+				if (customMessageArgs != null && customMessageArgs.Length > 0)
+				{
+					exceptionText = exceptionText.Replace("{", "{{").Replace("}", "}}");
+				}
+				message += ": " + exceptionText;
 			}
 			LogMessage(LogLevel.Error, message, customMessageArgs);
 		}
