@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using Microsoft.Win32;
 using Seagull.Drawing.Imaging;
 using Xunit;
 
@@ -100,6 +101,34 @@ namespace Imaging.Tests
 
             Assert.NotNull(Thumbnail.Create(Path.Combine(_dir, "A.btw"), Thumbnail.FileType.None, Background, new Size(80, 60), null));
             Assert.Null(Thumbnail.Create(Path.Combine(_dir, "Missing.btw"), Thumbnail.FileType.None, Background, new Size(80, 60), null));
+        }
+
+        [Fact]
+        public void LabelNotBesideTheScriptIsFoundInTheUsersDefaultFormatDirectory()
+        {
+            string formats = Path.Combine(_dir, "Formats");
+            Directory.CreateDirectory(formats);
+            File.WriteAllText(Path.Combine(formats, "A.btw"), "label");
+            var script = Script(Formats("A.btw"));
+            const string administrative = @"Software\Seagull Scientific\BarTender\Administrative";
+            // The parser looks the value name up upper-cased; Mono's registry, unlike Windows', keeps case.
+            const string valueName = "DEFAULT FORMAT DIRECTORY";
+            try
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(administrative))
+                {
+                    key.SetValue(valueName, formats);
+                }
+
+                Assert.NotNull(Thumbnail.Create(script, Thumbnail.FileType.XmlScript, Background, new Size(100, 100), null));
+            }
+            finally
+            {
+                using (var key = Registry.CurrentUser.OpenSubKey(administrative, true))
+                {
+                    key.DeleteValue(valueName, false);
+                }
+            }
         }
 
         private class WhiteLabelGenerator : IThumbnailGenerator
