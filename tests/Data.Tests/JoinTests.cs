@@ -35,6 +35,42 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void GoingBackInAJoinRereadsTheRecord()
+        {
+            var setup = CustomersAndOrders("[Customers].[customers].[name] = [Orders].[d1-orders].[Customer]");
+            var recordSet = new RecordSet(XmlBase<DatabaseSetupData>.Serialize(setup, null, false), new RecordSetOptions());
+            FieldKey item;
+            Assert.True(recordSet.FindField(recordSet.ResolveFieldName("Item"), out item));
+            string value;
+
+            Assert.True(recordSet.GoToRecord(2));
+            Assert.True(recordSet.GoToRecord(1));
+            recordSet.GetString(item, out value);
+            Assert.Equal("bolt", value);
+            Assert.True(recordSet.GoToRecord(0));
+            recordSet.GetString(item, out value);
+            Assert.Equal("nut", value);
+        }
+
+        [Fact]
+        public void ThirdRecordSetIsJoinedOnTheSecond()
+        {
+            // Each order is on every shelf whose first item it reaches. The condition is written
+            // from the shelves' side, so its join row is turned round before it is read.
+            string shelves = Path.Combine(Path.GetTempPath(), "d1-shelves.csv");
+            File.WriteAllText(shelves, "First,Shelf\r\nb,B\r\nm,M\r\n");
+            var setup = CustomersAndOrders("[Customers].[customers].[name] = [Orders].[d1-orders].[Customer]");
+            setup.DatabaseConnections.Add(new DatabaseConnectionData { Name = "@Shelves", Type = ConnectionType.TextFile,
+                ConnectionString = "pathname=" + shelves + ";codepage=65001;delimitation=Comma;first record is header=true" });
+            var all = (MultiRecordSetData)setup.RecordSets[0];
+            all.RecordSets.Add(new RecordSetData { Name = "Shelves", Connection = "@Shelves", SelectCommand = new SelectCommandData { Command = "SELECT * FROM [d1-shelves]" } });
+            all.Joins = new List<JoinData> { all.Join, new JoinData { Type = JoinMethod.Inner, Condition = "[Shelves].[d1-shelves].[First] <= [Orders].[d1-orders].[Item]" } };
+            var recordSet = new RecordSet(XmlBase<DatabaseSetupData>.Serialize(setup, null, false), new RecordSetOptions());
+
+            Assert.Equal(new[] { "B", "M", "B", "B", "M" }, TextFileTests.ReadColumn(recordSet, "Shelf"));
+        }
+
+        [Fact]
         public void JoinOnAMissingRecordSetIsReported()
         {
             var setup = CustomersAndOrders("[Customers].[customers].[name] = [Invoices].[d1-orders].[Customer]");

@@ -55,6 +55,15 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void ForwardReadThatCannotConnectIsReported()
+        {
+            var recordSet = new RecordSet(TextFileTests.Setup("ODBC", "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), "d1-missing", "shop.db"),
+                "SELECT name FROM customers"), new RecordSetOptions { ReadMethod = RecordSet.DatabaseReadMethod.ForwardReadOnly });
+
+            Assert.Equal(DatabaseErrorCode.DataReaderCreationFailed, recordSet.ErrorCode);
+        }
+
+        [Fact]
         public void Db2WithoutTheIbmDriverIsReportedNotThrown()
         {
             var recordSet = new RecordSet(TextFileTests.Setup("DB2", "Database=shop;Server=db2host", "SELECT name FROM customers"), new RecordSetOptions());
