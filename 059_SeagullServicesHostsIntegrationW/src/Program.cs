@@ -197,9 +197,9 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
                             Environment.Exit(0);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        _log.Error(ex.FlattenMessage());
                     }
                 }
                 // startup as service
@@ -573,19 +573,18 @@ namespace Seagull.Services.Hosts.Integration.WindowsService
         private static Dictionary<string, string> GetConfigParameters(string commandLineString)
         {
             Regex configParameterRegEx = new Regex(@"/configparameter=""?(\w+)=([\w %]+)""?", RegexOptions.IgnoreCase);
-            // The command line is split on spaces, and each piece is matched on its own.
-            var commandLineSwitches = commandLineString.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            // Each match is taken from the whole command line, so a quoted value keeps its spaces.
+            var commandLineSwitches = configParameterRegEx.Matches(commandLineString);
             var configParameters = new Dictionary<string, string>();
 
-            foreach (var commandLineSwitch in commandLineSwitches)
+            foreach (Match configParameterMatch in commandLineSwitches)
             {
-                Match configParameterMatch = configParameterRegEx.Match(commandLineSwitch);
                 if (configParameterMatch != null && configParameterMatch.Groups != null &&
                     configParameterMatch.Groups.Count == 3)
                 {
                     // Dictionary.Add throws on a duplicate key. The same parameter name given
                     // twice raises an ArgumentException here.
-                    configParameters.Add(configParameterMatch.Groups[1].Value, configParameterMatch.Groups[2].Value);
+                    configParameters.Add(configParameterMatch.Groups[1].Value, configParameterMatch.Groups[2].Value.Trim());
                 }
             }
 
