@@ -520,19 +520,17 @@ namespace Seagull.Services.Hosts.PrintScheduler.WindowsService
             string pattern = @"/configparameter=""?(\w+)=([\w %]+)""?";
             RegexOptions options = RegexOptions.IgnoreCase;
             Regex regex = new Regex(pattern, options);
-            // The command line is split on spaces before matching, so each piece is matched alone
-            // and a value only ever holds the text up to the first space.
-            string[] arguments = commandLineString.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            // Each match is taken from the whole command line, so a quoted value keeps its spaces.
+            MatchCollection matches = regex.Matches(commandLineString);
 
             Dictionary<string, string> configParameters = new Dictionary<string, string>();
-            foreach (var argument in arguments)
+            foreach (Match match in matches)
             {
-                Match match = regex.Match(argument);
                 if (match != null && match.Groups != null && match.Groups.Count == 3)
                 {
                     // Dictionary.Add throws ArgumentException when the same key is passed twice
                     // with /ConfigParameter.
-                    configParameters.Add(match.Groups[1].Value, match.Groups[2].Value);
+                    configParameters.Add(match.Groups[1].Value, match.Groups[2].Value.Trim());
                 }
             }
 
