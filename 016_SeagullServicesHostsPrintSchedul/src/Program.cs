@@ -651,8 +651,8 @@ namespace Seagull.Services.Hosts.PrintScheduler.WindowsService
                     // install or uninstall.
                     Process elevatedProgram = Elevation.RunElevatedProcess(thisAssembly.Location, args);
                     bool alreadyResponded = false;
-                    // The loop ends only once the elevated process reports it is responding;
-                    // errors reading Responding are ignored and it polls once a second.
+                    // The loop ends once the elevated process reports it is responding or has
+                    // exited; other errors reading Responding are ignored and it polls once a second.
                     while (true)
                     {
                         try
@@ -665,6 +665,11 @@ namespace Seagull.Services.Hosts.PrintScheduler.WindowsService
                         }
                         catch
                         {
+                            if (elevatedProgram.HasExited)
+                            {
+                                alreadyResponded = true;
+                                break;
+                            }
                         }
                         finally
                         {
