@@ -1,3 +1,5 @@
+using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Security;
 using System.Text;
@@ -22,7 +24,8 @@ namespace Data.Tests
                    string.Concat(fields) + "END_FIELDS\nEND_SEGMENT\n";
         }
 
-        private static RecordSet OpenOrders(string providerParameters)
+        /// <summary>Writes the parser and IDoc files of three orders; returns their connection string.</summary>
+        private static string WriteOrders()
         {
             string parser = Path.Combine(Path.GetTempPath(), "d1-zorders.par");
             string idoc = Path.Combine(Path.GetTempPath(), "d1-zorders.idoc");
@@ -44,7 +47,12 @@ namespace Data.Tests
                 .AppendLine("E1ITEM    000007000005SCREW     00003")
                 .AppendLine("E1ITEM    000008000005PIN       00009").ToString());
 
-            string setup = TextFileTests.Setup("SAPIDocFile", "idocfilepathname=" + idoc + ";parserfilepathname=" + parser + ";idoctype=ZORDERS;useemptydata=true;tablename=Orders",
+            return "idocfilepathname=" + idoc + ";parserfilepathname=" + parser + ";idoctype=ZORDERS;useemptydata=true;tablename=Orders";
+        }
+
+        private static RecordSet OpenOrders(string providerParameters)
+        {
+            string setup = TextFileTests.Setup("SAPIDocFile", WriteOrders(),
                 "SELECT * FROM [Orders] WHERE [E1HEAD^CUSTOMER] = 'ACME' ORDER BY [E1HEAD^ORDERNO] DESC")
                 .Replace("<SelectCommand ", "<SelectCommand ProviderParameters=\"" + SecurityElement.Escape(providerParameters) + "\" ");
             return new RecordSet(setup, new RecordSetOptions());
@@ -56,6 +64,22 @@ namespace Data.Tests
             var recordSet = OpenOrders("masterSegmentName=E1HEAD");
 
             Assert.Equal(new[] { "WASHER", "BOLT-M6" }, TextFileTests.ReadColumn(recordSet, "E1ITEM^MATERIAL"));
+        }
+
+        [Fact]
+        public void AReaderHoldsOneResultSetAndItsDisposeClosesTheFile()
+        {
+            var connection = new SAPIDocFileDbConnection(WriteOrders(), "masterSegmentName=E1HEAD");
+            var command = new SAPIDocFileDbCommand("SELECT * FROM [Orders]") { Connection = connection };
+
+            using (DbDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                }
+                Assert.False(reader.NextResult());
+            }
+            Assert.Equal(ConnectionState.Closed, connection.State);
         }
 
         [Fact]
