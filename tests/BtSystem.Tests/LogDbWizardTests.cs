@@ -76,6 +76,8 @@ namespace BtSystem.Tests
 
             Assert.Equal(2, blocks.Count);
             Assert.Equal("USE [$(dbname)]", blocks[0].Text.Trim());
+            Assert.True(blocks[0].HasSelectDatabase);
+            Assert.False(blocks[1].HasSelectDatabase);
             Assert.Equal(new[] { "CREATE TABLE [T] ([A] int)", "INSERT INTO [T] VALUES (1)" },
                 blocks[1].Text.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal(3, blocks[1].StartLine);
