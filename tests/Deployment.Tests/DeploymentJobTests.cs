@@ -176,6 +176,10 @@ namespace Deployment.Tests
             var scheduled = RunningService.WaitFor(() => deployments.GetScheduledDeploymentCollection().FirstOrDefault(d => d.DeploymentPlanName == first));
             Assert.Equal(first + " deployment", scheduled.Name);
 
+            // A plan renamed to another plan's name is refused, so the other's file stays.
+            plans[1].Name = first;
+            Assert.ThrowsAny<Exception>(() => deployments.UpdateDeploymentPlan(Serializer.ToString(plans[1])));
+
             Assert.True(deployments.RemoveScheduledDeployment(scheduled.GUID));
             Assert.True(plans.All(p => deployments.RemoveDeploymentPlan(p.GUID)));
         }
