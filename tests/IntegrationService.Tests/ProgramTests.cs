@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Principal;
 using Seagull.Services.Integration.Management;
 using Seagull.Services.PrintScheduler;
@@ -33,6 +35,26 @@ namespace IntegrationService.Tests
                 Assert.True(new Seagull.Services.Integration.Management.IntegrationService("127.0.0.1", port + 6, "Service-Test").IsAlive());
 
                 Assert.Equal(0, program.Stop());
+            }
+        }
+
+        [Fact]
+        public void ConsoleStartOnABusyPortLogsWhyItFailed()
+        {
+            int port = ServiceProcess.FreePortRange();
+            var listener = new TcpListener(IPAddress.Any, port);
+            listener.Start();
+            try
+            {
+                using (var program = ServiceProcess.StartConsole(port))
+                {
+                    Assert.Contains(new SocketException((int)SocketError.AddressAlreadyInUse).Message, program.StartOutput);
+                    Assert.True(program.Process.WaitForExit(60000));
+                }
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
 
