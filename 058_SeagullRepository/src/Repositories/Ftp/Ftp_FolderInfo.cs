@@ -122,12 +122,11 @@ namespace Seagull.Repository.Repositories.Ftp
                     return;
                 }
                 DateTime timeStamp;
-                // A Windows timestamp such as "03-15-21 10:42AM" fits none of the month-name
-                // formats, so it always reaches DateTime.Parse, which reads it with the current
-                // culture and throws if it cannot.
-                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal, out timeStamp))
+                // A Windows timestamp such as "03-15-21 10:42AM" is read month-first with the
+                // invariant culture.
+                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, "MM-dd-yy hh:mmtt", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AllowWhiteSpaces, out timeStamp))
                 {
-                    timeStamp = DateTime.Parse(result.Groups["Timestamp"].Value);
+                    timeStamp = DateTime.Parse(result.Groups["Timestamp"].Value, CultureInfo.InvariantCulture);
                 }
                 LastWriteTime_Internal = timeStamp;
 
@@ -151,9 +150,9 @@ namespace Seagull.Repository.Repositories.Ftp
                 DateTime timeStamp;
                 // A Unix listing gives either "Mar 5 10:42" (year omitted, so the current year is
                 // assumed) or "Mar 5 2020" (no time of day).
-                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal, out timeStamp))
+                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out timeStamp))
                 {
-                    timeStamp = DateTime.Parse(result.Groups["Timestamp"].Value);
+                    timeStamp = DateTime.Parse(result.Groups["Timestamp"].Value, CultureInfo.InvariantCulture);
                 }
                 LastWriteTime_Internal = timeStamp;
 
