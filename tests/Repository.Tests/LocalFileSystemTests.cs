@@ -65,6 +65,16 @@ namespace Repository.Tests
         }
 
         [Fact]
+        public void ReadAllBytesReadsTheFileAsItIsNow()
+        {
+            var file = RepositoryFile.FromPath(At("a.txt"), null);
+            file.WriteAllText("one", Encoding.ASCII);
+            Assert.Equal(3, file.FileInfo.Length);
+            File.AppendAllText(At("a.txt"), " two");
+            Assert.Equal("one two", Encoding.ASCII.GetString(file.ReadAllBytes()));
+        }
+
+        [Fact]
         public void CopyOntoAnExistingFileNeedsOverwrite()
         {
             File.WriteAllText(At("a.txt"), "new");

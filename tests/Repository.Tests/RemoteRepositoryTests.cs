@@ -79,6 +79,38 @@ namespace Repository.Tests
         }
 
         [Fact]
+        public void FtpPermissionProbeKeepsTheFileContent()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                var file = RepositoryFile.FromPath("ftp://" + LoopbackPeer.Host + ":2121/pub/a.txt", null);
+                file.WriteAllText("abc", Encoding.ASCII);
+                Assert.Equal(RepositoryItemPermissions.Read | RepositoryItemPermissions.Write, file.GetPermissions());
+                Assert.Equal("abc", File.ReadAllText(peer.At("root/pub/a.txt")));
+            }
+        }
+
+        [Fact]
+        public void FtpListingDatesAreReadOnANonEnglishHost()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                var now = DateTime.UtcNow;
+                var written = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0, DateTimeKind.Utc);
+                File.WriteAllText(peer.At("root/pub/a.txt"), "x");
+                File.SetLastWriteTimeUtc(peer.At("root/pub/a.txt"), written);
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+                try
+                {
+                    var info = RepositoryFile.FromPath("ftp://" + LoopbackPeer.Host + ":2121/pub/a.txt", null).FileInfo;
+                    Assert.Equal(written, info.LastWriteTime.ToUniversalTime());
+                }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+            }
+        }
+
+        [Fact]
         public void FtpWatcherSeesACreatedFile()
         {
             using (LoopbackPeer.Ftp(2121))
