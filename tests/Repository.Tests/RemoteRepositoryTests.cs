@@ -120,6 +120,29 @@ namespace Repository.Tests
         }
 
         [Fact]
+        public void FtpWatcherWithSubfoldersSeesAFileCreatedInOne()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                RepositoryFolder.NewFolder("ftp://" + LoopbackPeer.Host + ":2121/pub/sub/", null);
+                using (var created = new ManualResetEventSlim())
+                using (var watcher = RepositoryWatcher.CreateInstance("ftp://" + LoopbackPeer.Host + ":2121/pub/", null))
+                {
+                    string path = null;
+                    watcher.IncludeSubdirectories = true;
+                    watcher.Created += (sender, e) => { path = e.FullPath; created.Set(); };
+                    watcher.EnableRaisingEvents = true;
+                    Thread.Sleep(1000);
+
+                    File.WriteAllText(peer.At("root/pub/sub/new.txt"), "x");
+
+                    Assert.True(created.Wait(TimeSpan.FromSeconds(15)));
+                    Assert.EndsWith("/pub/sub/new.txt", path);
+                }
+            }
+        }
+
+        [Fact]
         public void SftpFilesAndFolders()
         {
             using (var peer = LoopbackPeer.Sftp(2222))
