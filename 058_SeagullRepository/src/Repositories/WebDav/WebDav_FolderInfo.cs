@@ -51,8 +51,8 @@ namespace Seagull.Repository.Repositories.WebDav
 
         public override string Name
         {
-            // Uses the directory part of the URL, which is the parent path rather than the last
-            // segment.
+            // Path is Seagull.Repository.Path here: its GetDirectoryName gives the last segment of
+            // the URL, the folder's own name.
             get { return Path.GetDirectoryName(_folderObject.FullUrl); }
             protected set { base.Name = value; }
         }
