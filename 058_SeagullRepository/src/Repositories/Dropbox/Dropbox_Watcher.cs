@@ -133,10 +133,10 @@ namespace Seagull.Repository.Repositories.Dropbox
             {
                 if (!String.IsNullOrEmpty(value))
                 {
-                    // The wildcard is turned into an unanchored, case-insensitive regex, so
-                    // "*.txt" also matches "a.txt.bak". The pattern is applied to names in every
+                    // The wildcard is turned into an anchored, case-insensitive regex, so
+                    // "*.txt" does not match "a.txt.bak". The pattern is applied to names in every
                     // folder, subfolders included.
-                    var regexPattern = Regex.Escape(value).Replace(@"\*", ".*").Replace(@"\?", ".");
+                    var regexPattern = "^" + Regex.Escape(value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
                     this.regexSearchPattern = new Regex(regexPattern, RegexOptions.IgnoreCase);
                 }
                 else
