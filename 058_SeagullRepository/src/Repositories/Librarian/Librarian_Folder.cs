@@ -150,7 +150,7 @@ namespace Seagull.Repository.Repositories.Librarian
 			if (filteredSearch)
 			{
 				// converts searchPattern from wildcard to regex
-				string searchPatternRegex = Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".");
+				string searchPatternRegex = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
 				// An empty or null pattern leaves regex null and returns every file that passes
 				// the permission checks.
 				regex = new Regex(searchPatternRegex, RegexOptions.IgnoreCase);
