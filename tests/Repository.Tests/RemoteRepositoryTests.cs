@@ -191,6 +191,32 @@ namespace Repository.Tests
             }
         }
 
+        /// <summary>A watcher of the folder and its subfolders reports a renamed subfolder, and is stopped from that event without error.</summary>
+        [Fact]
+        public void WebDavWatcherSeesARenamedFolder()
+        {
+            using (var peer = LoopbackPeer.WebDav(8088))
+            using (var renamed = new ManualResetEventSlim())
+            using (var watcher = RepositoryWatcher.CreateInstance("webdav://" + LoopbackPeer.Host + ":8088/", null))
+            {
+                Directory.CreateDirectory(peer.At("dav/f"));
+                string name = null;
+                Exception error = null;
+                watcher.IncludeSubdirectories = true;
+                watcher.Renamed += (sender, e) => { name = e.Name; watcher.EnableRaisingEvents = false; renamed.Set(); };
+                watcher.Error += (sender, e) => error = e.Exception;
+                watcher.EnableRaisingEvents = true;
+                Thread.Sleep(1000);
+
+                Directory.Move(peer.At("dav/f"), peer.At("dav/g"));
+
+                Assert.True(renamed.Wait(TimeSpan.FromSeconds(15)), "no rename: " + error);
+                Thread.Sleep(500);
+                Assert.Null(error);
+                Assert.Equal("g", name);
+            }
+        }
+
         [Fact]
         public void DropboxFilesAndFolders()
         {
@@ -203,6 +229,7 @@ namespace Repository.Tests
                 Assert.Equal("one two", RepositoryFile.FromPath("dropbox://acct/docs/a.txt", null).ReadAllText(Encoding.ASCII));
                 Assert.Equal(new[] { "docs" }, Seagull.Repository.Repository.CreateInstance("dropbox://acct/", null).GetFolders((CancellationToken?)null).Select(f => f.Name));
                 Assert.Equal(new[] { "a.txt" }, folder.GetFiles().Select(f => f.Name));
+                Assert.Empty(folder.GetFiles("a"));
 
                 file.Rename("b.txt");
                 Assert.Equal(new[] { "/docs", "/docs/b.txt" }, peer.Paths.OrderBy(p => p));
