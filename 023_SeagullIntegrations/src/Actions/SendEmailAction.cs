@@ -10,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using System.Threading;
-using Fvio = System.Net.Mime;
+using Mime = System.Net.Mime;
 using Xml = System.Xml.Serialization;
 
 namespace Seagull.Integrations.Actions {
@@ -376,7 +376,7 @@ namespace Seagull.Integrations.Actions {
 
         #region Properties
         internal static readonly System.Text.Encoding DefaultEncoding = System.Text.Encoding.UTF8;
-        internal static readonly Fvio.TransferEncoding DefaultTransferEncoding = Fvio.TransferEncoding.Base64;
+        internal static readonly Mime.TransferEncoding DefaultTransferEncoding = Mime.TransferEncoding.Base64;
 
         /// <summary>
         /// Initializes all the properties for SendEmailAction object. Used initially when the object is created and
