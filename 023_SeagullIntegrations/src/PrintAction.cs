@@ -887,7 +887,7 @@ namespace Seagull.Integrations
                         // the value captured earlier.
                         if (recordSet.Type == RecordSetType.VariableName)
                         {
-                            // TFS Hotlist #42457: VariableName will always be written as TextFile
+                            // VariableName will always be written as TextFile
                             recordSetNode.SetAttributeValue("Type", RecordSetType.TextFile.ToUserString());
                         }
                         else

@@ -31,7 +31,7 @@ namespace Seagull.Integrations.Integrations
         private static readonly int PollingMailBoxInterval = 2000;
         private static readonly int CheckSavedFileTimeout = 10000;
         private static readonly int RetryPop3Command = 3;
-        internal static readonly int RetrySmtpSend = 5;  //Due to UT case #7100 Test case 3 re Retry Send Email. The retry setting is shared.
+        internal static readonly int RetrySmtpSend = 5;  //Retries of a failed email send. The retry setting is shared.
 
         #region Properties
         [XmlAttribute]
