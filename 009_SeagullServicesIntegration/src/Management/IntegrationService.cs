@@ -399,32 +399,32 @@ namespace Seagull.Services.Integration.Management
                 // default instead of becoming 0001-01-01 from the server.
                 if (integrationActionStatusPointContract.StartDateTimeTicks != 0)
                 {
-                    actionStatusPoint.RunStatistics.StartDateTime = new DateTime((long)integrationActionStatusPointContract.StartDateTimeTicks);
+                    actionStatusPoint.RunStatistics.StartDateTime = new DateTime(integrationActionStatusPointContract.StartDateTimeTicks);
                 }
 
                 if (integrationActionStatusPointContract.StartDateTimeUtcTicks != 0)
                 {
-                    actionStatusPoint.RunStatistics.StartDateTimeUtc = new DateTime((long)integrationActionStatusPointContract.StartDateTimeUtcTicks);
+                    actionStatusPoint.RunStatistics.StartDateTimeUtc = new DateTime(integrationActionStatusPointContract.StartDateTimeUtcTicks);
                 }
 
                 if (integrationActionStatusPointContract.StopDateTimeTicks != 0)
                 {
-                    actionStatusPoint.RunStatistics.StopDateTime = new DateTime((long)integrationActionStatusPointContract.StopDateTimeTicks);
+                    actionStatusPoint.RunStatistics.StopDateTime = new DateTime(integrationActionStatusPointContract.StopDateTimeTicks);
                 }
 
                 if (integrationActionStatusPointContract.StopDateTimeUtcTicks != 0)
                 {
-                    actionStatusPoint.RunStatistics.StopDateTimeUtc = new DateTime((long)integrationActionStatusPointContract.StopDateTimeUtcTicks);
+                    actionStatusPoint.RunStatistics.StopDateTimeUtc = new DateTime(integrationActionStatusPointContract.StopDateTimeUtcTicks);
                 }
 
                 if (integrationActionStatusPointContract.LastExecutedEventDateTimeTicks != 0)
                 {
-                    actionStatusPoint.RunStatistics.LastExecutedEventDateTime = new DateTime((long)integrationActionStatusPointContract.LastExecutedEventDateTimeTicks);
+                    actionStatusPoint.RunStatistics.LastExecutedEventDateTime = new DateTime(integrationActionStatusPointContract.LastExecutedEventDateTimeTicks);
                 }
 
                 if (integrationActionStatusPointContract.LastExecutedEventDateTimeUtcTicks != 0)
                 {
-                    actionStatusPoint.RunStatistics.LastExecutedEventDateTimeUtc = new DateTime((long)integrationActionStatusPointContract.LastExecutedEventDateTimeUtcTicks);
+                    actionStatusPoint.RunStatistics.LastExecutedEventDateTimeUtc = new DateTime(integrationActionStatusPointContract.LastExecutedEventDateTimeUtcTicks);
                 }
 
                 return actionStatusPoint;
@@ -469,32 +469,32 @@ namespace Seagull.Services.Integration.Management
 
                     if (integrationActionStatusPointContract.StartDateTimeTicks != 0)
                     {
-                        actionStatusPoint.RunStatistics.StartDateTime = new DateTime((long)integrationActionStatusPointContract.StartDateTimeTicks);
+                        actionStatusPoint.RunStatistics.StartDateTime = new DateTime(integrationActionStatusPointContract.StartDateTimeTicks);
                     }
 
                     if (integrationActionStatusPointContract.StartDateTimeUtcTicks != 0)
                     {
-                        actionStatusPoint.RunStatistics.StartDateTimeUtc = new DateTime((long)integrationActionStatusPointContract.StartDateTimeUtcTicks);
+                        actionStatusPoint.RunStatistics.StartDateTimeUtc = new DateTime(integrationActionStatusPointContract.StartDateTimeUtcTicks);
                     }
 
                     if (integrationActionStatusPointContract.StopDateTimeTicks != 0)
                     {
-                        actionStatusPoint.RunStatistics.StopDateTime = new DateTime((long)integrationActionStatusPointContract.StopDateTimeTicks);
+                        actionStatusPoint.RunStatistics.StopDateTime = new DateTime(integrationActionStatusPointContract.StopDateTimeTicks);
                     }
 
                     if (integrationActionStatusPointContract.StopDateTimeUtcTicks != 0)
                     {
-                        actionStatusPoint.RunStatistics.StopDateTimeUtc = new DateTime((long)integrationActionStatusPointContract.StopDateTimeUtcTicks);
+                        actionStatusPoint.RunStatistics.StopDateTimeUtc = new DateTime(integrationActionStatusPointContract.StopDateTimeUtcTicks);
                     }
 
                     if (integrationActionStatusPointContract.LastExecutedEventDateTimeTicks != 0)
                     {
-                        actionStatusPoint.RunStatistics.LastExecutedEventDateTime = new DateTime((long)integrationActionStatusPointContract.LastExecutedEventDateTimeTicks);
+                        actionStatusPoint.RunStatistics.LastExecutedEventDateTime = new DateTime(integrationActionStatusPointContract.LastExecutedEventDateTimeTicks);
                     }
 
                     if (integrationActionStatusPointContract.LastExecutedEventDateTimeUtcTicks != 0)
                     {
-                        actionStatusPoint.RunStatistics.LastExecutedEventDateTimeUtc = new DateTime((long)integrationActionStatusPointContract.LastExecutedEventDateTimeUtcTicks);
+                        actionStatusPoint.RunStatistics.LastExecutedEventDateTimeUtc = new DateTime(integrationActionStatusPointContract.LastExecutedEventDateTimeUtcTicks);
                     }
 
                     statusPointCollection.Add(actionStatusPoint);
