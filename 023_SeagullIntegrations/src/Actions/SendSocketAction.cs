@@ -106,7 +106,7 @@ namespace Seagull.Integrations.Actions
 
             // The variables are cast to dynamic, so the overload of GetOutputBytes is chosen at
             // run time by the dynamic binder.
-            byte[] outputBytes = sendDataAction.GetOutputBytes((dynamic)actionContext.Variables, CancelToken);
+            byte[] outputBytes = sendDataAction.GetOutputBytes(actionContext.Variables, CancelToken);
             WriteTraceMessageForSentData(outputBytes, actionContext);
 
             SocketActionUtility.SendData(connectedSocket, outputBytes,

@@ -24,7 +24,7 @@ namespace Seagull.Integrations.Actions
             // Expects actionProperties to be a SetVariablesAction; its variables are merged into
             // the run's variables.
             var actionProps = actionProperties as SetVariablesAction;
-            ((dynamic)actionContext.Variables).MergeFrom(actionProps.Private_VariableDictionary);
+            actionContext.Variables.MergeFrom(actionProps.Private_VariableDictionary);
 
             return base.OnRun(actionContext, actionProperties);
         }

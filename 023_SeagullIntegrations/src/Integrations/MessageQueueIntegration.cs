@@ -274,7 +274,7 @@ namespace Seagull.Integrations.Integrations
             // back into the properties object.
             if (DynamicConcurrentDictionary.HasUnresolvedVariables(mqProperties.Queue))
             {
-                mqProperties.Queue = ((dynamic)actionContext.Variables).Substitute(mqProperties.Queue);
+                mqProperties.Queue = actionContext.Variables.Substitute(mqProperties.Queue);
                 OnValidateQueuePath(mqProperties.Queue, mqProperties.Transactional, mqProperties.CreateIfNotExist, mqProperties.DisplayName);
             }
 

@@ -568,7 +568,7 @@ namespace Seagull.Integrations.Integrations
         {
             // The UDP handler derives from the TCP one, so both kinds share one map and one
             // completion handler.
-            var socketConnection = isTcp ? new TcpConnectionIntegration() as TcpConnectionIntegration : new UdpConnectionIntegration() as TcpConnectionIntegration;
+            var socketConnection = isTcp ? new TcpConnectionIntegration() : new UdpConnectionIntegration();
             socketConnection.OnCompleted += OnConnectionCompleted;
             socketConnection.Encoding = Encoding.ToSystemTextEncoding();
             socketConnection.WelcomeMessage = WelcomeMessage;
