@@ -1181,9 +1181,7 @@ namespace Seagull.Integrations
 		/// <returns>A <see cref="List{String}"/> containing the counter names.</returns>
 		protected internal override List<string> GetPerformanceCounterNames()
 		{
-			var counters = base.GetPerformanceCounterNames();
-
-			return counters;
+			return base.GetPerformanceCounterNames();
 		}
 
 		/// <summary>

@@ -167,9 +167,7 @@ namespace Seagull.Integrations
             IsValid(commandLine);
 
             BarTenderCommandLineOptions options = Parse(commandLine);
-            string xml = CreateBtXmlFromCommandLine(options);
-
-            return xml;
+            return CreateBtXmlFromCommandLine(options);
         }
 
         private List<Parameter> GetParameters(string commandLine)

@@ -294,8 +294,7 @@ namespace Seagull.Integrations {
         }
 
         protected internal override List<string> GetPerformanceCounterNames() {
-            List<string> result = base.GetPerformanceCounterNames();
-            return result;
+            return base.GetPerformanceCounterNames();
         }
 
         public override void ResetPerformanceCounters() {

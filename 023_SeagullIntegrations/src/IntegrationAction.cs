@@ -266,8 +266,7 @@ namespace Seagull.Integrations
             if (string.IsNullOrEmpty(xml))
                 throw new ArgumentException("The xml string must not be empty or null.");
 
-            T action = Serializer.FromString<T>(xml);
-            return action;
+            return Serializer.FromString<T>(xml);
         }
 
         internal static string MakeIntegrationTypeName(string name)

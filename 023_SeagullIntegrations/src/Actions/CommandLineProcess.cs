@@ -495,8 +495,7 @@ namespace Seagull.Integrations.Actions
             if (returnValue <= 32)
                 return null;
 
-            string longPath = GetLongPathName(executableFile.ToString());
-            return longPath;
+            return GetLongPathName(executableFile.ToString());
         }
 
         private static bool IsConsoleApplication(string fileName)
