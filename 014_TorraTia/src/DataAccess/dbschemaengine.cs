@@ -13,7 +13,6 @@ using Seagull.Data.XmlSerialization;
 using TorraTia.Utility;
 using Seagull.Data;
 using Databases = Seagull.Data.Databases;
-using Framework = Seagull.Framework;
 
 namespace TorraTia.DataAccess
 {
@@ -547,7 +546,7 @@ namespace TorraTia.DataAccess
                     // CustomSql itself is unchanged.
                     if (recordSetDescriptor.ReplaceFilterVariables && QueryPromptUtility.MightHavePrompt(selectStatement))
                     {
-                         ((Framework.Utility.MultiStringReplacer)recordSetDescriptor.FilterReplacements).DoReplacements(ref selectStatement);
+                         recordSetDescriptor.FilterReplacements.DoReplacements(ref selectStatement);
                     }                    
                     // The custom SQL path returns raw provider output: no column renaming,
                     // trimming or alias names are applied.

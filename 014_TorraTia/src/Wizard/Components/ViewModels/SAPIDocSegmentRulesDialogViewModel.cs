@@ -150,7 +150,7 @@ namespace TorraTia.Wizard.Components.ViewModels {
             else {
                 // The rule set is cloned so that edits made in the dialog do not reach the field
                 // until Ok assigns _ruleSet back.
-                this._ruleSet = (MultilineRule)((RepeatingSegmentRule)this._parentField.RepeatingRuleSet).Clone();
+                this._ruleSet = (MultilineRule)this._parentField.RepeatingRuleSet.Clone();
             }
             this.FilteredFields = new RangeObservableCollection<SAPIDocFieldViewModel>();
             this.SegmentRuleNodes = new ObservableCollection<TreeViewItemViewModel>();
@@ -373,7 +373,7 @@ namespace TorraTia.Wizard.Components.ViewModels {
         public bool ShowDialog(Screen parent) {
             this.Parent = parent;
             var settings = new ShowDialog(this);
-            ((dynamic)settings.Settings).ResizeMode = System.Windows.ResizeMode.CanResizeWithGrip;
+            settings.Settings.ResizeMode = System.Windows.ResizeMode.CanResizeWithGrip;
             var result = settings.Show();
             if (!result.HasValue) {
                 return false;
