@@ -239,8 +239,7 @@ namespace TorraTia.ConnectionDialog.Model
         return 0;
       }
 
-      int numRemoved = RemoveContainer(toRemove, reparentSingle);
-      return numRemoved;
+      return RemoveContainer(toRemove, reparentSingle);
     }
 
     /// <summary>

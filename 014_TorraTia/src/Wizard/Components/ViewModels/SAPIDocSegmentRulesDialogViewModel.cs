@@ -470,8 +470,7 @@ namespace TorraTia.Wizard.Components.ViewModels {
             if (String.IsNullOrWhiteSpace(this._itemFilter)) {
                 return true;
             }
-            bool foundIt = this.StringContainsItemFilter(field.Name) || this.StringContainsItemFilter(field.Description) || this.StringContainsItemFilter(field.SegmentName) || this.StringContainsItemFilter(field.Alias);
-            return foundIt;
+            return this.StringContainsItemFilter(field.Name) || this.StringContainsItemFilter(field.Description) || this.StringContainsItemFilter(field.SegmentName) || this.StringContainsItemFilter(field.Alias);
         }
 
         /// <summary>
