@@ -731,10 +731,10 @@ namespace TorraTia.DataAccess
             List<string> tableNames = null;
             try
             {
-                var stuff = fieldNames.Where(field => {return !String.IsNullOrWhiteSpace(field.TableName);}).Select(field => {return field.TableName;}).Distinct();
-                if(stuff != null)
+                var distinctTableNames = fieldNames.Where(field => {return !String.IsNullOrWhiteSpace(field.TableName);}).Select(field => {return field.TableName;}).Distinct();
+                if(distinctTableNames != null)
                 {
-                    tableNames = stuff.ToList();
+                    tableNames = distinctTableNames.ToList();
                     if(tableNames.Count == 0)
                     {
                         tableNames = null;
