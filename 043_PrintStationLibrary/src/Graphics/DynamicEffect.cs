@@ -45,7 +45,7 @@ namespace PrintStation.Library.Graphics {
                 EventHandler original;
                 do {
                     original = this.eventCompleted;
-                } while ((EventHandler)System.Threading.Interlocked.CompareExchange(
+                } while (System.Threading.Interlocked.CompareExchange(
                     ref this.eventCompleted,
                     (EventHandler)System.Delegate.Combine(original, value), 
                     original) != original);
@@ -56,7 +56,7 @@ namespace PrintStation.Library.Graphics {
                 EventHandler original;
                 do {
                     original = this.eventCompleted;
-                } while ((EventHandler)System.Threading.Interlocked.CompareExchange(
+                } while (System.Threading.Interlocked.CompareExchange(
                     ref this.eventCompleted, 
                     (EventHandler)System.Delegate.Remove(original, value),
                     original) != original);
