@@ -254,8 +254,7 @@ namespace PrintStation.Library.Graphics {
 
             // Rect normalises the two corners, so a negative body height from clipping flips
             // rather than throws.
-            Rect adornerRect = new Rect(rectTopLeft, rectBottomRight);
-            return adornerRect;
+            return new Rect(rectTopLeft, rectBottomRight);
 
         }
 

@@ -119,8 +119,7 @@ namespace PrintStation.Library.Graphics {
         /// <param name="newHeight">The new height</param>
         /// <returns>A value between 1 and 0 relative to the resize</returns>
         private double GetHeightOffset(double oldHeight, double newHeight) {
-            double diff = newHeight / oldHeight;
-            return diff;
+            return newHeight / oldHeight;
         }
 
         /// <summary>
@@ -227,8 +226,7 @@ namespace PrintStation.Library.Graphics {
                 rect.BottomRight.Y - 1 - (borderThickness / 2)
              );
 
-            Rect adornerRect = new Rect(rectTopLeft, rectBottomRight);
-            return adornerRect;
+            return new Rect(rectTopLeft, rectBottomRight);
 
         }
 
