@@ -488,7 +488,7 @@ namespace Seagull.Web.BarTender.PrintPortal
             {
                 //Type check because the user settings sync below will only run when the admin setting
                 //lets users define their own printers, but we need to do this check up top because
-                //if there are no user printers defined, the user printer list below wouldnt run. See: TFS2136
+                //if there are no user printers defined, the user printer list below wouldnt run.
                 if (info.Source.ToLowerInvariant() == "server")
                 {
                     bool modelInBlackList = AdminSettings.PrinterModelsBlackList.Contains(info.ModelName);
@@ -542,7 +542,7 @@ namespace Seagull.Web.BarTender.PrintPortal
                 {
                     //Type check because the user settings sync below will only run when the admin setting
                     //lets users define their own printers, but we need to do this check up top because
-                    //if there are no user printers defined, the user printer list below wouldnt run. See: TFS2136
+                    //if there are no user printers defined, the user printer list below wouldnt run.
                     if (info.Source.ToLowerInvariant() == "server")
                     {
                         bool modelInBlackList = AdminSettings.PrinterModelsBlackList.Contains(info.ModelName);
