@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using System.Security;
 using System.Threading;
 
-namespace b
+namespace CrtImplementationDetails
 {
 	/// <summary>
 	/// Raised when the native module fails to load; the serialization constructor allows it to
