@@ -63,7 +63,7 @@ namespace msclr.interop
 
 		private unsafe void ReleaseOnFinalize()
 		{
-			Module1.aqo(_ptr);
+			NativeBuffer.Free(_ptr);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
@@ -71,7 +71,7 @@ namespace msclr.interop
 		{
 			if (disposing)
 			{
-				Module1.aqo(_ptr);
+				NativeBuffer.Free(_ptr);
 				return;
 			}
 			ReleaseOnFinalize();

@@ -6,9 +6,9 @@ namespace msclr.interop
 	/// <summary>
 	/// The module's native free for the buffers a NativeHandle owns (allocated on the global heap).
 	/// </summary>
-	internal static class Module1
+	internal static class NativeBuffer
 	{
-		internal static unsafe void aqo(sbyte* ptr)
+		internal static unsafe void Free(sbyte* ptr)
 		{
 			if (ptr != null)
 				Marshal.FreeHGlobal((IntPtr)ptr);
