@@ -88,7 +88,6 @@ namespace Seagull.Web.Client
 		{
 			PrintProperties result = new PrintProperties();
 			Socket socket = null;
-			Exception ex = null;
 			try
 			{
 				IPAddress address = null;
@@ -109,9 +108,8 @@ namespace Seagull.Web.Client
 				result.ErrorMessage = string.Empty;
 				result.Success = true;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ex = ex2;
 				string text2 = $"An error occurred printing to IP address {ipAddress} on port {portNumber}. Error: {ex.Message}";
 				_logger.ErrorException(text2, ex);
 				result.Success = false;

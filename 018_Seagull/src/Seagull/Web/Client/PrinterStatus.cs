@@ -168,7 +168,7 @@ namespace Seagull.Web.Client
 				DriverInteropLibrary.Printer driverInteropPrinter = _driverInteropPrinter;
 				if (driverInteropPrinter != null)
 				{
-					((IDisposable)driverInteropPrinter).Dispose();
+					driverInteropPrinter.Dispose();
 					_driverInteropPrinter = null;
 				}
 			}
