@@ -24,33 +24,21 @@ namespace DriverInteropLibrary
 		/// Gets/sets the name of the port
 		/// </summary>
 		public string Name {
-			get{
-				string temp = null;
-				temp = _portName;
-				return temp;
-			}
+			get{ return _portName; }
 			set{ _portName = value; }
 		}
 		/// <summary>
 		/// Gets/sets the name of the monitor for the port
 		/// </summary>
 		public string MonitorName {
-			get{
-				string temp = null;
-				temp = _monitorName;
-				return temp;
-			}
+			get{ return _monitorName; }
 			set{ _monitorName = value; }
 									 }
 		/// <summary>
 		/// Gets/sets the description of the port and its monitor, as specified by the DLL.
 		/// </summary>
 		public string Description {
-			get{
-				string temp = null;
-				temp = _description;
-				return temp;
-			}
+			get{ return _description; }
 			set{ _description = value; }
 		}
 		/// <summary>

@@ -16,10 +16,8 @@ namespace DriverInteropLibrary
 		/// <returns>An Icon populated with the standard icon.</returns>
 		public static Icon GetStockIcon( ShellStockIcon stockIcon, ShellIconType type )
 		{
-			Icon icon = null;
 			HICON__* hIcon = GetStockIconHandle( stockIcon, type );
-			icon = GetIconFromHandle( hIcon );
-			return icon;
+			return GetIconFromHandle( hIcon );
 		}
 		/// <summary>
 		/// Gets a shell icon.
@@ -28,10 +26,8 @@ namespace DriverInteropLibrary
 		/// <returns>An Icon populated with the shell icon.</returns>
 		public static Icon GetShellIcon( uint shellIcon )
 		{
-			Icon icon = null;
 			HICON__* hIcon = GetShellIconHandle( shellIcon );
-			icon = GetIconFromHandle( hIcon );
-			return icon;
+			return GetIconFromHandle( hIcon );
 		}
 		/// <summary>
 		/// Gets a printer icon.
@@ -105,8 +101,7 @@ namespace DriverInteropLibrary
 			}
 
 			// This copies the icon and then destroys hPrinter, so no native handle is left open.
-			Icon icon = GetIconFromHandle( hPrinter );
-			return icon;
+			return GetIconFromHandle( hPrinter );
 		}
 
 		/// <summary>
