@@ -32,9 +32,9 @@ namespace Seagull.Forms.Controls
 		{
 			public int Compare(object x, object y)
 			{
-				int[] array = (int[])x;
-				int[] array2 = (int[])y;
-				return array[0].CompareTo(array2[0]);
+				int[] xPair = (int[])x;
+				int[] yPair = (int[])y;
+				return xPair[0].CompareTo(yPair[0]);
 			}
 		}
 
@@ -817,7 +817,7 @@ namespace Seagull.Forms.Controls
 			{
 				return new int[0][];
 			}
-			int[][] array = new int[selectedRows.Length][];
+			int[][] rowIndexes = new int[selectedRows.Length][];
 			if (selectedRows.Length > 0)
 			{
 				for (int i = 0; i < selectedRows.Length; i++)
@@ -829,12 +829,12 @@ namespace Seagull.Forms.Controls
 						{
 							value = 1;
 						}
-						array[i] = new int[2] { dataSourceRowIndex, value };
+						rowIndexes[i] = new int[2] { dataSourceRowIndex, value };
 					}
 				}
 			}
-			Array.Sort(array, new RowIndexComparer());
-			return array;
+			Array.Sort(rowIndexes, new RowIndexComparer());
+			return rowIndexes;
 		}
 
 		/// <summary>
@@ -858,26 +858,26 @@ namespace Seagull.Forms.Controls
 				}
 			}
 			// Example: a largest visible index of 250 gives 50 px; 10000 or more gives 70.
-			int num = 70;
+			int indicatorWidth = 70;
 			if (maxNumber < 10)
 			{
-				num = 30;
+				indicatorWidth = 30;
 			}
 			else if (maxNumber < 100)
 			{
-				num = 40;
+				indicatorWidth = 40;
 			}
 			else if (maxNumber < 1000)
 			{
-				num = 50;
+				indicatorWidth = 50;
 			}
 			else if (maxNumber < 10000)
 			{
-				num = 60;
+				indicatorWidth = 60;
 			}
-			if (gridView.IndicatorWidth != num)
+			if (gridView.IndicatorWidth != indicatorWidth)
 			{
-				gridView.IndicatorWidth = num;
+				gridView.IndicatorWidth = indicatorWidth;
 			}
 		}
 
@@ -893,16 +893,16 @@ namespace Seagull.Forms.Controls
 			}
 			new SelectedRecordsParser();
 			List<SelectedRecordsParser.RecordRangeData> selectedRecordsArray = SelectedRecordsParser.GetSelectedRecordsArray(textBoxRowsSelected.Text, DataSource.Tables[0].Rows.Count, _selectionColumn == SelectionColumnEnum.Quantity);
-			bool flag = false;
+			bool invalidSelection = false;
 			if (selectedRecordsArray == null)
 			{
-				flag = true;
+				invalidSelection = true;
 			}
-			if (!flag && !IsMultiSelect && selectedRecordsArray.Count > 1)
+			if (!invalidSelection && !IsMultiSelect && selectedRecordsArray.Count > 1)
 			{
-				flag = true;
+				invalidSelection = true;
 			}
-			if (flag)
+			if (invalidSelection)
 			{
 				if (showErrors)
 				{
@@ -944,8 +944,8 @@ namespace Seagull.Forms.Controls
 						for (int i = item.StartIndex; i <= item.EndIndex; i++)
 						{
 							_quantities[i] = copies;
-							int rowHandle3 = gridView.GetRowHandle(i);
-							gridView.RefreshRowCell(rowHandle3, _columnQuantity);
+							int rowHandle = gridView.GetRowHandle(i);
+							gridView.RefreshRowCell(rowHandle, _columnQuantity);
 						}
 					}
 				}
@@ -1191,8 +1191,8 @@ namespace Seagull.Forms.Controls
 			}
 			else if (gridHitInfo.InDataRow)
 			{
-				bool flag = (gridHitInfo.InRowCell || gridHitInfo.HitTest == GridHitTest.CellButton) && gridHitInfo.Column != _columnQuantity;
-				RecordPickerHelper.ShowDataEntryGridViewColumnMenu(gridView, flag ? gridHitInfo.Column : null, e.Location);
+				bool showColumnMenu = (gridHitInfo.InRowCell || gridHitInfo.HitTest == GridHitTest.CellButton) && gridHitInfo.Column != _columnQuantity;
+				RecordPickerHelper.ShowDataEntryGridViewColumnMenu(gridView, showColumnMenu ? gridHitInfo.Column : null, e.Location);
 				((DXMouseEventArgs)e).Handled = true;
 			}
 			else if (gridHitInfo.HitTest == GridHitTest.ColumnPanel)
@@ -1268,10 +1268,10 @@ namespace Seagull.Forms.Controls
 			{
 				// Numbers are 1-based data-source positions, so they stay with the record under
 				// sorting. The image is cleared so the focus glyph doesn't cover the number.
-				int num = gridView.GetDataSourceRowIndex(e.RowHandle) + 1;
-				if (num >= 0)
+				int recordNumber = gridView.GetDataSourceRowIndex(e.RowHandle) + 1;
+				if (recordNumber >= 0)
 				{
-					e.Info.DisplayText = num.ToString();
+					e.Info.DisplayText = recordNumber.ToString();
 					if (e.Info.ImageIndex >= 0)
 					{
 						e.Info.ImageIndex = -1;
@@ -1330,8 +1330,8 @@ namespace Seagull.Forms.Controls
 				}
 				else if (e.Action == CollectionChangeAction.Remove)
 				{
-					int dataSourceRowIndex2 = gridView.GetDataSourceRowIndex(e.ControllerRow);
-					ClearQuantityCount(dataSourceRowIndex2);
+					int dataSourceRowIndex = gridView.GetDataSourceRowIndex(e.ControllerRow);
+					ClearQuantityCount(dataSourceRowIndex);
 					gridView.RefreshRow(e.ControllerRow);
 				}
 				else
@@ -1397,12 +1397,12 @@ namespace Seagull.Forms.Controls
 			SpinEdit spinEdit = sender as SpinEdit;
 			int rowHandle = gridView.FocusedRowHandle;
 			int dataSourceRowIndex = gridView.GetDataSourceRowIndex(rowHandle);
-			int num = (int)spinEdit.Value + (e.IsSpinUp ? 1 : -1);
-			if (num < 1)
+			int quantity = (int)spinEdit.Value + (e.IsSpinUp ? 1 : -1);
+			if (quantity < 1)
 			{
-				num = 1;
+				quantity = 1;
 			}
-			_quantities[dataSourceRowIndex] = num;
+			_quantities[dataSourceRowIndex] = quantity;
 			UpdateRecordSelection();
 			FireSelectionChangedEvent();
 		}
@@ -1455,17 +1455,17 @@ namespace Seagull.Forms.Controls
 			{
 				return;
 			}
-			bool flag = false;
+			bool lastRowMostlyHidden = false;
 			// Auto-scroll also triggers on the second-to-last row when the last row is less than
 			// half visible. Example: MaxRowsHeight 200 and ResultRowCount 10 give an average row
 			// of 20; ResultRowsHeight 212 means 12 px overflow, leaving 8 visible, and 8 < 10 sets
 			// the flag.
-			int num = gridViewInfo.RowsLoadInfo.ResultRowsHeight - gridViewInfo.RowsLoadInfo.MaxRowsHeight;
-			if (num > 0)
+			int overflowHeight = gridViewInfo.RowsLoadInfo.ResultRowsHeight - gridViewInfo.RowsLoadInfo.MaxRowsHeight;
+			if (overflowHeight > 0)
 			{
-				int num2 = gridViewInfo.RowsLoadInfo.MaxRowsHeight / gridViewInfo.RowsLoadInfo.ResultRowCount;
-				int num3 = num2 - num;
-				flag = num3 < num2 / 2;
+				int averageRowHeight = gridViewInfo.RowsLoadInfo.MaxRowsHeight / gridViewInfo.RowsLoadInfo.ResultRowCount;
+				int lastRowVisibleHeight = averageRowHeight - overflowHeight;
+				lastRowMostlyHidden = lastRowVisibleHeight < averageRowHeight / 2;
 			}
 			if (gridHitInfo.RowHandle == gridViewInfo.RowsInfo[0].RowHandle)
 			{
@@ -1477,7 +1477,7 @@ namespace Seagull.Forms.Controls
 				_scrollUp = false;
 				scrollTimer.Start();
 			}
-			else if (flag && gridHitInfo.RowHandle == gridViewInfo.RowsInfo[gridViewInfo.RowsInfo.Count - 2].RowHandle)
+			else if (lastRowMostlyHidden && gridHitInfo.RowHandle == gridViewInfo.RowsInfo[gridViewInfo.RowsInfo.Count - 2].RowHandle)
 			{
 				_scrollUp = false;
 				scrollTimer.Start();
@@ -1503,8 +1503,8 @@ namespace Seagull.Forms.Controls
 			}
 			else if (gridHitInfo.InDataRow)
 			{
-				bool flag = gridHitInfo.Column?.FieldName == "Quantity";
-				if (flag && _showQuantityColumn && gridView.IsRowSelected(gridHitInfo.RowHandle))
+				bool isQuantityColumn = gridHitInfo.Column?.FieldName == "Quantity";
+				if (isQuantityColumn && _showQuantityColumn && gridView.IsRowSelected(gridHitInfo.RowHandle))
 				{
 					gridView.FocusedRowHandle = gridHitInfo.RowHandle;
 					gridView.FocusedColumn = gridHitInfo.Column;
@@ -1634,12 +1634,12 @@ namespace Seagull.Forms.Controls
 				return;
 			}
 			bool isMultiSelect = IsMultiSelect;
-			bool flag = _selectionColumn == SelectionColumnEnum.Quantity;
+			bool isQuantitySelection = _selectionColumn == SelectionColumnEnum.Quantity;
 			if ((isMultiSelect && e.KeyChar == '.') || (isMultiSelect && e.KeyChar == ',') || (isMultiSelect && e.KeyChar == '-'))
 			{
 				return;
 			}
-			if (flag && (e.KeyChar == '(' || e.KeyChar == ')'))
+			if (isQuantitySelection && (e.KeyChar == '(' || e.KeyChar == ')'))
 			{
 				return;
 			}
@@ -1656,15 +1656,15 @@ namespace Seagull.Forms.Controls
 		/// </summary>
 		private void timer_Tick(object sender, EventArgs e)
 		{
-			long num = DateTime.Now.Ticks / 10000;
-			if (_lastGridSelectionTime > 0 && num - _lastGridSelectionTime > _updateInterval)
+			long nowMilliseconds = DateTime.Now.Ticks / 10000;
+			if (_lastGridSelectionTime > 0 && nowMilliseconds - _lastGridSelectionTime > _updateInterval)
 			{
 				UpdateRecordSelection();
 				selectionTimer.Stop();
 				_lastGridSelectionTime = 0L;
 				FireSelectionChangedEvent();
 			}
-			if (_lastTextChange > 0 && num - _lastTextChange > _updateInterval)
+			if (_lastTextChange > 0 && nowMilliseconds - _lastTextChange > _updateInterval)
 			{
 				UpdateGridSelection(showErrors: false);
 				selectionTimer.Stop();
