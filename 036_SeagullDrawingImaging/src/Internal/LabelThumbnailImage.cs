@@ -255,9 +255,7 @@ namespace Seagull.Drawing.Imaging.Internal
             // Width and height mirror the left and top margins; e.g. a 200-wide image whose first
             // label pixel is at x = 21 gives x = 20 and width 160. A row with no label pixel
             // leaves xx equal to the width, which makes the width negative.
-            var labelBounds = new RectangleF(xx, yy, thumbnailImage.Width - xx*2, thumbnailImage.Height - yy*2);
-
-            return labelBounds;
+            return new RectangleF(xx, yy, thumbnailImage.Width - xx*2, thumbnailImage.Height - yy*2);
         }
 
         /// <summary>

@@ -188,8 +188,7 @@ namespace Seagull.Drawing.Imaging.Internal
         /// <param name="keyName">Name of the key.</param>
         private string GetRegistryValue(RegistryKey baseRegKey, string keyFolder, string keyName)
         {
-            RegistryKey key1 = baseRegKey;
-            using (var key2 = key1.OpenSubKey(keyFolder))
+            using (var key2 = baseRegKey.OpenSubKey(keyFolder))
             {
                 if (key2 == null)
                 {
