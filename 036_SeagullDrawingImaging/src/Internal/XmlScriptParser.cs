@@ -188,9 +188,9 @@ namespace Seagull.Drawing.Imaging.Internal
         /// <param name="keyName">Name of the key.</param>
         private string GetRegistryValue(RegistryKey baseRegKey, string keyFolder, string keyName)
         {
-            using (var key2 = baseRegKey.OpenSubKey(keyFolder))
+            using (var subKey = baseRegKey.OpenSubKey(keyFolder))
             {
-                if (key2 == null)
+                if (subKey == null)
                 {
                     return null;
                 }
@@ -198,7 +198,7 @@ namespace Seagull.Drawing.Imaging.Internal
                 {
                     // The value name is upper-cased before lookup; registry names are
                     // case-insensitive. A value that is not a string throws and returns null.
-                    return (string)key2.GetValue(keyName.ToUpperInvariant());
+                    return (string)subKey.GetValue(keyName.ToUpperInvariant());
                 }
                 catch
                 {
