@@ -386,8 +386,7 @@ namespace Seagull.Drawing.Imaging.Internal
                 {
                     using (Image streamImage = new Bitmap(documentImageStream))
                     {
-                        Image documentIcon = new Bitmap(streamImage);
-                        return documentIcon;
+                        return new Bitmap(streamImage);
                     }
                 }
             }
