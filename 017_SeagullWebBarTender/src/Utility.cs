@@ -222,9 +222,7 @@ namespace Seagull.Web.BarTender
 
       AdminSettingsFactory adminSettingsFactory = new AdminSettingsFactory();
       AdminSettings adminSettings = adminSettingsFactory.CurrentSettings;
-      List<PrinterInfo> filteredList = _serverPrintersList.Where(printerInfo => !adminSettings.PrinterModelsBlackList.Contains(printerInfo.ModelName)).ToList();
-
-      return filteredList;
+      return _serverPrintersList.Where(printerInfo => !adminSettings.PrinterModelsBlackList.Contains(printerInfo.ModelName)).ToList();
     }
 
     private static bool ShouldRefreshPrintersList()

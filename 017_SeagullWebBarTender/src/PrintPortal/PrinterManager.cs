@@ -338,8 +338,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 		{
 			// The copy is shallow. The string members are immutable, so the clone can be changed
 			// without affecting the source, but Value is not recomputed.
-			PrinterInfo cloneCopy = (PrinterInfo)this.MemberwiseClone();
-			return cloneCopy;
+			return this.MemberwiseClone();
 		}
 
 		#endregion

@@ -710,9 +710,7 @@ namespace Seagull.Web.BarTender.PrintPortal
 
             // The result equals newWidth / width, the scaled pixel width per inch. The cast
             // truncates it, so the page at this DPI never exceeds the box.
-            int max = (int)(Math.Sqrt(newHeight * newWidth * width/height)/width);
-
-            return max;
+            return (int)(Math.Sqrt(newHeight * newWidth * width/height)/width);
         }
     }
 }

@@ -102,8 +102,7 @@ namespace Seagull.Web.BarTender.PrintPortal
         {
             // The clone is shallow, but every field is a value type or an immutable string, so the
             // copy is independent.
-            var clonedObject = (ZatarPrinterConfiguration) this.MemberwiseClone();
-            return clonedObject;
+            return this.MemberwiseClone();
         }
 
         #endregion

@@ -525,8 +525,7 @@ namespace Seagull.Web.BarTender.PrintPortal.DataEntry
                 if (controlName == control.Name) {
                     var valueElement = controlElement.Element("Value");
                     if (valueElement != null) {
-                        string value = FilterInitialValueForMaxCharacterLimit(valueElement.Value, control);
-                        return value;
+                        return FilterInitialValueForMaxCharacterLimit(valueElement.Value, control);
                     }
 
                     Log.Error("Could not find Value element for control name {0}", control.Name);
