@@ -166,8 +166,7 @@ namespace CrtImplementationDetails
 				}
 				finally
 				{
-					IEnumerator enumerator2 = enumerator;
-					(enumerator2 as IDisposable)?.Dispose();
+					(enumerator as IDisposable)?.Dispose();
 				}
 			}
 			finally
