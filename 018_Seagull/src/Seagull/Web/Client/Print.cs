@@ -91,12 +91,12 @@ namespace Seagull.Web.Client
 			try
 			{
 				IPAddress address = null;
-				bool flag = IPAddress.TryParse(ipAddress, out address);
+				bool parsed = IPAddress.TryParse(ipAddress, out address);
 				// Host names are rejected; only literal IPv4 or IPv6 addresses parse.
-				if (!flag)
+				if (!parsed)
 				{
 					result.ErrorMessage = ipAddress + " is not a valid IP address.";
-					result.Success = flag;
+					result.Success = parsed;
 					return result;
 				}
 				IPEndPoint remoteEP = new IPEndPoint(address, portNumber);
@@ -110,10 +110,10 @@ namespace Seagull.Web.Client
 			}
 			catch (Exception ex)
 			{
-				string text2 = $"An error occurred printing to IP address {ipAddress} on port {portNumber}. Error: {ex.Message}";
-				_logger.ErrorException(text2, ex);
+				string message = $"An error occurred printing to IP address {ipAddress} on port {portNumber}. Error: {ex.Message}";
+				_logger.ErrorException(message, ex);
 				result.Success = false;
-				result.ErrorMessage = text2;
+				result.ErrorMessage = message;
 			}
 			finally
 			{
