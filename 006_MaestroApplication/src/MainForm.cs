@@ -61,7 +61,7 @@ namespace Maestro.Application
             _instance = this;
             Text = Identity.Product.Name;
             Size = new Size(1000, 640);
-            Icon = ImageManager.GetIcon(1);
+            Icon = ImageManager.GetIcon(ImageManager.Images.Computer);
 
             eventsPane = new EventsPane { Dock = DockStyle.Fill };
             InitializeMenu();

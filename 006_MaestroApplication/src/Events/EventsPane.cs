@@ -287,7 +287,7 @@ namespace Maestro.Application.Events
 		#region child methods
 
 		/// <summary>
-		/// Any severity other than exactly "Warning" or "Error" maps to 17. The comparison is case
+		/// Any severity other than exactly "Warning" or "Error" maps to Information. The comparison is case
 		/// sensitive.
 		/// </summary>
 		private
@@ -295,11 +295,11 @@ namespace Maestro.Application.Events
 		{
 			int iconID;
 			if (severity == "Warning")
-				iconID = 16;
+				iconID = ImageManager.Images.Warning;
 			else if (severity == "Error")
-				iconID = 15;
+				iconID = ImageManager.Images.Error;
 			else
-				iconID = 17;
+				iconID = ImageManager.Images.Information;
 			return iconID;
 		}
 
@@ -326,15 +326,15 @@ namespace Maestro.Application.Events
 
 				switch (iconID)
 				{
-				    case 15:
+				    case ImageManager.Images.Error:
 						record.Visible = filterErrors.Checked;
 						++errorCount;
 				        break;
-				    case 16:
+				    case ImageManager.Images.Warning:
 						record.Visible = filterWarnings.Checked;
 						++warningCount;
 				        break;
-					case 17:
+					case ImageManager.Images.Information:
 						record.Visible = filterMessages.Checked;
 						++messageCount;
 						break;
@@ -392,13 +392,13 @@ namespace Maestro.Application.Events
 					}
 					switch (icon)
 					{
-					    case 15:
+					    case ImageManager.Images.Error:
 							severity = "Error";
 					        break;
-					    case 16:
+					    case ImageManager.Images.Warning:
 							severity = "Warning";
 					        break;
-					    case 17:
+					    case ImageManager.Images.Information:
 							severity = "Information";
 					        break;
 					}
@@ -470,16 +470,16 @@ namespace Maestro.Application.Events
 			reportHelper.AttachContextMenu(eventsMenu);
 			reportHelper.InitializeViewMenu(eventsMenu_View);
 			reportHelper.InitializeFieldsMenu(eventsMenu_Fields, Resources._EventFields);
-			// These are the icon IDs returned by GetIconID: 17 information, 16 warning, 15 error.
-			reportHelper.AddIcon(17);
-			reportHelper.AddIcon(16);
-			reportHelper.AddIcon(15);
+			// These are the icon IDs returned by GetIconID: information, warning, error.
+			reportHelper.AddIcon(ImageManager.Images.Information);
+			reportHelper.AddIcon(ImageManager.Images.Warning);
+			reportHelper.AddIcon(ImageManager.Images.Error);
 
-			filterErrors.Image = ImageManager.GetMenuImage(15);
+			filterErrors.Image = ImageManager.GetMenuImage(ImageManager.Images.Error);
 			filterErrors.ToolTipText = Resources.eventsErrorTooltip;
-			filterWarnings.Image = ImageManager.GetMenuImage(16);
+			filterWarnings.Image = ImageManager.GetMenuImage(ImageManager.Images.Warning);
 			filterWarnings.ToolTipText = Resources.eventsWarningTooltip;
-			filterMessages.Image = ImageManager.GetMenuImage(17);
+			filterMessages.Image = ImageManager.GetMenuImage(ImageManager.Images.Information);
 			filterMessages.ToolTipText = Resources.eventsInformationTooltip;
 
 			eventsToolStrip.Renderer = new WhidbeyToolStripRenderer();
@@ -671,12 +671,12 @@ namespace Maestro.Application.Events
 
 			foreach (ReportRecord record in eventsReport.Records)
 			{
-				// Only 17 and 16 are checked explicitly. Every other icon follows the errors
+				// Only Information and Warning are checked explicitly. Every other icon follows the errors
 				// filter.
 				int icon = record[0].Icon;
-				if (icon == 17)
+				if (icon == ImageManager.Images.Information)
 					record.Visible = filterMessages.Checked;
-				else if (icon == 16)
+				else if (icon == ImageManager.Images.Warning)
 					record.Visible = filterWarnings.Checked;
 				else
 					record.Visible = filterErrors.Checked;
@@ -715,7 +715,7 @@ namespace Maestro.Application.Events
 			foreach (ReportRecord record in eventsReport.Records)
 			{
 				int icon = record[0].Icon;
-				if (icon == 15)
+				if (icon == ImageManager.Images.Error)
 					record.Visible = filterErrors.Checked;
 			}
 			Populate(0);
@@ -727,7 +727,7 @@ namespace Maestro.Application.Events
 			foreach (ReportRecord record in eventsReport.Records)
 			{
 				int icon = record[0].Icon;
-				if (icon == 16)
+				if (icon == ImageManager.Images.Warning)
 					record.Visible = filterWarnings.Checked;
 			}
 			Populate(0);
@@ -739,7 +739,7 @@ namespace Maestro.Application.Events
 			foreach (ReportRecord record in eventsReport.Records)
 			{
 				int icon = record[0].Icon;
-				if (icon == 17)
+				if (icon == ImageManager.Images.Information)
 					record.Visible = filterMessages.Checked;
 			}
 			Populate(0);
