@@ -517,11 +517,11 @@ namespace Maestro.Application.Inventory
                 {
                     // We let the DataSet deal with the data validation so we continue to save
                     // settings and not lose data.
-                    if (row.Cells[0].Value != null && string.IsNullOrEmpty(row.ErrorText))
+                    if (row.Cells[columnLocation].Value != null && string.IsNullOrEmpty(row.ErrorText))
                     {
-                        string location = row.Cells[0].Value.ToString();
+                        string location = row.Cells[columnLocation].Value.ToString();
 
-                        if (row.Cells[1].Value == null || string.IsNullOrEmpty(row.Cells[1].Value.ToString()))
+                        if (row.Cells[columnQuantity].Value == null || string.IsNullOrEmpty(row.Cells[columnQuantity].Value.ToString()))
                         {
                             //
                             // No value for Quantity was specified so we delete this location
@@ -558,7 +558,7 @@ namespace Maestro.Application.Inventory
                             //
                             // Either add a new inventory row for this location or update an existing inventory row
                             //
-                            int changedQty = int.Parse(row.Cells[1].Value.ToString());
+                            int changedQty = int.Parse(row.Cells[columnQuantity].Value.ToString());
                             // Reset for each row. AddUpdateItemInventoryRow does not touch them
                             // when the quantity is unchanged.
                             changedQuantity = 0;
@@ -1039,16 +1039,16 @@ namespace Maestro.Application.Inventory
                 {
                     // We let the DataSet deal with the data validation so we continue to save
                     // settings and not lose data.
-                    if (row.Cells[0].Value != null
-                            && row.Cells[1].Value != null
-                            && !string.IsNullOrEmpty(row.Cells[1].Value.ToString())
+                    if (row.Cells[columnLocation].Value != null
+                            && row.Cells[columnQuantity].Value != null
+                            && !string.IsNullOrEmpty(row.Cells[columnQuantity].Value.ToString())
                             && string.IsNullOrEmpty(row.ErrorText))
                     {
-                        location = row.Cells[0].Value.ToString();
+                        location = row.Cells[columnLocation].Value.ToString();
 
                         // Rows that CellValidating rejected carry ErrorText and are filtered out
                         // above, so they do not reach this parse.
-                        quantity = int.Parse(row.Cells[1].Value.ToString());
+                        quantity = int.Parse(row.Cells[columnQuantity].Value.ToString());
 
                         inventoryRow = inventorySet.NewItemInventoryRow();
 
