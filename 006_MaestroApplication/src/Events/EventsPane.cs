@@ -320,7 +320,7 @@ namespace Maestro.Application.Events
 				int iconID = GetIconID(evt.Severity);
 
 				// The message item must be added first and carries the icon, because the filters
-				// read record[0].Icon. The items after it must follow the ColumnIndex order.
+				// read record[ColumnIndex.Message].Icon. The items after it must follow the ColumnIndex order.
 				ReportRecordItem item = record.AddItem(evt.Message);
 				item.Icon = iconID;
 
@@ -673,7 +673,7 @@ namespace Maestro.Application.Events
 			{
 				// Only Information and Warning are checked explicitly. Every other icon follows the errors
 				// filter.
-				int icon = record[0].Icon;
+				int icon = record[ColumnIndex.Message].Icon;
 				if (icon == ImageManager.Images.Information)
 					record.Visible = filterMessages.Checked;
 				else if (icon == ImageManager.Images.Warning)
@@ -714,7 +714,7 @@ namespace Maestro.Application.Events
 		{
 			foreach (ReportRecord record in eventsReport.Records)
 			{
-				int icon = record[0].Icon;
+				int icon = record[ColumnIndex.Message].Icon;
 				if (icon == ImageManager.Images.Error)
 					record.Visible = filterErrors.Checked;
 			}
@@ -726,7 +726,7 @@ namespace Maestro.Application.Events
 		{
 			foreach (ReportRecord record in eventsReport.Records)
 			{
-				int icon = record[0].Icon;
+				int icon = record[ColumnIndex.Message].Icon;
 				if (icon == ImageManager.Images.Warning)
 					record.Visible = filterWarnings.Checked;
 			}
@@ -738,7 +738,7 @@ namespace Maestro.Application.Events
 		{
 			foreach (ReportRecord record in eventsReport.Records)
 			{
-				int icon = record[0].Icon;
+				int icon = record[ColumnIndex.Message].Icon;
 				if (icon == ImageManager.Images.Information)
 					record.Visible = filterMessages.Checked;
 			}
