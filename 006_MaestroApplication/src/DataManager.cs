@@ -1187,8 +1187,7 @@ namespace Maestro.Application
             {
                 // Returns a full copy, so callers can read it or change it without touching the
                 // live tables.
-                NetworkDataSet dataSetCopy = _dataSet.Copy() as NetworkDataSet;
-                return dataSetCopy;
+                return _dataSet.Copy() as NetworkDataSet;
             }
         }
     }

@@ -32,8 +32,7 @@ namespace EventSystem.Channels
         {
             get
             {
-                ChannelCapabilities capabilities = new ChannelCapabilities();
-                return capabilities;
+                return new ChannelCapabilities();
             }
         }
 
