@@ -934,7 +934,6 @@ namespace Seagull.IntegrationUI.Management.ViewModels
             if (_integrationServerCollection.Count == 0)
                 return;
 
-            //Fixes seagull issue 59237
             //Need to find the right ITEM instead of just setting the active integration file
             //List box and delete doesn't always work without correct item.
 
