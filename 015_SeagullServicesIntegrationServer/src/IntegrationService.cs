@@ -55,7 +55,7 @@ namespace Seagull.Services.Integration.Server
         public IntegrationService()
         {
             string seagullPrintDll = string.Empty;
-            string seagullPrintDlletaJob = string.Empty;
+            string seagullPrintContractsDll = string.Empty;
             try
             {
                 //This seemingly unnecccessary code ensures that the assemblies are loaded in the current application domain when executing.
@@ -72,12 +72,12 @@ namespace Seagull.Services.Integration.Server
             {
                 //This seemingly unnecccessary code ensures that the assemblies are loaded in the current application domain when executing.
                 //This will then allow reflection to get the types successfully
-                seagullPrintDlletaJob = typeof(SeagullPrint.Contracts.PrintSchedulerTask).Assembly.Location;
-                Assembly.LoadFrom(seagullPrintDlletaJob);
+                seagullPrintContractsDll = typeof(SeagullPrint.Contracts.PrintSchedulerTask).Assembly.Location;
+                Assembly.LoadFrom(seagullPrintContractsDll);
             }
             catch (Exception e)
             {
-                _log.Error("Failed to load DLL {0}. Details: {1}", seagullPrintDlletaJob, e.Message);
+                _log.Error("Failed to load DLL {0}. Details: {1}", seagullPrintContractsDll, e.Message);
             }
         }
 
