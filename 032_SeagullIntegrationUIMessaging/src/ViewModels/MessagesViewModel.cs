@@ -77,12 +77,12 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
       TraceToggleVisibility = Visibility.Collapsed;
       TraceToggleVisibility = Visibility.Visible;
 
-      var showTraceMetthis
+      var showTraceMessages
         = (AppConfigExtensions.Get<bool>("MessagingClient.ShowTraceMessages", false) == true);
 
       // The configuration value overrides the visibility values set above. Hidden keeps the
       // toggle's layout space, while Collapsed would remove it.
-      TraceToggleVisibility = (showTraceMetthis == true) ? Visibility.Visible : Visibility.Hidden;
+      TraceToggleVisibility = (showTraceMessages == true) ? Visibility.Visible : Visibility.Hidden;
 
       // Message grid related commands.
       RowDoubleClickCommand = new DevExpress.Mvvm.DelegateCommand<object>((row) => ExecuteRowDoubleClickCommand(row));
