@@ -186,7 +186,7 @@ namespace Seagull.IntegrationUI.Management.Models
         {
             // Make sure that there is an entry with the matching GUID
             IntegrationServer server
-                = this.Where(name => name.GUID == guid).FirstOrDefault() as IntegrationServer;
+                = this.Where(name => name.GUID == guid).FirstOrDefault();
             if (server == null)
             {
                 _log.Error(

@@ -58,7 +58,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
             {
                 // Throws NotSupportedException for an account type without an editor, which stops
                 // the whole list load.
-                this.Items.Add((IScreen)GetAccountViewForAccount(account));
+                this.Items.Add(GetAccountViewForAccount(account));
             }
 
             // The layout flags depend on Items.Count, so every change to Items must raise them
@@ -203,7 +203,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
 
             // The new editor is activated and a change is announced, since the account exists only
             // in the list until saved.
-            ActivateItem((IScreen)returnValue);
+            ActivateItem(returnValue);
 
             IoC.Get<IEventAggregator>().Publish(new HasChangedMessage());
 
@@ -241,7 +241,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
             {
                 if (this.Items.Count > 1)
                 {
-                    int index = this.Items.IndexOf((IScreen)item);
+                    int index = this.Items.IndexOf(item);
 
                     if (index == 0)
                     {
@@ -263,7 +263,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
 
             item.DeleteAccount();
 
-            this.Items.Remove((IScreen)item);
+            this.Items.Remove(item);
 
 
             IoC.Get<IEventAggregator>().Publish(new HasChangedMessage());
@@ -367,7 +367,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
                 {
                     if (item.AccountName.Equals(selectedAccountName, StringComparison.CurrentCulture))
                     {
-                        ActivateItem((IScreen)item);
+                        ActivateItem(item);
                         return;
                     }
                 }
