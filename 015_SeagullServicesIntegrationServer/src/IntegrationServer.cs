@@ -240,9 +240,7 @@ namespace Seagull.Services.Integration.Server
                 // searched.
                 if (integrationFileGUID == Guid.Empty || (integrationFile.GUID == integrationFileGUID))
                 {
-                    var action = integrationFile.FindAction(integrationGUID, actionGUID);
-
-                    return action;
+                    return integrationFile.FindAction(integrationGUID, actionGUID);
                 }
             }
 

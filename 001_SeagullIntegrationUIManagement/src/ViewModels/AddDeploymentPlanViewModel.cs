@@ -440,8 +440,7 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                 Name = client.GetUniqueDeploymentPlanName("");
             }
 
-            var result = _windowManager.ShowDialog(this, null, settings);
-            return result;
+            return _windowManager.ShowDialog(this, null, settings);
         }
 
         /// <summary>

@@ -82,8 +82,7 @@ namespace Seagull.Services.Integration.Server.Data
 						foreach(ServiceEndpointElement endpoint in sElement.Endpoints)
 							if(endpoint.Contract == typeof(IIntegrationService).FullName && endpoint.Address != null)
 							{
-								string portString = "[" + endpoint.Address.Port.ToString() + "]";
-								return portString;
+								return "[" + endpoint.Address.Port.ToString() + "]";
 							}
 				}
 				return String.Empty;

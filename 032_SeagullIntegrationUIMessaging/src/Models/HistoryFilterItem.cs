@@ -139,16 +139,14 @@ namespace Seagull.IntegrationUI.Messaging.Models
                 return this;
             }
 
-            var item = this.Items.Where(x => x.IntegrationGUID == integrationGUID).FirstOrDefault();
-            return item;
+            return this.Items.Where(x => x.IntegrationGUID == integrationGUID).FirstOrDefault();
         }
 
         public HistoryFilterItem FindFirstIntegration()
         {
             // Returns the first child, not this item, so a file with no integrations returns null
             // and the caller moves on to the next file.
-            var item = this.Items.FirstOrDefault();
-            return item;
+            return this.Items.FirstOrDefault();
         }
     }
 }

@@ -56,9 +56,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
             settings.Add("ShowInTaskbar", false);
             settings.Add("Style", Application.Current.FindResource("DialogWindowStyle"));
 
-            var result = _windowManager.ShowDialog(this, null, settings);
-
-            return result;
+            return _windowManager.ShowDialog(this, null, settings);
         }
 
         public void Copy()

@@ -45,8 +45,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
             settings.Add("Style", Application.Current.FindResource("DialogWindowStyle"));
 
             var wm = IoC.Get<IWindowManager>();
-            var b = wm.ShowDialog(this, null, settings);
-            return b;
+            return wm.ShowDialog(this, null, settings);
         }
         
 

@@ -69,9 +69,7 @@ namespace Seagull.IntegrationUI.Messaging.ViewModels
             // FindResource throws if DialogWindowStyle is not in the application resources.
             settings.Add("Style", Application.Current.FindResource("DialogWindowStyle"));
 
-            var result = _windowManager.ShowDialog(this, null, settings);
-
-            return result;
+            return _windowManager.ShowDialog(this, null, settings);
         }
     }
 }

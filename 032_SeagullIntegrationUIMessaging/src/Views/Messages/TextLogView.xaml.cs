@@ -98,8 +98,7 @@ namespace Seagull.IntegrationUI.Messaging.Views.Messages
 
             // Found it. Locate the result.
             TextPointer startPoint = this.GetTextPositionAtOffset(searchRange.Start, offset);
-            var result = new TextRange(startPoint, this.GetTextPositionAtOffset(startPoint, searchText.Length));
-            return result;
+            return new TextRange(startPoint, this.GetTextPositionAtOffset(startPoint, searchText.Length));
         }
 
         /// <summary>
