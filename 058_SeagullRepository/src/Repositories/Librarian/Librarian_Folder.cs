@@ -349,7 +349,6 @@ namespace Seagull.Repository.Repositories.Librarian
 				StringCollection btwFilenames = new StringCollection();
 				int count = 1;
 
-				// fix release #432.
 				// here is pretty wrong use GetDirectoryListing (mantain of that method is not a priority)
 				// but there is not any method of VAULT Ao to filter a page and/or only one extension
 				// for pagination Page there are 3 hit on content of library (btw files) only to
