@@ -189,8 +189,7 @@ namespace BarTender.Services.Integrations
             if (string.IsNullOrEmpty(xml))
                 throw new ArgumentException("The xml string must not be empty or null.");
 
-            T mmd = Serializer.FromString<T>(xml);
-            return mmd;
+            return Serializer.FromString<T>(xml);
         }
 
         #endregion
