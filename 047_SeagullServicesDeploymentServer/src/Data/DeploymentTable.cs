@@ -128,8 +128,7 @@ namespace Seagull.Services.Deployment.Server.Data
                 //First ensure database is created if not yet created
                 dbContext.Database.CreateIfNotExists();
                 // Returns null when no row has this GUID.
-                var deploymentEntry = dbContext.Deployments.FirstOrDefault(x => x.GUID == deploymentGuid);
-                return deploymentEntry;
+                return dbContext.Deployments.FirstOrDefault(x => x.GUID == deploymentGuid);
             }
         }
 

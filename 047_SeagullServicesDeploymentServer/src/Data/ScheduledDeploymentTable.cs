@@ -311,9 +311,7 @@ namespace Seagull.Services.Deployment.Server.Data
 			   //Make sure the DB and the tables are created
 			   dbContext.Database.CreateIfNotExists();
 
-			   var deployment = dbContext.ScheduledDeployments.FirstOrDefault(x => x.DeploymentFileGUID == deploymentFileGuid);
-
-			   return deployment;
+			   return dbContext.ScheduledDeployments.FirstOrDefault(x => x.DeploymentFileGUID == deploymentFileGuid);
 		   }
 		}
 
