@@ -136,7 +136,7 @@ namespace BarTender.Services.Integrations
             // The tag name is set before writing so the properties dictionary always serializes
             // its items under "Properties".
             this.Metadata.PropertiesDictionary.VariableTagName = "Properties";
-            return Seagull.Framework.Serialization.Serializer.ToString((object)this);
+            return Seagull.Framework.Serialization.Serializer.ToString(this);
         }
 
         /// <summary>

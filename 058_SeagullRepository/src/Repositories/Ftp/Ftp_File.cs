@@ -278,7 +278,7 @@ namespace Seagull.Repository.Repositories.Ftp
         {
           try
           {
-            return reader.ReadBytes((int)size);
+            return reader.ReadBytes(size);
           }
           finally
           {
