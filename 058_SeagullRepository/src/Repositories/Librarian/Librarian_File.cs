@@ -294,10 +294,10 @@ namespace Seagull.Repository.Repositories.Librarian
             {
                 throw new RepositoryFileNotFoundException(Resources.Msg_FileSystem_FileNotFound, FullName);
             }
-            var queryList = new List<SecurityManager.FileSecurityQuery> { new SecurityManager.FileSecurityQuery(FullName, 10u) };
+            var queryList = new List<SecurityManager.FileSecurityQuery> { new SecurityManager.FileSecurityQuery(FullName, (uint)(FileSecurityFlags.Write | FileSecurityFlags.Read)) };
             VaultSecurityNoOverride.Instance.HasPermissions(null, FileSystemPermission.None, PlotterSecurityNames.None, queryList, null, null, false);
-            return ((queryList[0].allowed & 2u) != 0 ? RepositoryItemPermissions.Write : RepositoryItemPermissions.None)
-                | ((queryList[0].allowed & 8u) != 0 ? RepositoryItemPermissions.Read : RepositoryItemPermissions.None);
+            return ((queryList[0].allowed & (uint)FileSecurityFlags.Write) != 0 ? RepositoryItemPermissions.Write : RepositoryItemPermissions.None)
+                | ((queryList[0].allowed & (uint)FileSecurityFlags.Read) != 0 ? RepositoryItemPermissions.Read : RepositoryItemPermissions.None);
         }
 
         public override void CleanUp()

@@ -110,7 +110,7 @@ namespace Seagull.Repository.Repositories.Librarian
 			{
 				// Unpublished files are dropped by the vault itself unless the settings allow
 				// them, which keeps the listing smaller.
-				ListingFlags listingFlags = (ListingFlags.Files | ListingFlags.ExcludeDeleted) | (this.AllowUnpublishedFiles() ? (ListingFlags)0 : ListingFlags.ExcludeUnpublished);
+				ListingFlags listingFlags = (ListingFlags.Files | ListingFlags.ExcludeDeleted) | (this.AllowUnpublishedFiles() ? ListingFlags.None : ListingFlags.ExcludeUnpublished);
 
 				foreach (VaultItem vaultItem in Vault.GetDirectoryListing(this.FullName, listingFlags, (VaultItem.Property[])Enum.GetValues(typeof(VaultItem.Property))))
 				{
@@ -166,7 +166,7 @@ namespace Seagull.Repository.Repositories.Librarian
 
 			using(new ScopedSecurityContext())
 			{
-				ListingFlags listingFlags = (ListingFlags.Files | ListingFlags.ExcludeDeleted) | (this.AllowUnpublishedFiles() ? (ListingFlags)0 : ListingFlags.ExcludeUnpublished);
+				ListingFlags listingFlags = (ListingFlags.Files | ListingFlags.ExcludeDeleted) | (this.AllowUnpublishedFiles() ? ListingFlags.None : ListingFlags.ExcludeUnpublished);
 
 				foreach (VaultItem vaultItem in Vault.GetDirectoryListing(this.FullName, listingFlags, (VaultItem.Property[])Enum.GetValues(typeof(VaultItem.Property))))
 				{
@@ -307,7 +307,7 @@ namespace Seagull.Repository.Repositories.Librarian
 			}
 
 			// Requests the permission bits 10 (2 | 8); the result comes back in allowed.
-			List<SecurityManager.FileSecurityQuery> queryList = new List<SecurityManager.FileSecurityQuery>() { new SecurityManager.FileSecurityQuery() { path = this.FullName, requested = 10u } };
+			List<SecurityManager.FileSecurityQuery> queryList = new List<SecurityManager.FileSecurityQuery>() { new SecurityManager.FileSecurityQuery() { path = this.FullName, requested = (uint)(FileSecurityFlags.Write | FileSecurityFlags.Read) } };
 			VaultSecurityNoOverride secNoOvr = VaultSecurityNoOverride.Instance;
 			// When this call returns true the method grants Read and Write without looking at the
 			// per-item bits.
@@ -318,8 +318,8 @@ namespace Seagull.Repository.Repositories.Librarian
 
 			// Bit 2 of the allowed mask maps to Write and bit 8 maps to Read; for example allowed
 			// 10 gives both, and allowed 8 gives Read only.
-			bool write = (queryList[0].allowed & 2u) != 0;
-			bool read = (queryList[0].allowed & 8u) != 0;
+			bool write = (queryList[0].allowed & (uint)FileSecurityFlags.Write) != 0;
+			bool read = (queryList[0].allowed & (uint)FileSecurityFlags.Read) != 0;
 
 			return (write ? RepositoryItemPermissions.Write : RepositoryItemPermissions.None) | (read ? RepositoryItemPermissions.Read : RepositoryItemPermissions.None);
 		}
@@ -355,7 +355,7 @@ namespace Seagull.Repository.Repositories.Librarian
 				// build the picture icon.
 				using(new ScopedSecurityContext())
 				{
-					ListingFlags listingFlags = (ListingFlags.Files | ListingFlags.ExcludeDeleted) | (this.AllowUnpublishedFiles() ? (ListingFlags)0 : ListingFlags.ExcludeUnpublished);
+					ListingFlags listingFlags = (ListingFlags.Files | ListingFlags.ExcludeDeleted) | (this.AllowUnpublishedFiles() ? ListingFlags.None : ListingFlags.ExcludeUnpublished);
 
 					foreach (VaultItem vaultItem in Vault.GetDirectoryListing(this.FullName, listingFlags, (VaultItem.Property[])Enum.GetValues(typeof(VaultItem.Property))))
 					{
