@@ -72,7 +72,7 @@ namespace BarTender.Services.Integrations.Integrations
         /// an action (such as printing a label) for each client request then this property setting should match the Port property setting of
         /// the ReadSocketActions which are being triggered
         /// </summary>
-        [DefaultValue(1024)]
+        [DefaultValue(DefaultPort)]
         [XmlAttribute]
         public int Port { get; set; }
 
