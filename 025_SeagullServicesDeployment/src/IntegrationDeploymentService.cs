@@ -565,7 +565,7 @@ namespace Seagull.Services.Deployment
             foreach (DeploymentPlanContract deploymentPlanContract in deploymentPlanContracts)
             {
                 deploymentPlan = new DeploymentPlan();
-                this.CopyploymentPlanContractToDeploymentPlan(deploymentPlanContract, deploymentPlan);
+                this.CopyDeploymentPlanContractToDeploymentPlan(deploymentPlanContract, deploymentPlan);
 
                 deploymentPlans.Add(deploymentPlan);
             }
@@ -574,12 +574,12 @@ namespace Seagull.Services.Deployment
         }
         #endregion
 
-        #region -- CopyploymentPlanContractToDeploymentPlan --
+        #region -- CopyDeploymentPlanContractToDeploymentPlan --
         /// <summary>
         /// Each deployment setting is appended to to.Deployments, so that collection must already
         /// exist. Calling this twice on the same plan adds the entries twice.
         /// </summary>
-        private void CopyploymentPlanContractToDeploymentPlan(DeploymentPlanContract from, DeploymentPlan to)
+        private void CopyDeploymentPlanContractToDeploymentPlan(DeploymentPlanContract from, DeploymentPlan to)
         {
             to.Name = from.Name;
             to.DeploymentName = from.DeploymentName;
