@@ -282,11 +282,11 @@ namespace Seagull.Services.Deployment
                 updateIntegrationDeploymentRequest.DeploymentScheduleContract = new DeploymentScheduleContract();
                 this.CopyDeploymentScheduleToDeploymentScheduleContract(integrationDeploymentSettings.DeploymentSchedule, updateIntegrationDeploymentRequest.DeploymentScheduleContract);
 
-                UpdateScheduledDeploymentResponse addIntegrationDeploymentResponse = serviceClient.UpdateScheduledDeployment(updateIntegrationDeploymentRequest);
+                UpdateScheduledDeploymentResponse updateScheduledDeploymentResponse = serviceClient.UpdateScheduledDeployment(updateIntegrationDeploymentRequest);
 
-                outDeployMethod = addIntegrationDeploymentResponse.DeployMethod;
-                deployMessages = addIntegrationDeploymentResponse.Messages;
-                targetServersWithAlreadyDeployedIntegrationFile = addIntegrationDeploymentResponse.TargetServersWithAlreadyDeployedIntegrationFile;
+                outDeployMethod = updateScheduledDeploymentResponse.DeployMethod;
+                deployMessages = updateScheduledDeploymentResponse.Messages;
+                targetServersWithAlreadyDeployedIntegrationFile = updateScheduledDeploymentResponse.TargetServersWithAlreadyDeployedIntegrationFile;
 
                 return true;
             }
