@@ -361,7 +361,7 @@ namespace Seagull.BtSystem.Server
             {
                 DateTime dtCompleted = DateTime.Now;
                 string s = string.Empty;
-                string baby = string.Empty;
+                string completionMessage = string.Empty;
                 string detail = string.Empty;
                 MsgNum num;
 
@@ -408,8 +408,8 @@ namespace Seagull.BtSystem.Server
                     // Keeps the completion entry at least a second after the detail entry in the
                     // log.
                     System.Threading.Thread.Sleep(1000);
-                    baby = string.Format(BtStrings.IDS_MAINTENANCE_COMPLETE, dtCompleted.ToLongDateString() + " " + dtCompleted.ToLongTimeString(), detail);
-                    DataServiceTrace.TraceInformation(MsgNum.IDS_SERVICES_MAINTENANCECOMPLETED, "BarTender System Maintenance", baby);
+                    completionMessage = string.Format(BtStrings.IDS_MAINTENANCE_COMPLETE, dtCompleted.ToLongDateString() + " " + dtCompleted.ToLongTimeString(), detail);
+                    DataServiceTrace.TraceInformation(MsgNum.IDS_SERVICES_MAINTENANCECOMPLETED, "BarTender System Maintenance", completionMessage);
                 }
                 else
                 {
@@ -424,8 +424,8 @@ namespace Seagull.BtSystem.Server
                     }
 
                     // Unknown plan types log with an empty task name.
-                    baby = string.Format(BtStrings.IDS_MAINTENANCE_OPERATION_STATUS_FAIL_ERROR_TIMESTAMP, sTask, dtCompleted.ToLongDateString() + " " + dtCompleted.ToLongTimeString(), plan.ErrorMessage);
-                    DataServiceTrace.TraceWarning(MsgNum.IDS_MAINTENANCECOMPLETED, "BarTender System Maintenance", baby);
+                    completionMessage = string.Format(BtStrings.IDS_MAINTENANCE_OPERATION_STATUS_FAIL_ERROR_TIMESTAMP, sTask, dtCompleted.ToLongDateString() + " " + dtCompleted.ToLongTimeString(), plan.ErrorMessage);
+                    DataServiceTrace.TraceWarning(MsgNum.IDS_MAINTENANCECOMPLETED, "BarTender System Maintenance", completionMessage);
                 }
             }
             catch (Exception) { }

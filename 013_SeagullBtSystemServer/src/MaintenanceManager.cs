@@ -608,8 +608,8 @@ namespace Seagull.BtSystem.Server
                 // load all tasks, create plans
                 foreach (DataServiceMaintenanceTasksTask task in maint.Tasks)
                 {
-                    DbMaintenancePlan spareP = new DbMaintenancePlan(task, timeout, readFromTask);
-                    AddPlan(spareP);
+                    DbMaintenancePlan taskPlan = new DbMaintenancePlan(task, timeout, readFromTask);
+                    AddPlan(taskPlan);
                 }
             }
             // also create maint. plan to do purge
