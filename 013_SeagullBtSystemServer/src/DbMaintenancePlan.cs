@@ -346,7 +346,7 @@ namespace Seagull.BtSystem.Server
                 dsPlan.Categories = m_planInfo.Categories;
                 // Device plans are stored with the same flags as purge plans, so the difference
                 // between them is not kept in the plan row.
-                switch ((EMaintenanceTypes)m_planInfo.PlanType)
+                switch (m_planInfo.PlanType)
                 {
                     case EMaintenanceTypes.EMaintenanceTypeFileBackup:
                         dsPlan.DoBackup = true;
@@ -1044,7 +1044,7 @@ namespace Seagull.BtSystem.Server
 
         private string GetCategoryName(EMaintenanceCategoryBits cat)
         {
-            switch ((EMaintenanceCategoryBits)cat)
+            switch (cat)
             {
                 case EMaintenanceCategoryBits.BtMessages:
                     return "BTMS";  

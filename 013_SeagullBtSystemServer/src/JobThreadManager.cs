@@ -233,7 +233,7 @@ namespace Seagull.BtSystem.Server
             {
                 SuspendDelegate suspendMethod = new SuspendDelegate(m_threads[i].Suspend);
                 IAsyncResult res = suspendMethod.BeginInvoke(TimeSpan.FromSeconds(ServiceProperties.Instance.DataServiceSettings.ThreadShutDownTimeout), null, null);
-                waitHandles[i] = ((IAsyncResult)res).AsyncWaitHandle;
+                waitHandles[i] = res.AsyncWaitHandle;
             }
             // WaitHandle.WaitAll accepts at most 64 handles and throws with more, which limits how
             // many threads this can cover. It also cannot be called on an STA thread.
@@ -285,7 +285,7 @@ namespace Seagull.BtSystem.Server
             {
                 StopDelegate stopMethod = new StopDelegate(m_threads[i].Stop);
                 IAsyncResult res = stopMethod.BeginInvoke(TimeSpan.FromSeconds(ServiceProperties.Instance.DataServiceSettings.ThreadShutDownTimeout), null, null);
-                waitHandles[i] = ((IAsyncResult)res).AsyncWaitHandle;
+                waitHandles[i] = res.AsyncWaitHandle;
             }
             // EndInvoke is never called, so any exception thrown by a Stop call is not observed
             // here.

@@ -25,7 +25,7 @@ namespace Seagull.BtSystem.Server
 		{
             StringKeyInfo item = new StringKeyInfo(sName);
 
-			BtPrintJobNamesEntity iSearch = EntityFactory.CreateEntity<BtPrintJobNamesEntity>((Seagull.BtSystem.DataAccess.EntityConnection)connection);
+			BtPrintJobNamesEntity iSearch = EntityFactory.CreateEntity<BtPrintJobNamesEntity>(connection);
             ItemToEntity(item, sName, iSearch);
 			StringKeyInfo result = base.Find<BtPrintJobNamesEntity>(new Predicate<StringKeyInfo>(item.MatchKey),
 																iSearch);
