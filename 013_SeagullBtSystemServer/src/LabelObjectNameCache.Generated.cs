@@ -43,8 +43,7 @@ namespace Seagull.BtSystem.Server
             if (!(iEntity is BtObjectNamesEntity))
                 return null;
             BtObjectNamesEntity entity = (BtObjectNamesEntity) iEntity;
-            StringKeyInfo itemInfo = new StringKeyInfo(entity.ObjectNameID, entity.Name);
-            return itemInfo;
+            return new StringKeyInfo(entity.ObjectNameID, entity.Name);
         }
 
         protected override void ItemToEntity(StringKeyInfo item, string sText, IDataEntity iEntity)

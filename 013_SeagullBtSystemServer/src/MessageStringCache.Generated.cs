@@ -33,8 +33,7 @@ namespace Seagull.BtSystem.Server
             if (!(iEntity is MessageStringsEntity))
                 return null;
             MessageStringsEntity entity = (MessageStringsEntity) iEntity;
-            StringKeyInfo itemInfo = new StringKeyInfo(entity.StringId, entity.Text);
-            return itemInfo;
+            return new StringKeyInfo(entity.StringId, entity.Text);
         }
 
         protected override void ItemToEntity(StringKeyInfo item, string sText, IDataEntity iEntity)

@@ -56,8 +56,7 @@ namespace Seagull.BtSystem.Server
 			BtPrintJobNamesEntity iEntityHm = iEntity as BtPrintJobNamesEntity;
 			if (iEntityHm == null)
 				return null;
-			StringKeyInfo item = new StringKeyInfo(iEntityHm.PrintJobNameID, iEntityHm.Name);
-			return item;
+			return new StringKeyInfo(iEntityHm.PrintJobNameID, iEntityHm.Name);
 		}
 		#endregion
 		

@@ -198,9 +198,7 @@ namespace Seagull.Services.PrintScheduler.Server
             }
 
             this._taskManager.TaskQueue.QueueTask(task);
-            var response = new CommandLineTaskResponse {ID = System.Guid.Empty};
-
-            return response;
+            return new CommandLineTaskResponse {ID = System.Guid.Empty};
         }
 
         /// <summary>
@@ -994,12 +992,10 @@ namespace Seagull.Services.PrintScheduler.Server
         /// <returns></returns>
         public PrintServiceInfo GetPrintServiceInfo()
         {
-            var response = new PrintServiceInfo()
+            return new PrintServiceInfo()
                             {
                                 PrintEngineCount = this._taskManager.TaskEngines.AliveCount
                             };
-
-            return response;
         }
 
         /// <summary>

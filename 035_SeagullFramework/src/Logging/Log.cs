@@ -267,8 +267,7 @@ namespace Seagull.Framework.Logging
             var methodType = methodBase.DeclaringType;
             if (methodType == null)
             {
-                string result = methodBase.Name;
-                return result;
+                return methodBase.Name;
             }
             return methodType.FullName;
         }

@@ -153,8 +153,7 @@ namespace Seagull.Framework.Utility
             if (string.IsNullOrEmpty(printerName))
                 return string.Empty;
 
-            string portName = GetPropertyFromWin32Printer("PortName", printerName);
-            return portName;
+            return GetPropertyFromWin32Printer("PortName", printerName);
         }
 
         /// <summary>
@@ -167,8 +166,7 @@ namespace Seagull.Framework.Utility
             if (string.IsNullOrEmpty(printerName))
                 return string.Empty;
 
-            string printerModel = GetPropertyFromWin32Printer("DriverName", printerName);
-            return printerModel;
+            return GetPropertyFromWin32Printer("DriverName", printerName);
         }
 
         private static string GetPropertyFromWin32Printer(string propertyName, string printerName)

@@ -24,10 +24,7 @@ namespace Seagull.Framework.Services.Client
         public static T GetChannel<T>(EndpointAddress endpoint, Binding binding = null, 
             TokenImpersonationLevel impersonationLevel = TokenImpersonationLevel.Identification)
         {
-            var b = binding;
-            var ep = endpoint;
-            var il = impersonationLevel;
-            return WcfClientChannelFactoryCache<T>.GetChannel(null, b, ep, il);
+            return WcfClientChannelFactoryCache<T>.GetChannel(null, binding, endpoint, impersonationLevel);
         }
 
         /// <summary>
@@ -39,10 +36,7 @@ namespace Seagull.Framework.Services.Client
         /// but the client can adjust it based on whatever rights have been delegated.</param>
         public static T GetChannel<T>(string endPointConfigurationName = null, EndpointAddress endpoint = null, TokenImpersonationLevel impersonationLevel = TokenImpersonationLevel.Identification)
         {
-            var cn = endPointConfigurationName;
-            var ep = endpoint;
-            var il = impersonationLevel;
-            return WcfClientChannelFactoryCache<T>.GetChannel(cn, null, ep, il);
+            return WcfClientChannelFactoryCache<T>.GetChannel(endPointConfigurationName, null, endpoint, impersonationLevel);
         }
     }
 
