@@ -12,7 +12,7 @@ namespace Seagull.BtSystem.Server
     {
         public Settings()
         {
-            ServerPort = Read("ServerPort", 5170);
+            ServerPort = Read("ServerPort", Client.ServerStatelessConnection.DefaultPort);
             ClientPort = Read("ClientPort", 5171);
             UseBarTenderSDK = Read("UseBarTenderSDK", true);
             Engines = Read("Engines", 2);
