@@ -19,7 +19,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
 
     using Caliburn.Micro;
 
-    using VF = System.Windows.Forms;
+    using WinForms = System.Windows.Forms;
 
     /// <summary>
     /// ViewModel for searching for users.
@@ -372,7 +372,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             string helpPath = GetHelpPath();
             // A null parent lets the help window open without being tied to a form.
-            VF.Help.ShowHelp(null, helpPath, "Sec_AddUserOrGroup.html");
+            WinForms.Help.ShowHelp(null, helpPath, "Sec_AddUserOrGroup.html");
         }
 
         /// <summary>
