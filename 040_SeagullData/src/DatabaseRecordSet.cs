@@ -913,7 +913,7 @@ namespace Seagull.Data
                             _columnIndex[_fieldNames[i]] = i;
 
                             var row = schemaTable.Rows[i];
-                            _columnTypes[i] = ColumnTypeNameToDbType((string) row["DataType"].ToString());
+                            _columnTypes[i] = ColumnTypeNameToDbType(row["DataType"].ToString());
                             if (_columnTypes[i++] == DbType.Object)
                                 _blobsPerRecord += 1;
                         }
@@ -966,7 +966,7 @@ namespace Seagull.Data
                         {
                             _fieldNames[i] = new FieldName(Name, leftTable, row["ColumnName"].ToString(), _fieldStartQuoteChar, _fieldEndQuoteChar);
                             _columnIndex[_fieldNames[i]] = i;
-                            _columnTypes[i] = ColumnTypeNameToDbType((string) row["DataType"].ToString());
+                            _columnTypes[i] = ColumnTypeNameToDbType(row["DataType"].ToString());
                             if (_columnTypes[i++] == DbType.Object)
                                 _blobsPerRecord += 1;
                         }

@@ -21,7 +21,7 @@ namespace Seagull.Data.Databases
 		public override DbCommandBuilder CreateDbCommandBuilder(DbDataAdapter dbDataAdapter)
 		{
 			// The "as" cast gives null for adapters that are not OdbcDataAdapter.
-			return new OdbcCommandBuilder((object)dbDataAdapter as OdbcDataAdapter);
+			return new OdbcCommandBuilder(dbDataAdapter as OdbcDataAdapter);
 		}
 
 		public override DbDataAdapter CreateDbDataAdapter(string command)

@@ -18,7 +18,7 @@ namespace Seagull.Data.Databases
 		{
 			// Only an OleDbDataAdapter gives a usable builder; any other adapter type is cast to
 			// null.
-			return new OleDbCommandBuilder((object)dbDataAdapter as OleDbDataAdapter);
+			return new OleDbCommandBuilder(dbDataAdapter as OleDbDataAdapter);
 		}
 
 		public override DbDataAdapter CreateDbDataAdapter(string command)

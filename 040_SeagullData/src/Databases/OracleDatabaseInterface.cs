@@ -40,7 +40,7 @@ namespace Seagull.Data.Databases
 		{
 			// The "as" cast yields null when the adapter was not made by CreateDbDataAdapter, so
 			// pass only adapters from this class.
-			return new OracleCommandBuilder((object)dbDataAdapter as OracleDataAdapter);
+			return new OracleCommandBuilder(dbDataAdapter as OracleDataAdapter);
 		}
 
 		public override DbDataAdapter CreateDbDataAdapter(string command)
