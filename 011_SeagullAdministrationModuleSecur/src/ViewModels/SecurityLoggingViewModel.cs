@@ -67,7 +67,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
             HelpPath = GetHelpPath();
             HelpKeyword = "Sec_Logging.html";
 
-            ((INotifyPropertyChanged)_securityModel).PropertyChanged += SecurityModel_PropertyChanged;
+            _securityModel.PropertyChanged += SecurityModel_PropertyChanged;
             // Seeds IsEnabled from the model, since the handler only reacts to later changes of
             // IsSecurityEnabled.
             IsEnabled = _securityModel.IsSecurityEnabled;
