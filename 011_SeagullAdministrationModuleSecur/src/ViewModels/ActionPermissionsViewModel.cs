@@ -97,8 +97,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
             uint permissionBit = SecurityManager.GetPermissionBit(permission);
             // Every bit of the permission's mask must be set; for a bit 0x4 and allowed 0x6 this
             // gives true, for allowed 0x2 false.
-            var selected = (allowed & permissionBit) == permissionBit;
-            return selected;
+            return (allowed & permissionBit) == permissionBit;
         }
 
         private uint GetAllowedPermissionBits()

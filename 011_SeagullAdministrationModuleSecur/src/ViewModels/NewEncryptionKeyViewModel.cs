@@ -85,8 +85,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
         private bool EncryptionKeyExists(string key)
         {
             // Name comparison is exact and case-sensitive.
-            bool exists = _existingKeys.Where(k => k.KeyName == key).Any();
-            return exists;
+            return _existingKeys.Where(k => k.KeyName == key).Any();
         }
 
         public void Accept()

@@ -409,8 +409,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
         {
             // Accounts whose SID is already shown are filtered out, so adding the same user twice
             // is a no-op.
-            var selectedUsers = users.Where(u => SecurityPrincipals.All(sp => sp.SID != u.SID));
-            return selectedUsers;
+            return users.Where(u => SecurityPrincipals.All(sp => sp.SID != u.SID));
         }
 
         public void ShowEffectivePermissions()

@@ -107,8 +107,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
 
         private string GetHelpPath()
         {
-            string localizedHelpFile = HelpUtility.GetLocalizedHelpFilePath("Help\\AdminConsole.chm");
-            return localizedHelpFile;
+            return HelpUtility.GetLocalizedHelpFilePath("Help\\AdminConsole.chm");
         }
 
         private void securityModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
