@@ -781,8 +781,7 @@ namespace Seagull.Administration.Module.SystemDb.Models
             // Converts UTC to this machine's local time first; the helper then shifts it into the
             // server's local time.
             var remoteLocal = remoteUtc.ToLocalTime();
-            var translatedTime = _serverTimeHelper.ToRemoteTime(remoteLocal);
-            return translatedTime;
+            return _serverTimeHelper.ToRemoteTime(remoteLocal);
         }
 
         private void UpdateAllStatus(CancellationToken cancellationToken)

@@ -276,8 +276,7 @@ namespace Seagull.Administration.Module.SystemDb.ViewModels
             {
                 // The minimum is 1 MB. If the maximum is 0 or 1, the minimum drops to equal it, so
                 // that the minimum never exceeds the maximum.
-                long result = (CacheMaximumSize > 1) ? 1 : CacheMaximumSize;
-                return result;
+                return (CacheMaximumSize > 1) ? 1 : CacheMaximumSize;
             }
         }
 
