@@ -1001,8 +1001,7 @@ namespace Seagull.Data.SAPIDocFileClient
             // Adds NAME.Length on top of startIndex, so the name starts that many characters past
             // the keyword. For "BEGIN_SEGMENT" (13) the text is taken from index 17. The literal 7
             // passed by callers for the occurrence lines skips 11 characters.
-            string name = _parserReader.BufferedLine.Substring(startIndex + NAME.Length).Trim();
-            return name;
+            return _parserReader.BufferedLine.Substring(startIndex + NAME.Length).Trim();
         }
 
         /// <summary>

@@ -579,13 +579,12 @@ namespace Seagull.Data.SAPIDocFileClient
             }
 
             var value = _SAPIDocFileDbConnection.LineReader.BufferedLine.Substring(index, length);
-            var value2 = value.Trim();
 
             // Remove all leading and trailing spaces, i.e. "1234 " goes to
             // "1234"; "  1234" goes to "1234"; and "   12 34  " goes to
             // "12 34".
 
-            return value2;
+            return value.Trim();
         }
 
         /// <summary>

@@ -77,8 +77,7 @@ namespace Seagull.Data.SAPIDocFileClient
 
                 var reader = new StringReader(idocFields);
                 var xmlSerializer = new XmlSerializer(typeof (SAPIDocFields));
-                var value = xmlSerializer.Deserialize(reader) as SAPIDocFields;
-                return value;
+                return xmlSerializer.Deserialize(reader) as SAPIDocFields;
             }
 
             set
