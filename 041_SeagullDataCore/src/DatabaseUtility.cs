@@ -97,7 +97,7 @@ namespace Seagull.Data.Core
                     else
                         whereClause.Append(queryData.FieldName.ColumnNameQuotedAndEscaped);
 
-                    if ((int)queryData.Operator <= 5 || queryData.Operator == DbOperator.Like || queryData.Operator == DbOperator.NotLike)
+                    if (queryData.Operator <= DbOperator.GreaterThanOrEqual || queryData.Operator == DbOperator.Like || queryData.Operator == DbOperator.NotLike)
                     {
                         if (queryData.Criteria == "NULL")
                         {
@@ -115,15 +115,15 @@ namespace Seagull.Data.Core
                             whereClause.Append(GetEscapedAndQuotedCriteria(queryData.Criteria, queryData.ColumnInfo, queryData.LiteralPrefix, queryData.LiteralSuffix));
                         }
                     }
-                    else if ((int)queryData.Operator >= 6 &&
-                             (int)queryData.Operator <= 11)
+                    else if (queryData.Operator >= DbOperator.BeginsWith &&
+                             queryData.Operator <= DbOperator.DoesNotContain)
                     {
                         bool prefixPercent =
-                            (int)queryData.Operator > 7;
+                            queryData.Operator > DbOperator.DoesNotBeginWith;
 
                         bool postfixPercent =
-                            (int)queryData.Operator < 8 ||
-                            (int)queryData.Operator > 9;
+                            queryData.Operator < DbOperator.EndsWith ||
+                            queryData.Operator > DbOperator.DoesNotEndWith;
 
                         whereClause.Append(' ');
                         whereClause.Append(DatabaseSupport.DbOperatorStrings[(int)queryData.Operator]);
