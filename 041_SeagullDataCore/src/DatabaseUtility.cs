@@ -489,7 +489,7 @@ namespace Seagull.Data.Core
             int count = 0;
             for (int i = 0; i < length; i++)
             {
-                count = (expression[i] == (char)39) ? count + 1 : 0;
+                count = (expression[i] == quote) ? count + 1 : 0;
 
                 escaped.Append(expression[i]);
                 if (count % 2 != 0)
