@@ -53,7 +53,7 @@ namespace Seagull.Data.Core
         {
             get
             {
-                var buf = new StringBuilder(128);
+                var buf = new StringBuilder(ExpectedStringLength);
 
                 if (!string.IsNullOrWhiteSpace(TableName))
                 {
@@ -78,7 +78,7 @@ namespace Seagull.Data.Core
                 // the schema and the quote characters, changing only those keeps the old text.
                 if (string.IsNullOrEmpty(_fullyQualifiedValue) || currentHashCode != _fullyQualifiedHash)
                 {
-                    var buf = new StringBuilder(128);
+                    var buf = new StringBuilder(ExpectedStringLength);
 
                     // The schema takes precedence over the record set, so at most one of them is
                     // written as a prefix. For example, schema "dbo" with record set "rs" gives
