@@ -27,7 +27,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
     public class UserSearchViewModel : Screen
     {
         /// <summary>
-        /// This constant is not read in the code shown; the timer below sets its own 500 ms delay.
+        /// Seconds of typing pause before the search text is looked up.
         /// </summary>
         private const double LOCALTIMEOUT = .5;
 
@@ -94,7 +94,7 @@ namespace Seagull.Administration.Module.Security.ViewModels
 
             // Each edit restarts this 500 ms delay, so only the text present 500 ms after the last
             // keystroke is searched.
-            _timer = new DispatcherTimer { IsEnabled = false, Interval = TimeSpan.FromMilliseconds(500) };
+            _timer = new DispatcherTimer { IsEnabled = false, Interval = TimeSpan.FromSeconds(LOCALTIMEOUT) };
             _timer.Tick += timer_Tick;
 
             DisplayName = Resources.UserSearchViewModel_DisplayName;
