@@ -13,14 +13,14 @@ namespace Data.Tests
         public const string PostgreSql = "PostgreSQL";
 
         /// <summary>
-        /// SQLite in a temp file; PostgreSQL from the D1_POSTGRES_ODBC setting, else the server
+        /// SQLite in a temp file; PostgreSQL from the DATATESTS_POSTGRES_ODBC setting, else the server
         /// that tests/Data.Tests/postgres.sh starts.
         /// </summary>
         internal static string Database(string kind)
         {
             string connectionString = kind == Sqlite
-                ? "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), "d1-shop.db")
-                : Environment.GetEnvironmentVariable("D1_POSTGRES_ODBC") ?? "Driver=PostgreSQL Unicode;Server=localhost;Port=54329;Database=d1;Uid=postgres";
+                ? "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), "datatests-shop.db")
+                : Environment.GetEnvironmentVariable("DATATESTS_POSTGRES_ODBC") ?? "Driver=PostgreSQL Unicode;Server=localhost;Port=54329;Database=datatests;Uid=postgres";
             using (var connection = new OdbcConnection(connectionString))
             {
                 connection.Open();
@@ -57,7 +57,7 @@ namespace Data.Tests
         [Fact]
         public void ForwardReadThatCannotConnectIsReported()
         {
-            var recordSet = new RecordSet(TextFileTests.Setup("ODBC", "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), "d1-missing", "shop.db"),
+            var recordSet = new RecordSet(TextFileTests.Setup("ODBC", "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), "datatests-missing", "shop.db"),
                 "SELECT name FROM customers"), new RecordSetOptions { ReadMethod = RecordSet.DatabaseReadMethod.ForwardReadOnly });
 
             Assert.Equal(DatabaseErrorCode.DataReaderCreationFailed, recordSet.ErrorCode);

@@ -27,8 +27,8 @@ namespace Data.Tests
         /// <summary>Writes the parser and IDoc files of three orders; returns their connection string.</summary>
         private static string WriteOrders()
         {
-            string parser = Path.Combine(Path.GetTempPath(), "d1-zorders.par");
-            string idoc = Path.Combine(Path.GetTempPath(), "d1-zorders.idoc");
+            string parser = Path.Combine(Path.GetTempPath(), "datatests-zorders.par");
+            string idoc = Path.Combine(Path.GetTempPath(), "datatests-zorders.idoc");
             File.WriteAllText(parser,
                 "BEGIN_RECORD_SECTION\nBEGIN_CONTROL_RECORD\nBEGIN_FIELDS\n" + Field("TABNAM", 1, 10) + Field("DOCREL", 11, 4) + Field("IDOCTYP", 15, 10) +
                 "END_FIELDS\nEND_CONTROL_RECORD\nBEGIN_DATA_RECORD\nBEGIN_FIELDS\n" + Field("SEGNAM", 1, 10) + Field("SEGNUM", 11, 6) + Field("PSGNUM", 17, 6) +

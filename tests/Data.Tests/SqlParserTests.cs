@@ -64,10 +64,10 @@ namespace Data.Tests
         [Fact]
         public void FileQueryThatDoesNotParseIsReported()
         {
-            string path = Path.Combine(Path.GetTempPath(), "d1-customers.csv");
+            string path = Path.Combine(Path.GetTempPath(), "datatests-customers.csv");
             File.WriteAllText(path, "Name,City\r\nAda,Oslo\r\n");
             var recordSet = new RecordSet(TextFileTests.Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=Comma;first record is header=true",
-                "SELECT * FROM [d1-customers] WHERE [City] ="), new RecordSetOptions());
+                "SELECT * FROM [datatests-customers] WHERE [City] ="), new RecordSetOptions());
 
             Assert.Equal(DatabaseErrorCode.DataSetCreationFailed, recordSet.ErrorCode);
             Assert.Contains("WHERE clause is not valid", recordSet.ErrorMessage);

@@ -35,10 +35,10 @@ namespace Data.Tests
         [Fact]
         public void DelimitedFileIsReadWithFilterAndSort()
         {
-            string path = Path.Combine(Path.GetTempPath(), "d1-customers.csv");
+            string path = Path.Combine(Path.GetTempPath(), "datatests-customers.csv");
             File.WriteAllText(path, "Name,City,Level\r\nAda,Oslo,3\r\n\"Lee, Bo\",Rome,1\r\nCy,Oslo,2\r\nDu,Oslo,5\r\n");
             var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=MixedQuoteComma;first record is header=true",
-                "SELECT * FROM [d1-customers] WHERE [City] = 'Oslo' AND [Level] < '5' ORDER BY [Name] DESC"), new RecordSetOptions());
+                "SELECT * FROM [datatests-customers] WHERE [City] = 'Oslo' AND [Level] < '5' ORDER BY [Name] DESC"), new RecordSetOptions());
 
             Assert.Equal(new[] { "Cy", "Ada" }, ReadColumn(recordSet, "Name"));
         }
@@ -46,10 +46,10 @@ namespace Data.Tests
         [Fact]
         public void PromptedFilterIsLeftOutWhenPromptsAreIgnored()
         {
-            string path = Path.Combine(Path.GetTempPath(), "d1-towns.csv");
+            string path = Path.Combine(Path.GetTempPath(), "datatests-towns.csv");
             File.WriteAllText(path, "Town\r\nOslo\r\nRome\r\n");
             var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=Comma;first record is header=true",
-                "SELECT * FROM [d1-towns] WHERE [Town] = '?Town' ORDER BY [Town] DESC"), new RecordSetOptions { IgnoreQueryPrompts = true });
+                "SELECT * FROM [datatests-towns] WHERE [Town] = '?Town' ORDER BY [Town] DESC"), new RecordSetOptions { IgnoreQueryPrompts = true });
 
             Assert.Equal(new[] { "Rome", "Oslo" }, ReadColumn(recordSet, "Town"));
         }
@@ -57,10 +57,10 @@ namespace Data.Tests
         [Fact]
         public void FixedWidthFileIsReadWithFilterAndSort()
         {
-            string path = Path.Combine(Path.GetTempPath(), "d1-parts.txt");
+            string path = Path.Combine(Path.GetTempPath(), "datatests-parts.txt");
             File.WriteAllText(path, "P100BOLT  A\r\nP200NUT   B\r\nP050WASHERA\r\n");
             var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=FixedWidth;field width=4,6,1;first record is header=false",
-                "SELECT * FROM [d1-parts] WHERE [Field 3] = 'A' ORDER BY [Field 1]"), new RecordSetOptions());
+                "SELECT * FROM [datatests-parts] WHERE [Field 3] = 'A' ORDER BY [Field 1]"), new RecordSetOptions());
 
             Assert.Equal(new[] { "WASHER", "BOLT" }, ReadColumn(recordSet, "Field 2"));
         }

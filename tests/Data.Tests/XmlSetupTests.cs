@@ -14,7 +14,7 @@ namespace Data.Tests
         [Fact]
         public void DatabaseSetupIsWrittenAndReadBack()
         {
-            var setup = JoinTests.CustomersAndOrders("[Customers].[customers].[name] = [Orders].[d1-orders].[Customer]");
+            var setup = JoinTests.CustomersAndOrders("[Customers].[customers].[name] = [Orders].[datatests-orders].[Customer]");
 
             string xml = XmlBase<DatabaseSetupData>.Serialize(setup, null, false);
             var back = XmlBase<DatabaseSetupData>.Deserialize(xml);
@@ -24,13 +24,13 @@ namespace Data.Tests
             Assert.Equal(ConnectionType.TextFile, back.DatabaseConnections[1].Type);
             var primary = Assert.IsType<MultiRecordSetData>(back.GetPrimaryRecordSetData());
             Assert.Equal(JoinMethod.Inner, primary.Join.Type);
-            Assert.Equal("SELECT * FROM [d1-orders]", primary.RecordSets[1].SelectCommand.Command);
+            Assert.Equal("SELECT * FROM [datatests-orders]", primary.RecordSets[1].SelectCommand.Command);
         }
 
         [Fact]
         public void NamedConnectionIsWrittenWithHiddenCredentialsAndUsed()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "d1-connections");
+            string folder = Path.Combine(Path.GetTempPath(), "datatests-connections");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             string connectionString = OdbcTests.Database(OdbcTests.Sqlite) + ";UID=ada;PWD=secret";
 
