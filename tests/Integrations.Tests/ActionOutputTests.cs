@@ -8,11 +8,11 @@ using Xunit;
 
 namespace Integrations.Tests
 {
-    public class ActionMendsTests : IDisposable
+    public class ActionOutputTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "im-" + Guid.NewGuid().ToString("N"));
 
-        public ActionMendsTests()
+        public ActionOutputTests()
         {
             Directory.CreateDirectory(_dir);
         }

@@ -10,11 +10,11 @@ using Xunit;
 
 namespace Integrations.Tests
 {
-    public class IntegrationMendsTests : IDisposable
+    public class TriggerAndConverterTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "im-" + Guid.NewGuid().ToString("N"));
 
-        public IntegrationMendsTests()
+        public TriggerAndConverterTests()
         {
             Directory.CreateDirectory(_dir);
         }
