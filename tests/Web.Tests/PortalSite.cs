@@ -30,12 +30,12 @@ namespace Web.Tests
         protected PortalSite(Func<int, IDisposable> hostScheduler)
         {
             string repo = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(repo, "017_SeagullWebBarTender")))
+            while (!Directory.Exists(Path.Combine(repo, "Seagull.Web.BarTender")))
                 repo = Path.GetDirectoryName(repo.TrimEnd('/'));
             string work = Path.Combine(Path.GetTempPath(), "printportal-" + Guid.NewGuid().ToString("N"));
             Root = Path.Combine(work, "site");
-            Copy(Path.Combine(repo, "017_SeagullWebBarTender", "site"), Root);
-            Process.Start("ln", "-s " + Path.Combine(repo, "017_SeagullWebBarTender", "site", "bin") + " " + Path.Combine(Root, "bin")).WaitForExit();
+            Copy(Path.Combine(repo, "Seagull.Web.BarTender", "site"), Root);
+            Process.Start("ln", "-s " + Path.Combine(repo, "Seagull.Web.BarTender", "site", "bin") + " " + Path.Combine(Root, "bin")).WaitForExit();
             using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Root, "App_Data", "SystemDatabase.db")))
             {
                 connection.Open();
