@@ -379,6 +379,16 @@ namespace TorraTia.Tests
             Assert.True(sort.SortDescending);
         }
 
+        // a column as the schema providers make it, before it is put in its table, named for a query's text
+        [Fact]
+        public void ColumnOutsideATableIsNamedInQuotes()
+        {
+            var helper = new DefaultSyntaxHelper(ConnectionType.TextFile);
+            ColumnDescriptor column = new DescriptorFactory(helper).CreateColumnDescriptor();
+            column.Name = "Unit Price";
+            Assert.Equal(helper.QuoteName("Unit Price"), column.QuotedEscapedRecordSetParentedName);
+        }
+
         [Fact]
         public void SapSupportIsNotOfferedUnlicensed()
         {

@@ -68,8 +68,8 @@ namespace TorraTia.Model
 					}
 				}
 
-				// no parent table to check, or didn't find a multi-table parent, just use regular name
-				return Name;
+				// no parent table to check, or didn't find a multi-table parent, just use the quoted, escaped name
+				return QuotedEscapedName;
 			}
 		}
 
