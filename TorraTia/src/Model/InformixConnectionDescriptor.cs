@@ -142,9 +142,15 @@ namespace TorraTia.Model
             }
             catch(Exception ex)
             {
-                // Constructor failures are logged instead of thrown, so the descriptor may be left
-                // partly set up.
+                // Constructor failures are logged instead of thrown; a connection string the
+                // installed client can't read leaves an empty builder, and the schema provider may
+                // be missing.
                 _log.Assert(ex.FlattenMessage());
+                if (_db2Builder == null && InformixDatabaseInterface.IsInformixInstalled)
+                {
+                    _db2Builder = new DB2ConnectionStringBuilder(string.Empty);
+                    Builder = _db2Builder;
+                }
             }
         }
 
