@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Seagull.Integrations;
+using Seagull.Integrations.Actions;
 using Xunit;
 
 namespace Integrations.Tests
@@ -63,6 +64,20 @@ namespace Integrations.Tests
             Assert.Equal("[payload]", File.ReadAllText(At("e.txt")));
             Assert.False(File.Exists(At("a.txt")));
             Assert.False(File.Exists(At("sub/b.txt")) || File.Exists(At("sub/c.txt")));
+        }
+
+        [Fact]
+        public void RenameWithOverwriteReplacesAnExistingFile()
+        {
+            File.WriteAllText(At("a.txt"), "new");
+            File.WriteAllText(At("b.txt"), "old");
+            var group = LoadGroup("", TwoFiles("RenameFileAction", "a.txt", "b.txt", "Overwrite=\"true\""));
+
+            group.RunSynchronously(false);
+
+            Assert.True(group.Status == IntegrationActionStatus.RanToCompletion, group.TplTask.Exception?.Flatten().InnerException?.ToString());
+            Assert.Equal("new", File.ReadAllText(At("b.txt")));
+            Assert.False(File.Exists(At("a.txt")));
         }
 
         [Fact]

@@ -76,8 +76,12 @@ namespace Seagull.Integrations.Actions
                 try
                 {
                     // The destination is passed exactly as substituted. No file system resolution
-                    // is applied to it here.
-                    sourceFile.Rename(destinationFilePath);
+                    // is applied to it here. With Overwrite, an existing destination is replaced;
+                    // the move removes that file first, so it runs only when the source exists.
+                    if (renameFileTask.Overwrite && sourceFile.Exists)
+                        sourceFile.File.MoveTo(destinationFilePath, true, this.CancelToken);
+                    else
+                        sourceFile.Rename(destinationFilePath);
                     WriteMessage(actionContext, ActionMessageLevel.Info, Seagull.Integrations.Properties.Resources.Msg_RenameFileAction_RenameFileMessage, sourceFilePath, destinationFilePath);
                 }
                 catch (Exception e)
