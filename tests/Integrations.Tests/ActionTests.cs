@@ -119,5 +119,17 @@ namespace Integrations.Tests
             Assert.Equal(ignoreErrors ? IntegrationActionStatus.RanToCompletion : IntegrationActionStatus.Faulted, group.Status);
             Assert.Equal(ignoreErrors, File.Exists(At("after.txt")));
         }
+
+        [Fact]
+        public void CancelEndsADeploymentWaitingForItsService()
+        {
+            // Nothing listens on port 1, so the deployment fails and the action waits for the service to start.
+            var deploy = new DeploymentAction { Server = "localhost", Port = 1, IntegrationFile = new IntegrationFile() };
+            deploy.Run(false);
+            Thread.Sleep(500);
+            deploy.Cancel();
+
+            Assert.NotEqual(WaitStatus.Timedout, deploy.Wait(10000));
+        }
     }
 }

@@ -313,10 +313,9 @@ namespace Seagull.Integrations.Actions
 		private void RetryDeploymentInCaseOfFailure(ActionContext actionContext)
 		{
 			CancellationToken cancellationToken;
-			// A default CancellationToken is never cancelled, so its WaitHandle never signals.
-			// Every WaitAny therefore runs until its timeout and returns WaitHandle.WaitTimeout,
-			// not 0.
-			cancellationToken = new CancellationToken();
+			// Cancelling the action signals this WaitHandle, so each WaitAny below returns 0 and
+			// the waits and retries end.
+			cancellationToken = this.CancelToken;
 
 			// this is called when deployment fails and retry is specific - both default to true
 			var timeBetweenRetryMillisec = this.TimeBetweenRetries * 1000;
@@ -339,7 +338,7 @@ namespace Seagull.Integrations.Actions
 						var status = string.Format(Properties.Resources.DeploymentAction_WaitingForServiceToStart, this.Server);
 						this.OnDeploymentStatusChangedEvent?.Invoke(this, status);
 						// Polls once a second with no upper limit, so this loops for as long as
-						// the service stays down.
+						// the service stays down, or until the action is cancelled.
 						while (WaitHandle.WaitAny(handle, 1000) != 0)
 						{
 							serviceIsAlive = integrationService.IsAlive();
