@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Caliburn.Micro;
 using DevExpress.Data.Filtering;
@@ -95,6 +96,19 @@ namespace IntegrationUI.Tests
             var message = root.Elements().Single(e => (string)e.Element("Message") == hello.Message);
             Assert.Equal(_service.File.GUID.ToString(), (string)message.Element("IntegrationFileGUID"));
             Assert.Equal("Information", (string)message.Element("SeverityLevel"));
+        }
+
+        [Fact]
+        public void BufferedListShowsItsLeftoverChangesWhenBufferingEnds()
+        {
+            var list = new UINotifyBindingCollection<int> { EnableBufferedUpdate = true };
+            var reset = new ManualResetEventSlim();
+            list.ListChanged += (s, e) => { if (e.ListChangedType == ListChangedType.Reset) reset.Set(); };
+            for (int i = 0; i < 30; i++)
+                list.Add(i);
+            list.EnableBufferedUpdate = false;
+
+            Assert.True(reset.Wait(5000));
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace Seagull.IntegrationUI.Messaging.Models
 	    private const int MaxChangesCount = 100;
 	    private volatile int _changesCount;
 	    private SynchronizationContext _context;
+	    private bool _enableBufferedUpdate;
 
 	    public UINotifyBindingCollection()
         {
@@ -33,7 +34,21 @@ namespace Seagull.IntegrationUI.Messaging.Models
 			_context = SynchronizationContext.Current;
 		}
 
-        public bool EnableBufferedUpdate { get; set; }
+        public bool EnableBufferedUpdate
+        {
+            get { return _enableBufferedUpdate; }
+            set
+            {
+                _enableBufferedUpdate = value;
+                // Ending buffered mode posts one Reset for the changes left after the last full
+                // batch of 100.
+                if (!value && _changesCount > 0)
+                {
+                    _changesCount = 0;
+                    PostListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+                }
+            }
+        }
         protected SynchronizationContext Context
         {
             get { return _context; }
@@ -47,7 +62,8 @@ namespace Seagull.IntegrationUI.Messaging.Models
             {
                 _changesCount = value;
                 // The comparison is an exact match, so the count must move by one at a time.
-                // Changes left over after the last full batch of 100 raise no event.
+                // Changes left over after the last full batch of 100 raise their event when
+                // buffered mode ends.
                 if (_changesCount == MaxChangesCount)
                 {
                     _changesCount = 0;
