@@ -76,10 +76,14 @@ namespace Seagull.Integrations.Actions
                 try
                 {
                     // The destination is passed exactly as substituted. No file system resolution
-                    // is applied to it here. With Overwrite, an existing destination is replaced;
-                    // the move removes that file first, so it runs only when the source exists.
-                    if (renameFileTask.Overwrite && sourceFile.Exists)
-                        sourceFile.File.MoveTo(destinationFilePath, true, this.CancelToken);
+                    // is applied to it here. With Overwrite, an existing destination in the source's
+                    // folder (or a bare name, which Rename places there) is replaced; the move removes
+                    // that file first, so it runs only when the source exists. Any other folder goes
+                    // to Rename, which refuses it.
+                    string sourceFolder = Path.GetDirectory(sourceFilePath);
+                    string destinationFolder = Path.GetDirectory(destinationFilePath);
+                    if (renameFileTask.Overwrite && sourceFile.Exists && (string.IsNullOrEmpty(destinationFolder) || destinationFolder == sourceFolder))
+                        sourceFile.File.MoveTo(Path.Combine(sourceFolder, Path.GetFileName(destinationFilePath)), true, this.CancelToken);
                     else
                         sourceFile.Rename(destinationFilePath);
                     WriteMessage(actionContext, ActionMessageLevel.Info, Seagull.Integrations.Properties.Resources.Msg_RenameFileAction_RenameFileMessage, sourceFilePath, destinationFilePath);
