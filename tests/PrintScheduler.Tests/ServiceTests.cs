@@ -1,5 +1,6 @@
 using Seagull.Services.PrintScheduler;
 using Seagull.Services.PrintScheduler.Contracts;
+using Seagull.Services.PrintScheduler.Server.Data;
 using Xunit;
 
 namespace PrintScheduler.Tests
@@ -34,6 +35,22 @@ namespace PrintScheduler.Tests
                 {
                     client.ServiceSettings = new ServiceSettingsContract { Cache_OpenDocumentLimit = limit };
                 }
+            }
+        }
+
+        [Fact]
+        public void CacheRefreshTimeOfMinusOneReadsBackOverAConfiguredDefault()
+        {
+            int saved = new PrintSchedulerServiceCacheSettings(new ConfigServiceCacheSettings()).OpenDocumentRefreshTime;
+            var cache = new PrintSchedulerServiceCacheSettings(new ConfigServiceCacheSettings { OpenDocumentRefreshTime = 30 });
+            try
+            {
+                cache.OpenDocumentRefreshTime = -1;
+                Assert.Equal(-1, cache.OpenDocumentRefreshTime);
+            }
+            finally
+            {
+                cache.OpenDocumentRefreshTime = saved;
             }
         }
 

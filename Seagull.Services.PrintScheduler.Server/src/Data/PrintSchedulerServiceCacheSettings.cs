@@ -19,8 +19,7 @@ namespace Seagull.Services.PrintScheduler.Server.Data
         private int _defaultOpenDocumentLimit = 0;
         private int _defaultOpenDocumentIdleTime = 0;
         /// <summary>
-        /// Defaults to -1, which the refresh-time setter accepts and the getter then rejects as
-        /// below 0.
+        /// Defaults to -1, no refresh cycle, which both the refresh-time setter and getter accept.
         /// </summary>
         private int _defualtOpenDocumentRefreshTime = -1;
 
@@ -125,9 +124,9 @@ namespace Seagull.Services.PrintScheduler.Server.Data
                 {
                     var defaultValue = (object)_defualtOpenDocumentRefreshTime;
                     value = (int)ServiceSettings.GetDbValue(e => e.CacheSetting_OpenDocumentRefreshTime, defaultValue);
-                    // Reads reject anything below 0, so a stored -1 reads back as the default
-                    // rather than -1.
-                    if ( value < 0)
+                    // Reads reject anything below -1, as the setter does, so a stored -1 reads
+                    // back as -1 and the entity's initial -2 as the default.
+                    if ( value < -1)
                         value = _defualtOpenDocumentRefreshTime;
                 }
                 catch

@@ -81,7 +81,7 @@ namespace Seagull.Services.PrintScheduler.Server.Data
             }
         }
         /// <summary>
-        /// Starts at -2, below the cache getter's minimum of 0, so an unset row reads as the
+        /// Starts at -2, just below the -1 the cache getter accepts, so an unset row reads as the
         /// default.
         /// </summary>
         private Int32 _openDocumentRefreshTime = -2;
