@@ -36,6 +36,25 @@ namespace Seagull.BtSystem.Server
             public ExecutionContext Context;
         }
 
+        /// <summary>
+        /// Lets a queue file bring back only what the queue writes: its items, their work items
+        /// and the plain values these hold; any other type ends the read of the file.
+        /// </summary>
+        sealed class QueueFileBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (type == typeof(WaitQueueItem) || typeof(IUserWorkItem).IsAssignableFrom(type)
+                    || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Guid)
+                    || type == typeof(DateTime) || type == typeof(TimeSpan))
+                {
+                    return type;
+                }
+                throw new SerializationException("A job queue file may not hold " + typeName);
+            }
+        }
+
         Semaphore m_workWaiting;
         ManualResetEvent m_shutdownEvent;
         Thread m_thread;
@@ -538,6 +557,7 @@ namespace Seagull.BtSystem.Server
                     {
                         Stream stream = File.Open(fileName, FileMode.Open);
                         BinaryFormatter formatter = new BinaryFormatter();
+                        formatter.Binder = new QueueFileBinder();
                         try
                         {
                             m_currentQueueSize = 0;

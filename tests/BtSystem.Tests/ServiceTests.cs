@@ -182,6 +182,29 @@ namespace BtSystem.Tests
             }
         }
 
+        [Serializable]
+        private class JobWithAVersion : CountedJob
+        {
+            public Version Version = new Version(1, 0);
+        }
+
+        [Fact]
+        public void JobQueueFileGivesBackOnlyTheTypesTheQueueWrites()
+        {
+            string cache;
+            Utils.GetCachePath(out cache);
+            string file = Path.Combine(cache, "BinderTest." + 1.ToString("D10") + ".eds");
+            var writer = new JobThread(null, "BinderWriter");
+            writer.QueueUserWorkItem(new CountedJob());
+            writer.QueueUserWorkItem(new JobWithAVersion());
+            writer.Save(file);
+
+            var jobs = new JobThread(null, "BinderTest");
+            jobs.Load(file);
+
+            Assert.Equal(1, jobs.QueueSizeNoLock);
+        }
+
         [Fact]
         public void PrintRequestIsRefusedByTheEnginesLicenceCheck()
         {
