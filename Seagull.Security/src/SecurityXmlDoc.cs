@@ -61,9 +61,9 @@ namespace Seagull.Security
 		public bool Load(string xmlString)
 		{
 			XmlDocument doc = new SafeXmlDocument();
-			doc.LoadXml(xmlString);
 			try
 			{
+				doc.LoadXml(xmlString);
 				return LoadXml(doc);
 			}
 			catch (Exception)

@@ -94,6 +94,21 @@ namespace Security.Tests
             Assert.Equal(uint.MaxValue, doc.UserRights.Values.Single().Application[SecurityApplication.BarTender].Deny);
         }
 
+        private const string EnabledSettings =
+            "<?xml version='1.0' encoding='utf-8'?><Security Enabled='True' Version='11.0'>" +
+            "<SecurityStorage Method='Local' ErrorHandling='Deny'/><SecurityOptions AllowLoginOverride='False'/></Security>";
+
+        [Fact]
+        public void LoadOfTextThatIsNotXmlReturnsFalseAndCleans()
+        {
+            var doc = new SecurityXmlDoc();
+            Assert.True(doc.Load(EnabledSettings));
+
+            Assert.False(doc.Load(""));
+            Assert.False(doc.LoadedXML);
+            Assert.False(doc.Security.SecurityEnabled);
+        }
+
         [Fact]
         public void SettingsOfVersion10_1AreUpgraded()
         {
