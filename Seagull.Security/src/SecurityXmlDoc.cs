@@ -45,12 +45,15 @@ namespace Seagull.Security
 		}
 
 		/// <summary>
-		/// Returns this object.
+		/// Returns a separate copy of this object, read back from what Serialize writes.
 		/// </summary>
 		/// <returns>SecurityXmlDoc</returns>
 		public SecurityXmlDoc Clone()
 		{
-			return this;
+			SecurityXmlDoc copy = new SecurityXmlDoc();
+			copy.Load(Serialize());
+			copy.LoadedXML = LoadedXML;
+			return copy;
 		}
 
 		/// <summary>

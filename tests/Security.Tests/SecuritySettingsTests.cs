@@ -110,6 +110,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void EditsToACloneLeaveTheOriginal()
+        {
+            var doc = new SecurityXmlDoc();
+            Assert.True(doc.Load(EnabledSettings));
+
+            var clone = doc.Clone();
+            Assert.True(clone.Security.SecurityEnabled);
+            clone.Security.SecurityEnabled = false;
+            clone.UserRights.Add("S-1-5-21-1-2-3-1001", Account("nobody", "S-1-5-21-1-2-3-1001", AccountType.User));
+
+            Assert.True(clone.LoadedXML);
+            Assert.True(doc.Security.SecurityEnabled);
+            Assert.Empty(doc.UserRights);
+        }
+
+        [Fact]
         public void SettingsOfVersion10_1AreUpgraded()
         {
             var doc = new SecurityXmlDoc();
