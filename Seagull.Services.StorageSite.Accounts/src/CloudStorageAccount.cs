@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
+using Seagull.Framework.Encryption;
+
 namespace Seagull.Services.StorageSite.Accounts
 {
     [Serializable]
@@ -53,13 +55,30 @@ namespace Seagull.Services.StorageSite.Accounts
         public CloudStorageAccountType Type { get; set; }
         
         /// <summary>
-        /// Stored as a plain string attribute, unlike the EncryptedString password used by hosted
-        /// accounts.
+        /// Plain in messages. In XML it is written only encrypted, in the AccessToken element, like
+        /// the hosted accounts' password; the plain attribute of files written before is still read.
         /// </summary>
         [DefaultValue("")]
         [DataMember]
         [XmlAttribute("AccessToken")]
         public string AccessToken { get; set; }
+
+        public bool ShouldSerializeAccessToken()
+        {
+            return false;
+        }
+
+        [XmlElement("AccessToken")]
+        public EncryptedString EncryptedAccessToken
+        {
+            get { return new EncryptedString { Value = AccessToken }; }
+            set { AccessToken = value.Value; }
+        }
+
+        public bool ShouldSerializeEncryptedAccessToken()
+        {
+            return !string.IsNullOrEmpty(AccessToken);
+        }
 
         [DefaultValue("")]
         [DataMember]

@@ -29,6 +29,16 @@ namespace StorageSite.Tests
         }
 
         [Fact]
+        public void CloudAccessTokenIsStoredEncryptedAndAPlainStoredTokenStillReads()
+        {
+            string xml = new CloudStorageAccount(CloudStorageAccountType.Dropbox) { AccountName = "D", IsAuthenticated = true, AccessToken = "t0ken" }.ToXML();
+
+            Assert.DoesNotContain("t0ken", xml);
+            Assert.Equal("t0ken", ((CloudStorageAccount)StorageAccount.FromXML(xml)).AccessToken);
+            Assert.Equal("old", ((CloudStorageAccount)StorageAccount.FromXML("<CloudStorageAccount AccountName='D' AccessToken='old' />")).AccessToken);
+        }
+
+        [Fact]
         public void VaultRejectsNullAndReportsServiceErrors()
         {
             using (var service = new LoopbackStorageService())
