@@ -30,11 +30,10 @@ namespace EventSystem.Channels.AOLMessenger
                     connection = new AOLConnection(userName, password);
                     _connections.Add(userKey, connection);
                 }
-            }
 
-            // The reference is added after the lock is released; CloseConnection takes the same
-            // lock before removing.
-            connection.AddReference();
+                // The reference is added under the lock that CloseConnection takes before removing.
+                connection.AddReference();
+            }
 
             return connection;
 

@@ -40,11 +40,11 @@ namespace EventSystem.Channels.WindowsMessenger
                     returnValue = new WindowsMessengerConnection(userName, password, screenName);
                     _connections.Add(key, returnValue);
                 }
-            }
 
-            // Runs outside dictionaryLock, so a concurrent CloseConnection can see a count of zero
-            // and close this connection before the reference is added.
-            returnValue.AddReference();
+                // Added under dictionaryLock, so a concurrent CloseConnection cannot close this
+                // connection before the reference is counted.
+                returnValue.AddReference();
+            }
 
             return returnValue;
         }
