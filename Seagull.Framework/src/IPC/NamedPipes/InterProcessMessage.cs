@@ -73,6 +73,7 @@ namespace Seagull.Framework.IPC.NamedPipes
         {
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
+                ServerPipeConnection previous = null;
                 while (true)
                 {
                     try
@@ -82,6 +83,13 @@ namespace Seagull.Framework.IPC.NamedPipes
                                                                     _defaultBufferSize,
                                                                     _defaultBufferSize,
                                                                     false);
+                        // The spent pipe is released once the next one is listening, so a client
+                        // that connects in between is not turned away.
+                        if (previous != null)
+                        {
+                            previous.Dispose();
+                        }
+                        previous = connection;
                         connection.Connect();
                         while (connection.IsAlive)
                         {
