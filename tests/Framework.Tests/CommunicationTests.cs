@@ -90,6 +90,12 @@ namespace Framework.Tests
             Assert.Equal(new[] { "open", "label.btw" }, message);
             Assert.True(arrived.TryTake(out message, 5000));
             Assert.Equal(new[] { "print" }, message);
+
+            var piped = new InterProcessMessage(pipeName + "-piped");
+            piped.ServerStart(parts => arrived.Add(parts), "|");
+            Assert.True(piped.ClientSend(new[] { "open", "label.btw" }, "|"));
+            Assert.True(arrived.TryTake(out message, 5000));
+            Assert.Equal(new[] { "open", "label.btw" }, message);
         }
 
         [Fact]

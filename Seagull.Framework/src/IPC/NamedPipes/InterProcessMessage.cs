@@ -96,7 +96,7 @@ namespace Seagull.Framework.IPC.NamedPipes
                             string message = connection.Read();
                             if (onMessageArrived != null)
                             {
-                                onMessageArrived(Regex.Split(message, separator));
+                                onMessageArrived(Regex.Split(message, Regex.Escape(separator)));
                             }
                         }
                     }
