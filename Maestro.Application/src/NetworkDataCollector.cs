@@ -466,18 +466,17 @@ namespace Maestro.Application
 
         private void OnRefreshTimer(Object source, ElapsedEventArgs eventArgs)
         {
-            // Any thread count at or above the cap makes the handler return here, before the timer
-            // is disabled; AutoReset is false, so the timer is not restarted on this path and no
-            // further refresh ticks arrive.
-            if (_nQueryingThreads >= _maximumQueryingThreadsAllowed)
-                return;
-
             // The timer is disabled for the rest of the handler, and the finally re-enables it, so
             // a slow pass is not overlapped by another tick.
             _refreshTimer.Enabled = false;
 
             try
             {
+                // Any thread count at or above the cap skips this tick; the finally still
+                // re-enables the timer, so the next tick tries again.
+                if (_nQueryingThreads >= _maximumQueryingThreadsAllowed)
+                    return;
+
                 // An empty peer list means no data has been loaded yet. The else branch bootstraps
                 // from the local service instead of querying peers.
                 if (_networkPeerList.Count > 0)

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Maestro.Application;
 using Maestro.Application.Computers;
 using Maestro.Application.Events;
+using Maestro.Library.Networking;
 using Maestro.Library.Scripting;
 using Seagull.Security;
 using EventSystem.Utility;
@@ -89,6 +91,21 @@ namespace Maestro.Tests
             // The service forgot it too: a few refreshes later it is gone still (or again, after a query already under way).
             MaestroFixture.Pump(() => false, 3);
             Assert.True(MaestroFixture.Pump(() => _fixture.ComputerNode("LOCALHOST") == null, 20));
+        }
+
+        [Fact]
+        public void RefreshGoesOnAfterATickWithEveryQueryThreadBusy()
+        {
+            MainForm mainForm = _fixture.MainForm;
+            object collector = typeof(MainForm).GetField("_collector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm);
+            FieldInfo allowed = collector.GetType().GetField("_maximumQueryingThreadsAllowed", BindingFlags.NonPublic | BindingFlags.Instance);
+            NetworkPeer local = (NetworkPeer)collector.GetType().GetField("_localPeer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(collector);
+            int saved = (int)allowed.GetValue(collector);
+            allowed.SetValue(collector, 0);
+            MaestroFixture.Pump(() => false, 3);
+            System.DateTime before = local.PreviousQueryCompletionTime;
+            allowed.SetValue(collector, saved);
+            Assert.True(MaestroFixture.Pump(() => local.PreviousQueryCompletionTime > before, 10), "the local service is queried again");
         }
 
         [Fact]
