@@ -32,6 +32,11 @@ namespace Seagull.Services.Performance
 			Port = port;
 			ServiceInstanceName = serviceInstanceName;
 			ServiceName = "Integration";
+
+			// ServiceName above always picks explicit settings, so with a blank or non-positive
+			// argument the configured endpoint is picked again here (a blank Server sets only the mode).
+			if (string.IsNullOrWhiteSpace(server) || port <= 0 || string.IsNullOrWhiteSpace(serviceInstanceName))
+				Server = null;
 		}
     }
 }

@@ -50,6 +50,7 @@ namespace Performance.Tests
                     var counters = management.GetIntegrationActionCollection(file.GUID, schedule.GUID, schedule.GUID).Single().PerformanceCounterPathNames;
                     var performance = new IntegrationPerformanceService("127.0.0.1", Port + 8, "Service");
                     Assert.True(performance.IsAlive());
+                    Assert.True(new IntegrationPerformanceService(null, 0, null).IsAlive()); // the configured endpoint
                     string executions = counters.Single(c => c.Contains("ActionExecutions")), runTime = counters.Single(c => c.Contains("ActionRunTime"));
                     for (int i = 0; i < 60 && performance.GetDataSetCounterLastRecord(executions).Value < 1; i++)
                         Thread.Sleep(500);
