@@ -195,7 +195,7 @@ namespace Seagull.Data.SAPIDocFileClient
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return BeginTransaction();
+            throw new NotSupportedException();
         }
 
         public override void ChangeDatabase(string databaseName)

@@ -37,8 +37,8 @@ namespace Seagull.Data.TextFileClient
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            // We are just ignoring IsolationLevel
-            return BeginTransaction();
+            // A text file is only read, so there is nothing to commit or roll back
+            throw new NotSupportedException();
         }
 
         public override void ChangeDatabase(string databaseName)

@@ -83,6 +83,12 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void BeginningATransactionIsRefusedWithoutOverflowingTheStack()
+        {
+            Assert.Throws<System.NotSupportedException>(() => new SAPIDocFileDbConnection().BeginTransaction());
+        }
+
+        [Fact]
         public void RepeatedSegmentsAreJoinedWhereTheirRuleHolds()
         {
             var rule = new MultilineRule { CombineWith = MultilineRule.CombiningOperator.And };

@@ -64,5 +64,11 @@ namespace Data.Tests
 
             Assert.Equal(new[] { "WASHER", "BOLT" }, ReadColumn(recordSet, "Field 2"));
         }
+
+        [Fact]
+        public void BeginningATransactionIsRefusedWithoutOverflowingTheStack()
+        {
+            Assert.Throws<System.NotSupportedException>(() => new Seagull.Data.TextFileClient.TextFileDbConnection().BeginTransaction());
+        }
     }
 }
