@@ -502,8 +502,8 @@ namespace Seagull.Data.TextFileClient
                                     if (!_useLegacyAlgorithm)
                                     {
                                         // In the non-legacy algorithm a quote followed at once by
-                                        // another quote is taken as an embedded quote. Scanning
-                                        // stays inside the field rather than closing it.
+                                        // another quote is taken as an embedded quote. Both are
+                                        // passed and scanning stays inside the field.
                                         if (_index < LineReader.BufferedLine.Length)
                                         {
                                             // A run of quotes is valid as long as there
@@ -520,6 +520,7 @@ namespace Seagull.Data.TextFileClient
                                             char c = LineReader.BufferedLine[_index];
                                             if (IsQuote(c))
                                             {
+                                                ++_index;
                                                 continue;
                                             }
                                         }

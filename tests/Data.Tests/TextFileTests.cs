@@ -44,6 +44,17 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void DoubledQuoteBeforeACommaStaysInsideTheQuotedField()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "datatests-sizes.csv");
+            File.WriteAllText(path, "Size,Code\r\n\"Bolt 3\"\", steel\",B1\r\n");
+            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=MixedQuoteComma;first record is header=true",
+                "SELECT * FROM [datatests-sizes]"), new RecordSetOptions());
+
+            Assert.Equal(new[] { "Bolt 3\", steel" }, ReadColumn(recordSet, "Size"));
+        }
+
+        [Fact]
         public void PromptedFilterIsLeftOutWhenPromptsAreIgnored()
         {
             string path = Path.Combine(Path.GetTempPath(), "datatests-towns.csv");
