@@ -418,7 +418,7 @@ namespace Seagull.Data.SAPIDocFileClient
         /// <summary>
         /// Builds one schema row per field, in tree order: ColumnName is SEGMENT-qualified,
         /// DataType comes from the provider parameters or defaults to string, and Width is the
-        /// field length. Rows are added without clearing, so a second Open appends to them.
+        /// field length. Rows left from an earlier Open are cleared first.
         /// </summary>
         private void ConstructSchema()
         {
@@ -426,6 +426,7 @@ namespace Seagull.Data.SAPIDocFileClient
             ParserFieldList = new List<ParserField>();
             ConstructParserSegmentList(IDocControlSegment.Child);
 
+            _schemaDataTable.Rows.Clear();
             _schemaDataTable.Columns.Clear();
             _schemaDataTable.Columns.Add(new DataColumn(ColumnName, Type.GetType("System.String")));
             _schemaDataTable.Columns.Add(new DataColumn(DataType, Type.GetType("System.Type")));

@@ -703,6 +703,7 @@ namespace Seagull.Data.TextFileClient
             if (!_connectionStringBuilder.FirstRecordIsHeader)
                 MaxFieldCount = Math.Max(this.FieldCount, fieldCount);
 
+            _dataTable.Rows.Clear();
             _dataTable.Columns.Clear();
             _dataTable.Columns.Add(new DataColumn(NameColumnName, typeof(string)));
             _dataTable.Columns.Add(new DataColumn(DataTypeColumnName, Type.GetType("System.Type")));

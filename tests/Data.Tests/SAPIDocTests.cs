@@ -83,6 +83,20 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void ReopeningTheConnectionKeepsOneSchemaRowPerField()
+        {
+            var connection = new SAPIDocFileDbConnection(WriteOrders(), "masterSegmentName=E1HEAD");
+            connection.Open();
+            connection.Close();
+            connection.Open();
+            DataTable schema = connection.GetSchema();
+            connection.Close();
+
+            Assert.Equal(4, schema.Rows.Count);
+            Assert.Equal("E1HEAD^ORDERNO", schema.Rows[0]["ColumnName"]);
+        }
+
+        [Fact]
         public void BeginningATransactionIsRefusedWithoutOverflowingTheStack()
         {
             Assert.Throws<System.NotSupportedException>(() => new SAPIDocFileDbConnection().BeginTransaction());

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using Seagull.Data;
 using Seagull.Data.Core;
@@ -74,6 +75,22 @@ namespace Data.Tests
                 "SELECT * FROM [datatests-parts] WHERE [Field 3] = 'A' ORDER BY [Field 1]"), new RecordSetOptions());
 
             Assert.Equal(new[] { "WASHER", "BOLT" }, ReadColumn(recordSet, "Field 2"));
+        }
+
+        [Fact]
+        public void ReopeningTheConnectionKeepsOneSchemaRowPerColumn()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "datatests-people.csv");
+            File.WriteAllText(path, "Name,City\r\nAda,Oslo\r\n");
+            var connection = new Seagull.Data.TextFileClient.TextFileDbConnection("pathname=" + path + ";codepage=65001;delimitation=Comma;first record is header=true", string.Empty, null);
+            connection.Open();
+            connection.Close();
+            connection.Open();
+            DataTable schema = connection.GetSchema();
+            connection.Close();
+
+            Assert.Equal(2, schema.Rows.Count);
+            Assert.Equal("Name", schema.Rows[0]["ColumnName"]);
         }
 
         [Fact]
