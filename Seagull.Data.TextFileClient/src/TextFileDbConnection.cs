@@ -586,9 +586,9 @@ namespace Seagull.Data.TextFileClient
             // end points at the closing quote, so Substring(start, end - start) leaves the quotes
             // out. For the line "ab""c", start is 1 and end is 6, which gives ab""c and then ab"c.
             string field = LineReader.BufferedLine.Substring(start, (end - start));
-            // Only double-quote pairs are collapsed, even when the single quote is the active
-            // quote character.
-            field = field.Replace("\"\"", "\"");		// a pair of quotes, form one quote instead
+            // Only pairs of the active quote character are collapsed.
+            string quote = _connectionStringBuilder.QuoteTypeDouble ? "\"" : "'";
+            field = field.Replace(quote + quote, quote);		// a pair of quotes, form one quote instead
 
             this._bufferedFields.Add(field);
 

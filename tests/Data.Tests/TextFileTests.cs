@@ -44,15 +44,17 @@ namespace Data.Tests
             Assert.Equal(new[] { "Cy", "Ada" }, ReadColumn(recordSet, "Name"));
         }
 
-        [Fact]
-        public void DoubledQuoteBeforeACommaStaysInsideTheQuotedField()
+        [Theory]
+        [InlineData("\"", true)]
+        [InlineData("'", false)]
+        public void DoubledQuoteBeforeACommaStaysInsideTheQuotedField(string quote, bool quoteTypeDouble)
         {
             string path = Path.Combine(Path.GetTempPath(), "datatests-sizes.csv");
-            File.WriteAllText(path, "Size,Code\r\n\"Bolt 3\"\", steel\",B1\r\n");
-            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=MixedQuoteComma;first record is header=true",
+            File.WriteAllText(path, ("Size,Code\r\nQBolt 3QQ, steelQ,B1\r\n").Replace("Q", quote));
+            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=MixedQuoteComma;first record is header=true;quotetypedouble=" + quoteTypeDouble,
                 "SELECT * FROM [datatests-sizes]"), new RecordSetOptions());
 
-            Assert.Equal(new[] { "Bolt 3\", steel" }, ReadColumn(recordSet, "Size"));
+            Assert.Equal(new[] { "Bolt 3" + quote + ", steel" }, ReadColumn(recordSet, "Size"));
         }
 
         [Fact]
