@@ -457,11 +457,10 @@ namespace Seagull.Data.TextFileClient
                                 start = _index;
                                 continue;
 
-                            // An unquoted field that ends at a comma is kept whole, including the
-                            // comma, because _index has already passed it. Leading spaces are kept
-                            // too.
+                            // An unquoted field that ends at a comma is kept without the comma,
+                            // which _index has already passed. Leading spaces are kept.
                             case State2.ItemComma:
-                                this._bufferedFields.Add(LineReader.BufferedLine.Substring(start, (_index - start)));
+                                this._bufferedFields.Add(LineReader.BufferedLine.Substring(start, (_index - 1 - start)));
 
                                 return false;
 

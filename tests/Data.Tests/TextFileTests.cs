@@ -58,6 +58,17 @@ namespace Data.Tests
         }
 
         [Fact]
+        public void UnquotedAndEmptyFieldsOfAQuoteCommaFileLeaveOutTheirComma()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "datatests-cities.csv");
+            File.WriteAllText(path, "\"Name\",\"City\",\"Level\"\r\n\"Ada\",Oslo,\"3\"\r\n\"Bo\",,\"1\"\r\n");
+            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=QuoteComma;first record is header=true",
+                "SELECT * FROM [datatests-cities]"), new RecordSetOptions());
+
+            Assert.Equal(new[] { "Oslo", "" }, ReadColumn(recordSet, "City"));
+        }
+
+        [Fact]
         public void PromptedFilterIsLeftOutWhenPromptsAreIgnored()
         {
             string path = Path.Combine(Path.GetTempPath(), "datatests-towns.csv");
