@@ -406,7 +406,7 @@ namespace Seagull.Data.TextFileClient
         }
         /// <summary>
         /// Parses one field in quoted mode and advances _index past its closing quote and comma.
-        /// Returns true only when no field starts before end of line. A quoted field may run onto
+        /// Returns true once end of line is reached outside a quoted field. A quoted field may run onto
         /// following physical lines through AppendNextLine.
         /// </summary>
         bool BufferQuoteAndCommaField()
@@ -449,7 +449,10 @@ namespace Seagull.Data.TextFileClient
 
                         switch (state2)
                         {
+                            // An unquoted last field ends at the end of the line.
                             case State2.ItemEol:
+                                if (_index > start)
+                                    this._bufferedFields.Add(LineReader.BufferedLine.Substring(start, _index - start));
                                 return true;		// no more fields
 
                             case State2.ItemQuote:

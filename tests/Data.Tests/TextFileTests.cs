@@ -58,14 +58,14 @@ namespace Data.Tests
         }
 
         [Fact]
-        public void UnquotedAndEmptyFieldsOfAQuoteCommaFileLeaveOutTheirComma()
+        public void UnquotedAndEmptyFieldsOfAQuoteCommaFileReadAsWritten()
         {
             string path = Path.Combine(Path.GetTempPath(), "datatests-cities.csv");
-            File.WriteAllText(path, "\"Name\",\"City\",\"Level\"\r\n\"Ada\",Oslo,\"3\"\r\n\"Bo\",,\"1\"\r\n");
-            var recordSet = new RecordSet(Setup("TextFile", "pathname=" + path + ";codepage=65001;delimitation=QuoteComma;first record is header=true",
-                "SELECT * FROM [datatests-cities]"), new RecordSetOptions());
+            File.WriteAllText(path, "\"Name\",\"City\",\"Level\"\r\n\"Ada\",Oslo,3\r\n\"Bo\",,\"1\"\r\n");
+            string connection = "pathname=" + path + ";codepage=65001;delimitation=QuoteComma;first record is header=true";
 
-            Assert.Equal(new[] { "Oslo", "" }, ReadColumn(recordSet, "City"));
+            Assert.Equal(new[] { "Oslo", "" }, ReadColumn(new RecordSet(Setup("TextFile", connection, "SELECT * FROM [datatests-cities]"), new RecordSetOptions()), "City"));
+            Assert.Equal(new[] { "3", "1" }, ReadColumn(new RecordSet(Setup("TextFile", connection, "SELECT * FROM [datatests-cities]"), new RecordSetOptions()), "Level"));
         }
 
         [Fact]
