@@ -8,6 +8,7 @@ using Seagull.IntegrationUI.CloudStorage.Properties;
 using Seagull.IntegrationUI.CloudStorage.ViewModels;
 using Seagull.Services.StorageSite.Accounts;
 using Seagull.Services.StorageSite.Client;
+using Seagull.Wpf.Mvvm.Services;
 using Ninject;
 using Xunit;
 
@@ -106,6 +107,44 @@ namespace IntegrationUI.Tests
 
             ftp.DeleteAccount();
             Assert.DoesNotContain(vault.GetAllAccounts(), a => a.AccountName == name + "C");
+        }
+
+        /// <summary>Keeps what the page tells the user instead of showing a message box.</summary>
+        private class RecordingNotification : INotification
+        {
+            public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
+            public NotificationResult Notify(string message) { Messages.Add(message); return NotificationResult.OK; }
+            public NotificationResult Notify(string message, string caption) { return Notify(message); }
+            public NotificationResult Notify(string message, string caption, NotificationResultOption option) { return Notify(message); }
+            public NotificationResult Notify(string message, string caption, NotificationResultOption option, NotificationImage image) { return Notify(message); }
+            public NotificationResult Notify(string message, string caption, NotificationResultOption option, NotificationImage image, NotificationResult defaultResult) { return Notify(message); }
+        }
+
+        [Fact]
+        public void AnAccountTheVaultRefusesToStoreIsReportedOnSave()
+        {
+            var notification = new RecordingNotification();
+            var getInstance = Caliburn.Micro.IoC.GetInstance;
+            Caliburn.Micro.IoC.GetInstance = (service, key) => service == typeof(INotification) ? notification : getInstance(service, key);
+            try
+            {
+                var manager = Manager(_service.Kernel.Get<MainViewModel>());
+                string name = "Taken" + Guid.NewGuid().ToString("N");
+                var vault = new CloudAccountVault { UseCaching = false };
+                // The vault already holds an SFTP account of that name, so an FTP account cannot be stored under it.
+                vault.AddAccount(new SFtpStorageAccount { AccountName = name });
+                Ftp(manager, name);
+
+                manager.SaveAccounts();
+
+                Assert.Contains("already existing account", Assert.Single(notification.Messages));
+                Assert.IsType<SFtpStorageAccount>(vault.GetAccountInformation(name));
+                vault.RemoveAccount(name);
+            }
+            finally
+            {
+                Caliburn.Micro.IoC.GetInstance = getInstance;
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using Seagull.Services.StorageSite.Accounts;
 using Seagull.Wpf.Mvvm;
+using Seagull.Wpf.Mvvm.Services;
 using System.Text.RegularExpressions;
 using Seagull.Services.StorageSite.Client;
 using Caliburn.Micro;
@@ -138,7 +139,7 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
         {
             try
             {
-                // Nothing is saved while validation errors remain; failures inside are swallowed.
+                // Nothing is saved while validation errors remain; failures inside are shown to the user.
                 if (this.CanSaveAccount() && IsValid)
                 {
                     CloudAccountVault cl = new CloudAccountVault();
@@ -161,9 +162,10 @@ namespace Seagull.IntegrationUI.CloudStorage.ViewModels
                     OnAccountSaved();
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                var notification = IoC.Get<INotification>();
+                notification.Notify(ex.Message);
             }
         }
 
