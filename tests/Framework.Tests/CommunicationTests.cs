@@ -99,6 +99,15 @@ namespace Framework.Tests
         }
 
         [Fact]
+        public void NamedPipeServerEndsWhenItsPipeCannotBeCreated()
+        {
+            // Longer than a pipe name may be here, so no pipe of this name can be created.
+            string pipeName = "FrameworkTests-" + Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N");
+
+            Assert.Throws<AggregateException>(() => InterProcessMessage.ServerStart(pipeName, parts => { }).Wait(5000));
+        }
+
+        [Fact]
         public void PipeReadFailsOnceTheClientHasGoneOrTheMessageIsTooLong()
         {
             string pipeName = "FrameworkTests-" + Guid.NewGuid().ToString("N");

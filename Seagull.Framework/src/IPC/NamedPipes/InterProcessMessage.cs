@@ -27,9 +27,9 @@ namespace Seagull.Framework.IPC.NamedPipes
             return ClientSend(this.PipeName, messages, separator);            
         }
 
-        public void ServerStart(Action<string[]> onMessageArrived, string separator = _defaultSeparator)
+        public Task ServerStart(Action<string[]> onMessageArrived, string separator = _defaultSeparator)
         {
-            ServerStart(this.PipeName, onMessageArrived, separator);
+            return ServerStart(this.PipeName, onMessageArrived, separator);
         }
 
         public static bool ClientSend(string pipeName, string message)
@@ -69,20 +69,21 @@ namespace Seagull.Framework.IPC.NamedPipes
             
         }
 
-        public static void ServerStart(string pipeName, Action<string[]> onMessageArrived, string separator = _defaultSeparator)
+        public static Task ServerStart(string pipeName, Action<string[]> onMessageArrived, string separator = _defaultSeparator)
         {
-            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            return System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 ServerPipeConnection previous = null;
                 while (true)
                 {
+                    // A pipe that cannot be created ends the server and faults its task.
+                    var connection = new ServerPipeConnection(pipeName,
+                                                                _defaultBufferSize,
+                                                                _defaultBufferSize,
+                                                                _defaultBufferSize,
+                                                                false);
                     try
                     {
-                        var connection = new ServerPipeConnection(pipeName,
-                                                                    _defaultBufferSize,
-                                                                    _defaultBufferSize,
-                                                                    _defaultBufferSize,
-                                                                    false);
                         // The spent pipe is released once the next one is listening, so a client
                         // that connects in between is not turned away.
                         if (previous != null)
