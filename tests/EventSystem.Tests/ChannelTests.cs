@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -153,6 +154,38 @@ namespace EventSystem.Tests
             }
 
             Assert.Equal(new[] { "+5550100: Server S7 is down", "carol: Server S7 is down" }, sent.OrderBy(m => m));
+        }
+
+        [Fact]
+        public void AimSenderWaitingForTheSlotIsFreedWhenTheSessionDrops()
+        {
+            var channel = new EventSystem.Channels.AOLMessengerChannel();
+            channel.Open("<Configuration><AIM User=\"dropped\" Password=\"" + Protect("secret") + "\"/>" +
+                "<Message To=\"dave;erin;frank\" Body=\"{Message}\" SMS=\"false\"/></Configuration>", "Tests");
+            object connection = channel.GetType().GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channel);
+            object client = connection.GetType().GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connection);
+            AccSession session = (AccSession)client.GetType().GetField("s", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            Thread sender = new Thread(() =>
+            {
+                try { channel.ProcessEvent(new EventData("<Event><Message>Server S8 is down</Message></Event>")); }
+                catch (ChannelsConnectionException) { }
+            }) { IsBackground = true };
+            bool freed;
+            // Holding the stand-in's record keeps the messenger thread on dave's message, so erin's
+            // fills the slot and the sender waits with frank's when the session drops.
+            lock (AccSession.Sent)
+            {
+                sender.Start();
+                Thread.Sleep(1000);
+                session.SignOff();
+                freed = sender.Join(5000);
+            }
+            WaitUntil(() => { lock (AccSession.Sent) return AccSession.Sent.Contains("dave: Server S8 is down"); }, 5000);
+            lock (AccSession.Sent)
+                AccSession.Sent.RemoveAll(m => m.EndsWith("S8 is down"));
+
+            Assert.True(freed);
+            channel.Close();
         }
     }
 }

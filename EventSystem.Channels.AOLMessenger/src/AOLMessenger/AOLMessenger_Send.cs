@@ -281,6 +281,8 @@ namespace EventSystem.Channels.AOLMessenger
                     default: exception = new ChannelsConnectionException("AIM", string.Format("An unknown error has occurred: {0}.", hr.ToString()), ChannelsConnectionException.Status.UnknownChannelState);
                         break;
                 }
+                // No message is taken from the slot any more, so a sender waiting for it gives up.
+                aMessege.Stop();
             }
         }
     }
