@@ -45,25 +45,20 @@ namespace Seagull.Integrations
         [XmlElement]
         public string LastErrorMessage
         {
-            // Grouping is by Level, and groups appear in the order their first message arrived.
-            // The text returned is the last message of the group whose level showed up first most
-            // recently, not the last Error. For Error, Info, Error it is the second Error; for
-            // Info, Error, Info it is the Error. The property returns an empty string when the
-            // list is empty.
+            // The text of the last Error message, whatever came after it. The property returns
+            // an empty string when the list holds no Error message.
             get
             {
                 lock (_syncList)
                 {
-                    // Split list by Level
-                    var groupedMessages = _messageList
-                        .GroupBy(p => p.Level)
-                        //For each group, find the last message.
-                        .Select(g => g.Last());
+                    // Keep the Error messages only
+                    var errorMessages = _messageList
+                        .Where(p => p.Level == ActionMessageLevel.Error);
 
-                    if (groupedMessages != null && groupedMessages.Count() > 0)
+                    if (errorMessages != null && errorMessages.Count() > 0)
                     {
-                        // return the last message of the last level group
-                        var lastError = groupedMessages.Last();
+                        // return the last error message
+                        var lastError = errorMessages.Last();
                         if (lastError != null)
                             return lastError.Text;
                     }

@@ -121,6 +121,16 @@ namespace Integrations.Tests
         }
 
         [Fact]
+        public void LastErrorMessageIsTheLastErrorEvenAfterAnInfo()
+        {
+            var messages = new ActionMessageCollection();
+            messages.Add(new ActionMessage { Level = ActionMessageLevel.Error, Text = "copy failed" });
+            messages.Add(new ActionMessage { Level = ActionMessageLevel.Info, Text = "next file" });
+
+            Assert.Equal("copy failed", messages.LastErrorMessage);
+        }
+
+        [Fact]
         public void CancelEndsADeploymentWaitingForItsService()
         {
             // Nothing listens on port 1, so the deployment fails and the action waits for the service to start.
