@@ -365,8 +365,9 @@ namespace Seagull.Services.Integration.Server
                 if (integrationFile != null)
                 {
                     // Reload goes through the same path as deploy, so a known GUID is replaced and
-                    // its integrations are restarted.
-                    LoadAndStartIntegrationFile(integrationFile, false);
+                    // its integrations are restarted. Replacing deletes the stored copy, so a known
+                    // GUID is stored again; a new one is already in storage.
+                    LoadAndStartIntegrationFile(integrationFile, FindIntegrationFile(integrationFile.GUID) != null);
                     return true;
                 }
             }
@@ -639,10 +640,13 @@ namespace Seagull.Services.Integration.Server
                         {
                             // Removing the old file first stops its integrations, drops its
                             // performance counters and deletes it from storage. Only then is the
-                            // new file stored, so storage and the in-memory list hold one entry
-                            // per GUID.
+                            // new file stored, unless it must not be, so storage and the in-memory
+                            // list hold at most one entry per GUID.
                             RemoveIntegrationFile(existingIntegrationFile.GUID);
-                            _storage.AddIntegrationFile(newIntegrationFile);
+                            if (addIntegrationFileToStorage)
+                            {
+                                _storage.AddIntegrationFile(newIntegrationFile);
+                            }
                             deployMethod = DeployMethod.Replace;
                         }
                         else

@@ -103,6 +103,22 @@ namespace IntegrationService.Tests
         }
 
         [Fact]
+        public void ATestInstanceDeployedOverALoadedFileIsNotStored()
+        {
+            var file = RunningService.NewFile("Tested " + Guid.NewGuid().ToString("N"));
+            _service.Deploy(file);
+            Client.DeployMethod method;
+            string storage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Seagull", "Services", "Integrations", "Service");
+            Assert.NotEmpty(Directory.GetFiles(storage, "*." + file.GUID + ".btin"));
+
+            _service.Management().DeployIntegrationFileFromContent(new DeploySettings { XMLContent = file.ToXML(), SourcePath = Path.Combine(Path.GetTempPath(), file.Name + ".btin"), IsTest = true, Overwrite = true }, out method);
+
+            Assert.Equal(Client.DeployMethod.Replace, method);
+            Assert.Empty(Directory.GetFiles(storage, "*." + file.GUID + ".btin"));
+            _service.Management().RemoveIntegrationFile(file.GUID);
+        }
+
+        [Fact]
         public void DeploysALegacyTaskListFile()
         {
             string name = "Legacy " + Guid.NewGuid().ToString("N");
