@@ -110,6 +110,20 @@ namespace Repository.Tests
             }
         }
 
+        /// <summary>A folder with the sticky bit ("drwxrwxrwt"), as a shared temp folder has, is listed as a folder.</summary>
+        [Fact]
+        public void FtpListingKeepsAStickyFolder()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                Directory.CreateDirectory(peer.At("root/pub/tmp"));
+                LoopbackPeer.Run("chmod", "1777 " + peer.At("root/pub/tmp"));
+                var pub = RepositoryFolder.FromPath("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
+                Assert.Equal(new[] { "tmp" }, pub.GetFolders().Select(f => f.Name.Trim('/')));
+                Assert.Empty(pub.GetFiles());
+            }
+        }
+
         [Fact]
         public void FtpWatcherSeesACreatedFile()
         {

@@ -12,7 +12,7 @@ namespace Seagull.Repository.Repositories.Ftp
     internal class Ftp_FileInfo : RepositoryFileInfo, IFtp_FileInfo
     {
         private static readonly string _microsoftStylePattern = @"^(?<Timestamp>(?<Date>\d{2}-\d{2}-\d{2})\s+(?<Time>\d{2}:\d{2}[A|P]M))\s+(?<Dir>[\s+|<DIR>]+)\s+(?<Size>[\s+|\d+]+)\s+(?<Name>.+)$";
-        private static readonly string _unixStylePttern = @"^(?<Dir>[\-ld])(?<Permission>([\-r][\-w][\-xs]){3})\s+(?<FileCode>\d+)\s+(?<Owner>\w+)\s+(?<Group>\w+)\s+(?<Size>\d+)\s+(?<Timestamp>((?<Month>\w{3})\s+(?<Day>\d{1,2})\s+(?<Hour>\d{1,2}):(?<Minute>\d{2}))|((?<Month>\w{3})\s+(?<Day>\d{1,2})\s+(?<Year>\d{4})))\s+(?<Name>.+)$";
+        private static readonly string _unixStylePttern = @"^(?<Dir>[\-ld])(?<Permission>([\-r][\-w][\-xst]){3})\s+(?<FileCode>\d+)\s+(?<Owner>\w+)\s+(?<Group>\w+)\s+(?<Size>\d+)\s+(?<Timestamp>((?<Month>\w{3})\s+(?<Day>\d{1,2})\s+(?<Hour>\d{1,2}):(?<Minute>\d{2}))|((?<Month>\w{3})\s+(?<Day>\d{1,2})\s+(?<Year>\d{4})))\s+(?<Name>.+)$";
         private static Regex _microsoftStyle;
         private static Regex _unixStyle;
         private static string[] DateFormats = { "MMM dd HH:mm", "MMM dd HH:m", "MMM dd H:mm", "MMM dd H:m", "MMM dd yy", "MMM dd yyyy", "MMM d HH:mm", "MMM d HH:m", "MMM d H:mm", "MMM d H:m", "MMM d yy", "MMM d yyyy" };
