@@ -231,6 +231,32 @@ namespace Repository.Tests
             }
         }
 
+        /// <summary>A watcher of the folder and its subfolders with a file-name filter reports a matching file made in a subfolder.</summary>
+        [Fact]
+        public void DropboxWatcherWithAFilterSeesAFileCreatedInASubfolder()
+        {
+            using (new LoopbackDropbox())
+            {
+                RepositoryFolder.NewFolder("dropbox://acct/docs", null);
+                RepositoryFolder.NewFolder("dropbox://acct/docs/sub", null);
+                using (var created = new ManualResetEventSlim())
+                using (var watcher = RepositoryWatcher.CreateInstance("dropbox://acct/docs", null))
+                {
+                    string path = null;
+                    watcher.Filter = "*.txt";
+                    watcher.IncludeSubdirectories = true;
+                    watcher.Created += (sender, e) => { path = e.FullPath; created.Set(); };
+                    watcher.EnableRaisingEvents = true;
+                    Thread.Sleep(1000);
+
+                    RepositoryFile.FromPath("dropbox://acct/docs/sub/new.txt", null).WriteAllText("x", Encoding.ASCII);
+
+                    Assert.True(created.Wait(TimeSpan.FromSeconds(15)));
+                    Assert.EndsWith("/docs/sub/new.txt", path);
+                }
+            }
+        }
+
         [Fact]
         public void DropboxFilesAndFolders()
         {

@@ -416,7 +416,9 @@ namespace Seagull.Repository.Repositories.Dropbox
                 // events.
                 if (!object.ReferenceEquals(item, null) && !item.IsDeleted)
                 {
-                    if (object.ReferenceEquals(regexSearchPattern, null) || regexSearchPattern.IsMatch(item.Name))
+                    // With subdirectories included, folders are kept whatever the filter, so they
+                    // are still polled.
+                    if ((item.Directory && IncludeSubdirectories) || object.ReferenceEquals(regexSearchPattern, null) || regexSearchPattern.IsMatch(item.Name))
                     {
                         items.Add(item);
                     }
