@@ -110,6 +110,33 @@ namespace Repository.Tests
             }
         }
 
+        /// <summary>vsftpd dates an entry older than six months "Jan 01  2020"; that is read as UTC, as recent entries are.</summary>
+        [Fact]
+        public void FtpListingDatesOfAPastYearAreReadAsUtc()
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            using (var peer = LoopbackPeer.Ftp(2121))
+            {
+                var written = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                Directory.CreateDirectory(peer.At("root/pub/old"));
+                File.WriteAllText(peer.At("root/pub/a.txt"), "x");
+                Directory.SetLastWriteTimeUtc(peer.At("root/pub/old"), written);
+                File.SetLastWriteTimeUtc(peer.At("root/pub/a.txt"), written);
+                Environment.SetEnvironmentVariable("TZ", "Europe/Paris");
+                TimeZoneInfo.ClearCachedData();
+                try
+                {
+                    Assert.Equal(written, RepositoryFolder.FromPath("ftp://" + LoopbackPeer.Host + ":2121/pub/old", null).DirectoryInfo.LastWriteTime.ToUniversalTime());
+                    Assert.Equal(written, RepositoryFile.FromPath("ftp://" + LoopbackPeer.Host + ":2121/pub/a.txt", null).FileInfo.LastWriteTime.ToUniversalTime());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TZ", tz);
+                    TimeZoneInfo.ClearCachedData();
+                }
+            }
+        }
+
         /// <summary>A folder with the sticky bit ("drwxrwxrwt"), as a shared temp folder has, is listed as a folder.</summary>
         [Fact]
         public void FtpListingKeepsAStickyFolder()

@@ -150,7 +150,7 @@ namespace Seagull.Repository.Repositories.Ftp
                 {
                     long.TryParse(result.Groups["Size"].Value, out _length);
                 }
-                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out _lastWriteTime))
+                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AllowWhiteSpaces, out _lastWriteTime))
                 {
                     _lastWriteTime = DateTime.Parse(result.Groups["Timestamp"].Value, CultureInfo.InvariantCulture);
                 }

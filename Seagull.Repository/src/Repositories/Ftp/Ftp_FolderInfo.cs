@@ -150,7 +150,7 @@ namespace Seagull.Repository.Repositories.Ftp
                 DateTime timeStamp;
                 // A Unix listing gives either "Mar 5 10:42" (year omitted, so the current year is
                 // assumed) or "Mar 5 2020" (no time of day).
-                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out timeStamp))
+                if (!DateTime.TryParseExact(result.Groups["Timestamp"].Value, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AllowWhiteSpaces, out timeStamp))
                 {
                     timeStamp = DateTime.Parse(result.Groups["Timestamp"].Value, CultureInfo.InvariantCulture);
                 }
