@@ -151,6 +151,29 @@ namespace Repository.Tests
             }
         }
 
+        /// <summary>A watcher disposed from its own event stops without reporting an error.</summary>
+        [Fact]
+        public void FtpWatcherDisposedFromAnEventReportsNoError()
+        {
+            using (var peer = LoopbackPeer.Ftp(2121))
+            using (var created = new ManualResetEventSlim())
+            {
+                Exception error = null;
+                var watcher = RepositoryWatcher.CreateInstance("ftp://" + LoopbackPeer.Host + ":2121/pub/", null);
+                watcher.Created += (sender, e) => { watcher.Dispose(); created.Set(); };
+                watcher.Error += (sender, e) => error = e.Exception;
+                watcher.EnableRaisingEvents = true;
+                Thread.Sleep(1000);
+
+                File.WriteAllText(peer.At("root/pub/new.txt"), "x");
+
+                Assert.True(created.Wait(TimeSpan.FromSeconds(15)));
+                Thread.Sleep(500);
+                Assert.Null(error);
+                Assert.False(watcher.EnableRaisingEvents);
+            }
+        }
+
         [Fact]
         public void FtpWatcherSeesACreatedFile()
         {

@@ -168,6 +168,8 @@ namespace Seagull.Repository.Repositories.Ftp
       {
         if (disposing)
         {
+          // A poll running now sees the cleared flag and neither polls again nor rearms the timer.
+          _enableRaisingEvents = false;
           if (_timer != null)
           {
             _timer.Dispose();
