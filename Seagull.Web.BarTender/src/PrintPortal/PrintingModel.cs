@@ -461,6 +461,18 @@ namespace Seagull.Web.BarTender.PrintPortal
             catch (Exception ex)
             {
                 Log.Exception(ex, "Failed to concatenate PDF pages into output document");
+
+                HasPrinted = false;
+
+                ActionMessage failureMessage = new ActionMessage();
+                failureMessage.Category = Resources.BarTenderPrintPortal;
+                failureMessage.ID = 10000;
+                failureMessage.Severity = ActionMessage.MessageSeverity.Error;
+                failureMessage.Text = Resources.PDFPrintFailureMessage;
+
+                PrintResponse = new PrintResponse(new List<ActionMessage>{ failureMessage });
+
+                return;
             }
 
             //Save document to file
