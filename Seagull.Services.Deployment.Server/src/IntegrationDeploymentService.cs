@@ -144,8 +144,8 @@ namespace Seagull.Services.Deployment.Server
                             return addDeploymentResponse;
                         }
                     }
-                    // Failures inside CreateDeploymentFile are logged there and not rethrown, so
-                    // the client still receives a normal response.
+                    // Failures inside CreateDeploymentFile are logged there and rethrown, so the
+                    // client receives a fault.
                     CreateDeploymentFile(deploymentSettings);
                 }
             }
@@ -795,9 +795,10 @@ namespace Seagull.Services.Deployment.Server
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed. Callers such as AddDeployment and
-                // SubmitDeploymentPlan report success regardless.
+                // Errors are logged and rethrown, so callers such as AddDeployment and
+                // SubmitDeploymentPlan report the failure.
                 _log.Error(IntegrationDeploymentResources.Msg_CreatingDeploymentFile_Failed, ex.FlattenMessage());
+                throw;
             }
         }
 

@@ -123,6 +123,21 @@ namespace Deployment.Tests
             Assert.True(deployments.RemoveScheduledDeployment(edited.GUID));
         }
 
+        /// <summary>A named deployment of a file that is no integration file: the service refuses it instead of reporting it scheduled.</summary>
+        [Fact]
+        public void ADeploymentOfAFileThatIsNoIntegrationFileFails()
+        {
+            string name = "Unreadable " + Guid.NewGuid().ToString("N");
+            var settings = RunningService.NewSettings(name, Guid.NewGuid());
+            settings.ContentXML = "Order 1, Order 2";
+            settings.DeploymentSchedule.DeploymentScheduleMethod = DeploymentScheduleMethod.OnSpecifiedDate;
+            settings.DeploymentSchedule.Schedule.StartTime = DateTime.Now.AddDays(2);
+            DeployMethod method;
+            List<string> messages, holding;
+
+            Assert.ThrowsAny<Exception>(() => _service.Deployments().AddDeployment(settings, out method, out messages, out holding));
+        }
+
         [Fact]
         public void AnImmediateDeploymentIsExportedWithTheHistoryAndNotRepeatedWithoutOverwrite()
         {
