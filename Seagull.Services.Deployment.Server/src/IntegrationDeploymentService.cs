@@ -96,8 +96,9 @@ namespace Seagull.Services.Deployment.Server
                 if (string.IsNullOrWhiteSpace(request.ContentXML) && request.ContentBytes != null && request.ContentBytes.Length > 0)
                 {
                     // The converter returns null on failure. ContentXML then stays empty, the
-                    // block below is skipped, and the caller gets an empty response with no error.
+                    // block below is skipped, and the caller gets the converter's messages.
                     request.ContentXML = ConvertCommanderTlToIntegrationFileXml(request.ContentBytes, request.SourcePath, out messages);
+                    if (request.ContentXML == null) addDeploymentResponse.Messages = messages;
                 }
 
                 if (!string.IsNullOrWhiteSpace(request.ContentXML))
@@ -237,6 +238,7 @@ namespace Seagull.Services.Deployment.Server
                         if (request.ContentBytes != null && request.ContentBytes.Length > 0)
                         {
                             request.ContentXML = ConvertCommanderTlToIntegrationFileXml(request.ContentBytes, request.SourcePath, out messages);
+                            if (request.ContentXML == null) updateScheduledDeploymentResponse.Messages = messages;
                         }
                     }
 

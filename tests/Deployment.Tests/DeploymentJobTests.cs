@@ -138,6 +138,32 @@ namespace Deployment.Tests
             Assert.ThrowsAny<Exception>(() => _service.Deployments().AddDeployment(settings, out method, out messages, out holding));
         }
 
+        /// <summary>A task list that does not convert, added or put in place of a scheduled one: the converter's messages come back.</summary>
+        [Fact]
+        public void ATaskListThatDoesNotConvertComesBackWithTheConverterMessages()
+        {
+            string name = "Task list " + Guid.NewGuid().ToString("N");
+            var settings = RunningService.NewSettings(name, Guid.NewGuid());
+            settings.DeploymentSchedule.DeploymentScheduleMethod = DeploymentScheduleMethod.OnSpecifiedDate;
+            settings.DeploymentSchedule.Schedule.StartTime = DateTime.Now.AddDays(2);
+            var taskList = RunningService.NewSettings(name, Guid.NewGuid());
+            taskList.DeploymentSchedule = settings.DeploymentSchedule;
+            taskList.ContentXML = null;
+            taskList.ContentBytes = System.Text.Encoding.ASCII.GetBytes("Orders");
+            taskList.SourcePath = Path.ChangeExtension(taskList.SourcePath, ".tl");
+            DeployMethod method;
+            List<string> messages, holding;
+            var deployments = _service.Deployments();
+
+            deployments.AddDeployment(taskList, out method, out messages, out holding);
+            Assert.NotEmpty(messages ?? new List<string>());
+            deployments.AddDeployment(settings, out method, out messages, out holding);
+            var scheduled = RunningService.WaitFor(() => deployments.GetScheduledDeploymentCollection().FirstOrDefault(d => d.Name == name));
+            deployments.UpdateScheduledDeployment(scheduled.GUID, taskList, out method, out messages, out holding);
+            Assert.NotEmpty(messages ?? new List<string>());
+            Assert.True(deployments.RemoveScheduledDeployment(scheduled.GUID));
+        }
+
         [Fact]
         public void AnImmediateDeploymentIsExportedWithTheHistoryAndNotRepeatedWithoutOverwrite()
         {
