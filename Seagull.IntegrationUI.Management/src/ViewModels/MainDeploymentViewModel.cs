@@ -641,6 +641,15 @@ namespace Seagull.IntegrationUI.Management.ViewModels
                             proxy.UpdateScheduledDeployment(scheduledIntegrationDeployment.GUID, integrationDeploymentSettings, out _deployMethod, out _messages, out integrationsNotOverwritten);
                         }
                     }
+
+                    // Any message from the service is shown in the error dialog, as Deploy does.
+                    if (this.Messages != null && this.Messages.Count > 0)
+                    {
+                        ErrorMessagesViewModel messageWindow = IoC.Get<ErrorMessagesViewModel>();
+                        messageWindow.Name = Path.GetFileNameWithoutExtension(integrationDeploymentSettings.SourcePath);
+                        messageWindow.LastErrorMessage = string.Join(Environment.NewLine, this.Messages);
+                        messageWindow.ShowDialog();
+                    }
                 }
             }
             catch (Exception ex)
